@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Level : MonoBehaviour
+{
+	public GameObject[] zhones;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Localization.Localizers
+{
+	[ExecuteInEditMode]
+	public abstract class MTFLocalizeBase : MTFBehaviourBase
+	{
+	}
+}

@@ -1,0 +1,56 @@
+#define UNITY_EDITOR
+
+using System;
+using System.Diagnostics;
+using RentaLia.Client.Commands;
+using RentaLia.Server.Commands.Shared;
+using DalleNia;
+using DalleNia.Server;
+using DalleNia.Shared;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Random = UnityEngine.Random;
+
+namespace DalleNia.Server
+{
+	[RegisterCommand(46, "get_daily_missions")]
+	public class GetDailyMissions :
+		IClientAsyncCommand,
+		ICodedSerializable {
+		public const int CommandCode = 46;
+
+		// constructors
+
+		public GetDailyMissions() {
+		}
+
+		public void Process(GameContext context)
+		{
+			ProcessShared(context);
+		}
+
+		public ValidationCode Validate(GameContext context)
+		{
+            return ValidateShared(context);
+		}
+
+		public int Code
+		{
+			get
+			{
+				return CommandCode;
+			}
+		}
+		
+		public DateTime CommandTime { get; private set; }
+
+		public void ProcessShared(GameContext context)
+        {
+        }
+
+        public ValidationCode ValidateShared(GameContext context)
+        {
+            return ValidationCodes.SUCCESS;
+        }
+	}
+}

@@ -1,0 +1,10 @@
+using DLC;
+using System;
+
+namespace DalleNia
+{    
+    [Serializable]
+    public class ClientDataRef : ObjectRef<ClientData>
+    {
+    }
+}

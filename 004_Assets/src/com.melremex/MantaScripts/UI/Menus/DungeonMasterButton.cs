@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace DalleNia.UI.Menus
+{
+    public class EmptyCardSlot : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using DLC;
+using System;
+using UnityEngine;
+
+namespace DalleNia {
+	[Serializable]
+	public class StaticDataRef : ObjectRef<StaticData> {
+	}
+}
