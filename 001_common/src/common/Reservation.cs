@@ -108,6 +108,10 @@ namespace RentaLia.Server.Schedules
             // else if ends when it starts then the remaining time is how much longer until the reservation stops repeating
             // else the remaining time is how much longer until the current portion of the reservation expires
 
+            if (!isActiveAt(time))
+            {
+                return TimeSpan.Zero;
+            }
             if (startTimes.Count == 1 && repeatPeriod == startTimes.Min.duration)
             {
                 var remaining = (lastRepeatStartTime().ClampedAdd(startTimes.Min.duration) - time);
@@ -190,7 +194,7 @@ namespace RentaLia.Server.Schedules
         private DateTime currentRepeatStartTimeOf(DateTime time)
         {
             double repeatsSinceStart = (time - reservationStartTime).Divide(repeatPeriod);
-            return reservationStartTime.ClampedAdd(repeatPeriod.Multiply(Math.Min(maxRepeats, Math.Floor(repeatsSinceStart))));
+            return reservationStartTime.ClampedAdd(repeatPeriod.Multiply(Math.Max(0, Math.Min(maxRepeats, Math.Floor(repeatsSinceStart)))));
         }
 
         private DateTime previousRepeatStartTimeOf(DateTime time)

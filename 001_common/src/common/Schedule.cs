@@ -195,7 +195,7 @@ namespace RentaLia.Server.Schedules
             });
 
             TimeSpan newRepeatPeriod = TimeSpanExtensions.Min(intersection.Max(x => x.repeatPeriod), region.end - region.start);
-            uint repeats = (uint)((region.end - region.start).Divide(newRepeatPeriod)) - 1;
+            uint repeats = (uint)Math.Ceiling((region.end - region.start).Divide(newRepeatPeriod)) - 1;
 
             List<OffsetDuration> innerDurations = new List<OffsetDuration>();
             DateTime currentEndTime = region.start + newRepeatPeriod;

@@ -28,11 +28,11 @@ namespace System {
             }
         }
         
-        public static DateTime Max(DateTime a, DateTime b) {
+        public static DateTime Max(this DateTime a, DateTime b) {
             return a > b ? a : b;
         }
 
-        public static DateTime Min(DateTime a, DateTime b) {
+        public static DateTime Min(this DateTime a, DateTime b) {
             return a < b ? a : b;
         }
     }
