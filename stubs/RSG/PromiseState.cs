@@ -1,0 +1,10 @@
+// Stand-in for RSG's PromiseState (RSG promises library).
+namespace RSG
+{
+    public enum PromiseState
+    {
+        Pending,
+        Rejected,
+        Resolved
+    }
+}
