@@ -26,7 +26,7 @@ namespace RSG
 
         void IPromise.Subscribe(Action onResolved, Action<Exception> onRejected) => core.Subscribe(_ => onResolved(), onRejected);
 
-        internal static void Rethrow(Exception ex) => ExceptionDispatchInfo.Capture(ex).Throw();
+        private static void Rethrow(Exception ex) => ExceptionDispatchInfo.Capture(ex).Throw();
 
         public static IPromise Resolved()
         {
