@@ -1,2 +1,6 @@
 // Namespaces that the files only import and that hold nothing.
 namespace RSG.Promises { }
+namespace Ninject { }
+namespace OdinSerializer { }
+namespace SFB { }
+namespace Sirenix.Utilities { }
