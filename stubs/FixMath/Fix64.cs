@@ -20,8 +20,6 @@ namespace FixMath.NET
 
         public long RawValue => m_rawValue;
 
-        public static Fix64 FromRaw(long rawValue) => new Fix64(rawValue);
-
         static Fix64 Saturate(Int128 raw) => new Fix64(raw > long.MaxValue ? long.MaxValue : raw < long.MinValue ? long.MinValue : (long)raw);
 
         public static Fix64 Abs(Fix64 value) => value.m_rawValue < 0 ? -value : value;
