@@ -4,3 +4,4 @@ namespace Ninject { }
 namespace OdinSerializer { }
 namespace SFB { }
 namespace Sirenix.Utilities { }
+namespace DG.Tweening.Plugins.Options { }
