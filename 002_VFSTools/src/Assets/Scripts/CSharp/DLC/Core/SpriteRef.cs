@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+namespace DLC
+{
+    [Serializable]
+    public class SpriteRef : ObjectRef<Sprite>
+    {
+    }
+}

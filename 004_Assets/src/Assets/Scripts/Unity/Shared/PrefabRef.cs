@@ -1,0 +1,7 @@
+using System;
+using DLC;
+using UnityEngine;
+
+namespace DalleNia {
+    [Serializable] public class PrefabRef : ObjectRef<GameObject> {}
+}

@@ -1,0 +1,5 @@
+using System;
+using DLC;
+using UnityEngine;
+
+[Serializable] public class TextureRef : ObjectRef<Texture> {}
