@@ -9,6 +9,8 @@ namespace UnityEngine
     {
         internal GameObject attachedTo;
         internal bool awoken;
+        // What the engine does for this component once a frame, after Update (animators, particles, bodies).
+        internal virtual void Step() { }
 
         public GameObject gameObject { get { return attachedTo; } }
         public Transform transform { get { return attachedTo?.transform; } }

@@ -10,6 +10,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool dontDestroyOnLoad;
+        internal int sceneHandle = SceneManagement.SceneManager.Target;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }
@@ -33,6 +34,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool isStatic { get; set; }
+        public SceneManagement.Scene scene { get { var root = transform.root.gameObject; return new SceneManagement.Scene(root.dontDestroyOnLoad ? -1 : root.sceneHandle); } }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy { get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
         public bool CompareTag(string value) { return tag == value; }

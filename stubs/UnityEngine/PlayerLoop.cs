@@ -24,6 +24,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> doomed = new List<KeyValuePair<Object, float>>();
         static readonly List<Invocation> invocations = new List<Invocation>();
         static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
+        internal static readonly List<Component> stepped = new List<Component>();
         static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
         static float fixedTime;
@@ -213,6 +214,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.timeSinceLevelLoad += Time.deltaTime;
 
+            Input.BeginFrame();
             while (posted.TryDequeue(out Action action))
             {
                 try { action(); } catch (Exception e) { Debug.LogException(e); }
@@ -227,6 +229,11 @@ namespace UnityEngine
             behaviours = behaviours.Where(b => b.started).ToList();
             for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime) Each("FixedUpdate", behaviours);
             Each("Update", behaviours);
+            stepped.RemoveAll(c => c.destroyed);
+            foreach (var c in stepped.ToList())
+            {
+                try { if (!c.destroyed && c.gameObject != null) c.Step(); } catch (Exception e) { Debug.LogException(e); }
+            }
 
             foreach (var i in invocations.Where(i => i.at <= Time.time).ToList())
             {
@@ -288,6 +295,9 @@ namespace UnityEngine
             invocations.Clear();
             lock (operations) operations.Clear();
             while (posted.TryDequeue(out Action _)) { }
+            stepped.Clear();
+            Input.Reset();
+            SceneManagement.SceneManager.Reset();
         }
     }
 }

@@ -106,7 +106,7 @@ namespace DalleNia.UI
         {
             switch (changeEvent.Event)
             {
-                case MenuChangedEvent.EventType.TRANSITION_END:
+                case MenuChangeEvent.AFTER_CHANGE:
                     BackButtonHelper.Unregister(returnToMainMenuAction);
                     if (!(changeEvent.Menu is MainMenuState))
                     {

@@ -32,11 +32,11 @@ namespace DalleNia.UI.Popups
 
         public void InitializeTitle(LootDetailsPopupState state)
         {
-            if (state.reward.gameData.abilityId != AbilityId.NONE)
+            if (state.reward.gameData.abilityId != AbilityId.None)
             {
                 titleText.text = state.reward.gameData.abilityId.ToString().Localize_Get();
             }
-            else if (state.reward.gameData.characterId != UnitName.NONE)
+            else if (state.reward.gameData.characterId != CharacterId.None)
             {
                 titleText.text = state.reward.gameData.characterId.ToString().Localize_Get();
             }

@@ -46,14 +46,14 @@ namespace DalleNia
         public override void ApplyAbilty(GameAbilityData ability)
         {
             base.ApplyAbilty(ability);
-            if (m_UnitData.unitType == GameUnitData.UnitType.CAPTAIN)
+            if (m_UnitData.unitType == UnitType.UNIT_TYPE_CAPTAIN)
             {
             }
         }
 
         public override IEnumerator RemoveAbilityCo()
         {
-            if (m_UnitData.unitType != GameUnitData.UnitType.CAPTAIN)
+            if (m_UnitData.unitType != UnitType.UNIT_TYPE_CAPTAIN)
             {
             }
             yield return null;

@@ -1,9 +1,0 @@
-namespace DalleNia.UI.Dialogs
-{
-	public enum DialogLayout
-	{
-		NONE,
-		LEFT,
-		RIGHT
-	}
-}

@@ -1,9 +1,0 @@
-namespace DalleNia.Shared
-{
-    using System;
-
-    [Serializable]
-    public class PlayerClan
-    {
-    }
-}

@@ -1,4 +1,0 @@
-namespace DalleNia.Events {
-	public abstract class EventBase {
-	}
-}

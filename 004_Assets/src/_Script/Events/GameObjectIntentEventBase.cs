@@ -1,7 +1,0 @@
-using UnityEngine;
-
-namespace DalleNia.Events {
-	public abstract class GameObjectIntentEventBase : EventBase {
-		public GameObject gameObjectIntent;
-	}
-}

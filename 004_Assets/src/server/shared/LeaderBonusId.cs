@@ -1,7 +1,0 @@
-namespace DalleNia
-{
-	public enum LeaderBonusId
-	{
-		NONE = 0
-	}
-}
