@@ -219,7 +219,7 @@ namespace DalleNia {
                                 && team == GameConstants.ENEMY_TEAM) {
                                 float zoneIndex = UnityEngine.Random.Range(0, 1f);
                                 pos.y = (zoneIndex >= 0.5f ? GameConstants.ENEMY_MIN_SPAWN_Y_SWARM : GameConstants.ENEMY_MAX_SPAWN_Y_SWARM);
-                            } else if (spawnAbility.classType != GameAbilityData.ClassType.MELEE) {
+                            } else if (spawnAbility.classType != GameAbilityData.ClassType.TANK) {
                                 float rand = UnityEngine.Random.Range(0, 3f);
                                 if (rand < 1.5) {
                                     // go from front

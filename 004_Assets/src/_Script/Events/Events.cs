@@ -185,4 +185,194 @@ namespace DalleNia.Events {
 			this.gameObjectIntent = modButton.gameObject;
 		}
 	}
+
+	public class StartupCompleteEvent : EventBase {
+		public StartupCompleteEvent() {
+		}
+	}
+
+	public class UpgradeAvailableEvent : EventBase {
+		public UpgradeAvailableEvent() {
+		}
+	}
+
+	public class TutorialStepEvent : EventBase {
+		public TutorialStepEvent() {
+		}
+	}
+
+	public class RoundPlayingEvent : EventBase {
+		public RoundPlayingEvent() {
+		}
+	}
+
+	public class SuddenDeathStartedEvent : EventBase {
+		public SuddenDeathStartedEvent() {
+		}
+	}
+
+	public class PlayerEntranceEvent : EventBase {
+		public PlayerEntranceEvent() {
+		}
+	}
+
+	public class RoundEndingEvent : EventBase {
+		public RoundEndingEvent() {
+		}
+	}
+
+	public class FinalWaveStartedEvent : EventBase {
+		public FinalWaveStartedEvent() {
+		}
+	}
+
+	public class SpecialAttackUsedEvent : EventBase {
+		public SpecialAttackUsedEvent() {
+		}
+	}
+
+	public class ButtonClickedEvent : EventBase {
+		public string buttonName;
+		public ButtonClickedEvent( string buttonName ) {
+			this.buttonName = buttonName;
+		}
+	}
+
+	public class ArenaResultsEvent : EventBase {
+		public bool show;
+		public ArenaResultsEvent( bool show ) {
+			this.show = show;
+		}
+	}
+
+	public class AvatarUpdateEvent : EventBase {
+		public bool updated;
+		public AvatarUpdateEvent( bool updated ) {
+			this.updated = updated;
+		}
+	}
+
+	public class PlayerLeveledUpEvent : EventBase {
+		public int level;
+		public PlayerLeveledUpEvent( int level ) {
+			this.level = level;
+		}
+	}
+
+	public class RoundPauseEvent : EventBase {
+		public bool paused;
+		public RoundPauseEvent( bool paused ) {
+			this.paused = paused;
+		}
+	}
+
+	public class EnergyAtEvent : EventBase {
+		public int energy;
+		public EnergyAtEvent( int energy ) {
+			this.energy = energy;
+		}
+	}
+
+	public class MissionCompleteEvent : EventBase {
+		public MissionStatic mission;
+		public MissionCompleteEvent( MissionStatic mission ) {
+			this.mission = mission;
+		}
+	}
+
+	public class GameLoopStartedEvent : EventBase {
+		public MissionStatic mission;
+		public GameLoopStartedEvent( MissionStatic mission ) {
+			this.mission = mission;
+		}
+	}
+
+	public class RoundStartingEvent : EventBase {
+		public MissionStatic mission;
+		public RoundStartingEvent( MissionStatic mission ) {
+			this.mission = mission;
+		}
+	}
+
+	public class TutorialStartedEvent : EventBase {
+		public Tutorial.TutorialData tutorial;
+		public TutorialStartedEvent( Tutorial.TutorialData tutorial ) {
+			this.tutorial = tutorial;
+		}
+	}
+
+	public class TutorialCompletedEvent : EventBase {
+		public Tutorial.TutorialData tutorial;
+		public TutorialCompletedEvent( Tutorial.TutorialData tutorial ) {
+			this.tutorial = tutorial;
+		}
+	}
+
+	public class CardPickedUpEvent : EventBase {
+		public AbilityId abilityId;
+		public CardPickedUpEvent( AbilityId abilityId ) {
+			this.abilityId = abilityId;
+		}
+	}
+
+	public class CardCancelEvent : EventBase {
+		public AbilityId abilityId;
+		public CardCancelEvent( AbilityId abilityId ) {
+			this.abilityId = abilityId;
+		}
+	}
+
+	public class CardPlayedEvent : EventBase {
+		public AbilityId abilityId;
+		public CardPlayedEvent( AbilityId abilityId ) {
+			this.abilityId = abilityId;
+		}
+	}
+
+	public class UnitSpawnedEvent : EventBase {
+		public UnitName unitId;
+		public UnitSpawnedEvent( UnitName unitId ) {
+			this.unitId = unitId;
+		}
+	}
+
+	public class UnitKilledEvent : EventBase {
+		public UnitName unitId;
+		public UnitKilledEvent( UnitName unitId ) {
+			this.unitId = unitId;
+		}
+	}
+
+	public class SpecialAttackAvailableEvent : GameObjectIntentEventBase {
+		public SpecialAttackAvailableEvent( UnityEngine.GameObject button ) {
+			gameObjectIntent = button;
+		}
+	}
+
+	public class CardsDisableEvent : EventBase {
+		public bool cardsDisabled;
+		public System.Collections.Generic.List<AbilityId> whiteList;
+
+		public CardsDisableEvent( bool cardsDisabled, System.Collections.Generic.List<AbilityId> whiteList ) {
+			this.cardsDisabled = cardsDisabled;
+			this.whiteList = whiteList;
+		}
+	}
+
+	public class MenuChangedEvent : EventBase {
+		public enum EventType {
+			STARTED,
+			INITIALIZED,
+			TRANSITION_BEGIN,
+			TRANSITION_END
+		}
+
+		public MenuState Menu;
+		public EventType Event;
+
+		public MenuChangedEvent( MenuState menu, EventType eventType ) {
+			Menu = menu;
+			Event = eventType;
+		}
+	}
 }

@@ -21,6 +21,7 @@ namespace DalleNia.State
  			ACTIVATE,
  			DEACTIVATE,
  			DEATH,
+ 			DEPLOYING,
  			VICTORY_POSE = 8,
  			SPAWN_INTRO,
  			SPAWN_INTRO_DELAY
@@ -255,12 +256,12 @@ namespace DalleNia.State
 
             if (unitData.onSpawnAbilityId != 0)
             {
-                onSpawnAbility = new AbilityInfo(GameAbilityData.Get(unitData.onSpawnAbilityId, level, rarity));
+                onSpawnAbility = new AbilityInfo(GameAbilityData.Get((int)unitData.onSpawnAbilityId, level, rarity));
             }
 
             if (unitData.onDeathAbilityId != 0)
             {
-                onDeathAbility = new AbilityInfo(GameAbilityData.Get(unitData.onDeathAbilityId, level, rarity));
+                onDeathAbility = new AbilityInfo(GameAbilityData.Get((int)unitData.onDeathAbilityId, level, rarity));
             }
 
            
@@ -514,7 +515,7 @@ namespace DalleNia.State
                         {
                             gameState.ApplyAbility(this, new GameAbility()
                             {
-                                abilityId = CurrentAbility.linkedAbilityId,
+                                abilityId = (int)CurrentAbility.linkedAbilityId,
                                 level = level,
                                 team = team,
                                 time = gameState.time,
@@ -1065,13 +1066,13 @@ namespace DalleNia.State
 							}
 							else
 							{
-								if (boss && CurrentAbility.linkedAbilityId == baseAbility.AbilityId)
+								if (boss && (int)CurrentAbility.linkedAbilityId == baseAbility.AbilityId)
 								{
 									targetId = 0; // boss units need to clear target before using base ability, or they might move
 								}
 								gameState.ApplyAbility(this, new GameAbility()
 								{
-									abilityId = CurrentAbility.linkedAbilityId,
+									abilityId = (int)CurrentAbility.linkedAbilityId,
 									level = level,
 									team = team,
 									time = gameState.time,
@@ -1512,7 +1513,7 @@ namespace DalleNia.State
 
 					Health -= attackData.unitDamage;
 
-                    if (unitData.unitClass == GameAbilityData.ClassType.NONE || unitData.unitClass == GameAbilityData.ClassType.FIGHTER)
+                    if (unitData.unitClass == GameAbilityData.ClassType.TANK || unitData.unitClass == GameAbilityData.ClassType.FIGHTER)
                     {
                         if (CanUpdateSuper())
                         {
@@ -1933,7 +1934,7 @@ namespace DalleNia.State
 
 			if (ability.data.movementAbilityId != 0)
 			{
-				movementAbility = new AbilityInfo(GameAbilityData.Get(ability.data.movementAbilityId, level, rarity));
+				movementAbility = new AbilityInfo(GameAbilityData.Get((int)ability.data.movementAbilityId, level, rarity));
 			}
 			else 
 			{

@@ -6,6 +6,7 @@ namespace DalleNia.UI {
     using DalleNia.Events;
     using DalleNia.Server;
     using DalleNia.Shared;
+    using static DalleNia.Shared.GameConstants;
     using DalleNia.State;
     using DalleNia.Tooltips;
     using DalleNia.UI.Menus;
@@ -127,7 +128,7 @@ namespace DalleNia.UI {
                         selectedTab = tab;
 
                     // Check if the mission pack was newly unlocked
-                    if (AccountManager.Current.GetLastMissionChainUnlocked(tab.Difficulty) < this.GameData.ID && tab.Difficulty != DifficultySetting.NORMAL && tab.Activated) {
+                    if (AccountManager.Current.GetLastMissionChainUnlocked(tab.Difficulty) < this.GameData.ID && tab.Difficulty != DifficultySetting.EASY && tab.Activated) {
                         tab.ShowNotification(true);
 
                         this.notification.gameObject.SetActive(true);

@@ -48,7 +48,7 @@ namespace DalleNia.UI
 
             // We need to first identify what the true item type is as this is not evident from the Daily itself.
             LocalizedString itemTypeName = rewardStatic.viewData.name;
-            if (rewardStatic.gameData.abilityId != AbilityName.NONE)
+            if (rewardStatic.gameData.abilityId != AbilityId.NONE)
             {
                 var ability = SingletonScriptableObjectWithPath<StaticData>.Instance.ability((int) rewardStatic.gameData.abilityId);
                 itemTypeName = ability.gameData.Name;

@@ -106,7 +106,7 @@ namespace DalleNia.UI
         {
             switch (changeEvent.Event)
             {
-                case MenuChangeEvent.AFTER_CHANGE:
+                case MenuChangedEvent.EventType.TRANSITION_END:
                     BackButtonHelper.Unregister(returnToMainMenuAction);
                     if (!(changeEvent.Menu is MainMenuState))
                     {

@@ -61,7 +61,7 @@ namespace DalleNia.UI.Popups
             {
                 var name = reward.viewData.name.Localize_Get();
 
-                if (reward.gameData.abilityId != AbilityName.NONE)
+                if (reward.gameData.abilityId != AbilityId.NONE)
                 {
                     var ability = SingletonScriptableObjectWithPath<StaticData>.Instance.ability((int) reward.gameData.abilityId);
                     name = ability.gameData.Name;
@@ -94,7 +94,7 @@ namespace DalleNia.UI.Popups
             var rewardName = reward.viewData.name.Localize_Get();
 
             // Check the reward gameData.abilityId to see if it is a card
-            if (reward.gameData.abilityId != AbilityName.NONE)
+            if (reward.gameData.abilityId != AbilityId.NONE)
             {
                 var ability = SingletonScriptableObjectWithPath<StaticData>.Instance.ability((int) reward.gameData.abilityId);
                 // Set the rewardName to the ability name

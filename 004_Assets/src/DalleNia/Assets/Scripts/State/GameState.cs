@@ -69,7 +69,7 @@ namespace DalleNia.State
             gs.CreateCharacterWavePre(loadout, GameConstants.PLAYER_TEAM);
             gs.CreateCharacterWavePost(loadout, GameConstants.PLAYER_TEAM);
             
-            if (gs.players[GameConstants.PLAYER_TEAM].captainAbilityId != CaptainAbilityId.NONE)
+            if (gs.players[GameConstants.PLAYER_TEAM].captainAbilityId != AbilityId.NONE)
             {
                 var essentialUnit = gs.players[GameConstants.PLAYER_TEAM].EssentialUnit;
 
@@ -95,7 +95,7 @@ namespace DalleNia.State
             gs.CreateCharacterWavePre(loadout, GameConstants.ENEMY_TEAM);
             gs.CreateCharacterWavePost(loadout, GameConstants.ENEMY_TEAM);
 
-            if (gs.players[GameConstants.ENEMY_TEAM].captainAbilityId != CaptainAbilityId.NONE)
+            if (gs.players[GameConstants.ENEMY_TEAM].captainAbilityId != AbilityId.NONE)
             {
                 var essentialUnit = gs.players[GameConstants.ENEMY_TEAM].EssentialUnit;
 
@@ -139,7 +139,7 @@ namespace DalleNia.State
             for (int i = 0; i < team.waves[this.currentCharacterWave].characterLoadouts.Count; ++i)
             {
                 CharacterLoadout characterLoadout = team.waves[this.currentCharacterWave].characterLoadouts[i];
-                if (characterLoadout != null && characterLoadout.characterUnitID != CharacterUnitId.NONE)
+                if (characterLoadout != null && characterLoadout.characterUnitID != UnitName.NONE)
                 {
                     if (characterLoadout.spawnImmediately)
                     {
@@ -190,7 +190,7 @@ namespace DalleNia.State
             for (int i = 0; i < team.waves[this.currentCharacterWave].characterLoadouts.Count; ++i)
             {
                 CharacterLoadout characterLoadout = team.waves[this.currentCharacterWave].characterLoadouts[i];
-                if (characterLoadout != null && characterLoadout.characterUnitID != CharacterUnitId.NONE)
+                if (characterLoadout != null && characterLoadout.characterUnitID != UnitName.NONE)
                 {
                     if (characterLoadout.spawnImmediately == false)
                     {
@@ -351,10 +351,10 @@ namespace DalleNia.State
             unit.StartHidden = characterLoadout.startHidden;
             unit.stateTimeTotal = GameConstants.SPAWN_INTRO_TIME;
             
-            if(characterLoadout.onDeathOverride != AbilityOverrideId.NONE) {
+            if(characterLoadout.onDeathOverride != AbilityId.NONE) {
                 unit.onDeathAbility = new GameUnit.AbilityInfo(GameAbilityData.Get((int)characterLoadout.onDeathOverride, unit.level, unit.rarity));
             }
-            else if(players[team].onDeathOverride != AbilityOverrideId.NONE) {
+            else if(players[team].onDeathOverride != AbilityId.NONE) {
                 unit.onDeathAbility = new GameUnit.AbilityInfo(GameAbilityData.Get((int)players[team].onDeathOverride, unit.level, unit.rarity));
             }
 
@@ -1304,7 +1304,7 @@ namespace DalleNia.State
                 else
                 {
                     defUnit.Health = defUnit.Health - attackData.unitDamage;
-                    if (defUnit.unitData.unitClass == GameAbilityData.ClassType.MELEE || defUnit.unitData.unitClass == GameAbilityData.ClassType.FIGHTER)
+                    if (defUnit.unitData.unitClass == GameAbilityData.ClassType.TANK || defUnit.unitData.unitClass == GameAbilityData.ClassType.FIGHTER)
                     {
                         if (defUnit.CanUpdateSuper())
                             defUnit.updateSuper(this, defUnit.unitData.superAttackCoefficient, true);

@@ -199,7 +199,7 @@ namespace DalleNia.UI
 				string desc = null;
 				switch (currency)
 				{
-				case Currency.DynoreCrystals:
+				case Currency.Dynore:
 					title = "MENU_NOT_ENOUGH_DYNORE_TITLE";
 					desc = "MENU_NOT_ENOUGH_DYNORE_DESC";
 					break;

@@ -83,7 +83,7 @@ namespace DalleNia.UI
         public IEnumerator ReloadCharacters<T>(int classification)
         {
             //Filter to characters that have a spawn ability
-            units = SingletonScriptableObjectWithPath<StaticData>.Instance.allUnits.units.Where(x => x.gameData.unitType == UnitStatic.UnitType.CHARACTER && x.spawnAbilityId != AbilityId.NONE).ToArray();
+            units = SingletonScriptableObjectWithPath<StaticData>.Instance.allUnits.units.Where(x => x.gameData.unitType == GameUnitData.UnitType.LEADER && x.spawnAbilityId != AbilityId.NONE).ToArray();
 
             //Sort to get unlocked first, locked ones seconds, then order by tokens collected
             units = units.OrderByDescending(x => (unlockedCharacters.ContainsKey((UnitName)x.gameData.ID) && unlockedCharacters[(UnitName)x.gameData.ID].unlocked) ? 1 : 0)

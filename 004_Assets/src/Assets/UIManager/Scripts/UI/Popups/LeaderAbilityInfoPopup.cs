@@ -23,7 +23,7 @@ namespace DalleNia.UI.Popups
             statHolderObj.SetActive(false);
             if (button.Unlocked)
             {
-                if (button.type == TriggerAbilityButton.TriggerAbilityType.DEPLOY_BONUS || button.type == TriggerAbilityButton.TriggerAbilityType.STAGE_BONUS)
+                if (button.type == TriggerAbilityButton.TriggerAbilityType.DEPLOY_BONUS || button.type == TriggerAbilityButton.TriggerAbilityType.SUPER_ABILITY)
                 {
                     AbilityData = button.GameData;
                     if (abilityName != null)

@@ -32,11 +32,11 @@ namespace DalleNia.UI.Popups
 
         public void InitializeTitle(LootDetailsPopupState state)
         {
-            if (state.reward.gameData.abilityId != AbilityId.None)
+            if (state.reward.gameData.abilityId != AbilityId.NONE)
             {
                 titleText.text = state.reward.gameData.abilityId.ToString().Localize_Get();
             }
-            else if (state.reward.gameData.characterId != CharacterId.None)
+            else if (state.reward.gameData.characterId != UnitName.NONE)
             {
                 titleText.text = state.reward.gameData.characterId.ToString().Localize_Get();
             }

@@ -59,7 +59,7 @@ namespace DalleNia
 
         bool notALeaderOrBuilding()
         {
-            return (gameData.unitType != GameUnitData.UnitType.UNIT && gameData.unitType != GameUnitData.UnitType.BUILDING);
+            return (gameData.unitType != GameUnitData.UnitType.MINION && gameData.unitType != GameUnitData.UnitType.BUILDING);
         }
 
         bool notALeader()

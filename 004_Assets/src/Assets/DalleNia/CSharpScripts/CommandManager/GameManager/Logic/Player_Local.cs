@@ -102,7 +102,7 @@ namespace DalleNia
 
 			foreach (CharacterLoadout cl in characters)
 			{
-				if (cl != null && cl.characterUnitID != AbilityId.NONE)
+				if (cl != null && cl.characterUnitID != UnitName.NONE)
 				{
 					if (cl.equipmentIDs == null || cl.equipmentIDs.Length == 0) cl.filloutAbilities();
 

@@ -46,14 +46,14 @@ namespace DalleNia
         public override void ApplyAbilty(GameAbilityData ability)
         {
             base.ApplyAbilty(ability);
-            if (m_UnitData.unitType == UnitType.UNIT_TYPE_CAPTAIN)
+            if (m_UnitData.unitType == GameUnitData.UnitType.CAPTAIN)
             {
             }
         }
 
         public override IEnumerator RemoveAbilityCo()
         {
-            if (m_UnitData.unitType != UnitType.UNIT_TYPE_CAPTAIN)
+            if (m_UnitData.unitType != GameUnitData.UnitType.CAPTAIN)
             {
             }
             yield return null;

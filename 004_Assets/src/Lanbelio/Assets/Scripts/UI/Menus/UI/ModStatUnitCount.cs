@@ -6,7 +6,7 @@ namespace DalleNia.UI.Menus {
 		public override ModStatInfo GetInfo(GameAbilityData ability) {
 			ModStatInfo info = base.GetInfo(ability);
 			int value = 1;
-			if ((!GameAbilityData.CastSpell(ability.attackType) || GameAbilityData.SpellSpawnUnits(ability.attackType)) && ability.spawnUnitId != UnitName.NONE) {
+			if ((!GameAbilityData.CastSpell(ability.attackType) || GameAbilityData.SpellSpawnUnits(ability.attackType)) && ability.spawnUnitId != (int)UnitName.NONE) {
 				value = ability.spawnsPerSalvo;
 			}	else if(ability.aoeNumTargets > Fix64.Zero) {
 				value = (int)ability.aoeNumTargets;

@@ -39,7 +39,7 @@ namespace DalleNia.UI.Menus {
         }
 
         private void HandleMenuChange(MenuChangedEvent changeEvent) {
-            if (changeEvent.Event != MenuChangedEvent.EventType.MENU_CHANGED) return;
+            if (changeEvent.Event != MenuChangedEvent.EventType.TRANSITION_END) return;
 
             MenuState menu = changeEvent.Menu;
             NavBarTab.TabId tabId = NavBarTab.TabId.SHOP;

@@ -73,7 +73,7 @@ public class TriggerAbilityButton : MonoBehaviour
 
         if (leaderStatic.captainAbilityId != 0)
         {
-            GameData = GameAbilityData.Get(leaderStatic.captainAbilityId, level, rarity);
+            GameData = GameAbilityData.Get((int)leaderStatic.captainAbilityId, level, rarity);
         }
         
         if (!Unlocked)

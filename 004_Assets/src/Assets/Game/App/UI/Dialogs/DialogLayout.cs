@@ -1,0 +1,9 @@
+namespace DalleNia.UI.Dialogs
+{
+	public enum DialogLayout
+	{
+		NONE,
+		LEFT,
+		RIGHT
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using DLC;
+
+namespace DalleNia
+{
+    [Serializable]
+    public class SceneRef : ObjectRefBase
+    {
+        public string sceneName;
+    }
+}

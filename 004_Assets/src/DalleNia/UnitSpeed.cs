@@ -1,0 +1,16 @@
+namespace DalleNia
+{
+	public enum UnitSpeed
+	{
+		STATIC,
+		SLOW,
+		MEDIUM,
+		FAST,
+		VERY_FAST,
+		PROJECTILE_FAST,
+		MISSILE_FAST,
+		CUTSCENE_SPEED,
+		LIGHT_SPEED,
+		LUDICROUS_SPEED
+	}
+}

@@ -1,0 +1,11 @@
+namespace DalleNia.Shared
+{
+  public enum Currency
+  {
+    Gold,
+    Dynore,
+    AdvancementTokens,
+    ArenaCards,
+    Key
+  }
+}

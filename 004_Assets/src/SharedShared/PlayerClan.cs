@@ -1,0 +1,9 @@
+namespace DalleNia.Shared
+{
+    using System;
+
+    [Serializable]
+    public class PlayerClan
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace DalleNia.Events {
+	public abstract class EventBase {
+	}
+}

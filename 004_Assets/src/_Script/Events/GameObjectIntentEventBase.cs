@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace DalleNia.Events {
+	public abstract class GameObjectIntentEventBase : EventBase {
+		public GameObject gameObjectIntent;
+	}
+}

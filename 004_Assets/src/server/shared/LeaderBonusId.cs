@@ -1,0 +1,7 @@
+namespace DalleNia
+{
+	public enum LeaderBonusId
+	{
+		NONE = 0
+	}
+}

@@ -1,0 +1,10 @@
+namespace DalleNia
+{
+	public enum Rarity
+	{
+		BASIC,
+		AWESOME,
+		EPIC,
+		MEGA_EPIC
+	}
+}
