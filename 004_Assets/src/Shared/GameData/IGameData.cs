@@ -339,4 +339,9 @@ namespace DalleNia.Shared
       {TierMovement.TIER_DOWN_1, new TierPercentages()}
     };
   }
+
+  public interface IGameData
+  {
+    int ID { get; }
+  }
 }

@@ -364,7 +364,7 @@ namespace DalleNia.Shared
 			AddCharacter (data, UnitName.DALLENIA_A1).Unlock(false);
 			AddCharacter (data, UnitName.DR_DYNAMO_A1).Unlock(false);
 
-			for (GameConstants.PLAYER_TEAM_LOADOUTS i = GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1; i < GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_COUNT; i++) 
+			for (GameConstants.PLAYER_TEAM_LOADOUTS i = GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1; i < GameConstants.PLAYER_TEAM_LOADOUTS.NUM_LOADOUTS; i++) 
 			{
 				teams.Add (i, new List<UnitName> ());
 				teams [i].Add (UnitName.DEREK_A1);
@@ -419,7 +419,7 @@ namespace DalleNia.Shared
 			EventManager.Instance.Send(new MissionCompleteEvent(AccountManager.Current.CurrentMission));
 			if (CurrentMissionChain == null)
 			{
-				CurrentMissionChain = DalleNia.Shared.StaticData.Instance.allMissionChains.missionchain[0].gameData;
+				CurrentMissionChain = DalleNia.StaticData.Instance.allMissionChains.missionchain[0].gameData;
 			}
 			if (CurrentMissionChain is EventMissionChainData)
 			{
@@ -440,7 +440,7 @@ namespace DalleNia.Shared
 
 		public GameConstants.MissionChainStatus IsMissionChainUnlocked(int missionChain)
 		{
-			bool previousDifficultyCompleted = missionChain <= DalleNia.Shared.StaticData.Instance.allMissionChains.missionchain.Count;
+			bool previousDifficultyCompleted = missionChain <= DalleNia.StaticData.Instance.allMissionChains.missionchain.Count;
 			bool previousMissionChainCompleted = lastCompletedMissionChain[GameConstants.DifficultySetting.EASY] >= missionChain - 1;
 			bool hrsRemaining = false;//temporarily disabled
 
@@ -1226,20 +1226,20 @@ namespace DalleNia.Shared
 			{
 				AddSnapOn((int)reward.abilityId, rewardAmount.totalRewards());
 				GameAbilityData abilityGameData = data.allAbilities.Get((int)reward.abilityId).gameData;
-				UpdateAbilityAchievement((int)reward.abilityId, (int)AchievementDataStatic.AchievementType.SNAPON_LEVEL, rewardAmount.totalRewards());
+				UpdateAbilityAchievement((int)reward.abilityId, (int)AchievementData.AchievementType.UPGRADE_CARD_LEVEL, rewardAmount.totalRewards());
 
 
 				if (GameAbilityData.SpawnLeader(abilityGameData.attackType))
 				{
-					UpdateAchievementAmount(data, GameConstants.ACHIEVEMENT_UPGRADE_LEADER,	rewardAmount.totalRewards());// 200
+					UpdateAchievementAmount(data, (int)AchievementData.AchievementId.GOAL_COLLECT_HERO_TECH,	rewardAmount.totalRewards());// 200
 				}
 				else if (GameAbilityData.CastSpell(abilityGameData.attackType))
 				{
-					UpdateAchievementAmount(data, GameConstants.ACHIEVEMENT_UPGRADE_SPELL, rewardAmount.totalRewards());// 201
+					UpdateAchievementAmount(data, (int)AchievementData.AchievementId.GOAL_COLLECT_STRIKE_TECH, rewardAmount.totalRewards());// 201
 				}
 				else
 				{
-					UpdateAchievementAmount(data, GameConstants.ACHIEVEMENT_UPGRADE_FIGHTER, rewardAmount.totalRewards());// 202
+					UpdateAchievementAmount(data, (int)AchievementData.AchievementId.GOAL_COLLECT_SIDEKICK_TECH, rewardAmount.totalRewards());// 202
 				}
 			}
 			else if (reward.IsCrateKey())
@@ -1282,7 +1282,7 @@ namespace DalleNia.Shared
 			while (experience >= required)
 			{
 				level += 1;
-				UpdateAchievementAmount(data, GameConstants.ACHIEVEMENT_ACCADEMY_LEVELUP, 1); // 1001
+				UpdateAchievementAmount(data, (int)AchievementData.AchievementId.PLAYER_LEVEL, 1); // 1001
 				experience -= required;
 
 				if (!GameConstants.ExperiencePoints.ContainsKey(level))
@@ -1973,7 +1973,7 @@ namespace DalleNia.Shared
 				if (randomLockedCrateReward)
 				{
 					generatedRewards.Add(context.Data.allRewards.rewards.First(x => x.gameData.IsCrateKey()).gameData, new RewardAmount{baseAmount=1});
-					UpdateAchievementAmount(context.Data, GameConstants.ACHIEVEMENT_LOCKED_CRATE_RECEIVED, 1); // 102
+					UpdateAchievementAmount(context.Data, (int)AchievementData.AchievementId.GOAL_PLAY_DAILY_MISSIONS, 1); // 102
 				}
 			}
 
@@ -2095,22 +2095,22 @@ namespace DalleNia.Shared
 			{
 				case CrateType.WOODEN:
 					numWoodenCrates += 1;
-					UpdateAchievementAmount(context.Data, GameConstants.ACHIEVEMENT_WOODEN_CRATE_OPENED, 1); // 100
+					UpdateAchievementAmount(context.Data, (int)AchievementData.AchievementId.GOAL_OPEN_WOODEN_CRATE, 1); // 100
 					break;
 				case CrateType.BASIC:
-					UpdateAchievementAmount(context.Data, GameConstants.ACHIEVEMENT_BASIC_CRATE_OPENED, 1); // 1002
+					UpdateAchievementAmount(context.Data, (int)AchievementData.AchievementId.OPEN_BASIC_CRATES, 1); // 1002
 					break;
 				case CrateType.COMMON:
-					UpdateAchievementAmount(context.Data, GameConstants.ACHIEVEMENT_COMMON_CRATE_OPENED, 1); // 1003
+					UpdateAchievementAmount(context.Data, (int)AchievementData.AchievementId.OPEN_COMMON_CRATES, 1); // 1003
 					break;
 				case CrateType.AWESOME:
-					UpdateAchievementAmount(context.Data, GameConstants.ACHIEVEMENT_AWESOME_CRATE_OPENED, 1); // 1004
+					UpdateAchievementAmount(context.Data, (int)AchievementData.AchievementId.OPEN_AWESOME_CRATES, 1); // 1004
 					break;
 				case CrateType.EPIC:
-					UpdateAchievementAmount(context.Data, GameConstants.ACHIEVEMENT_EPIC_CRATE_OPENED, 1); // 1005
+					UpdateAchievementAmount(context.Data, (int)AchievementData.AchievementId.OPEN_EPIC_CRATES, 1); // 1005
 					break;
 				case CrateType.MEGA_EPIC:
-					UpdateAchievementAmount(context.Data, GameConstants.ACHIEVEMENT_MEGA_EPIC_CRATE_OPENED, 1); // 1006
+					UpdateAchievementAmount(context.Data, (int)AchievementData.AchievementId.OPEN_MEGAEPIC_CRATES, 1); // 1006
 					break;
 			}
 

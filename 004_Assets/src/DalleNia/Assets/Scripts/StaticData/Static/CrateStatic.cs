@@ -98,7 +98,7 @@ namespace DalleNia
             LocalizedString tipText = (LocalizedString)string.Empty;
             if (IsLockedCrate() || data.TotalPossibleCharacterToken > 0 || data.TotalSnapOns > 0)
             {
-                tipText = new LocalizedString("CRATE_KEY_REWARD", new object[] {1, Localization.QUANEROLocalizationManagerStringExtensions.Localize_Get("CRATE_" + Type.ToString())});
+                tipText = new LocalizedString("CRATE_KEY_REWARD", new object[] {1, Localization.MTFLocalizationManagerStringExtensions.Localize_Get("CRATE_" + Type.ToString())});
             }
             else if (data.SoftCurrency > 0)
             {
@@ -121,10 +121,10 @@ namespace DalleNia
                             locKey = null;
                             break;
                         case RewardType.CHARACTER_TOKEN:
-                            values[1] = Localization.QUANEROLocalizationManagerStringExtensions.Localize_Get(pair.Key.gameData.characterId.ToString());
+                            values[1] = Localization.MTFLocalizationManagerStringExtensions.Localize_Get(pair.Key.gameData.characterId.ToString());
                             break;
                         case RewardType.SNAPON_TOKEN:
-                            values[1] = Localization.QUANEROLocalizationManagerStringExtensions.Localize_Get(pair.Key.gameData.abilityId.ToString());
+                            values[1] = Localization.MTFLocalizationManagerStringExtensions.Localize_Get(pair.Key.gameData.abilityId.ToString());
                             break;
                         case RewardType.SUBSCRIPTION_TOKEN:
                             locKey = null;

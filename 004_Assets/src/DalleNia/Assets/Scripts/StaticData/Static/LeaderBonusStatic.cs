@@ -31,8 +31,8 @@ namespace DalleNia
         public ViewLeaderBonusData viewData { get; set; }
 
         [ShowInInspector]
-        public string Name { get { return Localization.QUANEROLocalizationManagerStringExtensions.Localize_Get(leaderBonusId.ToString()); } }
+        public string Name { get { return Localization.MTFLocalizationManagerStringExtensions.Localize_Get(leaderBonusId.ToString()); } }
         [ShowInInspector]
-        public string Description { get { return Localization.QUANEROLocalizationManagerStringExtensions.Localize_Get(string.Format("{0}_DESC", leaderBonusId.ToString())); } }
+        public string Description { get { return Localization.MTFLocalizationManagerStringExtensions.Localize_Get(string.Format("{0}_DESC", leaderBonusId.ToString())); } }
     }
 }

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+namespace DalleNia
+{
+    [Serializable]
+    public class ViewProfileAvatarData
+    {
+    }
+}
