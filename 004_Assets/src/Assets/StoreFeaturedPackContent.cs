@@ -1,4 +1,5 @@
 using UnityEngine;
+using DalleNia;
 using DalleNia.Shared;
 using UnityEngine.UI;
 

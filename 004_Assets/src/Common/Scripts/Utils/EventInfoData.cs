@@ -114,7 +114,7 @@ namespace DalleNia.Shared
                     }
                 }
             }
-            else if(this.type == MissionChainData.MissionType.ONE_TIME)
+            else if(this.type == MissionChainData.MissionType.DAILY_MISSIONS)
             {
                 CrateStatic crate = gameData.rewards.FirstOrDefault().Value.FirstOrDefault();
                 if (crate != null)

@@ -27,6 +27,7 @@ namespace DalleNia {
                         }
 
                         Load(x);
+                        return x;
                     });
             }
 

@@ -4,6 +4,7 @@ using Sirenix.OdinInspector;
 using Newtonsoft.Json.Converters;
 using DalleNia;
 using DalleNia.State;
+using UnityEngine;
 
 namespace DalleNia
 {

@@ -6,5 +6,7 @@ namespace DalleNia
     [Serializable]
     public class ViewAchievementData
     {
+        public string AchievementTitle;
+        public string AchievementDescription;
     }
 }

@@ -6,5 +6,8 @@ namespace DalleNia
     [Serializable]
     public class ViewCrateData
     {
+        public string name;
+        public string description;
+        public Sprite icon;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using DLC;
 using UnityEngine;
 
 namespace DalleNia
@@ -6,5 +7,7 @@ namespace DalleNia
     [Serializable]
     public class ViewInAppPurchaseData
     {
+        public string name;
+        public SpriteRef icon;
     }
 }

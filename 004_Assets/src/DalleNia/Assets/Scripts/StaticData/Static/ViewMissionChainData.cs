@@ -1,4 +1,5 @@
 using System;
+using DLC;
 using UnityEngine;
 
 namespace DalleNia
@@ -6,5 +7,8 @@ namespace DalleNia
     [Serializable]
     public class ViewMissionChainData
     {
+        public string name;
+        public string description;
+        public SpriteRef image;
     }
 }

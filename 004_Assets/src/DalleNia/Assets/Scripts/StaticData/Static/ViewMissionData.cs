@@ -1,10 +1,17 @@
 using System;
-using UnityEngine;
 
 namespace DalleNia
 {
     [Serializable]
     public class ViewMissionData
     {
+        public LevelData level;
+
+        public ViewMissionData() { }
+
+        public ViewMissionData(ViewMissionData copy)
+        {
+            level = copy.level;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using DLC;
 using UnityEngine;
 
 namespace DalleNia
@@ -6,5 +7,9 @@ namespace DalleNia
     [Serializable]
     public class ViewProfileAvatarData
     {
+        public SpriteRef sprite;
+        public SpriteRef background;
+        public MaterialRef material;
+        public TextureRef distortTexture;
     }
 }

@@ -6,5 +6,7 @@ namespace DalleNia
     [Serializable]
     public class ViewRewardData
     {
+        public string name;
+        public Sprite icon;
     }
 }

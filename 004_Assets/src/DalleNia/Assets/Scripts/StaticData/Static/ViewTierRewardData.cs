@@ -1,4 +1,5 @@
 using System;
+using DLC;
 using UnityEngine;
 
 namespace DalleNia
@@ -6,5 +7,6 @@ namespace DalleNia
     [Serializable]
     public class ViewTierRewardData
     {
+        public SpriteRef tierTitleSprite;
     }
 }
