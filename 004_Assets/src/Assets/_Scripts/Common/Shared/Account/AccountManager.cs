@@ -53,7 +53,7 @@ namespace DalleNia
 			Context = null;
 			Server = new GameServer(ServerSettings.gameServerAddress, ClientVersion.Revision.ToString());
 
-			return Server.RenewAuthToken(false).Then(auth =>
+			return Server.RenewAuthToken(AuthClientPlugin.Instance.HasSaveData()).Then(auth =>
 			{
 				UserBBBID = auth.loginData.userGameId;
 				return Server.GetWithAuthRetry(string.Format("/player/{0}", UserBBBID));
@@ -66,13 +66,14 @@ namespace DalleNia
 				}
 				else if (response.responseCode == 404)
 				{
-					Current = new PlayerConfig(UserBBBID) { playerID = UserBBBID };
+					Current = new PlayerConfig(UserBBBID);
 				}
 				else
 				{
 					throw new Exception(string.Format("Error loading player: {0} ({1})", response.responseCode, response.errorMessage));
 				}
 
+				Current.playerID = UserBBBID;
 				RestoreSave();
 				setRequestNumber(Current.requestNumber);
 				Server.SetCohortID(Current.cohortID);
