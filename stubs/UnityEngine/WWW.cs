@@ -43,6 +43,7 @@ namespace UnityEngine
         public byte[] bytes { get { return isDone ? request.downloadHandler.data : new byte[0]; } }
         public string text { get { return isDone ? request.downloadHandler.text : ""; } }
         public Dictionary<string, string> responseHeaders { get { return isDone ? request.GetResponseHeaders() ?? new Dictionary<string, string>() : new Dictionary<string, string>(); } }
+        public AssetBundle assetBundle { get { return isDone ? AssetBundle.Read(System.IO.Path.GetFileName(url.Split('?')[0]), bytes) : null; } }
         public Texture2D texture
         {
             get
