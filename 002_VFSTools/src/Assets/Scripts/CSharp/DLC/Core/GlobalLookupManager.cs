@@ -644,6 +644,71 @@ namespace DLC {
 			}
 			save();
 		}
+
+		/// <summary>
+		/// Takes the DLC version and url given by the server: loads the server's manifest (named after the platform),
+		/// the lookup and bundle data of the master bundle, builds the guid cache, loads the preload bundles and raises OnDLCEnded.
+		/// </summary>
+		public IEnumerator UpdateDLC(int version, string url, bool preloadBundles) {
+			setError(DLCError.None);
+			bool dlcIsNew = false;
+			if (!string.IsNullOrEmpty(url) && version > 0) {
+				url = url.EndsWith("/") ? url : url + "/";
+				dlcIsNew = version != serverVersion || url != currentDLCURL;
+				serverVersion = version;
+				currentDLCURL = url;
+			}
+			serverManifest = localManifest;
+			if (!string.IsNullOrEmpty(currentDLCURL)) {
+				serverManifest = null;
+				Coroutine coroutine = StartCoroutine(bundleCoroutine(platform, false, false, (uint)serverVersion, (www) => {
+					AssetBundle manifestBundle = DownloadHandlerAssetBundle.GetContent(www);
+					serverManifest = manifestBundle.LoadAsset("AssetBundleManifest", typeof(AssetBundleManifest)) as AssetBundleManifest;
+					manifestBundle.Unload(false);
+				}));
+				coroutines.Add(coroutine);
+				yield return coroutine;
+				coroutines.Remove(coroutine);
+			}
+			if (serverManifest == null) {
+				setError(DLCError.RemoteManifest, currentDLCURL + platform);
+				yield break;
+			}
+			bool isLocal;
+			using (UnityWebRequest www = LoadFromLocalOrCacheOrDownload(MASTER_BUNDLE, out isLocal)) {
+				yield return www.SendWebRequest();
+				AssetBundle masterBundle = DownloadHandlerAssetBundle.GetContent(www);
+				if (masterBundle == null) {
+					setError(isLocal ? DLCError.LocalBundle : DLCError.RemoteBundle, www.error);
+					yield break;
+				}
+				globalData = masterBundle.LoadAsset(GLOBAL_LOOKUP_DATA_ASSET, typeof(GlobalLookupData)) as GlobalLookupData;
+				globalBundleData = masterBundle.LoadAsset(GLOBAL_BUNDLE_DATA_ASSET, typeof(GlobalBundleData)) as GlobalBundleData;
+				masterBundle.Unload(false);
+			}
+			if (globalData == null) {
+				setError(isLocal ? DLCError.LocalBundle : DLCError.RemoteBundle, GLOBAL_LOOKUP_DATA_ASSET);
+				yield break;
+			}
+			buildGuidCache();
+			if (preloadBundles) {
+				List<string> initial, remaining;
+				GetBundleCollections(globalData, serverManifest, out initial, out remaining);
+				for (int i = 0; i < initial.Count && error == DLCError.None; i++) {
+					var e = LoadBundleAsync(initial[i], false);
+					while (e.MoveNext()) {
+						yield return e.Current;
+					}
+				}
+				if (error != DLCError.None) {
+					yield break;
+				}
+			}
+			save();
+			if (OnDLCEnded != null) {
+				OnDLCEnded(dlcIsNew, currentVersion);
+			}
+		}
 	}
 
 	//tags that can be used to control object storage layout when building

@@ -1,0 +1,7 @@
+namespace UnityCommon.Anim2D
+{
+    [System.Serializable]
+    public class AnimData2DBezierFrameArray
+    {
+    }
+}

@@ -1,0 +1,3 @@
+public interface IScriptablePath {
+    string ScriptableObjectPath { get; }
+}
