@@ -220,7 +220,8 @@ namespace UnityEngine
             return c;
         }
 
-        // Unity's serialized fields, read from JSON; a Unity object is {"asset": "<path of an asset of this bundle>"}.
+        // Unity's serialized fields (a serialized auto-property by its name), read from JSON; a Unity object is
+        // {"asset": "<path of an asset of this bundle>"}.
         class Contract : DefaultContractResolver
         {
             readonly AssetBundle bundle;
@@ -232,6 +233,7 @@ namespace UnityEngine
             {
                 var p = base.CreateProperty(member, memberSerialization);
                 p.Readable = p.Writable = true;
+                if (member.Name.EndsWith(">k__BackingField")) p.PropertyName = member.Name.Substring(1, member.Name.IndexOf('>') - 1);
                 var t = p.PropertyType;
                 var item = t.IsArray ? t.GetElementType() : t.IsGenericType ? t.GetGenericArguments()[0] : null;
                 if (typeof(Object).IsAssignableFrom(t)) p.Converter = new Reference(bundle);

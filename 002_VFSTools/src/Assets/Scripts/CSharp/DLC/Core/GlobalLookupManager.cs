@@ -399,6 +399,7 @@ namespace DLC {
 				GlobalLookupManager.BundleObj budleobj;
 				if (!manager.guid2BundleObj.TryGetValue(objref.guid, out budleobj)) {
 					error = DLCError.UnbundledReference;
+					yield return null;
 					if (!watchingObject || watchObject != null) {
 						if (resultCallback != null) {
 							resultCallback(objref, null);
@@ -671,7 +672,9 @@ namespace DLC {
 				coroutines.Remove(coroutine);
 			}
 			if (serverManifest == null) {
-				setError(DLCError.RemoteManifest, currentDLCURL + platform);
+				if (error == DLCError.None) {
+					setError(DLCError.RemoteManifest, currentDLCURL + platform);
+				}
 				yield break;
 			}
 			bool isLocal;
