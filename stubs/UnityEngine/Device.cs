@@ -7,18 +7,11 @@ using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
+    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
-    }
-
-    public struct Resolution
-    {
-        public int width, height, refreshRate;
-        public override string ToString() { return string.Format("{0} x {1} @ {2}Hz", width, height, refreshRate); }
     }
 
     public static class Screen
@@ -27,33 +20,22 @@ namespace UnityEngine
 
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
+        // The whole screen unless set.
         public static Rect safeArea { get { return safe ?? new Rect(0f, 0f, width, height); } set { safe = value; } }
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        // -2: the system's setting.
+        public static int sleepTimeout { get; set; } = -2;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
-
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         static string id;
 
         static string Read(string path) { try { return File.Exists(path) ? File.ReadAllText(path).Trim() : null; } catch (IOException) { return null; } catch (UnauthorizedAccessException) { return null; } }
 
         public static string deviceModel { get { return Read("/sys/devices/virtual/dmi/id/product_name") ?? RuntimeInformation.OSArchitecture + " " + RuntimeInformation.OSDescription; } }
-        public static string deviceName { get { return Environment.MachineName; } }
-        public static DeviceType deviceType { get { return DeviceType.Desktop; } }
         public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
         public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static string processorType
-        {
-            get { return Read("/proc/cpuinfo")?.Split('\n').FirstOrDefault(l => l.StartsWith("model name"))?.Split(':')[1].Trim() ?? RuntimeInformation.ProcessArchitecture.ToString(); }
-        }
         // MHz, from /proc/cpuinfo where the machine tells it; 0 where it does not.
         public static int processorFrequency
         {
@@ -86,12 +68,10 @@ namespace UnityEngine
     public static class QualitySettings
     {
         static int level = 2;
-        public static string[] names { get; set; } = { "Low", "Medium", "High" };
+        public static string[] names { get; } = { "Low", "Medium", "High" };
         public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { level = Mathf.Clamp(index, 0, names.Length - 1); }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = Mathf.Clamp(index, 0, names.Length - 1); }
         public static int asyncUploadTimeSlice { get; set; } = 2;
         public static int asyncUploadBufferSize { get; set; } = 4;
-        public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
     }
 }

@@ -22,9 +22,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -67,11 +65,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static bool anyKey { get { return held.Count > 0; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
         public static Vector3 mousePosition { get; set; }
-        public static bool mousePresent { get { return true; } }
-        public static bool touchSupported { get { return true; } }
         public static int touchCount { get { return current.Length; } }
         public static Touch GetTouch(int index) { return current[index]; }
         public static Touch[] touches { get { return current.ToArray(); } }

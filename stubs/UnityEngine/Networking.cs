@@ -44,29 +44,11 @@ namespace UnityEngine.Networking
         public static string GetContent(UnityWebRequest www) { return www.downloadHandler.text; }
     }
 
-    // Writes what is received to a file.
-    public sealed class DownloadHandlerFile : DownloadHandler
-    {
-        readonly string path;
-        public DownloadHandlerFile(string path) { this.path = path; }
-        public bool removeFileOnAbort { get; set; }
-        protected override bool ReceiveData(byte[] data, int dataLength)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-            using (var f = new FileStream(path, FileMode.Append)) f.Write(data, 0, dataLength);
-            return true;
-        }
-        protected override void ReceiveContentLengthHeader(ulong contentLength) { if (File.Exists(path)) File.Delete(path); }
-        protected override byte[] GetData() { throw new NotSupportedException("Raw data access is not supported"); }
-        protected override string GetText() { throw new NotSupportedException("String access is not supported"); }
-    }
-
     public class UploadHandler : IDisposable
     {
         internal byte[] payload;
         public byte[] data { get { return payload; } }
         public string contentType { get; set; }
-        public float progress { get; internal set; }
         public virtual void Dispose() { }
     }
 
@@ -77,8 +59,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(() => request.isDone) { webRequest = request; }
-        public UnityWebRequest webRequest { get; }
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(() => request.isDone) { }
     }
 
     public class UnityWebRequest : IDisposable
@@ -108,7 +89,6 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest() : this(null, kHttpVerbGET) { }
         public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
-        public UnityWebRequest(Uri uri) : this(uri.OriginalString, kHttpVerbGET) { }
         public UnityWebRequest(string url, string method) : this(url, method, null, null) { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -144,29 +124,22 @@ namespace UnityEngine.Networking
         }
 
         public string url { get; set; }
-        public Uri uri { get { return new Uri(url); } set { url = value.AbsoluteUri; } }
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
+        // Seconds; 0: no limit.
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
+        // Kept; the body is always sent whole.
         public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; }
         public bool isNetworkError { get { return isDone && (result == Result.ConnectionError || result == Result.DataProcessingError); } }
         public bool isHttpError { get { return isDone && result == Result.ProtocolError; } }
-        public bool isModifiable { get { return transfer == null; } }
-        public ulong downloadedBytes { get { return isDone && downloadHandler != null && transfer.Result.body != null ? (ulong)transfer.Result.body.LongLength : 0; } }
-        public float downloadProgress { get { return isDone ? 1f : transfer == null ? -1f : 0f; } }
-        public float uploadProgress { get { return isDone ? 1f : transfer == null ? -1f : 0f; } }
 
         public void SetRequestHeader(string name, string value)
         {
-            if (!isModifiable) throw new InvalidOperationException("UnityWebRequest has already been sent and its request headers cannot be altered");
+            if (transfer != null) throw new InvalidOperationException("UnityWebRequest has already been sent and its request headers cannot be altered");
             if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a Request Header with a null or empty name");
             requestHeaders[name] = value;
         }
@@ -188,7 +161,6 @@ namespace UnityEngine.Networking
             transfer = Task.Run(() => Run(m, target, headers, body, contentType, cancel.Token));
             return operation = new UnityWebRequestAsyncOperation(this);
         }
-        [Obsolete("Use SendWebRequest.")] public AsyncOperation Send() { return SendWebRequest(); }
 
         public bool isDone
         {
@@ -199,14 +171,6 @@ namespace UnityEngine.Networking
                 Finish(transfer.Result);
                 return true;
             }
-        }
-
-        public void Abort()
-        {
-            if (transfer == null || finished) return;
-            cancel.Cancel();
-            try { transfer.Wait(); } catch (AggregateException) { }
-            Finish(new Outcome { error = "Request aborted", result = Result.ConnectionError });
         }
 
         void Finish(Outcome o)
@@ -222,7 +186,6 @@ namespace UnityEngine.Networking
                 catch (Exception e) { error = e.Message; result = Result.DataProcessingError; }
                 if (result == Result.Success && downloadHandler.error != null) { error = downloadHandler.error; result = Result.DataProcessingError; }
             }
-            if (uploadHandler != null) uploadHandler.progress = 1f;
         }
 
         static bool IsFile(string url, out string path)
@@ -289,8 +252,8 @@ namespace UnityEngine.Networking
             if (disposed) return;
             disposed = true;
             if (transfer != null && !finished) cancel.Cancel();
-            if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
-            if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
+            downloadHandler?.Dispose();
+            uploadHandler?.Dispose();
         }
     }
 }

@@ -45,15 +45,15 @@ namespace UnityEngine
             return (int)(minInclusive - (long)(Next() % (ulong)((long)minInclusive - maxExclusive)));
         }
 
-        public static Vector3 onUnitSphere
+        // Uniform in the ball: a direction uniform on the sphere, at a radius whose cube is uniform.
+        public static Vector3 insideUnitSphere
         {
             get
             {
                 float z = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
+                return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z) * Mathf.Pow(value, 1f / 3f);
             }
         }
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
         public static Vector2 insideUnitCircle
         {
             get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a)); }

@@ -17,14 +17,7 @@ namespace UnityEngine
         internal TextAsset(byte[] data) { this.data = data; }
         public string text { get { return Encoding.UTF8.GetString(data); } }
         public byte[] bytes { get { return data; } }
-        public long dataSize { get { return data.LongLength; } }
         public override string ToString() { return text; }
-    }
-
-    public sealed class ResourceRequest : AsyncOperation
-    {
-        internal ResourceRequest(Object asset) : base(() => true) { this.asset = asset; }
-        public Object asset { get; }
     }
 
     public static class Resources
@@ -40,8 +33,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(asset.name)) asset.name = Path.GetFileName(Key(path));
             list.Add(asset);
         }
-        public static void Unregister(string path) { registry.Remove(Key(path)); }
-        public static void ClearRegistry() { registry.Clear(); loaded.Clear(); }
 
         static string Key(string path) { return path.Replace('\\', '/').Trim('/'); }
         static string Folder { get { return Path.Combine(Application.dataPath, "Resources"); } }
@@ -114,9 +105,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path) { return new ResourceRequest(Load(path)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest(Load<T>(path)); }
-
         // Every object of the type: also inactive ones and loaded assets.
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
         public static Object[] FindObjectsOfTypeAll(Type type)
@@ -131,10 +119,6 @@ namespace UnityEngine
             foreach (var key in loaded.Where(e => !e.Value).Select(e => e.Key).ToList()) loaded.Remove(key);
             GC.Collect();
             return new AsyncOperation(() => true);
-        }
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            foreach (var key in loaded.Where(e => ReferenceEquals(e.Value, assetToUnload)).Select(e => e.Key).ToList()) loaded.Remove(key);
         }
     }
 }

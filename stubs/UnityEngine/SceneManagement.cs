@@ -17,18 +17,14 @@ namespace UnityEngine.SceneManagement
 
         SceneManager.Entry Entry { get { return SceneManager.EntryOf(handle); } }
         public string name { get { return Entry?.name; } }
-        public string path { get { return Entry == null || Entry.buildIndex < 0 ? "" : "Assets/Scenes/" + Entry.name + ".unity"; } }
         public int buildIndex { get { return Entry?.buildIndex ?? -1; } }
         public bool isLoaded { get { return Entry?.loaded ?? false; } }
-        public bool isDirty { get { return false; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public bool IsValid() { return Entry != null; }
         public GameObject[] GetRootGameObjects()
         {
             int h = handle;
             return IsValid() ? PlayerLoop.Objects().Where(g => g.transform.parent == null && g.scene.handle == h).ToArray() : new GameObject[0];
         }
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 
         public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
         public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
@@ -80,8 +76,6 @@ namespace UnityEngine.SceneManagement
         // The scene that a new GameObject joins: the one being built, else the active one.
         internal static int Target { get { return building ?? active.handle; } }
 
-        public static int sceneCount { get { return scenes.Count; } }
-        public static int sceneCountInBuildSettings { get { return builders.Count; } }
         public static Scene GetActiveScene() { return new Scene(active.handle); }
         public static bool SetActiveScene(Scene scene)
         {
@@ -93,28 +87,17 @@ namespace UnityEngine.SceneManagement
             activeSceneChanged?.Invoke(old, scene);
             return true;
         }
-        public static Scene GetSceneAt(int index) { return new Scene(scenes[index].handle); }
         public static Scene GetSceneByName(string name)
         {
-            var e = scenes.FirstOrDefault(s => s.name == name || s.buildIndex >= 0 && "Assets/Scenes/" + s.name + ".unity" == name);
-            return new Scene(e?.handle ?? 0);
-        }
-        public static Scene GetSceneByBuildIndex(int buildIndex) { return new Scene(scenes.FirstOrDefault(s => s.buildIndex == buildIndex)?.handle ?? 0); }
-
-        static string NameOf(int buildIndex)
-        {
-            if (buildIndex < 0 || buildIndex >= builders.Count) throw new ArgumentException("Scene with build index " + buildIndex + " is not in the build settings");
-            return builders[buildIndex].Key;
+            return new Scene(scenes.FirstOrDefault(s => s.name == name)?.handle ?? 0);
         }
 
         // As in Unity, LoadScene completes at the start of the next frame.
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { PlayerLoop.Post(() => Load(sceneName, mode)); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(NameOf(sceneBuildIndex), mode); }
 
         // Loads in a later frame, once allowSceneActivation is true.
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return Later(op => { if (!op.allowSceneActivation) return false; Load(sceneName, mode); return true; });
@@ -156,8 +139,6 @@ namespace UnityEngine.SceneManagement
             sceneUnloaded?.Invoke(new Scene(e.handle));
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var e = scenes.FirstOrDefault(s => s.handle == scene.handle);
@@ -169,12 +150,6 @@ namespace UnityEngine.SceneManagement
                 if (active == e) SetActiveScene(new Scene(scenes[0].handle));
                 return true;
             });
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go.transform.parent != null) throw new ArgumentException("Gameobject is not a root in a scene");
-            go.sceneHandle = scene.handle;
         }
     }
 }

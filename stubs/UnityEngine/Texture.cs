@@ -7,17 +7,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14, ETC_RGB4 = 34, ETC2_RGBA8 = 47 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
+        public int width { get; protected set; }
+        public int height { get; protected set; }
         public int anisoLevel { get; set; } = 1;
         public float mipMapBias { get; set; }
         public Vector2 texelSize { get { return new Vector2(1f / width, 1f / height); } }
@@ -33,14 +28,9 @@ namespace UnityEngine
         {
             Reinitialize(width, height);
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
         }
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get; private set; }
-        public bool isReadable { get; private set; } = true;
-        public override int width { get { return base.width; } set { throw new NotSupportedException("Texture2D.width cannot be set"); } }
-        public override int height { get { return base.height; } set { throw new NotSupportedException("Texture2D.height cannot be set"); } }
 
         public static Texture2D whiteTexture
         {
@@ -53,29 +43,21 @@ namespace UnityEngine
 
         void Reinitialize(int w, int h)
         {
-            base.width = w;
-            base.height = h;
+            width = w;
+            height = h;
             pixels = new Color32[w * h];
         }
-        public bool Resize(int w, int h) { Reinitialize(w, h); return true; }
-
-        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color[] GetPixels() { return pixels.Select(p => (Color)p).ToArray(); }
-        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
         public void SetPixels(Color[] colors)
         {
             if (colors.Length != pixels.Length) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of the texture");
             for (int i = 0; i < colors.Length; i++) pixels[i] = colors[i];
         }
-        public void SetPixels32(Color32[] colors) { SetPixels(colors.Select(c => (Color)c).ToArray()); }
-        public void Apply() { Apply(true, false); }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
+        // Nothing is uploaded: the pixels are already where they are read from.
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
         public void Compress(bool highQuality) { format = format == TextureFormat.RGB24 ? TextureFormat.DXT1 : TextureFormat.DXT5; }
 
         // Replaces size and pixels with those of PNG or JPEG data; false when the data is neither.
-        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data)
         {
             var png = Png.Read(data);
             if (png != null) { Reinitialize(png.Item1, png.Item2); if (png.Item3 != null) pixels = png.Item3; }
@@ -86,7 +68,6 @@ namespace UnityEngine
                 Reinitialize(size.Item1, size.Item2);
             }
             format = TextureFormat.RGBA32;
-            isReadable = !markNonReadable;
             return true;
         }
 
@@ -218,16 +199,14 @@ namespace UnityEngine
         public bool packed { get { return false; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-        public Bounds bounds { get { return new Bounds((rect.size / 2f - pivot) / pixelsPerUnit, rect.size / pixelsPerUnit); } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default(Vector4))
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             if (texture == null) throw new ArgumentNullException(nameof(texture));
             if (rect.xMax > texture.width || rect.yMax > texture.height || rect.x < 0 || rect.y < 0)
                 throw new ArgumentException("Could not create sprite: the rect lies outside the texture");
-            var sprite = new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border, name = texture.name };
+            var sprite = new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
             return sprite;
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.WWW (obsolete in Unity, still used): the same real HTTP and file reads as UnityWebRequest;
 // a coroutine that yields it waits until it is done.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Networking;
 
 namespace UnityEngine
@@ -13,23 +12,17 @@ namespace UnityEngine
     {
         readonly UnityWebRequest request;
 
-        public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        public WWW(string url)
         {
-            request = new UnityWebRequest(url, postData == null ? UnityWebRequest.kHttpVerbGET : UnityWebRequest.kHttpVerbPOST, new DownloadHandlerBuffer(),
-                postData == null ? null : new UploadHandlerRaw(postData) { contentType = "application/x-www-form-urlencoded" });
-            if (headers != null) foreach (var h in headers) request.SetRequestHeader(h.Key, h.Value);
+            request = new UnityWebRequest(url, UnityWebRequest.kHttpVerbGET, new DownloadHandlerBuffer(), null);
             request.SendWebRequest();
         }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
 
-        public string url { get { return request.url; } }
         public bool isDone { get { return request.isDone; } }
         public override bool keepWaiting { get { return !isDone; } }
-        public float progress { get { return request.downloadProgress; } }
+        // Kept; the transfer runs at the pace the machine gives it.
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
         public string error
         {
@@ -40,16 +33,15 @@ namespace UnityEngine
                 return request.responseCode >= 400 ? request.responseCode + " " + (request.error ?? "").Replace("HTTP/1.1 " + request.responseCode + " ", "") : null;
             }
         }
-        public byte[] bytes { get { return isDone ? request.downloadHandler.data : new byte[0]; } }
         public string text { get { return isDone ? request.downloadHandler.text : ""; } }
-        public Dictionary<string, string> responseHeaders { get { return isDone ? request.GetResponseHeaders() ?? new Dictionary<string, string>() : new Dictionary<string, string>(); } }
-        public AssetBundle assetBundle { get { return isDone ? AssetBundle.Read(System.IO.Path.GetFileName(url.Split('?')[0]), bytes) : null; } }
+        public AssetBundle assetBundle { get { return isDone ? AssetBundle.Read(System.IO.Path.GetFileName(request.url.Split('?')[0]), request.downloadHandler.data) : null; } }
+        // A new texture of the downloaded image each time.
         public Texture2D texture
         {
             get
             {
                 var t = new Texture2D(2, 2);
-                if (isDone) t.LoadImage(bytes);
+                if (isDone) t.LoadImage(request.downloadHandler.data);
                 return t;
             }
         }
