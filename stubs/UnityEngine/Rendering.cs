@@ -79,6 +79,7 @@ namespace UnityEngine
         [field: SerializeField] public bool enabled { get; set; } = true;
         [field: SerializeField] public int sortingOrder { get; set; }
 
+        public Material sharedMaterial { get { return Shared.FirstOrDefault(); } set { sharedMaterials = new[] { value }; } }
         public Material[] sharedMaterials { get { return (Material[])Shared.Clone(); } set { shared = (Material[])value.Clone(); owned = null; } }
         // Reading material(s) gives this renderer its own copies, as Unity does.
         public Material material { get { return materials.FirstOrDefault(); } set { sharedMaterials = new[] { value }; } }
