@@ -21,6 +21,10 @@ namespace UnityEngine
         {
             return new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
         }
+
+        // A clip's samples are held in memory from the start, so loading and unloading them always succeed.
+        public bool LoadAudioData() { return true; }
+        public bool UnloadAudioData() { return true; }
     }
 
     public static class AudioSettings
