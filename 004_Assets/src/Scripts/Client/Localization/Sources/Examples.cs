@@ -2,6 +2,7 @@ namespace Localization.Sources
 {
   using System;
   using UnityEngine;
+  using UnityCommon.Util;
 
   /// <summary>
   /// Example 1.

@@ -1,6 +1,7 @@
 namespace Localization.Sources
 {
   using UnityEngine;
+  using UnityCommon.Util;
   using Sirenix.OdinInspector;
 
   /// <summary>

@@ -2,6 +2,7 @@ namespace Localization.Sources
 {
   using System;
   using UnityEngine;
+  using UnityCommon.Util;
   using Sirenix.OdinInspector;
 
   /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DLC;
 using Sirenix.OdinInspector;
 using UnityEngine;
+using UnityCommon.Util;
 
 namespace Localization.Sources
 {

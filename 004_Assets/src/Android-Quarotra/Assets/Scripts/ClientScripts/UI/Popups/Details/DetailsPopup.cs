@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityCommon.Singleton;
 using UnityEngine;
+using UnityCommon.Util;
 using UnityEngine.UI;
 
 namespace DalleNia.UI.Popups
