@@ -68,7 +68,7 @@ namespace UnityEngine.Networking
 
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
 
-        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = false, UseCookies = false }) { Timeout = Timeout.InfiniteTimeSpan };
+        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { MaxAutomaticRedirections = 32, UseCookies = false }) { Timeout = Timeout.InfiniteTimeSpan };
         static readonly string[] contentHeaders = { "Content-Type", "Content-Encoding", "Content-Language", "Content-Disposition", "Content-MD5", "Content-Range", "Expires", "Last-Modified" };
 
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
