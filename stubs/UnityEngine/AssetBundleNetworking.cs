@@ -1,9 +1,10 @@
 // Stand-in for UnityEngine.Networking's asset-bundle parts: UnityWebRequestAssetBundle and DownloadHandlerAssetBundle.
-// A bundle is fetched as any UnityWebRequest is (file or http); Android's URL of a file inside the APK,
-// jar:file://<apk>!/<path>, reads <apk>/<path>. Fetched with a hash or version, a bundle is kept in Caching's folder and
-// read from there the next time.
+// A bundle is fetched as any UnityWebRequest is (file or http): the zip archive of its folder, or, at a file URL, the
+// folder itself. Android's URL of a file inside the APK, jar:file://<apk>!/<path>, reads <apk>/<path>. Fetched with a
+// hash or version, a bundle is kept in Caching's folder and read from there the next time.
 using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine.Networking
 {
@@ -17,6 +18,13 @@ namespace UnityEngine.Networking
             bool hit = cached != null && File.Exists(cached);
             var handler = new DownloadHandlerAssetBundle(uri, crc) { cacheFile = hit ? null : cached };
             if (uri.StartsWith("jar:", StringComparison.OrdinalIgnoreCase)) uri = uri.Substring(4).Replace("!/", "/");
+            string folder = uri.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? Uri.UnescapeDataString(uri.Substring(7)) : uri.Contains("://") ? null : uri;
+            if (!hit && folder != null && Directory.Exists(folder))
+            {
+                uri = Path.Combine(Application.temporaryCachePath, "UnityFolders", Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.GetDirectoryName(uri));
+                ZipFile.CreateFromDirectory(folder, uri);
+            }
             return new UnityWebRequest(hit ? cached : uri, UnityWebRequest.kHttpVerbGET, handler, null);
         }
     }

@@ -13,7 +13,7 @@ namespace Game.Tests.VFSTools
     // A ref to a prefab, as the game's PrefabRef is.
     [Serializable] public class MenuRef : ObjectRef<GameObject> { }
 
-    // The DLC of Data/DLC: the APK's bundles in local/, the server's in server/ (each folder there is packed into a bundle).
+    // The DLC of Data/DLC: the APK's bundles in local/ (packed into zip archives), the server's bundle folders in server/.
     public class DLCTests : IDisposable
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "dlc-" + Guid.NewGuid().ToString("N"));
@@ -33,8 +33,7 @@ namespace Game.Tests.VFSTools
             PlayerLoop.Reset();
             PlayerLoop.dataRoot = root;
             Pack(Path.Combine(Data(), "local"), Path.Combine(Application.dataPath, "assets", "DLC"));
-            Pack(Path.Combine(Data(), "server"), Path.Combine(root, "server"));
-            serverUrl = "file://" + Path.Combine(root, "server");
+            serverUrl = "file://" + Path.Combine(Data(), "server");
             manager = GlobalLookupManager.Instance;
         }
 
