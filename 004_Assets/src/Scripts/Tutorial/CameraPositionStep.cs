@@ -1,4 +1,4 @@
-using DalleNia.CameraController;
+using static CameraController;
 
 namespace DalleNia.Tutorial
 {
@@ -8,7 +8,7 @@ namespace DalleNia.Tutorial
 
         protected override void Activate()
         {
-            UnityEngine.Camera.main.GetComponent<DalleNia.CameraController.CameraController>().SetState(cameraPosition);
+            UnityEngine.Camera.main.GetComponent<CameraController>().SetState(cameraPosition);
             activating = false;
             if (!wait)
             {

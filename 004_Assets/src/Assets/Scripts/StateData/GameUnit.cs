@@ -366,6 +366,7 @@ namespace DalleNia.State
 			this.numSlows = copy.numSlows;
 			this.numSpeeds = copy.numSpeeds;
 			this.superAttack = copy.superAttack;
+			bonusAttackRange = copy.bonusAttackRange;
 		}
 
 		public bool lostHealthSegment { get; private set; }
@@ -524,7 +525,7 @@ namespace DalleNia.State
                         }
                         else
                         {
-                            gameState.ApplyAbility(this, new GameAbility(baseAbility, team, gameState.time));
+                            gameState.ApplyAbility(this, new GameAbility(baseAbility, gameState.time, team));
                         }
 
                         if (state == State.ENTER_BATTLE)
@@ -557,7 +558,7 @@ namespace DalleNia.State
 					ApplyAbility(onDeathAbility);
 					if (GameAbilityData.Attack(CurrentAbility.attackType))
 					{
-                        gameState.ProcessAttack(this);
+                        gameState.ProcessAttack(this, gameState.GetUnitWithID(targetId));
 						if (gameState.gameStateEventHandler != null)
 						{
 							gameState.gameStateEventHandler.UnitAttacked(id, attacks);
@@ -745,7 +746,7 @@ namespace DalleNia.State
 				if (AbilityCooldown == AttackRate)
 				{
 					applyNewAbility = false;
-					gameState.ApplyAbility(this, new GameAbility(nextAbility, team, gameState.time));
+					gameState.ApplyAbility(this, new GameAbility(nextAbility, gameState.time, team));
 
 					return;
 				}
@@ -766,7 +767,7 @@ namespace DalleNia.State
                     else
                     {
                         // Special abilities will start on spawn when their charge is depleted
-                        gameState.ProcessAttack(this);
+                        gameState.ProcessAttack(this, gameState.GetUnitWithID(targetId));
                     }
 					if (gameState.gameStateEventHandler != null)
 					{
@@ -1095,7 +1096,7 @@ namespace DalleNia.State
 							{
 								if (MovementAbilityCooldown >= movementAbility.data.AttackRate && MovementAbilityCooldown <= movementAbility.data.AttackTime)
 								{
-									gameState.ProcessAttack(this, null, new GameAbility(movementAbility, team, gameState.time));
+									gameState.ProcessAttack(this, null, new GameAbility(movementAbility, gameState.time, team));
 									if (gameState.gameStateEventHandler != null)
 									{
 										gameState.gameStateEventHandler.UnitAttacked(id, attacks);
@@ -1782,11 +1783,11 @@ namespace DalleNia.State
 			uint unitMask = 0;
 			if (IsAirborne())
 			{
-				unitMask |= (uint)UnitTarget.UnitTargetType.Air;
+				unitMask |= (uint)GameAbilityData.Targets.AIR;
 			}
 			else
 			{
-				unitMask |= (uint)UnitTarget.UnitTargetType.Ground;
+				unitMask |= (uint)GameAbilityData.Targets.GROUND;
 			}
 			return !((unitMask & targetMask) == 0);
 		}

@@ -6,6 +6,8 @@ namespace DalleNia
   /// <summary>Wrapper around a localized string and provides implicit conversion to/from a string to provide inspector usability.</summary>
   public class LocalizedString
   {
+    public static readonly LocalizedString LEVEL_START = new LocalizedString("LEVEL_START");
+
     private readonly string __textid;
     private Dictionary<string, object> __params;
     private object[] __args;

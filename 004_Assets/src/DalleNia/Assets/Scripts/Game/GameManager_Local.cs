@@ -839,7 +839,7 @@ namespace DalleNia
 				yield return null;
 			}
 		}
-		public void PauseforSkill(bool pause, UnitAvatar targetUnit)
+		public void PauseforSkill(bool pause, UnitAvatar targetUnit = null)
 		{
 			if (pauseForSkill == pause)
 			{
@@ -1345,6 +1345,11 @@ namespace DalleNia
 		public void ConvertWorldToGameStatePosition(Vector3 world, out Fix64Vec2 gamestate)
 		{
 			gamestate = new Fix64Vec2((Fix64)world.x, (Fix64)world.z);
+		}
+
+		public void ConvertGameStateToWorldPosition(Fix64Vec2 gamestate, out Vector3 world)
+		{
+			world = new Vector3((float)gamestate.x, 0, (float)gamestate.y);
 		}
 
 		public List<GameUnit> GetUnits(int team)

@@ -1755,6 +1755,7 @@ namespace DalleNia.State
             introCutscene = copy.introCutscene;
 
             this.units.TryGetValue(copy.refUnit.id, out this.refUnit);
+            foreach (var player in this.players) if (player != null && player.EssentialUnit != null && this.units.ContainsKey(player.EssentialUnit.id)) player.EssentialUnit = this.units[player.EssentialUnit.id];
         }
 
         public override bool Equals(object obj)

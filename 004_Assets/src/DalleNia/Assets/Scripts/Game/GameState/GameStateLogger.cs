@@ -1,0 +1,6 @@
+namespace DalleNia.State
+{
+    public class GameStateLogger : ILogger
+    {
+    }
+}
