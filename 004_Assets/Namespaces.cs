@@ -3,6 +3,7 @@ namespace RSG.Promises { }
 namespace Ninject { }
 namespace OdinSerializer { }
 namespace SFB { }
+namespace SG { }
 namespace Sirenix.Utilities { }
 namespace DG.Tweening.Plugins.Options { }
 namespace Analytics { }
