@@ -649,7 +649,7 @@ namespace DalleNia.State
 					}
 					else
 					{
-						health -= damageToUnit;
+						health = Fix64.Min(health - damageToUnit, totalHealth);
 					}
 					
 					List<AttackData> effectAttacks = new List<AttackData>();
@@ -1370,7 +1370,7 @@ namespace DalleNia.State
                     }
                     else
                     {
-                    	var perp = new Fix64Vec2(diff.y, diff.x)*(invDist*close_enough);
+                    	var perp = new Fix64Vec2(diff.y, -diff.x)*(invDist*close_enough);
 						
 						other.position += perp;
 						if (other.state == State.SPAWN_INTRO)
@@ -2135,7 +2135,7 @@ namespace DalleNia.State
 						continue;
 					}
 						
-					prediction += (diffPrediction * Fix64.Min(curMovementSpeed/distPrediction, 1));
+					prediction += (diffPrediction * Fix64.Min(other.curMovementSpeed/distPrediction, 1));
 				}
 				currentResult = Utils.DoCirclesCollide(position, attackRadius, prediction, other.unitData.bodyRadius);
 			}

@@ -29,6 +29,7 @@ namespace DalleNia.UI
 
         public MissionState state { get; private set; }
         public MissionStatic StaticData { get; private set; }
+        public int MissionIndex { get; private set; }
         public MissionData GameData { get { return StaticData.gameData; } }
         public ViewMissionData ViewData { get { return StaticData.viewData; } }
         public string Title { get { return ViewData.name.Localize_Get(); } }
@@ -55,6 +56,7 @@ namespace DalleNia.UI
         public void Init(MissionStatic mission, int number, bool available, bool completed)
         {
             StaticData = mission;
+            MissionIndex = number;
             if (numberLabel != null)
             {
                 numberLabel.text = number.ToString();

@@ -75,6 +75,7 @@ namespace DalleNia.Shared
             healthRegen = copy.healthRegen;
             startHidden = copy.startHidden;
             overrideSlot = copy.overrideSlot;
+            spawnDelay = copy.spawnDelay;
 
             filloutAbilities();
         }

@@ -1606,6 +1606,7 @@ namespace DalleNia
 					{
 						m_UnitHud.ClearArmour();
 						effects.Remove(ArmourEffect);
+						ArmourEffect = null;
 					}
 				}
 			}

@@ -2090,7 +2090,7 @@ namespace DalleNia
 
 				if (newstate == GameUnit.State.DEATH && unit.Essential)
 				{
-					if (unit.team == 0 || gameStateManager.CurrentState.currentCharacterWave == currentLoadout.opponent.waves.Length)
+					if (unit.team == 0 || gameStateManager.CurrentState.currentCharacterWave == currentLoadout.opponent.waves.Length - 1)
 					{
 						slowMoTime = .75f;//user time BC IOS has issues with Delta time and the slow time.	
                         unitAvatars[unit.id].UpdateLayerMask("Units");

@@ -1012,7 +1012,7 @@ namespace DalleNia.State
                 }
 
                 nearestNUnits.Add(unitsInRange[nearestIndex]);
-                distances[nearestIndex] = Fix64.MaxValue;
+                distances[nearestIndex] = targetingMethod == GameAbilityData.TargetMethod.FURTHEST ? Fix64.MinValue : Fix64.MaxValue;
                 if (targetingMethod == GameAbilityData.TargetMethod.HIGH_HP)
                 {
                     totalHealths[nearestIndex] = 0;
