@@ -38,6 +38,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly MaterialPropertyBlock properties = new MaterialPropertyBlock();
+        readonly HashSet<string> keywords = new HashSet<string>();
         int queue = -1;
 
         public Material(Shader shader) { this.shader = shader; name = ""; }
@@ -46,6 +47,7 @@ namespace UnityEngine
             shader = source.shader;
             foreach (var e in source.properties.values) properties.values[e.Key] = e.Value;
             queue = source.queue;
+            keywords.UnionWith(source.keywords);
             name = source.name;
         }
 
@@ -62,6 +64,8 @@ namespace UnityEngine
         public Texture GetTexture(string name) { return properties.Get<Texture>(name, null); }
         public void SetTextureScale(string name, Vector2 value) { properties.values[name + "_ST.scale"] = value; }
         public void SetTextureOffset(string name, Vector2 value) { properties.values[name + "_ST.offset"] = value; }
+        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
+        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
     }
 
     public class Renderer : Component

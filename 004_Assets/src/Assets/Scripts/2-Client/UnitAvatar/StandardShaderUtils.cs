@@ -18,9 +18,9 @@ namespace DalleNia
 		{
 			bool blended = blendMode == BlendMode.Fade || blendMode == BlendMode.Transparent;
 			material.SetFloat("_Mode", (float)blendMode);
-			material.SetInt("_SrcBlend", blendMode == BlendMode.Fade ? BlendSrcAlpha : BlendOne);
-			material.SetInt("_DstBlend", blended ? BlendOneMinusSrcAlpha : BlendZero);
-			material.SetInt("_ZWrite", blended ? 0 : 1);
+			material.SetFloat("_SrcBlend", blendMode == BlendMode.Fade ? BlendSrcAlpha : BlendOne);
+			material.SetFloat("_DstBlend", blended ? BlendOneMinusSrcAlpha : BlendZero);
+			material.SetFloat("_ZWrite", blended ? 0 : 1);
 			SetKeyword(material, "_ALPHATEST_ON", blendMode == BlendMode.Cutout);
 			SetKeyword(material, "_ALPHABLEND_ON", blendMode == BlendMode.Fade);
 			SetKeyword(material, "_ALPHAPREMULTIPLY_ON", blendMode == BlendMode.Transparent);

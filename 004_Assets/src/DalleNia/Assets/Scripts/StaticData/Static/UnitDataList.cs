@@ -8,7 +8,7 @@ namespace DalleNia.State
     public class UnitDataList : ScriptableObject
     {
         [JsonProperty("units")]
-        public List<UnitStatic> units;
+        public UnitStatic[] units;
 
         public UnitStatic GetUnitStatic(int unitId)
         {

@@ -6,12 +6,16 @@ namespace DalleNia
     public class ViewMissionData
     {
         public LevelData level;
+        public string name;
+        public string description;
 
         public ViewMissionData() { }
 
         public ViewMissionData(ViewMissionData copy)
         {
             level = copy.level;
+            name = copy.name;
+            description = copy.description;
         }
     }
 }
