@@ -541,7 +541,7 @@ namespace DalleNia.UI.Popups
 					showRarityUpgradeStats = true;
 					foreach (UIModStat currentStat2 in currentStats)
 					{
-						currentStat2.ShowUpgradeStats(show: true, isRarity: true);
+						currentStat2.ShowUpgradeStats(show: true, rarity: true);
 					}
 				}
 				else
