@@ -56,7 +56,7 @@ namespace DalleNia {
  
         private Animator animator;
 
-        public int Energy { get { return m_GameData.Energy(0); } }
+        public int Energy { get { return m_GameData.Energy(m_Team); } }
         public int Leader { get { return m_GameData.unitId; } }
 
         public GameAbilityData GameData { get { return m_GameData; } }
@@ -279,7 +279,7 @@ namespace DalleNia {
         }
 
         public void UpdateFill(float currentEnergy) {
-             m_Overlay.fillAmount = Mathf.Max(0, (m_GameData.Energy(0) - currentEnergy)/ m_GameData.Energy(0));
+             m_Overlay.fillAmount = Mathf.Max(0, (m_GameData.Energy(m_Team) - currentEnergy)/ m_GameData.Energy(m_Team));
             if(m_Overlay.fillAmount > 0) {
                 SetActive(false);
             } else if(!m_Btn.enabled && !m_Interactable) {
