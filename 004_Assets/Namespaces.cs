@@ -78,3 +78,5 @@ namespace common { }
 namespace UnityEngine.Assertions { }
 namespace UnityEngine.Scripting { }
 namespace UnityEngine.U2D { }
+namespace Serialization { }
+namespace UIKit { }

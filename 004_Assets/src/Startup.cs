@@ -23,6 +23,7 @@ using Newtonsoft.Json.Linq;
 using RentaLia.Client;
 using RentaLia.Client.Auth2;
 using RentaLia.BI;
+using State = DalleNia.State;
 
 public class Startup : MonoBehaviour
 {
@@ -44,6 +45,7 @@ public class Startup : MonoBehaviour
         DontDestroyOnLoad(gameObject);
         Application.runInBackground = true;
 
+        ServerSettings.CheckOverride();
         InitMetrics();
         Metrics.LogEvent("startup_event", "step", (JToken)"startup_event_start");
 
@@ -196,7 +198,7 @@ public class Startup : MonoBehaviour
         {
             AuthException ex = e as AuthException;
             string message = string.Format("{0}", ex.Message);
-            if (ex.ErrorCode != AuthClientPlugin.AuthClientError.NONE)
+            if (ex.ErrorCode != AuthClientPlugin.AuthClientError.AC_ERROR_NONE)
             {
                 message += string.Format(" ({0})", ex.ErrorCode);
             }
@@ -252,7 +254,7 @@ public class Startup : MonoBehaviour
             dlcData = AccountManager.DLCData;
         }
 
-        promise.Catch(ex => HandleDlcError(GlobalLookupManager.DLCError.NONE, ex.Message));
+        promise.Catch(ex => HandleDlcError(GlobalLookupManager.DLCError.None, ex.Message));
 
         StartCoroutine(InitDLC(dlcData, promise));
 
@@ -271,7 +273,7 @@ public class Startup : MonoBehaviour
         UpdateStatus(new GlobalLookupManager.StatusUpdate { status = "STATUS_DLC_UPDATE" });
         yield return StartCoroutine(GlobalLookupManager.Instance.UpdateDLC(dlcData.static_data_version, dlcData.url, true));
 
-        if (GlobalLookupManager.Instance.error == GlobalLookupManager.DLCError.NONE)
+        if (GlobalLookupManager.Instance.error == GlobalLookupManager.DLCError.None)
         {
             GlobalLookupManager.OnStatusUpdate -= UpdateStatus;
             GlobalLookupManager.Instance.OnError -= HandleDlcError;
@@ -436,13 +438,13 @@ public class Startup : MonoBehaviour
         HTTPMetricsEndpoint endpoint = new HTTPMetricsEndpoint(Metrics.ArtemisEndpoint("dallenia"));
 
         Metrics.SetDeviceInformation(
-            deviceType: UnityCommon.DeviceInfo.Platform,
-            OSVersion: UnityCommon.DeviceInfo.OSVersion,
-            model: UnityCommon.DeviceInfo.Model,
-            gameVersion: Application.version,
-            bundleID: Application.identifier,
+            platform: UnityCommon.DeviceInfo.Platform,
+            osVersion: UnityCommon.DeviceInfo.OSVersion,
+            deviceModel: UnityCommon.DeviceInfo.Model,
+            clientVersion: Application.version,
+            packageName: Application.identifier,
             language: UnityCommon.DeviceInfo.Language,
-            IDs: UnityCommon.DeviceInfo.IDs
+            deviceIdentifiers: UnityCommon.DeviceInfo.IDs
         );
 
         // Initialize the lookup for all events with this client revision

@@ -12,6 +12,7 @@ namespace DalleNia
         static private string _authOverrideAddress;
         static private string _serverOverrideAddress;
         static private string _environment;
+        static private string _metricsOverrideAddress;
 
         // Static data key constants
         private const string STATIC_DATA_KEY_KEY = "GameSettings.StaticDataKey";
@@ -88,6 +89,10 @@ namespace DalleNia
                     {
                         _environment = value;
                     }
+                    else if (key.ToLower().Equals("metrics"))
+                    {
+                        _metricsOverrideAddress = value;
+                    }
                     line = reader.ReadLine();
                 }
             }
@@ -96,14 +101,17 @@ namespace DalleNia
         // The address of the server that hosts the Authentication that is used for login authentication.
         static public string DEFAULT_AUTH_SERVER_ADDRESS { get { return "https://auth.backend.example"; } }
         // The address of the server we are talking to.
-        static public string authServerAddress { get { return "https://auth.backend.example"; } }
+        static public string authServerAddress { get { return _authOverrideAddress ?? DEFAULT_AUTH_SERVER_ADDRESS; } }
 
         // The address of the server that hosts the SOLVEDEXServer that handles transaction functions.
         static public string DEFAULT_GAME_SERVER_ADDRESS { get { return "https://game.backend.example"; } }
         // The address of the server we are talking to.
-        static public string gameServerAddress { get { return "https://game.backend.example"; } }
+        static public string gameServerAddress { get { return _serverOverrideAddress ?? DEFAULT_GAME_SERVER_ADDRESS; } }
 
-        static public string environment { get { return string.Empty; } }
+        static public string environment { get { return _environment ?? string.Empty; } }
+
+        // The address metrics events are sent to, when overridden (null: the metrics system's own).
+        static public string metricsServerAddress { get { return _metricsOverrideAddress; } }
 
         // The key being used to fetch static data.
         public static string StaticDataKey

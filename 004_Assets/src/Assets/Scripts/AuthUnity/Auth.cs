@@ -10,7 +10,7 @@ namespace RentaLia.Client.Auth2
 	{
 		public AuthClientPlugin.AuthClientError ErrorCode { get; private set; }
 
-		public AuthException( string message, AuthClientPlugin.AuthClientError errorCode = AuthClientPlugin.AuthClientError.NoError )
+		public AuthException( string message, AuthClientPlugin.AuthClientError errorCode = AuthClientPlugin.AuthClientError.AC_ERROR_NONE )
 			: base( message )
 		{
 			ErrorCode = errorCode;
@@ -50,7 +50,7 @@ namespace RentaLia.Client.Auth2
 			public void OnLoginSuccess( AuthClientLoginData loginData )
 			{
 				result.loginData = loginData;
-				result.errorCode = AuthClientPlugin.AuthClientError.NoError;
+				result.errorCode = AuthClientPlugin.AuthClientError.AC_ERROR_NONE;
 				result.cancelled = false;
 			}
 
@@ -71,7 +71,7 @@ namespace RentaLia.Client.Auth2
 				deregister();
 				if ( result.cancelled )
 				{
-					promise.Reject( new AuthException( "Login Cancelled", AuthClientPlugin.AuthClientError.NoError ) );
+					promise.Reject( new AuthException( "Login Cancelled", AuthClientPlugin.AuthClientError.AC_ERROR_NONE ) );
 				}
 				else if ( result.loginData != null )
 				{

@@ -13,7 +13,7 @@ using RentaLia.Client.Commands;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using RentaLia.Client;
-using AuthClientPlugin;
+using static AuthClientPlugin;
 using RentaLia.Client.Auth2;
 using RentaLia.Client.Auth2.Mobile;
 
@@ -49,7 +49,7 @@ namespace RentaLia.Client
             {
                 authorizationToken = "Bearer " + authDetails.loginData.token;
 
-                if (authDetails.errorCode != AuthClientError.Success)
+                if (authDetails.errorCode != AuthClientError.AC_ERROR_NONE)
                 {
                     throw new AuthException(authDetails.errorMessage, authDetails.errorCode); 
                 }
