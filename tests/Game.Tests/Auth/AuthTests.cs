@@ -13,7 +13,7 @@ namespace Game.Tests.Auth
     // Signing in as GameServer does (Auth.Login, Auth.SilentLogin) through the AuthClientPlugin of the Startup scene and
     // the native sign-in stand-in, whose service keeps its accounts in the folder that server.txt's auth address names.
     // The plug-in is initialised once per process, so every test uses the same folder and empties it first.
-    public class AuthTests
+    public class AuthTests : IDisposable
     {
         static readonly string server = Path.Combine(Path.GetTempPath(), "authclient-tests-" + Environment.ProcessId);
 
@@ -27,6 +27,12 @@ namespace Game.Tests.Auth
             Resources.Unregister("Prefabs/LoadingScreen");
             Resources.Register("Prefabs/LoadingScreen", new GameObject("LoadingScreen"));
             new GameObject("AuthClientPlugin").AddComponent<AuthClientPlugin>();
+        }
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            Directory.Delete(server, true);
         }
 
         static T Settle<T>(IPromise<T> promise, out Exception error)

@@ -24,13 +24,13 @@ namespace Game.Tests.Metrics
         public class Request { public DateTime at; public int status; public string path; public JObject batch; }
 
         readonly List<Request> requests = new List<Request>();
-        readonly string persistentDataPath;
+        readonly string persistentDataPath, dataRoot;
         public int failures;
 
         public MetricsEndpoint()
         {
             PlayerLoop.Reset();
-            PlayerLoop.dataRoot = Path.Combine(Path.GetTempPath(), "metrics-tests-" + Guid.NewGuid().ToString("N"));
+            PlayerLoop.dataRoot = dataRoot = Path.Combine(Path.GetTempPath(), "metrics-tests-" + Guid.NewGuid().ToString("N"));
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
             int port = ((IPEndPoint)socket.LocalEndpoint).Port;
@@ -85,6 +85,8 @@ namespace Game.Tests.Metrics
         {
             Metrics.Stop();
             listener.Close();
+            PlayerLoop.Reset();
+            Directory.Delete(dataRoot, true);
         }
     }
 
@@ -147,6 +149,7 @@ namespace Game.Tests.Metrics
             Assert.True(new FileInfo(path).Length <= 50);
             var reopened = new MetricsFileQueue(path, 50);
             Assert.Equal("[{\"c\":3},{\"d\":4},{\"e\":5}]", reopened.Peek(1000).stringValue);
+            File.Delete(path);
         }
     }
 }
