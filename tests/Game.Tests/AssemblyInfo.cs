@@ -1,4 +1,0 @@
-using Xunit;
-
-// The stand-in Unity player (PlayerLoop) and the game's singletons are process-wide: test classes take turns.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
