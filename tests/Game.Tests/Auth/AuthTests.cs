@@ -24,7 +24,6 @@ namespace Game.Tests.Auth
             if (Directory.Exists(Path.Combine(server, "auth"))) Directory.Delete(Path.Combine(server, "auth"), true);
             File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "server.txt"), "auth=file://" + server + "\n");
             ServerSettings.CheckOverride();
-            Resources.Unregister("Prefabs/LoadingScreen");
             Resources.Register("Prefabs/LoadingScreen", new GameObject("LoadingScreen"));
             new GameObject("AuthClientPlugin").AddComponent<AuthClientPlugin>();
         }
