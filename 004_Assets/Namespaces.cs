@@ -80,3 +80,5 @@ namespace UnityEngine.Scripting { }
 namespace UnityEngine.U2D { }
 namespace Serialization { }
 namespace UIKit { }
+namespace Crosstales.Common.Util { }
+namespace UnityEngine.UI.Extensions { }
