@@ -201,6 +201,17 @@ namespace UnityEngine
             sizeDelta = s;
         }
 
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            Vector2 min = anchorMin, max = anchorMax, s = sizeDelta, p = anchoredPosition;
+            min[axis] = max[axis] = end ? 1f : 0f;
+            s[axis] = size;
+            p[axis] = end ? -inset - size * (1f - pivot[axis]) : inset + size * pivot[axis];
+            anchorMin = min; anchorMax = max; sizeDelta = s; anchoredPosition = p;
+        }
+
         public void GetWorldCorners(Vector3[] corners) { GetCorners(corners, true); }
         public void GetLocalCorners(Vector3[] corners) { GetCorners(corners, false); }
         void GetCorners(Vector3[] corners, bool world)
