@@ -17,7 +17,7 @@ public class Schedules : SingletonBehaviour<Schedules>
 
     public IPromise GetScheduleData (GameServer gameServer)
     {
-        return gameServer.Get(string.Format("/schedules/{0}/{1}/{2}", Device.getDeviceType(), ClientVersion.Revision, AccountManager.Current.cohortID)).Then(response =>
+        return gameServer.Get(string.Format("/schedules/{0}/{1}/{2}", UnityCommon.DeviceInfo.Platform, ClientVersion.Revision, AccountManager.Current.cohortID)).Then(response =>
         {
             if (response.responseCode == 200)
             {

@@ -58,7 +58,7 @@ namespace DalleNia.Server {
        
         public void ProcessShared(GameContext context) {
             foreach (KeyValuePair<RewardData, int> reward in rewardData) {
-                context.Player.AddReward(context.Data, reward.Key, new RewardAmount(reward.Value,0), trueIfLocked:true);
+                context.Player.AddReward(context.Data, reward.Key, new RewardAmount(reward.Value,0), crateReward:true);
             }
         }
 

@@ -61,7 +61,7 @@ namespace DalleNia.Server {
         public void ProcessShared(GameContext context) {
             if (context.Player.CollectAchievement(achievementId)) {
                 foreach (KeyValuePair<RewardData, int> reward in rewardData) {
-                    context.Player.AddReward(context.Data, reward.Key, new RewardAmount(reward.Value,0), trueIfLocked:true);
+                    context.Player.AddReward(context.Data, reward.Key, new RewardAmount(reward.Value,0), crateReward:true);
                 }
             }
         }

@@ -67,8 +67,8 @@ namespace DalleNia.Server {
                     var tierRewardGDAfterTierMove = context.Data.allTierRewards.Get(newTier);
                     crateType = tierRewardGDAfterTierMove.gameData.crateReward.Type;
 
-                    context.Player.AddReward(context.Data, tierRewardGDAfterTierMove.gameData.circuits.gameData, new RewardAmount(tierRewardGDAfterTierMove.gameData.circuitAmount,0), trueIfLocked:false);
-                    context.Player.AddReward(context.Data, tierRewardGDAfterTierMove.gameData.dynore.gameData, new RewardAmount(tierRewardGDAfterTierMove.gameData.dynoreAmount,0), trueIfLocked:false);
+                    context.Player.AddReward(context.Data, tierRewardGDAfterTierMove.gameData.circuits.gameData, new RewardAmount(tierRewardGDAfterTierMove.gameData.circuitAmount,0), crateReward:false);
+                    context.Player.AddReward(context.Data, tierRewardGDAfterTierMove.gameData.dynore.gameData, new RewardAmount(tierRewardGDAfterTierMove.gameData.dynoreAmount,0), crateReward:false);
                     if (tierRewardGDAfterTierMove.gameData.profileReward != null) {
                         context.Player.AddAvatarBorder(tierRewardGDAfterTierMove.gameData.profileReward.gameData.ID);
                     }
@@ -76,7 +76,7 @@ namespace DalleNia.Server {
                     var rewards = context.Player.GenerateRewards(context, CommandTime, crate);
 
                     foreach(var r in rewards) {
-                        context.Player.AddReward(context.Data, r.Key, r.Value, trueIfLocked: crate.IsLockedCrate());
+                        context.Player.AddReward(context.Data, r.Key, r.Value, crateReward: crate.IsLockedCrate());
                     }
                     break;
                 }

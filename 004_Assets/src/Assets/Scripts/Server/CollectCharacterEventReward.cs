@@ -63,7 +63,7 @@ namespace DalleNia.Server {
             var rewards = context.Player.GenerateRewards(context, CommandTime, crateStatic, uid);
 
             foreach(var r in rewards) {
-                context.Player.AddReward(context.Data, r.Key, r.Value, trueIfLocked: (crateStatic.IsLockedCrate() || uid != UnitName.NONE));
+                context.Player.AddReward(context.Data, r.Key, r.Value, crateReward: (crateStatic.IsLockedCrate() || uid != UnitName.NONE));
             }
 
             //If the player is on mission, mark the chain as 'collected'

@@ -44,7 +44,7 @@ namespace DalleNia.Server {
             var rewards = context.Player.GenerateRewards(context, CommandTime, crate);
 
             foreach(var r in rewards) {
-                context.Player.AddReward(context.Data, r.Key, r.Value, trueIfLocked: crate.IsLockedCrate());
+                context.Player.AddReward(context.Data, r.Key, r.Value, crateReward: crate.IsLockedCrate());
             }
             context.Player.playerLogin.CollectReward();
         }

@@ -165,7 +165,7 @@ namespace DalleNia.UI {
                         this.notification.Off();
                         this.notification.gameObject.SetActive(false);
                     }
-                    AccountManager.CommandQueue.Execute(new UnlockMissionChainDifficulty((int)difficulty, GameData.ID), closePopups: false);
+                    AccountManager.CommandQueue.Execute(new UnlockMissionChainDifficulty((int)difficulty, GameData.ID));
 
                     this.newFrame.sprite = this.difficultySprites[(int)difficulty].frame;
                     this.anim.SetTrigger("update_frame");

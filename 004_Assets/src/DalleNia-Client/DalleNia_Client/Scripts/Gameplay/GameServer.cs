@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using UnityCommon;
+using Singleton = UnityCommon.Singleton;
 
 using RSG;
 using UnityEngine.Networking;
@@ -53,6 +54,7 @@ namespace RentaLia.Client
                 {
                     throw new AuthException(authDetails.errorMessage, authDetails.errorCode); 
                 }
+                return authDetails;
             });
         }
 
@@ -133,8 +135,8 @@ namespace RentaLia.Client
         public IPromise<UnityWebResponse> Get(string endpoint, byte[] data, IEnumerable<KeyValuePair<string, string>> customHeaders = null)
         {
             return runInternal("GET", endpoint, data, customHeaders)
-                .Then(x => { UpdateRequestNumber(x); })
-                .Then(x => DalleNia.PlayerTime.SyncPlayerTime(x));
+                .Then(x => { UpdateRequestNumber(x); return x; })
+                .Then(x => { DalleNia.PlayerTime.SyncPlayerTime(x); return x; });
         }
 
         public IPromise<UnityWebResponse> Post(string endpoint, string data = "", IEnumerable<KeyValuePair<string, string>> customHeaders = null)
@@ -145,8 +147,8 @@ namespace RentaLia.Client
         public IPromise<UnityWebResponse> Post(string endpoint, byte[] data, IEnumerable<KeyValuePair<string, string>> customHeaders = null)
         {
             return runInternal("POST", endpoint, data, customHeaders)
-                .Then(x => { UpdateRequestNumber(x); })
-                .Then(x => DalleNia.PlayerTime.SyncPlayerTime(x));
+                .Then(x => { UpdateRequestNumber(x); return x; })
+                .Then(x => { DalleNia.PlayerTime.SyncPlayerTime(x); return x; });
         }
 
         private IPromise<UnityWebResponse> runInternal(string verb, string endpoint, byte[] data, IEnumerable<KeyValuePair<string, string>> customHeaders = null)

@@ -1,3 +1,5 @@
+using RSG;
+
 namespace RentaLia.Client.Commands
 {
 	public class AsyncCommandInfo
@@ -6,6 +8,7 @@ namespace RentaLia.Client.Commands
 		public bool sendQueue;
 		public bool ignorePause;
 		public bool ignoreRequestNumber;
+		public Promise promise = new Promise();
 
 		public AsyncCommandInfo (IClientAsyncCommand command, bool sendQueue = false, bool ignorePause = false, bool ignoreRequestNumber = false)
 		{

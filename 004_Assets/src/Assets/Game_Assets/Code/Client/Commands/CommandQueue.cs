@@ -131,7 +131,9 @@ namespace RentaLia.Client.Commands
 		public ExecutionResult Execute(IClientAsyncCommand command, bool sendQueue = false, bool ignorePause = false, bool ignoreRequestNumber = false) {
 
 			if (immediateCommandProcessor != null) {
-				pendingAsyncCommandInfo.Enqueue (new AsyncCommandInfo (command, sendQueue, ignorePause, ignoreRequestNumber));
+				var info = new AsyncCommandInfo (command, sendQueue, ignorePause, ignoreRequestNumber);
+				pendingAsyncCommandInfo.Enqueue (info);
+				return new ExecutionResult(command.Validate(context), info.promise);
 			}
 
 			var promise = new Promise();
@@ -176,7 +178,9 @@ namespace RentaLia.Client.Commands
 		}
 
 		private ExecutionResult Execute(AsyncCommandInfo commandInfo) {
-			return Execute (commandInfo.command, commandInfo.sendQueue, commandInfo.ignorePause, commandInfo.ignoreRequestNumber);
+			var result = Execute (commandInfo.command, commandInfo.sendQueue, commandInfo.ignorePause, commandInfo.ignoreRequestNumber);
+			result.Promise.Then(() => commandInfo.promise.Resolve()).Catch(commandInfo.promise.Reject);
+			return result;
 		}
 
 		public ImmediateExecutionResult<T> Execute<T>(IClientImmediateCommand<T> command) where T : ICommandResponse, new()
@@ -195,6 +199,7 @@ namespace RentaLia.Client.Commands
 			else
 			{
 				Debug.LogFormat("Invalid immeditate command: {0} - {1}", validationCode.Name, command);
+				promise.Reject(new Exception("Invalid immediate command: " + validationCode.Name));
 			}
 
 			return new ImmediateExecutionResult<T>(validationCode, promise);
@@ -398,9 +403,12 @@ namespace RentaLia.Client.Commands
 				batch.ResolvePromises(0, e);
 			}
 			pendingBatches.Clear();
+			foreach (var info in pendingAsyncCommandInfo) {
+				info.promise.Reject(e);
+			}
 			pendingAsyncCommandInfo.Clear();
-			currentBatch.Clear(server.clientVersion);
 			currentBatch.ResolvePromises(0, e);
+			currentBatch.Clear(server.clientVersion);
 
 			if (immediateCommandProcessor != null)
 			{

@@ -16,7 +16,7 @@ namespace RentaLia.Client.Commands
         public DateTime CommandTime { get; private set; }
 
         [JsonProperty]
-        [JsonConverter(typeof(JsonUtilities.MillisecondsToDateTimeConverter))]
+        [JsonConverter(typeof(RentaLia.Server.JsonUtilities.MillisecondsToDateTimeConverter))]
         public DateTime lastReceivedTime { get; private set; }
 
         public RetrieveExternalStatesCommand(DateTime lastReceivedTime)

@@ -128,7 +128,7 @@ namespace DalleNia.Server
 			{
 				foreach (KeyValuePair<int, int> ability in deployAbilities)
 				{
-					context.Player.UpdateAbilityAchievement(ability.Key, AchievementType.Used, ability.Value);
+					context.Player.UpdateAbilityAchievement(ability.Key, (int)AchievementData.AchievementType.DEPLOY_ABILITY, ability.Value);
 				}
 			}
 

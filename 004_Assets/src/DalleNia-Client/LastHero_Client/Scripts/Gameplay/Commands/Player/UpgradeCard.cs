@@ -59,12 +59,12 @@ namespace DalleNia.Server
             if (!upgradeRarity)
             {
                 context.Player.UpgradeCardLevel(ability, level);
-                context.Player.UpdateAbilityAchievement(ability.ID, AchievementAction.UPGRADE_CARD);
+                context.Player.UpdateAbilityAchievement(ability.ID, (int)DalleNia.Shared.AchievementData.AchievementType.UPGRADE_CARD_LEVEL, 1);
             }
             else
             {
                 context.Player.UpgradeCardRarity(ability, rarity);
-                context.Player.UpdateAbilityAchievement(ability.ID, AchievementAction.UPGRADE_CARD_TO_NEW_RARITY);
+                context.Player.UpdateAbilityAchievement(ability.ID, (int)DalleNia.Shared.AchievementData.AchievementType.UPGRADE_CARD_RARITY, 1);
             }
             
         }

@@ -1,0 +1,7 @@
+namespace RentaLia.Server.Commands.Shared
+{
+	public interface ICodedSerializable
+	{
+		int Code { get; }
+	}
+}

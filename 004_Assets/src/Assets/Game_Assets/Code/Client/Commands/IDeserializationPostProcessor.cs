@@ -1,0 +1,7 @@
+namespace RentaLia.Client.Commands
+{
+	public interface IDeserializationPostProcessor
+	{
+		void PostProcess();
+	}
+}

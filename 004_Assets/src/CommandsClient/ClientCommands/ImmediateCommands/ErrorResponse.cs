@@ -1,0 +1,7 @@
+namespace RentaLia.Server.Commands.Shared
+{
+	public class ErrorResponse
+	{
+		public string message;
+	}
+}

@@ -1,0 +1,6 @@
+namespace RentaLia.Server.Commands.Shared
+{
+	public interface ICommandResponse
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using RentaLia.Server.Commands.Shared;
+
+namespace DalleNia.Server
+{
+    public class VerifyPurchaseResponse : ICommandResponse
+    {
+    }
+}
