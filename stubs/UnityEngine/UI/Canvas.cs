@@ -7,13 +7,43 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        [field: SerializeField] public RenderMode renderMode { get; set; }
-        [field: SerializeField] public Camera worldCamera { get; set; }
-        [field: SerializeField] public float planeDistance { get; set; } = 100f;
-        [field: SerializeField] public float scaleFactor { get; set; } = 1f;
+        [SerializeField] RenderMode m_RenderMode;
+        [SerializeField] Camera m_Camera;
+        [SerializeField] float m_PlaneDistance = 100f, m_ScaleFactor = 1f;
+
+        public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; Fit(); } }
+        public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; Fit(); } }
+        public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; Fit(); } }
+        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; Fit(); } }
         [field: SerializeField] public bool overrideSorting { get; set; }
         [field: SerializeField] public int sortingOrder { get; set; }
         public static void ForceUpdateCanvases() { }
+
+        void Awake() { Fit(); }
+
+        // A root canvas in screen space covers the screen: its rect is the screen's size over the scale factor, and one
+        // unit of it spans scaleFactor pixels, on the screen itself (a screen point is a world point) or at
+        // planeDistance before its camera. Done when it wakes, when these settings change and before a raycast.
+        internal void Fit()
+        {
+            var rt = transform as RectTransform;
+            if (rt == null || m_RenderMode == RenderMode.WorldSpace || rt.parent != null && rt.parent.GetComponentsInParent<Canvas>(true).Length > 0) return;
+            float w = Screen.width, h = Screen.height, s = m_ScaleFactor <= 0f ? 1f : m_ScaleFactor;
+            var cam = m_RenderMode == RenderMode.ScreenSpaceCamera ? m_Camera : null;
+            Vector3 center = new Vector3(w / 2f, h / 2f, 0f);
+            float perPixel = 1f;
+            if (cam != null)
+            {
+                center = cam.ScreenToWorldPoint(new Vector3(w / 2f, h / 2f, m_PlaneDistance));
+                perPixel = (cam.ScreenToWorldPoint(new Vector3(w / 2f + 1f, h / 2f, m_PlaneDistance)) - center).magnitude;
+            }
+            rt.anchorMin = rt.anchorMax = Vector2.zero;
+            rt.pivot = new Vector2(0.5f, 0.5f);
+            rt.sizeDelta = new Vector2(w / s, h / s);
+            rt.rotation = cam != null ? cam.transform.rotation : Quaternion.identity;
+            rt.localScale = Vector3.one * (s * perPixel);
+            rt.position = center;
+        }
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -20,6 +20,7 @@ namespace UnityEngine.UI
         {
             var c = canvas;
             if (c == null) return;
+            c.Fit();
             var cam = eventCamera;
             var graphics = c.GetComponentsInChildren<Graphic>();
             for (int depth = graphics.Length - 1; depth >= 0; depth--)
