@@ -82,3 +82,4 @@ namespace Serialization { }
 namespace UIKit { }
 namespace Crosstales.Common.Util { }
 namespace UnityEngine.UI.Extensions { }
+namespace Fluid { }
