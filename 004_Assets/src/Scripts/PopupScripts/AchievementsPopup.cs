@@ -21,9 +21,9 @@ namespace DalleNia.UI.Popups
         public RectTransform achievementsContent;
 
         // Frame Tab Stuff (yay!).
-        public FrameTabGroup tabs;
-        public FrameTab goalsTab;
-        public FrameTab achievementsTab;
+        public UITabGroup tabs;
+        public UITab goalsTab;
+        public UITab achievementsTab;
 
         public GameObject goalsNotification;
         public GameObject achievementsNotification;

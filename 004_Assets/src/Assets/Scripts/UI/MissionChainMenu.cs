@@ -1,4 +1,5 @@
 namespace DalleNia.UI {
+    using Localization;
     using System;
     using System.Collections.Generic;
     using DG.Tweening;

@@ -1,3 +1,4 @@
+using Localization;
 using DalleNia.Events;
 using DalleNia.Shared;
 using System.Collections;

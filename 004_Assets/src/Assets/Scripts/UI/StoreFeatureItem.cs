@@ -1,3 +1,4 @@
+using Localization;
 using System;
 using DLC.Purchasing;
 using DalleNia.Shared;

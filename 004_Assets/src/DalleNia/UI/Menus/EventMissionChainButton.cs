@@ -100,7 +100,7 @@ namespace DalleNia.UI
                     .Then((Sprite spr) => { background.sprite = spr; });
             }
 
-            if (eventStatic.gameData.type == MissionChainData.MissionType.DAILY_QUEST)
+            if (eventStatic.gameData.type == MissionChainData.MissionType.DAILY_MISSIONS)
             {
                 if (headerBackgrounds[EventStatus.DAILY] != null)
                 {
@@ -189,7 +189,7 @@ namespace DalleNia.UI
 
         public string TimeRemaining()
         {
-            if (eventStatic.gameData.type == MissionChainData.MissionType.DAILY_QUEST)
+            if (eventStatic.gameData.type == MissionChainData.MissionType.DAILY_MISSIONS)
             {
                 return new LocalizedString("EVENT_RESET_TIMER", timeRemaining);
             }

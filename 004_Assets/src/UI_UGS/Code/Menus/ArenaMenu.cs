@@ -19,6 +19,7 @@ using RSG;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Dialogs.States;
 using DalleNia.UI.Popups.States;
+using DalleNia.UI.Popups;
 
 using DalleNia.Server;
 using DalleNia.Shared;
@@ -187,7 +188,7 @@ namespace DalleNia.UI.Menus
 			{
 				AccountManager.Current.CurrentMission = missionListingMenu.SelectedMission.StaticData;
 
-				AccountManager.Current.SetupMission(missionData);
+				AccountManager.Current.SetupMission(missionData, false);
 
 				List<LevelData> arenaLevels = StaticData.Instance.allLevels.arenas;
 

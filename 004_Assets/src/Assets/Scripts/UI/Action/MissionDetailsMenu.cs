@@ -1,4 +1,5 @@
 namespace DalleNia.UI.Menus {
+    using Localization;
     using System.Collections.Generic;
     using System.Linq;
     using RentaLia.Client.Commands;

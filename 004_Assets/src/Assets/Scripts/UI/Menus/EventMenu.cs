@@ -1,3 +1,4 @@
+using Localization;
 using RentaLia.Client.Commands;
 using DG.Tweening;
 using RSG;
@@ -312,7 +313,7 @@ namespace DalleNia.UI.Menus
 
             if (selectedEvent != null)
             {
-                if (SelectedMission != null && selectedEvent.type == EventType.MISSION_PROGRESSION)
+                if (SelectedMission != null && selectedEvent.type == MissionChainData.MissionType.CHARACTER_EVENT)
                 {
                     continueButton.interactable = SelectedMission.state == MissionButton.MissionState.UNLOCKED;
                     if (SelectedMission.state == MissionButton.MissionState.WIN)

@@ -22,14 +22,14 @@ namespace DalleNia.UI.Popups
     public class ProfilePopup : PopupBehaviour<ProfilePopupState>
     {
 		[BoxGroup("Popup")]
-        public FrameTab bioTab;
+        public UITab bioTab;
 		[BoxGroup("Popup")]
-        public FrameTab avatarTab;
+        public UITab avatarTab;
 		[BoxGroup("Popup")]
-        public FrameTab framesTab;
+        public UITab framesTab;
 
 		[BoxGroup("Popup")]
-		public FrameTabGroup tabs;
+		public UITabGroup tabs;
 		[BoxGroup("Popup")]
         public RectTransform bioContent;
 		[BoxGroup("Popup")]

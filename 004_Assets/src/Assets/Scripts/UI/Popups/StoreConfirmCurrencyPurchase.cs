@@ -1,3 +1,4 @@
+using Localization;
 using DalleNia.UI.Popups.States;
 using TMPro;
 using UnityEngine;

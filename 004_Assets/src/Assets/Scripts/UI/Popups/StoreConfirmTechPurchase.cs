@@ -1,3 +1,5 @@
+using Localization;
+using DalleNia.Shared;
 using Code.State;
 using DalleNia.UI.Popups.States;
 using TMPro;
@@ -141,7 +143,7 @@ namespace DalleNia.UI.Popups
             if (reward.gameData.IsTech() == true)
             {
                 level = AccountManager.Current.snapOns[(int) reward.gameData.abilityId].level;
-                fillBarStart = AccountManager.Current.GetTokenAmount((int) reward.gameData.abilityId);
+                fillBarStart = AccountManager.Current.GetTokenAmount((int) reward.gameData.abilityId, true);
                 fillBarMax = GameConstants.GetCardsRequired(level);
             }
             else if (reward.gameData.IsCharacterToken())

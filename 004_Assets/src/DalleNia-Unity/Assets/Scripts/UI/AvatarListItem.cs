@@ -73,7 +73,7 @@ namespace DalleNia.UI
               {
                 this.frameMaterial = new Material(mat);
                 this.frame.material = this.frameMaterial;
-                return Promise<Texture>.Resolved(null);
+                return Promise.Resolved();
               }
             });
           }

@@ -155,7 +155,7 @@ namespace DalleNia
             if (rd.IsCharacterToken()) {
                 fillBarLevel.text = "MENU_TOKENS".Localize_Get();
                 isTokenOrSnapon = true;
-                fillBarStart = AccountManager.Current.GetTokenAmount((int)rd.characterId) - amount;
+                fillBarStart = AccountManager.Current.GetTokenAmount((int)rd.characterId, false) - amount;
                 fillBarMax = GameConstants.GetCharacterTokensRequired(rd.characterId);
                 fillBarAmount.text = fillBarStart + "/" + fillBarMax;
             } else if (rd.IsTech()) {

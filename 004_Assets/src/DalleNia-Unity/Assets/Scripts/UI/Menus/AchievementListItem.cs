@@ -1,3 +1,4 @@
+using Localization;
 using System;
 using RentaLia.Client.Commands;
 using TMPro;

@@ -1,3 +1,4 @@
+using Localization;
 using RentaLia.UI;
 using DG.Tweening;
 using MTF.Json;

@@ -75,7 +75,7 @@ namespace DalleNia.UI.Menus
             {
               frameMaterial = new Material(mat);
               avatarFrame.material = frameMaterial;
-              return Promise<Texture>.Resolved(null);
+              return Promise.Resolved();
             }
           });
         }

@@ -45,7 +45,7 @@ namespace DalleNia.UI.Menus {
 							frameMaterial = new Material(mat);
 							frame.material = frameMaterial;
 						}
-						return Promise<Texture>.Resolved(null);
+						return Promise.Resolved();
 					});
 				}else if(frameMaterial != null) {
 					Destroy(frameMaterial);

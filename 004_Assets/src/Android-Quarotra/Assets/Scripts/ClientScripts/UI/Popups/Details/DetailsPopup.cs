@@ -347,7 +347,7 @@ namespace DalleNia.UI.Popups
 					gameObject.transform.SetParent(statHolderObj.transform, worldPositionStays: false);
 					gameObject.transform.localScale = Vector3.one;
 					UIModStat component = gameObject.GetComponent<UIModStat>();
-					component.Init(info, interactable: false);
+					component.Init(info, showUpgrade: false);
 					if (component.ShowInfoButton)
 					{
 						bool flag = component.statInfo.stat is ModStatAttackEffect;
@@ -358,7 +358,7 @@ namespace DalleNia.UI.Popups
 						else
 						{
 							LocalizedString info2 = (LocalizedString)"";
-							GameAbilityData.StatusEffectData[] statusEffectsData = component.statInfo.GameData.statusEffectsData;
+							List<GameAbilityData.StatusEffectData> statusEffectsData = component.statInfo.GameData.statusEffectsData;
 							foreach (GameAbilityData.StatusEffectData statusEffectData in statusEffectsData)
 							{
 								if ((statusEffectData.effect & GameAbilityData.StatusEffect.SLOW) != 0)
@@ -561,7 +561,7 @@ namespace DalleNia.UI.Popups
 
 		private IEnumerator UpgradeCardCo(bool upgradeRarity)
 		{
-			SingletonBehaviour<TouchBlocker>.Instance.TouchScreen(enabled: true, "UpgradeCard");
+			SingletonBehaviour<TouchBlocker>.Instance.TouchScreen(enable: true, "UpgradeCard");
 			bool isCharacterCard = GameAbilityData.SpawnLeader(selectedModButton.GameData.attackType);
 			int level = selectedModButton.GameData.level;
 			Rarity rarity = selectedModButton.GameData.rarity;
@@ -626,7 +626,7 @@ namespace DalleNia.UI.Popups
 			{
 				PopupManager.ShowErrorPopup(result.ValidationCode);
 			}
-			SingletonBehaviour<TouchBlocker>.Instance.TouchScreen(enabled: false, "UpgradeCard");
+			SingletonBehaviour<TouchBlocker>.Instance.TouchScreen(enable: false, "UpgradeCard");
 			yield return null;
 		}
 

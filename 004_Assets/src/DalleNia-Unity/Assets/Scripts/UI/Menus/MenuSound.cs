@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace DalleNia.UI.Menus
+{
+  public abstract class MenuSound : MonoBehaviour
+  {
+    [SerializeField]
+    protected AudioClip clickSfx;
+  }
+}
