@@ -1,6 +1,7 @@
 using DalleNia.Events;
 using Localization;
 using DalleNia.UI.Dialogs;
+using DalleNia.UI;
 using DLC;
 
 namespace DalleNia.Tutorial

@@ -154,16 +154,16 @@ namespace DalleNia.Tutorial
                         }
                     case Mode.BY_IN_GAME_MOD_BUTTON:
                         {
-                            Shared.Card[] cards;
+                            Card[] cards;
                             
                             if(!string.IsNullOrEmpty(gameObjectName))
                             {
                                 go = TutorialManager.FindNestedGameObject(gameObjectName);
-                                cards = go.GetComponentsInChildren<Shared.Card>();
+                                cards = go.GetComponentsInChildren<Card>();
                             }
                             else
                             {
-                                cards = GameObject.FindObjectsOfType<Shared.Card>();
+                                cards = GameObject.FindObjectsOfType<Card>();
                             }
 
                             foreach(var card in cards)

@@ -11,16 +11,16 @@ using UnityEngine;
 namespace Localization
 {
     [CreateAssetMenu]
-    public class QUANEROLocalizationManager : ScriptableObject
+    public class MTFLocalizationManager : ScriptableObject
     {
-        private delegate void AddConfigurationFunction(string name, QUANEROSourceBase[] untypedSources, bool replace);
+        private delegate void AddConfigurationFunction(string name, MTFSourceBase[] untypedSources, bool replace);
 
         // ReSharper disable once AccessToStaticMemberViaDerivedType
         // ReSharper disable once NotAccessedField.Global
         [Sirenix.OdinInspector.HideInPlayMode]
         [Sirenix.OdinInspector.ValidateInput("CheckDuplicateSources", "Do not include duplicate QUANERO Sources", Sirenix.OdinInspector.InfoMessageType.Error)]
         [Sirenix.OdinInspector.AssetsOnly]
-        public List<QUANEROSourceBase> startupSources = new List<QUANEROSourceBase>();
+        public List<MTFSourceBase> startupSources = new List<MTFSourceBase>();
 
         private static Dictionary<SystemLanguage, string> LanguageMap = new Dictionary<SystemLanguage, string>(SystemLanguageComparer.Instance)
         {
@@ -89,7 +89,7 @@ namespace Localization
             }
         }
 
-        static QUANEROLocalizationManager()
+        static MTFLocalizationManager()
         {
             foreach (var kv in LanguageMap)
             {
@@ -126,7 +126,7 @@ namespace Localization
         }
 
         // ReSharper disable once UnusedMember.Local
-        private static bool CheckDuplicateSources(List<QUANEROSourceBase> sources)
+        private static bool CheckDuplicateSources(List<MTFSourceBase> sources)
         {
             for (int i = 0; i < sources.Count; ++i)
             {
@@ -142,14 +142,14 @@ namespace Localization
             return true;
         }
 
-        private void addConfiguration<TSourceType>(string name, QUANEROSourceBase[] untypedSources, bool replace)
+        private void addConfiguration<TSourceType>(string name, MTFSourceBase[] untypedSources, bool replace)
         {
-            var sources = new QUANEROSource<TSourceType>[untypedSources.Length];
+            var sources = new MTFSource<TSourceType>[untypedSources.Length];
             Array.Copy(untypedSources, sources, untypedSources.Length);
             addConfiguration(name, sources, replace);
         }
 
-        public void addConfiguration<TSourceType>(string name, QUANEROSource<TSourceType>[] sources, bool replace = false)
+        public void addConfiguration<TSourceType>(string name, MTFSource<TSourceType>[] sources, bool replace = false)
         {
             if (sources == null)
             {
@@ -215,7 +215,7 @@ namespace Localization
             configurations[name] = translations;
         }
 
-        public void addConfiguration<TSourceType>(QUANEROSource<TSourceType>[] sources, bool replace = false)
+        public void addConfiguration<TSourceType>(MTFSource<TSourceType>[] sources, bool replace = false)
         {
             addConfiguration(STARTUP_DATA_NAME, sources, replace);
         }
@@ -364,14 +364,14 @@ namespace Localization
             return has<string>(key);
         }
 
-        public void Load(string configurationName, IList<QUANEROSourceBase> sources, bool replace = false)
+        public void Load(string configurationName, IList<MTFSourceBase> sources, bool replace = false)
         {
             if (addConfigurationGenericInfo == null)
             {
                 addConfigurationGenericInfo = GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
                     .Where(p => p.Name.Equals("addConfiguration") && p.GetParameters()
                                     .Select(q => q.ParameterType)
-                                    .SequenceEqual(new[] { typeof(string), typeof(QUANEROSourceBase[]), typeof(bool) }) &&
+                                    .SequenceEqual(new[] { typeof(string), typeof(MTFSourceBase[]), typeof(bool) }) &&
                                 p.ReturnType == typeof(void))
                     .FirstOrDefault();
             }

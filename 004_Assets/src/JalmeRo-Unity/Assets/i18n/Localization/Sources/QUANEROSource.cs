@@ -2,7 +2,7 @@ using System;
 
 namespace Localization.Sources
 {
-    public abstract class QUANEROSource<T> : QUANEROSourceBase
+    public abstract class MTFSource<T> : MTFSourceBase
     {
         public override Type SourceType { get { return typeof(T); } }
 

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DalleNia.Tooltips
+{
+    public interface ITooltipHandler
+    {
+        GameObject CreateTooltip();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace DalleNia.Tooltips
+{
+    public class TooltipTarget : MonoBehaviour
+    {
+    }
+}
