@@ -59,7 +59,7 @@ namespace DalleNia.UI.Dialogs
 
                 dialogBox.SetBodyText(state.message);
 
-                if (selectedAnchor != state.location)
+                if (selectedAnchor != state.location || !isShowing)
                 {
                     selectedAnchor = state.location;
 
