@@ -9,7 +9,7 @@ namespace DG.Tweening
 {
     public static class DOTween
     {
-        public static Ease defaultEaseType = Ease.OutQuad;
+        internal const Ease defaultEaseType = Ease.OutQuad;
         internal static readonly List<Tween> tweens = new List<Tween>();
         static DOTweenComponent runner;
 

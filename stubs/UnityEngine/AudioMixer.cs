@@ -11,7 +11,7 @@ namespace UnityEngine.Audio
         readonly List<KeyValuePair<string, AudioMixerGroup>> groups = new List<KeyValuePair<string, AudioMixerGroup>>();
         internal AudioMixerSnapshot activeSnapshot;
 
-        internal AudioMixer(string name) { this.name = name; }
+        internal AudioMixer() { }
 
         // Adds the group at a path such as "Master/SFX", parents first.
         internal AudioMixerGroup AddGroup(string path)
