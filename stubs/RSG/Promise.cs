@@ -42,6 +42,8 @@ namespace RSG
             return promise;
         }
 
+        public static IPromise All(params IPromise[] promises) { return All((IEnumerable<IPromise>)promises); }
+
         public static IPromise All(IEnumerable<IPromise> promises)
         {
             var all = new Promise();

@@ -4,6 +4,8 @@ using Xunit;
 
 namespace Game.Tests.Common
 {
+    using ClientVersion = RentaLia.Server.Versioning.ClientVersion;
+
     public class ClientVersionInfoTests
     {
         [Fact]
