@@ -10,6 +10,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using DalleNia;
@@ -20,24 +21,29 @@ namespace ServerStandIn
 {
     public static class Program
     {
+        // The process that started the server: when it ends, so does the server.
+        [DllImport("libc")]
+        static extern int getppid();
+
         public static int Main(string[] args)
         {
             var options = new Dictionary<string, string>();
             for (int i = 0; i + 1 < args.Length; i += 2) options[args[i].TrimStart('-')] = args[i + 1];
             string Option(string name, string fallback = null) { return options.TryGetValue(name, out var v) ? v : fallback; }
-            if (Option("data") == null || Option("auth") == null || Option("apk") == null)
+            string dlcUrl = Option("dlc", string.Empty);
+            string apk = Option("apk", dlcUrl.Contains("://") && !dlcUrl.StartsWith("file://") ? null : dlcUrl.Replace("file://", ""));
+            if (Option("data") == null || Option("auth") == null || string.IsNullOrEmpty(apk))
             {
-                Console.Error.WriteLine("usage: GameServer --data <folder> --auth <sign-in address> --apk <folder> [--dlc <url> --dlc-version <n>] [--port <n>]");
+                Console.Error.WriteLine("usage: GameServer --data <folder> --auth <sign-in folder> (--dlc <folder> | --apk <folder> [--dlc <url>]) [--dlc-version <n>] [--port <n>]");
                 return 2;
             }
 
             string data = Path.GetFullPath(Option("data"));
             PlayerLoop.dataRoot = Path.Combine(data, "unity");
             if (Directory.Exists(PlayerLoop.dataRoot)) Directory.Delete(PlayerLoop.dataRoot, true);
-            string dlcUrl = Option("dlc", string.Empty);
-            int dlcVersion = int.Parse(Option("dlc-version", "0"));
+            int dlcVersion = int.Parse(Option("dlc-version", dlcUrl.Length > 0 ? "1" : "0"));
             Directory.CreateDirectory(Path.Combine(Application.dataPath, "assets"));
-            Directory.CreateSymbolicLink(Path.Combine(Application.dataPath, "assets", "DLC"), Path.GetFullPath(Option("apk")));
+            Directory.CreateSymbolicLink(Path.Combine(Application.dataPath, "assets", "DLC"), Path.GetFullPath(apk));
             if (!LoadStaticData(dlcVersion, dlcUrl))
             {
                 return 1;
@@ -58,12 +64,11 @@ namespace ServerStandIn
             Console.WriteLine("http://127.0.0.1:" + port);
 
             var requests = new BlockingCollection<HttpListenerContext>();
-            var stdinOpen = true;
             new Thread(() => { while (true) requests.Add(listener.GetContext()); }) { IsBackground = true }.Start();
-            new Thread(() => { while (Console.In.ReadLine() != null) { } stdinOpen = false; }) { IsBackground = true }.Start();
+            int parent = getppid();
             var clock = Stopwatch.StartNew();
             double last = 0;
-            while (stdinOpen)
+            while (getppid() == parent)
             {
                 if (requests.TryTake(out HttpListenerContext context, 10)) Serve(server, context);
                 double now = clock.Elapsed.TotalSeconds;

@@ -32,8 +32,7 @@ namespace ServerStandIn
             this.data = data;
             this.dlcUrl = dlcUrl;
             this.dlcVersion = dlcVersion;
-            if (auth.StartsWith("file://")) auth = auth.Substring(7);
-            accounts = Path.Combine(auth, "auth", "api", "accounts");
+            accounts = Path.Combine(auth.StartsWith("file://") ? auth.Substring(7) : auth, "accounts");
             string file = Path.Combine(data, "schedules.json");
             schedules = File.Exists(file) ? File.ReadAllText(file) : "{\"s\":[],\"m\":[],\"sa\":[]}";
             var held = JObject.Parse(schedules);

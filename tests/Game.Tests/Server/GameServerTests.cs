@@ -15,8 +15,8 @@ namespace Game.Tests.Server
 {
     // The game server's stand-in, started once for the class as the host starts it: a child process on loopback that
     // keeps its records in a folder of its own, checks tokens against the sign-in stand-in's accounts and loads its
-    // static data from Data/DLC (the APK's DLC). The sign-in plug-in is initialised once per process, so the folder of
-    // its accounts is the one AuthTests uses.
+    // static data from Data/DLC (the APK's DLC). The sign-in plug-in is initialised once per process, so its folder
+    // is the one AuthTests uses.
     public sealed class ServerProcess : IDisposable
     {
         public static readonly string Auth = Path.Combine(Path.GetTempPath(), "authclient-tests-" + Environment.ProcessId);
@@ -30,8 +30,8 @@ namespace Game.Tests.Server
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--data", Data, "--auth", "file://" + Auth, "--apk", Dlc() },
-                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--data", Data, "--auth", Path.Combine(Auth, "auth", "api"), "--apk", Dlc() },
+                RedirectStandardOutput = true, UseShellExecute = false,
             };
             process = Process.Start(start);
             Url = process.StandardOutput.ReadLine();
@@ -39,8 +39,8 @@ namespace Game.Tests.Server
 
         public void Dispose()
         {
-            process.StandardInput.Close();
-            if (!process.WaitForExit(10000)) process.Kill();
+            process.Kill();
+            process.WaitForExit();
             Directory.Delete(Data, true);
         }
     }
