@@ -83,6 +83,7 @@ namespace ServerStandIn
         static bool LoadStaticData(int version, string url)
         {
             var manager = GlobalLookupManager.Instance;
+            manager.OnError += (error, description) => Console.Error.WriteLine("DLC error " + error + ": " + description);
             bool done = false;
             manager.StartCoroutine(Load());
             IEnumerator Load()
@@ -96,7 +97,7 @@ namespace ServerStandIn
             }
             PlayerLoop.RunUntil(() => done || manager.error != GlobalLookupManager.DLCError.None, 120);
             if (StaticData.Instance != null) return true;
-            Console.Error.WriteLine("No StaticData in the DLC (" + manager.error + ")");
+            Console.Error.WriteLine("No StaticData in the DLC");
             return false;
         }
 
