@@ -217,9 +217,13 @@ namespace ServerStandIn
             var code = (ValidationCode)type.GetMethod("Validate").Invoke(command, new object[] { context });
             object response = null;
             string error = code.ShouldProcessCommand ? null : "Invalid command: " + code.Name;
-            if (error == null && command is EnterArenaBattle)
+            if (error == null && command is EnterArenaBattle arena)
             {
                 response = new EnterArenaBattleResponse { opponents = Opponents(context.Player) };
+                if (arena.mid >= 0 && arena.mid < context.Player.arenaMissions.Count)
+                {
+                    context.Player.SetArenaMissionOpponents(arena.mid, ((EnterArenaBattleResponse)response).opponents);
+                }
             }
             else if (error == null && command is GetLeaderboardCommand)
             {
