@@ -64,7 +64,7 @@ namespace ServerStandIn
             Console.WriteLine("http://127.0.0.1:" + port);
 
             var requests = new BlockingCollection<HttpListenerContext>();
-            new Thread(() => { while (true) requests.Add(listener.GetContext()); }) { IsBackground = true }.Start();
+            new Thread(() => { try { while (true) requests.Add(listener.GetContext()); } catch (HttpListenerException) { } }) { IsBackground = true }.Start();
             int parent = getppid();
             var clock = Stopwatch.StartNew();
             double last = 0;
