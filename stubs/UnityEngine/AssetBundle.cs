@@ -22,8 +22,9 @@ namespace UnityEngine
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object[]> loaded = new Dictionary<string, Object[]>(StringComparer.OrdinalIgnoreCase);
-        JsonSerializer serializer;
+        JsonSerializer serializer, fullInspectorSerializer;
         GameObject prefabs;
+        Transform root;
 
         // The bundle in the bytes of a zip archive; null when they are not one.
         internal static AssetBundle Read(string name, byte[] data)
@@ -107,16 +108,29 @@ namespace UnityEngine
                     prefabs.AddComponent(typeof(Transform));
                     prefabs.SetActive(false);
                 }
-                var go = Build(description, prefabs.transform, title);
+                var fields = new List<(Component, JToken)>();
+                var go = Build(description, prefabs.transform, title, fields);
+                var objects = loaded[path] = new Object[] { go }.Concat(go.GetComponents<Component>()).ToArray();
+                var outer = root;
+                root = go.transform;
+                foreach (var (component, f) in fields) Populate(component, f);
+                root = outer;
                 foreach (var mb in go.GetComponentsInChildren<MonoBehaviour>(true)) Fill(mb, mb.gameObject, 0);
-                return new Object[] { go }.Concat(go.GetComponents<Component>()).ToArray();
+                return objects;
             }
+            return new[] { Create(type, description, title, path) };
+        }
+
+        // An object of the type with its fields; kept under its path first, so that objects referring to each other load.
+        Object Create(Type type, JObject description, string title, string path)
+        {
             var obj = (Object)Activator.CreateInstance(type, true);
             obj.name = (string)description["name"] ?? title;
+            if (path != null) loaded[path] = new[] { obj };
             Populate(obj, description["fields"]);
             Fill(obj, null, 0);
             if (obj is ScriptableObject so) ScriptableObject.Loaded(so);
-            return new[] { obj };
+            return obj;
         }
 
         static Type TypeOf(string name)
@@ -137,7 +151,8 @@ namespace UnityEngine
         }
 
         // A prefab: outside the scene, under the bundle's inactive holder, so nothing in it wakes before it is instantiated.
-        GameObject Build(JObject d, Transform parent, string title)
+        // Its fields are read once the whole prefab stands, so that they may refer to its parts ({"child": "a/b"}).
+        GameObject Build(JObject d, Transform parent, string title, List<(Component, JToken)> fields)
         {
             var go = new GameObject((string)d["name"] ?? title, false);
             go.AddComponent(typeof(Transform));
@@ -147,32 +162,31 @@ namespace UnityEngine
                 var type = TypeOf((string)c["type"]);
                 if (type == null) { Debug.LogError("AssetBundle " + name + ": unknown component type " + c["type"]); continue; }
                 var component = type.IsInstanceOfType(go.transform) ? go.transform : go.AddComponent(type);
-                Populate(component, c["fields"]);
+                fields.Add((component, c["fields"]));
                 if (component is Behaviour b && c["enabled"] != null) b.enabled = (bool)c["enabled"];
             }
-            foreach (JObject child in d["children"] ?? new JArray()) Build(child, go.transform, "GameObject");
+            foreach (JObject child in d["children"] ?? new JArray()) Build(child, go.transform, "GameObject", fields);
             if (d["active"] != null && !(bool)d["active"]) go.SetActive(false);
             return go;
         }
 
         void Populate(object target, JToken fields)
         {
-            if (serializer == null)
+            bool fullInspector = target is FullInspector.BaseScriptableObject;
+            ref JsonSerializer s = ref fullInspector ? ref fullInspectorSerializer : ref serializer;
+            s ??= JsonSerializer.Create(new JsonSerializerSettings
             {
-                serializer = JsonSerializer.Create(new JsonSerializerSettings
-                {
-                    ContractResolver = new Contract(this),
-                    ObjectCreationHandling = ObjectCreationHandling.Replace,
-                    ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
-                });
-            }
-            if (fields is JObject) using (var reader = fields.CreateReader()) serializer.Populate(reader, target);
+                ContractResolver = new Contract(this, fullInspector),
+                ObjectCreationHandling = ObjectCreationHandling.Replace,
+                ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
+            });
+            if (fields is JObject) using (var reader = fields.CreateReader()) s.Populate(reader, target);
             (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
         // What Unity's deserialization gives the fields that the data leaves out: empty strings, arrays and lists, new
         // serializable objects; in a prefab, a reference to a GameObject or component gets the child named after the
-        // field, or a blank child made for it.
+        // field, or a blank child made for it (with a RectTransform under one) when the field's type is not abstract.
         static void Fill(object target, GameObject owner, int depth)
         {
             if (depth > 6) return;
@@ -184,7 +198,7 @@ namespace UnityEngine
                 {
                     if (t == typeof(string)) value = "";
                     else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
-                    else if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) value = owner == null ? null : Child(owner, f.Name, t, depth);
+                    else if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)) value = owner == null ? null : Child(owner, f.Name, t, depth);
                     else if (!typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                     {
                         value = Activator.CreateInstance(t, true);
@@ -203,16 +217,18 @@ namespace UnityEngine
         static Object Child(GameObject owner, string field, Type type, int depth)
         {
             var child = owner.transform.Find(field);
+            if (child == null && type.IsAbstract) return null;
             if (child == null)
             {
                 var go = new GameObject(field, false);
                 go.AddComponent(typeof(Transform));
+                if (owner.transform is RectTransform) go.AddComponent(typeof(RectTransform));
                 go.transform.SetParent(owner.transform, false);
                 child = go.transform;
             }
             if (type == typeof(GameObject)) return child.gameObject;
             var c = child.GetComponent(type);
-            if (c == null)
+            if (c == null && !type.IsAbstract)
             {
                 c = child.gameObject.AddComponent(type);
                 if (c is MonoBehaviour) Fill(c, child.gameObject, depth + 1);
@@ -220,19 +236,29 @@ namespace UnityEngine
             return c;
         }
 
-        // Unity's serialized fields (a serialized auto-property by its name), read from JSON; a Unity object is
-        // {"asset": "<path of an asset of this bundle>"}.
+        // Unity's serialized fields by their names (a serialized auto-property by its name), read from JSON; under a
+        // Full Inspector asset its serializer's (Json.NET's) members and names: public fields and auto-properties of any
+        // class, and [SerializeField] ones. A Unity object is {"asset": "<path of an asset of this bundle>"}, or a
+        // sub-asset described in place ({"type": …, "fields": …}); in a prefab, one of its parts is {"child": "<path from its root>"}.
         class Contract : DefaultContractResolver
         {
             readonly AssetBundle bundle;
-            public Contract(AssetBundle bundle) { this.bundle = bundle; }
+            readonly bool fullInspector;
+            public Contract(AssetBundle bundle, bool fullInspector) { this.bundle = bundle; this.fullInspector = fullInspector; }
 
-            protected override List<MemberInfo> GetSerializableMembers(Type objectType) { return SerializedCopy.Fields(objectType).Cast<MemberInfo>().ToList(); }
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                var fields = SerializedCopy.Fields(objectType).Cast<MemberInfo>().ToList();
+                if (!fullInspector) return fields;
+                var members = base.GetSerializableMembers(objectType);
+                return members.Concat(fields.Where(f => !members.Any(m => m.Name == f.Name || f.Name == "<" + m.Name + ">k__BackingField"))).ToList();
+            }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
                 var p = base.CreateProperty(member, memberSerialization);
-                p.Readable = p.Writable = true;
+                if (member is FieldInfo) p.Readable = p.Writable = true;
+                if (!fullInspector) { p.PropertyName = member.Name; p.Ignored = false; }
                 if (member.Name.EndsWith(">k__BackingField")) p.PropertyName = member.Name.Substring(1, member.Name.IndexOf('>') - 1);
                 var t = p.PropertyType;
                 var item = t.IsArray ? t.GetElementType() : t.IsGenericType ? t.GetGenericArguments()[0] : null;
@@ -243,7 +269,8 @@ namespace UnityEngine
 
             protected override JsonContract CreateContract(Type objectType)
             {
-                if (typeof(Object).IsAssignableFrom(objectType) || !objectType.IsPrimitive && !objectType.IsEnum && objectType.Namespace != "System"
+                if (typeof(Object).IsAssignableFrom(objectType)) { var o = CreateObjectContract(objectType); o.Converter = new Reference(bundle); return o; }
+                if (!objectType.IsPrimitive && !objectType.IsEnum && objectType.Namespace != "System"
                     && !typeof(IEnumerable).IsAssignableFrom(objectType) && Nullable.GetUnderlyingType(objectType) == null) return CreateObjectContract(objectType);
                 var contract = base.CreateContract(objectType);
                 if (contract is JsonDictionaryContract d && typeof(Object).IsAssignableFrom(d.DictionaryValueType)) d.ItemConverter = new Reference(bundle);
@@ -260,8 +287,13 @@ namespace UnityEngine
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { throw new NotSupportedException(); }
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
-                var token = JToken.Load(reader);
-                var path = token.Type == JTokenType.Object ? (string)token["asset"] : null;
+                var token = JToken.Load(reader) as JObject;
+                var type = TypeOf((string)token?["type"]);
+                if (type != null && objectType.IsAssignableFrom(type)) return bundle.Create(type, token, type.Name, null);
+                var child = (string)token?["child"];
+                var part = child == null || bundle.root == null ? null : child == "" ? bundle.root : bundle.root.Find(child);
+                if (part != null) return objectType == typeof(GameObject) ? part.gameObject : part.GetComponent(objectType);
+                var path = (string)token?["asset"];
                 return path == null ? null : bundle.LoadAsset(path, objectType);
             }
         }
