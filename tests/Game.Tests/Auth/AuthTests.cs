@@ -15,7 +15,7 @@ namespace Game.Tests.Auth
     // The plug-in is initialised once per process, so every test uses the same folder and empties it first.
     public class AuthTests : IDisposable
     {
-        static readonly string server = Path.Combine(Path.GetTempPath(), "authclient-tests-" + Environment.ProcessId);
+        internal static readonly string server = Path.Combine(Path.GetTempPath(), "authclient-tests-" + Environment.ProcessId);
 
         public AuthTests()
         {

@@ -1,0 +1,288 @@
+// The Unity player's part: a folder for the player's data, the settings that point the game at this machine, the
+// game-server stand-in as a child process, the scenes "Startup" and "MainScene" made of the project's own classes, and
+// the player loop run until the main menu is open. It prints what the player would see.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using CodeStage.AdvancedFPSCounter;
+using DalleNia;
+using DalleNia.Events;
+using DalleNia.UI;
+using DalleNia.UI.Dialogs;
+using DalleNia.UI.Menus;
+using DalleNia.UI.Menus.States;
+using DalleNia.UI.Popups;
+using DalleNia.UI.Popups.States;
+using DLC;
+using Localization;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TMPro;
+using Object = UnityEngine.Object;
+
+public sealed class Host : IDisposable
+{
+    // The refs that the content's README gives for the objects the scenes point at.
+    static class Content
+    {
+        public const string StaticData = "static-data", ClientData = "client-data", Dialog = "dialog";
+        public static readonly string[] Localization = { "localization-en" };
+    }
+
+
+    public static readonly string dlc = Path.Combine(Repo(AppContext.BaseDirectory), "004_Assets", "DLC");
+    public readonly string root = Path.Combine(Path.GetTempPath(), "dallenia-" + Guid.NewGuid().ToString("N"));
+    public readonly string auth;
+    public readonly int port = FreePort();
+    public Action<string> print = Console.WriteLine;
+    public string failure;
+    public bool MainMenuOpen { get; private set; }
+    Process server;
+    SplashScreen splash;
+    Startup startup;
+    string status;
+    bool startupComplete;
+    readonly HashSet<PopupBehaviourBase> popups = new HashSet<PopupBehaviourBase>();
+    readonly List<GameObject> roots = new List<GameObject>();
+
+    // auth: the folder where the sign-in stand-in keeps its accounts (by default one of this run).
+    public Host(string auth = null) { this.auth = auth ?? Path.Combine(root, "auth"); }
+
+    public static int Main()
+    {
+        int code = 0;
+        using (var host = new Host())
+        {
+            host.Start();
+            if (!host.RunToMainMenu(120f))
+            {
+                Console.Error.WriteLine(host.failure ?? "time-out: the main menu did not open");
+                code = 1;
+            }
+        }
+        Environment.Exit(code); // the player quits, and the game's threads end with it
+        return code;
+    }
+
+    static string Repo(string dir)
+    {
+        while (dir != null && !File.Exists(Path.Combine(dir, "Game.csproj"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+        return dir;
+    }
+
+    static int FreePort()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        return port;
+    }
+
+    // The player's folders with the APK's DLC, the settings file, the server, the scenes; then the player loads "Startup".
+    public void Start()
+    {
+        PlayerLoop.Reset();
+        PlayerLoop.dataRoot = Path.Combine(root, "player");
+        Directory.CreateDirectory(Path.Combine(Application.dataPath, "assets"));
+        Directory.CreateSymbolicLink(Path.Combine(Application.dataPath, "assets", "DLC"), dlc);
+        string address = "http://127.0.0.1:" + port;
+        File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "server.txt"),
+            "auth=file://" + auth + "\nserver=" + address + "\nenv=local\nmetrics=" + address + "/metrics/\n");
+        StartServer();
+
+        var version = ScriptableObject.CreateInstance<ClientVersion>();
+        version.revision = 1;
+        Resources.Register("version", version);
+        var overlay = new GameObject("LoadingScreen");
+        overlay.SetActive(false);
+        Object.DontDestroyOnLoad(overlay);
+        Resources.Register("Prefabs/LoadingScreen", overlay);
+
+        Application.logMessageReceived += (message, stackTrace, type) =>
+        {
+            if (true) print(type + ": " + message);
+        };
+        EventManager.Instance.Subscribe<MenuChangedEvent>(e =>
+        {
+            if (e.Event != MenuChangedEvent.EventType.TRANSITION_END) return;
+            print("menu open: " + e.Menu.GetType().Name);
+            MainMenuOpen = startupComplete && e.Menu is MainMenuState;
+        });
+        EventManager.Instance.Subscribe<PopupOpenedEvent>(e => print("dialog open: " + e.popupTypeName));
+        EventManager.Instance.Subscribe<PopupCloseEvent>(e => print("popup closed: " + e.popupTypeName));
+        EventManager.Instance.Subscribe<StartupCompleteEvent>(e => { startupComplete = true; print("startup complete"); });
+
+        SceneManager.RegisterScene("Startup", BuildStartup);
+        SceneManager.RegisterScene("MainScene", BuildMainScene);
+        SceneManager.LoadScene("Startup");
+    }
+
+    // The game-server stand-in (stubs/GameServer), with its records in this run's folder, handing out the same DLC.
+    void StartServer()
+    {
+        var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(),
+            "--data", Path.Combine(root, "server"), "--auth", Path.Combine(auth, "auth", "api"), "--dlc", dlc })
+        {
+            info.ArgumentList.Add(arg);
+        }
+        server = Process.Start(info);
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => StopServer();
+        server.OutputDataReceived += (s, e) => { if (e.Data != null) print("server: " + e.Data); };
+        server.ErrorDataReceived += (s, e) => { if (e.Data != null) print("server: " + e.Data); };
+        server.BeginOutputReadLine();
+        server.BeginErrorReadLine();
+    }
+
+    // Runs the player until the main menu is open after Startup has finished (true), an error popup opens or time runs out.
+    public bool RunToMainMenu(float timeout)
+    {
+        PlayerLoop.RunUntil(() => { Watch(); return failure != null || MainMenuOpen && startup == null; }, timeout);
+        return failure == null && MainMenuOpen;
+    }
+
+    void Watch()
+    {
+        if (splash != null && splash.statusLabel.text != status && !string.IsNullOrEmpty(splash.statusLabel.text))
+        {
+            status = splash.statusLabel.text;
+            print("status: " + status);
+        }
+        if (!PopupManager.Exists) return;
+        foreach (var popup in PopupManager.Instance.popupContentRoot.GetComponentsInChildren<PopupBehaviourBase>(true).Where(popups.Add))
+        {
+            var notice = popup.PopupState as NotificationPopupState;
+            print("popup open: " + popup.GetType().Name + (notice == null ? "" : " \"" + notice.Title + "\": " + notice.Description));
+            if (notice != null && !MainMenuOpen) failure = "error popup: " + notice.Title + ": " + notice.Description;
+        }
+    }
+
+    // The player quits: every object hears of it, then the scenes go.
+    public void Dispose()
+    {
+        foreach (var b in Object.FindObjectsOfType<MonoBehaviour>()) b.SendMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
+        PlayerLoop.Reset();
+        StopServer();
+        try { Directory.Delete(root, true); } catch (IOException) { }
+    }
+
+    void StopServer()
+    {
+        if (server != null && !server.HasExited) server.Kill(true);
+        server?.WaitForExit();
+    }
+
+    // The Startup scene: Startup with its data refs, the splash screen, the log viewer, the sign-in plug-in, the
+    // localization and DLC managers, the loading screen and the popup manager that Startup's error popups go to.
+    void BuildStartup()
+    {
+        startup = Root<Startup>("Startup");
+        startup.staticDataRef = new StaticDataRef { guid = Content.StaticData };
+        startup.clientDataRef = new ClientDataRef { guid = Content.ClientData };
+        startup.errorPopup = Child<NotificationPopup>(startup, "ErrorPopup").gameObject;
+        Child<VerticalLayoutGroup>(startup.errorPopup, "Layout");
+        Blank(startup.errorPopup.GetComponent<NotificationPopup>());
+        startup.errorPopup.SetActive(false);
+
+        splash = Child<SplashScreen>(Root<Canvas>("SplashCanvas"), "SplashScreen");
+        Blank(splash);
+        Root<Reporter>("Reporter");
+        Root<AFPSCounter>("AFPSCounter");
+        Root<AuthClientPlugin>("AuthClientPlugin");
+        Root<MTFLocalizationGlobal>("MTFLocalizationGlobal").manager = ScriptableObject.CreateInstance<MTFLocalizationManager>();
+        var source = ScriptableObject.CreateInstance<DLCLocalizationSource>();
+        source.mtfSources = Content.Localization.Select(guid => new MTFSourceBaseRef { guid = guid }).ToList();
+        Root<DLCLocalization>("DLCLocalization").dlcSources = new List<DLCLocalizationSource> { source };
+        Root<GlobalLookupManager>("GlobalLookupManager");
+        var loading = Root<LoadingScreen>("LoadingScreen");
+        loading.gameObject.AddComponent<Animator>();
+        Blank(loading);
+        var popupCanvas = Root<Canvas>("PopupCanvas");
+        popupCanvas.gameObject.AddComponent<PopupManager>().popupContentRoot = Child<RectTransform>(popupCanvas, "Popups");
+        Wake();
+    }
+
+    // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar and dialogs,
+    // the touch blocker and the event system.
+    void BuildMainScene()
+    {
+        Root<Camera>("UICamera").gameObject.AddComponent<UICamera>();
+        Root<EventSystem>("EventSystem");
+        var ui = Root<UIManager>("UIManager");
+        ui.mainCanvas = Child<Canvas>(ui, "MainCanvas");
+        ui.mainCanvas.gameObject.AddComponent<GraphicRaycaster>();
+        var menus = Child<MenuManager>(ui.mainCanvas, "Menus");
+        menus.menuIn = Child<RectTransform>(menus, "MenuIn");
+        menus.menuOut = Child<RectTransform>(menus, "MenuOut");
+        Set(ui, "menuManager", menus);
+        ui.playerBar = Child<PlayerBar>(ui.mainCanvas, "PlayerBar");
+        ui.playerBar.gameObject.AddComponent<Animator>();
+        ui.navigationBar = Child<NavBar>(ui.mainCanvas, "NavBar");
+        ui.navigationBar.defaultTabs = Enum.GetValues(typeof(NavBarTab.TabId)).Cast<NavBarTab.TabId>().Where(id => id != NavBarTab.TabId.NONE)
+            .Select(id => { var tab = Child<NavBarTab>(ui.navigationBar, id.ToString()); tab.id = id; return (UITab)tab; }).ToList();
+        ui.dialogManager = Child<DialogManager>(ui.mainCanvas, "Dialogs");
+        ui.dialogManager.dialogRoot = ui.dialogManager.transform;
+        ui.dialogManager.dialogPrefab = new PrefabRef { guid = Content.Dialog };
+        ui.tutorialCanvas = Child<Canvas>(ui, "TutorialCanvas");
+        var touch = Root<Canvas>("TouchBlocker").gameObject.AddComponent<TouchBlocker>();
+        foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
+        Wake();
+    }
+
+    T Root<T>(string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        roots.Add(go);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    static T Child<T>(Object parent, string name) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent is GameObject p ? p.transform : ((Component)parent).transform, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    // The scene is loaded: every object wakes, each finding the others in place.
+    void Wake()
+    {
+        foreach (var go in roots) go.SetActive(true);
+        roots.Clear();
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    // The scene's widgets that a component refers to and nothing else does: a child named after each serialized
+    // GameObject or component field still empty, as in the scene file.
+    static void Blank(Component c, int depth = 0)
+    {
+        for (var t = c.GetType(); t != typeof(MonoBehaviour) && depth < 3; t = t.BaseType)
+        {
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsNotSerialized || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetValue(c) as Object != null) continue;
+                var type = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType;
+                if (type == typeof(GameObject)) f.SetValue(c, Child<Transform>(c, f.Name).gameObject);
+                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                {
+                    var child = Child<Transform>(c, f.Name).gameObject;
+                    var value = child.GetComponent(type) ?? child.AddComponent(type);
+                    f.SetValue(c, value);
+                    if (value is MonoBehaviour mb) Blank(mb, depth + 1);
+                }
+            }
+        }
+    }
+}
