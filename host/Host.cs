@@ -128,7 +128,7 @@ public sealed class Host : IDisposable
     // The game-server stand-in (stubs/GameServer), with its records in this run's folder, handing out the same DLC.
     void StartServer()
     {
-        var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--port", port.ToString(),
             "--data", Path.Combine(root, "server"), "--auth", Path.Combine(auth, "auth", "api"), "--dlc", dlc })
         {
