@@ -22,6 +22,7 @@ using DLC;
 using Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
@@ -29,14 +30,6 @@ using Object = UnityEngine.Object;
 
 public sealed class Host : IDisposable
 {
-    // The refs that the content's README gives for the objects the scenes point at.
-    static class Content
-    {
-        public const string StaticData = "static-data", ClientData = "client-data", Dialog = "dialog";
-        public static readonly string[] Localization = { "localization-en" };
-    }
-
-
     public static readonly string dlc = Path.Combine(Repo(AppContext.BaseDirectory), "004_Assets", "DLC");
     public readonly string root = Path.Combine(Path.GetTempPath(), "dallenia-" + Guid.NewGuid().ToString("N"));
     public readonly string auth;
@@ -51,6 +44,7 @@ public sealed class Host : IDisposable
     bool startupComplete;
     readonly HashSet<PopupBehaviourBase> popups = new HashSet<PopupBehaviourBase>();
     readonly List<GameObject> roots = new List<GameObject>();
+    AssetBundle build;
 
     // auth: the folder where the sign-in stand-in keeps its accounts (by default one of this run).
     public Host(string auth = null) { this.auth = auth ?? Path.Combine(root, "auth"); }
@@ -98,6 +92,7 @@ public sealed class Host : IDisposable
             "auth=file://" + auth + "\nserver=" + address + "\nenv=local\nmetrics=" + address + "/metrics/\n");
         StartServer();
 
+        build = Bundle(Path.Combine(dlc, "startup"));
         var version = ScriptableObject.CreateInstance<ClientVersion>();
         version.revision = 1;
         Resources.Register("version", version);
@@ -106,9 +101,9 @@ public sealed class Host : IDisposable
         Object.DontDestroyOnLoad(overlay);
         Resources.Register("Prefabs/LoadingScreen", overlay);
 
-        Application.logMessageReceived += (message, stackTrace, type) =>
+        Application.logMessageReceivedThreaded += (message, stackTrace, type) =>
         {
-            if (true) print(type + ": " + message);
+            if (type != LogType.Log) print(type + ": " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
         };
         EventManager.Instance.Subscribe<MenuChangedEvent>(e =>
         {
@@ -168,7 +163,7 @@ public sealed class Host : IDisposable
     // The player quits: every object hears of it, then the scenes go.
     public void Dispose()
     {
-        foreach (var b in Object.FindObjectsOfType<MonoBehaviour>()) b.SendMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
+        foreach (var go in Object.FindObjectsOfType<GameObject>()) go.SendMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
         PlayerLoop.Reset();
         StopServer();
         try { Directory.Delete(root, true); } catch (IOException) { }
@@ -185,8 +180,8 @@ public sealed class Host : IDisposable
     void BuildStartup()
     {
         startup = Root<Startup>("Startup");
-        startup.staticDataRef = new StaticDataRef { guid = Content.StaticData };
-        startup.clientDataRef = new ClientDataRef { guid = Content.ClientData };
+        startup.staticDataRef = new StaticDataRef { guid = "static-data" };
+        startup.clientDataRef = new ClientDataRef { guid = "client-data" };
         startup.errorPopup = Child<NotificationPopup>(startup, "ErrorPopup").gameObject;
         Child<VerticalLayoutGroup>(startup.errorPopup, "Layout");
         Blank(startup.errorPopup.GetComponent<NotificationPopup>());
@@ -197,10 +192,10 @@ public sealed class Host : IDisposable
         Root<Reporter>("Reporter");
         Root<AFPSCounter>("AFPSCounter");
         Root<AuthClientPlugin>("AuthClientPlugin");
-        Root<MTFLocalizationGlobal>("MTFLocalizationGlobal").manager = ScriptableObject.CreateInstance<MTFLocalizationManager>();
-        var source = ScriptableObject.CreateInstance<DLCLocalizationSource>();
-        source.mtfSources = Content.Localization.Select(guid => new MTFSourceBaseRef { guid = guid }).ToList();
-        Root<DLCLocalization>("DLCLocalization").dlcSources = new List<DLCLocalizationSource> { source };
+        Root<MTFLocalizationGlobal>("MTFLocalizationGlobal").manager =
+            (MTFLocalizationManager)build.LoadAsset("Assets/Localization/MTFLocalizationManager.asset", typeof(MTFLocalizationManager));
+        Root<DLCLocalization>("DLCLocalization").dlcSources = new List<DLCLocalizationSource>
+            { (DLCLocalizationSource)build.LoadAsset("Assets/Localization/DLCLocalizationSource.asset", typeof(DLCLocalizationSource)) };
         Root<GlobalLookupManager>("GlobalLookupManager");
         var loading = Root<LoadingScreen>("LoadingScreen");
         loading.gameObject.AddComponent<Animator>();
@@ -225,16 +220,28 @@ public sealed class Host : IDisposable
         Set(ui, "menuManager", menus);
         ui.playerBar = Child<PlayerBar>(ui.mainCanvas, "PlayerBar");
         ui.playerBar.gameObject.AddComponent<Animator>();
+        Child<TextMeshProUGUI>(Set(ui.playerBar, "achievementsNotification", Child<Transform>(ui.playerBar, "Achievements").gameObject), "Count");
         ui.navigationBar = Child<NavBar>(ui.mainCanvas, "NavBar");
         ui.navigationBar.defaultTabs = Enum.GetValues(typeof(NavBarTab.TabId)).Cast<NavBarTab.TabId>().Where(id => id != NavBarTab.TabId.NONE)
             .Select(id => { var tab = Child<NavBarTab>(ui.navigationBar, id.ToString()); tab.id = id; return (UITab)tab; }).ToList();
         ui.dialogManager = Child<DialogManager>(ui.mainCanvas, "Dialogs");
         ui.dialogManager.dialogRoot = ui.dialogManager.transform;
-        ui.dialogManager.dialogPrefab = new PrefabRef { guid = Content.Dialog };
+        ui.dialogManager.dialogPrefab = new PrefabRef();
         ui.tutorialCanvas = Child<Canvas>(ui, "TutorialCanvas");
         var touch = Root<Canvas>("TouchBlocker").gameObject.AddComponent<TouchBlocker>();
         foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
         Wake();
+    }
+
+    // The player build's own assets (the content's startup/ folder), read by the asset stand-in.
+    static AssetBundle Bundle(string folder)
+    {
+        using (var www = UnityWebRequestAssetBundle.GetAssetBundle("file://" + folder))
+        {
+            var request = www.SendWebRequest();
+            PlayerLoop.RunUntil(() => request.isDone, 10f);
+            return DownloadHandlerAssetBundle.GetContent(www);
+        }
     }
 
     T Root<T>(string name) where T : Component
@@ -259,9 +266,10 @@ public sealed class Host : IDisposable
         roots.Clear();
     }
 
-    static void Set(object target, string field, object value)
+    static T Set<T>(object target, string field, T value)
     {
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        return value;
     }
 
     // The scene's widgets that a component refers to and nothing else does: a child named after each serialized
