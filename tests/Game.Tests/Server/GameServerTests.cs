@@ -14,9 +14,9 @@ using Xunit;
 namespace Game.Tests.Server
 {
     // The game server's stand-in, started once for the class as the host starts it: a child process on loopback that
-    // keeps its records in a folder of its own, checks tokens against the sign-in stand-in's accounts and loads its
-    // static data from Data/DLC (the APK's DLC). The sign-in plug-in is initialised once per process, so its folder
-    // is the one AuthTests uses.
+    // keeps its records in a folder of its own, checks tokens against the sign-in stand-in's accounts and hands out the
+    // game's DLC, from which it loads its static data. The sign-in plug-in is initialised once per process, so its
+    // folder is the one AuthTests uses.
     public sealed class ServerProcess : IDisposable
     {
         public static readonly string Auth = Path.Combine(Path.GetTempPath(), "authclient-tests-" + Environment.ProcessId);
@@ -24,13 +24,13 @@ namespace Game.Tests.Server
         public readonly string Url;
         readonly Process process;
 
-        static string Dlc([CallerFilePath] string here = "") { return Path.Combine(Path.GetDirectoryName(here), "Data", "DLC"); }
+        static string Dlc([CallerFilePath] string here = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "004_Assets", "DLC")); }
 
         public ServerProcess()
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--data", Data, "--auth", Path.Combine(Auth, "auth", "api"), "--apk", Dlc() },
+                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--data", Data, "--auth", Path.Combine(Auth, "auth", "api"), "--dlc", Dlc() },
                 RedirectStandardOutput = true, UseShellExecute = false,
             };
             process = Process.Start(start);
