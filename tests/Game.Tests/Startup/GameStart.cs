@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace Game.Tests.Startup
+{
+    // The program's start, once for all the tests of the "Game" collection: the host's player runs Startup to the main
+    // menu, with the game-server stand-in, and stays there for the tests that go on from it (menus, popups, commands,
+    // the battle). The sign-in plug-in is initialised once per process, so its folder is the one the Auth tests use.
+    public sealed class GameStart : IDisposable
+    {
+        public readonly Host host = new Host(Auth.AuthTests.server);
+        public readonly List<string> printed = new List<string>();
+        public readonly bool started;
+
+        public GameStart()
+        {
+            host.print = printed.Add;
+            host.Start();
+            started = host.RunToMainMenu(120f);
+        }
+
+        public string Log { get { return string.Join("\n", printed); } }
+
+        public void Dispose() { host.Dispose(); }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameStart> { }
+}
