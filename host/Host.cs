@@ -18,9 +18,9 @@ using DalleNia.UI.Menus;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
 using DalleNia.UI.Popups.States;
-using DLC;
 using Localization;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -103,7 +103,7 @@ public sealed class Host : IDisposable
 
         Application.logMessageReceivedThreaded += (message, stackTrace, type) =>
         {
-            if (type != LogType.Log) print(type + ": " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) print(type + ": " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
         };
         EventManager.Instance.Subscribe<MenuChangedEvent>(e =>
         {
@@ -113,7 +113,11 @@ public sealed class Host : IDisposable
         });
         EventManager.Instance.Subscribe<PopupOpenedEvent>(e => print("dialog open: " + e.popupTypeName));
         EventManager.Instance.Subscribe<PopupCloseEvent>(e => print("popup closed: " + e.popupTypeName));
-        EventManager.Instance.Subscribe<StartupCompleteEvent>(e => { startupComplete = true; print("startup complete"); });
+        EventManager.Instance.Subscribe<StartupCompleteEvent>(e =>
+        {
+            startupComplete = true;
+            print("startup complete: player " + AccountManager.Current.playerID + ", level " + AccountManager.Current.level);
+        });
 
         SceneManager.RegisterScene("Startup", BuildStartup);
         SceneManager.RegisterScene("MainScene", BuildMainScene);
@@ -131,10 +135,22 @@ public sealed class Host : IDisposable
         }
         server = Process.Start(info);
         AppDomain.CurrentDomain.ProcessExit += (s, e) => StopServer();
-        server.OutputDataReceived += (s, e) => { if (e.Data != null) print("server: " + e.Data); };
-        server.ErrorDataReceived += (s, e) => { if (e.Data != null) print("server: " + e.Data); };
-        server.BeginOutputReadLine();
-        server.BeginErrorReadLine();
+        print("server: " + (server.StandardOutput.ReadLine() ?? "did not start")); // its first line, once it listens
+        Pass(server.StandardOutput);
+        Pass(server.StandardError);
+    }
+
+    // What the server prints, printed on the player's main thread.
+    void Pass(StreamReader from)
+    {
+        new System.Threading.Thread(() =>
+        {
+            for (string line; (line = from.ReadLine()) != null;)
+            {
+                string said = line;
+                PlayerLoop.Post(() => print("server: " + said));
+            }
+        }) { IsBackground = true }.Start();
     }
 
     // Runs the player until the main menu is open after Startup has finished (true), an error popup opens or time runs out.
@@ -175,8 +191,10 @@ public sealed class Host : IDisposable
         server?.WaitForExit();
     }
 
-    // The Startup scene: Startup with its data refs, the splash screen, the log viewer, the sign-in plug-in, the
-    // localization and DLC managers, the loading screen and the popup manager that Startup's error popups go to.
+    // The Startup scene: Startup with its data refs, the splash screen, the log viewer, the sign-in plug-in, the DLC
+    // localization, the loading screen, the music and sound managers, and the popup canvas that Startup's error popups
+    // go to, which stays when Startup is unloaded (PopupManager keeps it) and so also holds the localization manager.
+    // The DLC's GlobalLookupManager makes itself, kept across scenes.
     void BuildStartup()
     {
         startup = Root<Startup>("Startup");
@@ -192,16 +210,19 @@ public sealed class Host : IDisposable
         Root<Reporter>("Reporter");
         Root<AFPSCounter>("AFPSCounter");
         Root<AuthClientPlugin>("AuthClientPlugin");
-        Root<MTFLocalizationGlobal>("MTFLocalizationGlobal").manager =
-            (MTFLocalizationManager)build.LoadAsset("Assets/Localization/MTFLocalizationManager.asset", typeof(MTFLocalizationManager));
         Root<DLCLocalization>("DLCLocalization").dlcSources = new List<DLCLocalizationSource>
             { (DLCLocalizationSource)build.LoadAsset("Assets/Localization/DLCLocalizationSource.asset", typeof(DLCLocalizationSource)) };
-        Root<GlobalLookupManager>("GlobalLookupManager");
         var loading = Root<LoadingScreen>("LoadingScreen");
         loading.gameObject.AddComponent<Animator>();
         Blank(loading);
+        Blank(Root<MusicManager>("MusicManager"));
+        var sfx = Root<SFXManager>("SFXManager");
+        sfx.gameObject.AddComponent<AudioSource>();
+        sfx.gameObject.AddComponent<AudioSource>();
         var popupCanvas = Root<Canvas>("PopupCanvas");
         popupCanvas.gameObject.AddComponent<PopupManager>().popupContentRoot = Child<RectTransform>(popupCanvas, "Popups");
+        popupCanvas.gameObject.AddComponent<MTFLocalizationGlobal>().manager =
+            (MTFLocalizationManager)build.LoadAsset("Assets/Localization/MTFLocalizationManager.asset", typeof(MTFLocalizationManager));
         Wake();
     }
 
@@ -211,7 +232,15 @@ public sealed class Host : IDisposable
     {
         Root<Camera>("UICamera").gameObject.AddComponent<UICamera>();
         Root<EventSystem>("EventSystem");
+        var audio = Root<AudioManager>("AudioManager");
+        audio.gameMixer = Mixer<AudioMixer>("GameMixer");
+        audio.defaultGroup = Mixer<AudioMixerGroup>("SFX");
         var ui = Root<UIManager>("UIManager");
+        Set(ui, "menuMusic", AudioClip.Create("MenuMusic", 44100 * 60, 2, 44100, false)); // silent, as missing art is blank
+        ui.mainMenuSnapshot = Mixer<AudioMixerSnapshot>("MainMenu");
+        ui.battleFightingSnapShot = Mixer<AudioMixerSnapshot>("BattleFighting");
+        ui.battleMovementSnapshot = Mixer<AudioMixerSnapshot>("BattleMovement");
+        ui.lootRoomSnapShot = Mixer<AudioMixerSnapshot>("LootRoom");
         ui.mainCanvas = Child<Canvas>(ui, "MainCanvas");
         ui.mainCanvas.gameObject.AddComponent<GraphicRaycaster>();
         var menus = Child<MenuManager>(ui.mainCanvas, "Menus");
@@ -242,6 +271,11 @@ public sealed class Host : IDisposable
             PlayerLoop.RunUntil(() => request.isDone, 10f);
             return DownloadHandlerAssetBundle.GetContent(www);
         }
+    }
+
+    T Mixer<T>(string name) where T : Object
+    {
+        return build.LoadAssetWithSubAssetsAsync<T>("Assets/Audio/GameMixer.mixer").allAssets.Cast<T>().First(o => o.name == name);
     }
 
     T Root<T>(string name) where T : Component
@@ -280,7 +314,7 @@ public sealed class Host : IDisposable
         {
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (f.IsNotSerialized || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetValue(c) as Object != null) continue;
+                if (f.IsDefined(typeof(NonSerializedAttribute)) || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetValue(c) as Object != null) continue;
                 var type = f.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : f.FieldType;
                 if (type == typeof(GameObject)) f.SetValue(c, Child<Transform>(c, f.Name).gameObject);
                 else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)

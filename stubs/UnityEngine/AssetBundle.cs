@@ -118,6 +118,12 @@ namespace UnityEngine
                 foreach (var mb in go.GetComponentsInChildren<MonoBehaviour>(true)) Fill(mb, mb.gameObject, 0);
                 return objects;
             }
+            if (type == typeof(Audio.AudioMixer))
+            {
+                var mixer = (Audio.AudioMixer)Create(type, description, title, path);
+                return new Object[] { mixer }.Concat((description["groups"] ?? new JArray()).Select(g => (Object)mixer.AddGroup((string)g)))
+                    .Concat((description["snapshots"] ?? new JArray()).Select(n => (Object)mixer.AddSnapshot((string)n))).ToArray();
+            }
             return new[] { Create(type, description, title, path) };
         }
 

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("Game.Tests.Startup.GameLast", "Game.Tests")]
 
 namespace Game.Tests.Startup
 {
@@ -27,4 +31,14 @@ namespace Game.Tests.Startup
 
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameStart> { }
+
+    // The game's collection runs last: what it starts once per process (metrics, the sign-in plug-in) the other tests
+    // start their own way first.
+    public class GameLast : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName == "Game").ThenBy(c => c.UniqueID);
+        }
+    }
 }
