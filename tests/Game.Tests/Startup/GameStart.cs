@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
 using Xunit.Abstractions;
@@ -26,7 +27,11 @@ namespace Game.Tests.Startup
 
         public string Log { get { return string.Join("\n", printed); } }
 
-        public void Dispose() { host.Dispose(); }
+        public void Dispose()
+        {
+            host.Dispose();
+            if (Directory.Exists(Auth.AuthTests.server)) Directory.Delete(Auth.AuthTests.server, true);
+        }
     }
 
     [CollectionDefinition("Game")]
