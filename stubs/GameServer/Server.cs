@@ -47,6 +47,12 @@ namespace ServerStandIn
         {
             reply = string.Empty;
             next = null;
+            if (method == "POST" && path.StartsWith("/metrics/"))
+            {
+                // The metrics service's part: each batch the game posts is kept, a line each.
+                File.AppendAllText(Path.Combine(data, "metrics.log"), body.Replace("\n", " ") + "\n");
+                return 200;
+            }
             string account = Account(header("Authorization"));
             if (account == null)
             {
