@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using DalleNia;
 using DalleNia.Server;
 using DalleNia.Shared;
@@ -13,92 +11,10 @@ using Xunit;
 
 namespace Game.Tests.Server
 {
-    // The game server's stand-in, started once for the class as the host starts it: a child process on loopback that
-    // keeps its records in a folder of its own, checks tokens against the sign-in stand-in's accounts and hands out the
-    // game's DLC, from which it loads its static data. The sign-in plug-in is initialised once per process, so its
-    // folder is the one AuthTests uses.
-    public sealed class ServerProcess : IDisposable
+    public class GameServerTests : ServerClient
     {
-        public static readonly string Auth = Path.Combine(Path.GetTempPath(), "authclient-tests-" + Environment.ProcessId);
-        public readonly string Data = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
-        public readonly string Url;
-        readonly Process process;
-
-        static string Dlc([CallerFilePath] string here = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "004_Assets", "DLC")); }
-
-        public ServerProcess()
+        public GameServerTests(ServerProcess server) : base(server)
         {
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--data", Data, "--auth", Path.Combine(Auth, "auth", "api"), "--dlc", Dlc() },
-                RedirectStandardOutput = true, UseShellExecute = false,
-            };
-            process = Process.Start(start);
-            Url = process.StandardOutput.ReadLine();
-        }
-
-        public void Dispose()
-        {
-            process.Kill();
-            process.WaitForExit();
-            Directory.Delete(Data, true);
-        }
-    }
-
-    // The client side as AccountManager builds it (GameServer, CommandQueue, CommandRequestPolicy, GameContext), signed
-    // in to a new account for each test and loaded from the server.
-    public class GameServerTests : IClassFixture<ServerProcess>, IDisposable
-    {
-        readonly ServerProcess server;
-
-        public GameServerTests(ServerProcess server)
-        {
-            this.server = server;
-            PlayerLoop.Reset();
-            PlayerLoop.dataRoot = Path.Combine(server.Data, "player");
-            if (Directory.Exists(Path.Combine(ServerProcess.Auth, "auth"))) Directory.Delete(Path.Combine(ServerProcess.Auth, "auth"), true);
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "server.txt"), "server=" + server.Url + "\nauth=file://" + ServerProcess.Auth + "\n");
-            ServerSettings.CheckOverride();
-            Resources.Register("Prefabs/LoadingScreen", new GameObject("LoadingScreen"));
-            var version = ScriptableObject.CreateInstance<ClientVersion>();
-            version.revision = 1;
-            Resources.Register("version", version);
-            new GameObject("AuthClientPlugin").AddComponent<AuthClientPlugin>();
-            Settle(AccountManager.Instance.Load());
-            Settle(AccountManager.Instance.InitPlayerData());
-        }
-
-        public void Dispose()
-        {
-            PlayerLoop.Reset();
-        }
-
-        static Exception Run(Func<Action, Action<Exception>, IPromise> wait)
-        {
-            Exception error = null;
-            bool settled = false;
-            wait(() => settled = true, e => { error = e; settled = true; });
-            Assert.True(PlayerLoop.RunUntil(() => settled, 20));
-            return error;
-        }
-
-        static void Settle(IPromise promise) { Assert.Null(Run((ok, fail) => promise.Then(ok).Catch(fail))); }
-
-        static T Settle<T>(IPromise<T> promise)
-        {
-            T value = default(T);
-            Assert.Null(Run((ok, fail) => promise.Then(v => { value = v; ok(); }).Catch(fail)));
-            return value;
-        }
-
-        static Exception Rejected(IPromise promise) { return Assert.IsType<Exception>(Run((ok, fail) => promise.Then(ok).Catch(fail))); }
-
-        // The server's record of the player, as the client reloads it.
-        static PlayerConfig Record()
-        {
-            var response = Settle(AccountManager.Server.GetWithAuthRetry("/player/" + AccountManager.UserBBBID));
-            Assert.Equal(200, response.responseCode);
-            return PlayerConfig.create(response.stringValue);
         }
 
         [Fact]
