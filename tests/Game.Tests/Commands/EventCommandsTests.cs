@@ -19,7 +19,7 @@ namespace Game.Tests.Commands
         {
         }
 
-        static EventMissionChainData Chain { get { return StaticData.Instance.allEventMissionChains.GetMissionChainData(Event); } }
+        static EventMissionChainData Chain { get { return DalleNia.StaticData.Instance.allEventMissionChains.GetMissionChainData(Event); } }
 
         // EventMenu.OnClick_BattleButton on the event's first mission.
         static ExecutionResult Enter() { return AccountManager.CommandQueue.Execute(new EnterEventMission(PlayerTime.Now, Event, Chain.missionStatics[0].gameData.ID)); }
@@ -67,7 +67,7 @@ namespace Game.Tests.Commands
         [Fact]
         public void OpenLockedCrateSpendsTheKeysAndGivesTheCrate()
         {
-            int keys = StaticData.Instance.allCrates.Get(GameConstants.lockedCrates[0]).NumKeysRequired;
+            int keys = DalleNia.StaticData.Instance.allCrates.Get(GameConstants.lockedCrates[0]).NumKeysRequired;
             Grant(p => p.currencies[Currency.Key] = keys);
 
             Done(AccountManager.CommandQueue.Execute(new OpenLockedCrateCommand(PlayerTime.Now)));

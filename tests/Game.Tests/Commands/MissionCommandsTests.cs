@@ -14,13 +14,13 @@ namespace Game.Tests.Commands
         {
         }
 
-        static MissionChainData Chain { get { return StaticData.Instance.allMissionChains.missionchain[0].gameData; } }
+        static MissionChainData Chain { get { return DalleNia.StaticData.Instance.allMissionChains.missionchain[0].gameData; } }
 
         // TutorialData.SetCompleted, as the tutorial's last step calls it.
         [Fact]
         public void TutorialCompleteMarksTheTutorialDone()
         {
-            var tutorial = StaticData.Instance.allTutorials.firstTutorial;
+            var tutorial = DalleNia.StaticData.Instance.allTutorials.firstTutorial;
 
             Sent(tutorial.SetCompleted);
 

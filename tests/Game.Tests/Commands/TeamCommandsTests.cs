@@ -64,7 +64,7 @@ namespace Game.Tests.Commands
         [Fact]
         public void UnlockCharacterUnlocksItForItsTokens()
         {
-            Grant(p => p.AddCharacter(StaticData.Instance, Newcomer, GameConstants.GetCharacterTokensRequired(Newcomer)));
+            Grant(p => p.AddCharacter(DalleNia.StaticData.Instance, Newcomer, GameConstants.GetCharacterTokensRequired(Newcomer)));
 
             Done(AccountManager.CommandQueue.Execute(new UnlockCharacter(PlayerTime.Now, Newcomer)));
 
@@ -77,7 +77,7 @@ namespace Game.Tests.Commands
         [Fact]
         public void EquipUnitPutsTheCharacterInTheTeamsSlot()
         {
-            Grant(p => p.AddCharacter(StaticData.Instance, Newcomer, 0, true));
+            Grant(p => p.AddCharacter(DalleNia.StaticData.Instance, Newcomer, 0, true));
 
             Done(AccountManager.CommandQueue.Execute(new EquipUnit(PlayerTime.Now, 0, 0, (int)Newcomer), true, false, false));
 
@@ -109,7 +109,7 @@ namespace Game.Tests.Commands
         [Fact]
         public void ACharacterWithoutEnoughTokensStaysLocked()
         {
-            Grant(p => p.AddCharacter(StaticData.Instance, Newcomer, GameConstants.GetCharacterTokensRequired(Newcomer) - 1));
+            Grant(p => p.AddCharacter(DalleNia.StaticData.Instance, Newcomer, GameConstants.GetCharacterTokensRequired(Newcomer) - 1));
 
             var result = AccountManager.CommandQueue.Execute(new UnlockCharacter(PlayerTime.Now, Newcomer));
 
@@ -130,7 +130,7 @@ namespace Game.Tests.Commands
         public void TheCheatCommandsAreRefused()
         {
             Assert.Equal(ValidationCodes.CHEAT_FAILURE, AccountManager.CommandQueue.Execute(new CheatSnaponCommand(Card, 50)).ValidationCode);
-            Assert.Equal(ValidationCodes.CHEAT_FAILURE, AccountManager.CommandQueue.Execute(new CheatRewardCommand(StaticData.Instance.allRewards.rewards[0].gameData, 50)).ValidationCode);
+            Assert.Equal(ValidationCodes.CHEAT_FAILURE, AccountManager.CommandQueue.Execute(new CheatRewardCommand(DalleNia.StaticData.Instance.allRewards.rewards[0].gameData, 50)).ValidationCode);
 
             Assert.Equal(0, Same(p => p.snapOns[Card]).tokensCollected);
             Assert.Equal(0, Same(p => p.currencies[Currency.Gold]));

@@ -96,7 +96,7 @@ namespace Game.Tests.Server
                 Player.ClientLevel = Player.level;
                 if (!GameAbilityData.loaded())
                 {
-                    GameAbilityData.Load(StaticData.Instance.allAbilities.GetAbilityDataList());
+                    GameAbilityData.Load(DalleNia.StaticData.Instance.allAbilities.GetAbilityDataList());
                 }
                 Sent(Player.UpdateEvents);
             }
@@ -131,8 +131,8 @@ namespace Game.Tests.Server
                 yield return manager.StartCoroutine(manager.Startup());
                 yield return manager.StartCoroutine(manager.UpdateDLC(AccountManager.DLCData.static_data_version, AccountManager.DLCData.url, true));
                 yield return manager.StartCoroutine(DLCLocalization.Instance.Load());
-                string path = ScriptableObject.CreateInstance<StaticData>().ScriptableObjectPath;
-                yield return manager.StartCoroutine(StaticData.PerformLoad(new StaticDataRef { guid = manager.globalData.GUIDS.Values.First(g => g.path == path).key }));
+                string path = ScriptableObject.CreateInstance<DalleNia.StaticData>().ScriptableObjectPath;
+                yield return manager.StartCoroutine(DalleNia.StaticData.PerformLoad(new StaticDataRef { guid = manager.globalData.GUIDS.Values.First(g => g.path == path).key }));
                 done = true;
             }
             Assert.True(PlayerLoop.RunUntil(() => done, 20));
