@@ -91,7 +91,8 @@ namespace DalleNia.Tutorial {
 			CurrentTutorialStep = 0;
 
 			if(CurrentTutorial.steps.Count == 0) {
-				CurrentTutorial.SetCompleted();
+				CurrentTutorial = null;
+				tutorial.SetCompleted();
 				return;
 			}
 
@@ -120,11 +121,11 @@ namespace DalleNia.Tutorial {
                         var tut = CurrentTutorial;
                         CurrentTutorial = null;
 				        SingletonBehaviour<EventManager>.Instance.Send(new TutorialStepEvent());
-                        tut.SetCompleted();
 
                         SingletonBehaviour<UIManager>.Instance.enableTutorialCamera(false);
                         SingletonBehaviour<TouchBlocker>.Instance.ClearHighlightObjects();
                         SingletonBehaviour<UIManager>.Instance.dialogManager.CloseDialogs();
+                        tut.SetCompleted();
 				    }
 
 					else {
