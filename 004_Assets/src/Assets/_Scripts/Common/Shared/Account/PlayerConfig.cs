@@ -707,7 +707,7 @@ namespace DalleNia.Shared
 					missionScore += GameConstants.POINTS_PER_DEFENSE_ACTIVATED * 2;
 					break;
 				case 2:
-					missionScore += GameConstants.POINTS_NO_DEFENSE_ACTIVATED;
+					missionScore += GameConstants.POINTS_PER_DEFENSE_ACTIVATED;
 					break;				
 				}
 
