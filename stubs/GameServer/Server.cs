@@ -203,9 +203,10 @@ namespace ServerStandIn
                 {
                     player.arenaMissions = chain.gameData.missionStatics.Select((m, i) => new ArenaMissionData { ID = i }).ToList();
                 }
+                player.ArenaTier = Math.Max(player.ArenaTier, 1);
                 Add(notifications, ArenaMissionsNotification.NotificationCode, new
                 {
-                    currentTier = Math.Max(player.ArenaTier, 1), bestScore = player.BestArenaScore, currentScore = player.CurrentArenaScore,
+                    currentTier = player.ArenaTier, bestScore = player.BestArenaScore, currentScore = player.CurrentArenaScore,
                     percentile = player.ArenaResult, totalWins = player.TotalArenaWins, missions = player.arenaMissions,
                 });
             }

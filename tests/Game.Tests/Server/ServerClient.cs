@@ -165,6 +165,8 @@ namespace Game.Tests.Server
 
         protected static Exception Rejected(IPromise promise) { return Assert.IsType<Exception>(Run((ok, fail) => promise.Then(ok).Catch(fail))); }
 
+        protected static Exception Rejected<T>(IPromise<T> promise) { return Assert.IsType<Exception>(Run((ok, fail) => promise.Then(v => ok()).Catch(fail))); }
+
         // A command the game's caller executed: valid on the client, then processed by the server.
         protected static void Done(ExecutionResult result)
         {
