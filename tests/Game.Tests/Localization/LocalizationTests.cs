@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using DalleNia;
-using Game.Tests.StaticData;
+using Game.Tests.Data;
 using Localization;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -7,7 +7,7 @@ using DalleNia.UI.Popups;
 using DalleNia.UI.Popups.States;
 using Xunit;
 
-namespace Game.Tests.StaticData
+namespace Game.Tests.Data
 {
     // The game's tables as Startup loads them from the shipped DLC: StaticData, then ClientData.
     public class StaticDataTests : IDisposable

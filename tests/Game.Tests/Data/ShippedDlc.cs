@@ -7,7 +7,7 @@ using RSG;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests.StaticData
+namespace Game.Tests.Data
 {
     // The game's DLC (004_Assets/DLC) as Startup has it: the APK's bundles in the player's folder, then GlobalLookupManager
     // started and updated to the server's DLC (the same folder at version 1, as the server stand-in hands it out).
