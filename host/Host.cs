@@ -28,7 +28,7 @@ using UnityEngine.UI;
 using TMPro;
 using Object = UnityEngine.Object;
 
-public sealed class Host : IDisposable
+public sealed partial class Host : IDisposable
 {
     public static readonly string dlc = Path.Combine(Repo(AppContext.BaseDirectory), "004_Assets", "DLC");
     public readonly string root = Path.Combine(Path.GetTempPath(), "dallenia-" + Guid.NewGuid().ToString("N"));
@@ -121,6 +121,7 @@ public sealed class Host : IDisposable
 
         SceneManager.RegisterScene("Startup", BuildStartup);
         SceneManager.RegisterScene("MainScene", BuildMainScene);
+        RegisterBattleScenes();
         SceneManager.LoadScene("Startup");
     }
 
@@ -215,6 +216,7 @@ public sealed class Host : IDisposable
         var loading = Root<LoadingScreen>("LoadingScreen");
         loading.gameObject.AddComponent<Animator>();
         Blank(loading);
+        Set(loading, "tipIds", new List<string> { "LOADING_TIP_1" });
         Blank(Root<MusicManager>("MusicManager"));
         var sfx = Root<SFXManager>("SFXManager");
         sfx.gameObject.AddComponent<AudioSource>();
@@ -259,6 +261,7 @@ public sealed class Host : IDisposable
         ui.tutorialCanvas = Child<Canvas>(ui, "TutorialCanvas");
         var touch = Root<Canvas>("TouchBlocker").gameObject.AddComponent<TouchBlocker>();
         foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
+        foreach (var go in roots) Object.DontDestroyOnLoad(go); // the menus outlive a battle's level (UIManager loads it and "Empty" after)
         Wake();
     }
 

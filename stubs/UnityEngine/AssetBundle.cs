@@ -116,6 +116,9 @@ namespace UnityEngine
                 foreach (var (component, f) in fields) Populate(component, f);
                 root = outer;
                 foreach (var mb in go.GetComponentsInChildren<MonoBehaviour>(true)) Fill(mb, mb.gameObject, 0);
+                foreach (var (component, f) in fields) // a reference the data gives as null stays empty ("None")
+                    foreach (var p in (f as JObject)?.Properties().Where(p => p.Value.Type == JTokenType.Null) ?? Enumerable.Empty<JProperty>())
+                        SerializedCopy.Fields(component.GetType()).FirstOrDefault(x => x.Name == p.Name)?.SetValue(component, null);
                 return objects;
             }
             if (type == typeof(Audio.AudioMixer))

@@ -110,7 +110,7 @@ namespace DalleNia.UI.Menus {
         public void UpdateAchievementNotifications() {
             if (AccountManager.Current.Achievements == null) return;
             int Notifications = AccountManager.Current.Achievements.Values.Count(x => x.WaitingForCollection());
-            achievementsNotification.GetComponentInChildren<TMPro.TMP_Text>().text = Notifications.ToString();
+            achievementsNotification.GetComponentInChildren<TMPro.TMP_Text>(true).text = Notifications.ToString();
             achievementsNotification.gameObject.SetActive(Notifications > 0);
         }
 
