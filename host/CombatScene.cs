@@ -44,11 +44,13 @@ public sealed partial class Host
 
         var camera = Root<Camera>("Main Camera");
         camera.gameObject.tag = "MainCamera";
-        camera.transform.position = new Vector3(0f, 30f, -30f);
-        camera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+        camera.transform.position = new Vector3((float)GameConstants.LEVEL_WIDTH * 0.2f, 40f, 0f); // above the field's middle
+        camera.transform.rotation = Quaternion.Euler(90f, -90f, 0f); // looking down, the field's length across the screen
         Blank(camera.gameObject.AddComponent<CameraController>());
 
-        var hud = Root<Canvas>("InGameHud").gameObject.AddComponent<InGameHud>();
+        var canvas = Root<Canvas>("InGameHud");
+        canvas.gameObject.AddComponent<GraphicRaycaster>();
+        var hud = canvas.gameObject.AddComponent<InGameHud>();
         hud.playerUI = PlayerUI(hud, "PlayerUI");
         hud.enemyUI = PlayerUI(hud, "EnemyUI");
         hud.statusTextAnimator = Child<Animator>(hud, "statusText");
@@ -61,7 +63,7 @@ public sealed partial class Host
         gm.abilityData = StaticData.Instance.allAbilities;
         gm.leaderBonusData = StaticData.Instance.allLeaderBonuses;
         gm.constantsData = ScriptableObject.CreateInstance<GameConstantsData>();
-        gm.winMusic = gm.lossMusic = AudioClip.Create("BattleEnd", 44100 * 3, 2, 44100, false);
+        gm.winMusic = gm.lossMusic = Sound;
         gm.playerSlots = new[] { Player<Player_Local>(gm, "Player", hud.playerUI), Player<PlayerAI_Local>(gm, "Opponent", hud.enemyUI) };
         gm.playerAIHolder = Player<PlayerAI_Local>(gm, "AutoPlayer", PlayerUI(hud, "AutoPlayUI"));
         gm.victoryMenu = Drone<VictoryDroneMenu>(hud, "VictoryDrone");
@@ -101,16 +103,19 @@ public sealed partial class Host
         var mission = Child<MissionModeHud>(ui, "missionHud");
         Set(mission, "CheckPoints", Enumerable.Range(0, 3).Select(i => Blanked(Child<MissionCheckPoint>(mission, "CheckPoint" + i))).ToList());
         ui.missionHud = mission;
-        var card = Prefab<Card>("Card");
+        var card = Prefab<RectTransform>("Card").gameObject.AddComponent<Card>();
         card.gameObject.AddComponent<UIDraggable>();
         card.gameObject.AddComponent<AudioSource>();
         card.gameObject.AddComponent<Animator>();
+        card.cardSelectSFX = new[] { Sound };
         Blank(card);
         ui.m_CardPrefab = card.gameObject;
         Set(ui, "autoPlayBtn", Child<Button>(ui, "autoPlayBtn").gameObject);
         foreach (var c in new Component[] { ui, mission }.Concat(ui.arenaPlayerHuds)) Blank(c);
         return ui;
     }
+
+    static readonly AudioClip Sound = AudioClip.Create("Sound", 44100, 2, 44100, false); // silent, as missing sounds are
 
     T Player<T>(GameManager_Local gm, string name, PlayerUI ui) where T : Player_Local
     {

@@ -6,6 +6,8 @@ using DalleNia.Shared;
 using DalleNia.State;
 using FixMath.NET;
 using Game.Tests.Startup;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Method = DalleNia.State.GameAbilityData.TargetMethod;
 using Pref = DalleNia.State.GameAbilityData.TargetPref;
@@ -251,6 +253,45 @@ namespace Game.Tests.Battle
             Assert.False(state.movingToNextWave);
             Assert.Equal(start + 10, derek.position.y);
             Assert.Equal(-1, state.GetWinningTeam());
+        }
+
+        // The player's hand in the story battle: a card dragged onto the field and let go is played when the energy
+        // pays for it (the state spends the cost a tick later); a card costing more than what is left is refused.
+        [Fact]
+        public void ThePlayersCardIsPlayedWhenItsEnergyIsThereAndRefusedWithoutIt()
+        {
+            var gm = GameManager_Local.Instance;
+            gm.currentLoadout = live;
+            var player = gm.playerSlots[PLAYER];
+            Assert.True(StoryBattle.Run(() => player.Energy >= GameConstants.STARTING_ENERGY, 30f));
+            var hand = gm.hud.playerUI.m_Panel.m_Slots.Select(s => s.m_Card).ToList();
+            var card = hand.OrderByDescending(c => c.Energy).First(c => c.Energy <= player.Energy);
+            float energy = gm.GetCurrentGameState().players[PLAYER].energy;
+
+            Drag(card);
+            StoryBattle.Run(() => gm.GetCurrentGameState().players[PLAYER].energy < energy, 1f);
+            Assert.InRange(gm.GetCurrentGameState().players[PLAYER].energy, energy - card.Energy, energy - card.Energy + 0.5f);
+
+            var dear = hand.Where(c => c != card && c.Energy > player.Energy).OrderBy(c => c.Energy).First();
+            energy = gm.GetCurrentGameState().players[PLAYER].energy;
+            Drag(dear);
+            StoryBattle.Run(() => false, 0.5f);
+            Assert.True(gm.GetCurrentGameState().players[PLAYER].energy > energy);
+        }
+
+        // A drag as the player makes it: picked up, moved over the player's side of the field, let go.
+        static void Drag(Card card)
+        {
+            var gm = GameManager_Local.Instance;
+            var at = Camera.main.WorldToScreenPoint(new Vector3(5f, 0f, (float)gm.GetCurrentGameState().players[PLAYER].maxSpawnY - 5f + gm.CameraOffset));
+            var pointer = new PointerEventData(EventSystem.current) { position = at };
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.dragHandler);
+            Input.SetMouseButton(0, true);
+            StoryBattle.Run(() => false, 0.2f);
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.endDragHandler);
+            Input.SetMouseButton(0, false);
+            StoryBattle.Run(() => false, 0.2f);
         }
     }
 }
