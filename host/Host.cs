@@ -228,8 +228,8 @@ public sealed partial class Host : IDisposable
         Wake();
     }
 
-    // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar and dialogs,
-    // the touch blocker and the event system.
+    // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar, dialogs and the
+    // layer that dragged cards move on, the touch blocker and the event system.
     void BuildMainScene()
     {
         Root<Camera>("UICamera").gameObject.AddComponent<UICamera>();
@@ -259,6 +259,7 @@ public sealed partial class Host : IDisposable
         ui.dialogManager.dialogRoot = ui.dialogManager.transform;
         ui.dialogManager.dialogPrefab = new PrefabRef();
         ui.tutorialCanvas = Child<Canvas>(ui, "TutorialCanvas");
+        Child<RectTransform>(ui.mainCanvas, "DragLayer").gameObject.tag = "DragLayer";
         var touch = Root<Canvas>("TouchBlocker").gameObject.AddComponent<TouchBlocker>();
         foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
         foreach (var go in roots) Object.DontDestroyOnLoad(go); // the menus outlive a battle's level (UIManager loads it and "Empty" after)

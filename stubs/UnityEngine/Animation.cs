@@ -110,9 +110,11 @@ namespace UnityEngine
         // Nothing is ever recorded, so there is no playback to stop.
         public void StopPlayback() { }
 
-        // Advances the animator by deltaTime seconds, as the player loop does every frame.
+        // Advances the animator by deltaTime seconds, as the player loop does every frame (the base layer plays from the
+        // animator's first step).
         public void Update(float deltaTime)
         {
+            At(0);
             foreach (var id in triggers) Enter(At(0), names[id], 0f);
             triggers.Clear();
             foreach (var l in layers) l.state.time += deltaTime * speed / Mathf.Max(1e-4f, l.state.clipLength);

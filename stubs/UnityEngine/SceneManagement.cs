@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.SceneManagement. The project has no scene files: the host and tests register a builder
 // for each scene name (SceneManager.RegisterScene, in build order); loading a scene runs its builder, and the objects
-// it makes belong to that scene. An unregistered name loads as an empty scene. Single mode first destroys the
-// objects of the loaded scenes (but not those kept by DontDestroyOnLoad).
+// it makes belong to that scene; as in Unity, a name to load matches without regard to case. An unregistered name
+// loads as an empty scene. Single mode first destroys the objects of the loaded scenes (but not those kept by
+// DontDestroyOnLoad).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -113,7 +114,8 @@ namespace UnityEngine.SceneManagement
 
         static void Load(string sceneName, LoadSceneMode mode)
         {
-            var entry = new Entry { handle = ++nextHandle, name = sceneName, buildIndex = builders.FindIndex(b => b.Key == sceneName) };
+            int index = builders.FindIndex(b => string.Equals(b.Key, sceneName, StringComparison.OrdinalIgnoreCase));
+            var entry = new Entry { handle = ++nextHandle, name = index >= 0 ? builders[index].Key : sceneName, buildIndex = index };
             if (mode == LoadSceneMode.Single)
             {
                 foreach (var old in scenes.ToList()) Unload(old);

@@ -33,7 +33,7 @@ namespace Game.Tests.Server
         public readonly string Url;
         readonly Process process;
 
-        const string Schedules = "{\"s\": [{\"id\": 1, \"repeatPeriodDays\": 1, \"maxRepeats\": 100000, \"durationPeriodDays\": 1}], \"m\": ["
+        public const string Schedules = "{\"s\": [{\"id\": 1, \"repeatPeriodDays\": 1, \"maxRepeats\": 100000, \"durationPeriodDays\": 1}], \"m\": ["
             + "{\"id\": 1, \"schedule_id\": 1, \"mission_event_id\": 0, \"start_time\": \"2020-01-01T00:00:00Z\"},"
             + "{\"id\": 2, \"schedule_id\": 1, \"mission_event_id\": 1, \"start_time\": \"2020-01-01T00:00:00Z\"},"
             + "{\"id\": 3, \"schedule_id\": 1, \"mission_event_id\": 2, \"start_time\": \"2020-01-01T00:00:00Z\"}], \"sa\": []}";

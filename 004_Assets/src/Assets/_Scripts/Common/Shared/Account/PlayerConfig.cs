@@ -830,6 +830,7 @@ namespace DalleNia.Shared
 			RemoveInactiveEvents ();
 
 			List<MissionScheduleInstance> activeEvents = Schedules.Instance.getActiveMissionSchedules ();
+			ArenaSchedule = Schedules.Instance.getSchedule(StaticData.Instance.allEventMissionChains.GetMissionChainStatic(MissionChainData.MissionType.ARENA).gameData.ID);
 			foreach (var mission in activeEvents) {
 				if (!eventMissionInfo.ContainsKey(mission.mission_event_id)){
 					var addEventMissionCmd = AccountManager.CommandQueue.Execute(new AddEventMission(PlayerTime.Now, mission.mission_event_id, mission.getEndTime()));

@@ -1,0 +1,88 @@
+using System.Linq;
+using DalleNia;
+using DalleNia.Shared;
+using DalleNia.UI;
+using DalleNia.UI.Menus;
+using DalleNia.UI.Popups;
+using Game.Tests.Startup;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests.Menus
+{
+    // The events menu and the arena menu, reached by their navigation tabs once the player's level unlocks them, with
+    // the events and the arena that the server's schedules keep running; the arena's leaderboard and tier rewards.
+    [Collection("Game")]
+    public class EventArenaTests : MenuTest
+    {
+        public EventArenaTests(GameStart game, ITestOutputHelper output) : base(game, output) { }
+
+        static void ClickTab(NavBarTab.TabId id)
+        {
+            Ui.Click(UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == id).Button);
+        }
+
+        [Fact]
+        public void TheEventsTabListsTheRunningEventsAndEachEventsMissions()
+        {
+            Ui.LevelTo(game, GameConstants.EVENTS_TAB_UNLOCK);
+            ClickTab(NavBarTab.TabId.EVENTS);
+            var menu = Ui.Menu<EventMenu>();
+            var tabs = menu.GetComponentsInChildren<EventMissionTab>();
+            Assert.Equal(new[] { MissionChainData.MissionType.DAILY_MISSIONS, MissionChainData.MissionType.CHARACTER_EVENT }, tabs.Select(t => t.eventStatic.gameData.type));
+            Assert.Equal(tabs[0].Title, menu.Get<TMP_Text>("eventTitleLabel").text);
+
+            var character = tabs[1];
+            Ui.Click(character);
+            Assert.Equal(character.Title, menu.Get<TMP_Text>("eventTitleLabel").text);
+            var missions = menu.Get<EventMissionListingMenu>("missionListingMenu").GetComponentsInChildren<MissionButton>();
+            Assert.Equal(character.eventStatic.gameData.missionStatics.Select(m => m.gameData.ID), missions.Select(m => m.GameData.ID));
+
+            menu.OnClick_BattleButton();
+            Assert.True(menu.Get<GameObject>("backBtn").activeSelf);
+            Assert.True(Ui.Run(() => menu.Get<EventTeamMenu>("teamMenu").gameObject.activeSelf));
+            Ui.Back();
+            Assert.False(menu.Get<GameObject>("backBtn").activeSelf);
+            Assert.True(Ui.Run(() => !menu.Get<EventTeamMenu>("teamMenu").gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void TheArenaTabShowsTheArenaMissionsAndTheTeamForTheFirst()
+        {
+            Ui.LevelTo(game, GameConstants.ARENA_TAB_UNLOCK);
+            Assert.True(Ui.Run(() => AccountManager.Current.arenaMissions.Count > 0), "the arena missions did not arrive");
+            ClickTab(NavBarTab.TabId.ARENA);
+            var menu = Ui.Menu<ArenaMenu>();
+            var listing = menu.Get<ArenaMissionListingMenu>("missionListingMenu");
+            Assert.Equal(AccountManager.Current.arenaMissions.Count, listing.GetComponentsInChildren<MissionButton>().Length);
+            Assert.Equal((string)new LocalizedString("MENU_ARENA_TIER", AccountManager.Current.ArenaTier), menu.Get<TMP_Text>("tierHeaderText").text);
+
+            menu.Continue();
+            Assert.True(Ui.Run(() => menu.Get<ArenaTeamMenu>("teamMenu").gameObject.activeSelf));
+            Assert.True(menu.Get<GameObject>("backButtonObj").activeSelf);
+            Ui.Back();
+            Assert.True(Ui.Run(() => listing.gameObject.activeSelf && !menu.Get<ArenaTeamMenu>("teamMenu").gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void TheArenasLeaderboardLoadsThePlayersFromTheServer()
+        {
+            Ui.LevelTo(game, GameConstants.ARENA_TAB_UNLOCK);
+            ClickTab(NavBarTab.TabId.ARENA);
+            var menu = Ui.Menu<ArenaMenu>();
+
+            var leaderboard = Ui.Open<LeaderboardsPopup>(menu.ShowLeaderboard);
+            Assert.True(Ui.Run(() => !leaderboard.Get<GameObject>("loadingObj").activeSelf), "the leaderboard did not load");
+            Assert.True(leaderboard.Get<GameObject>("contentObj").activeSelf);
+            var names = leaderboard.GetComponentsInChildren<LeaderboardPlayer>().Select(p => p.Get<TMP_Text>("nameText").text);
+            Assert.Contains(AccountManager.Current.name, names);
+            Ui.Close(leaderboard);
+
+            var tiers = Ui.Open<TierRewardsPopup>(menu.ShowRewards);
+            Assert.Equal(StaticData.Instance.allTierRewards.tierRewards.Count, tiers.GetComponentsInChildren<ArenaTierReward>().Length);
+            Ui.Close(tiers);
+        }
+    }
+}

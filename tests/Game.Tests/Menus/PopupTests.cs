@@ -1,0 +1,167 @@
+using System.Linq;
+using DalleNia;
+using DalleNia.Shared;
+using DalleNia.UI;
+using DalleNia.UI.Menus;
+using DalleNia.UI.Menus.States;
+using DalleNia.UI.Popups;
+using Game.Tests.Startup;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests.Menus
+{
+    // The popups that the main menu's buttons open (options, credits, profile, inbox, achievements), the daily login
+    // reward and the level-up popup, each opened as the player opens it and closed with the back key.
+    [Collection("Game")]
+    public class PopupTests : MenuTest
+    {
+        public PopupTests(GameStart game, ITestOutputHelper output) : base(game, output) { }
+
+        [Fact]
+        public void OptionsShowTheVersionAndToggleTheMusic()
+        {
+            var options = Ui.Open<OptionsPopup>(UIManager.Instance.ShowOptionsPopup);
+            bool music = AudioManager.Instance.MusicEnabled;
+
+            Assert.Equal(ClientUtils.GetVersionString(), options.Get<TMP_Text>("versionLabel").text);
+            options.ToggleMusic();
+            Assert.Equal(!music, AudioManager.Instance.MusicEnabled);
+            options.ToggleMusic();
+            Assert.Equal(music, AudioManager.Instance.MusicEnabled);
+            Ui.Close(options);
+        }
+
+        [Fact]
+        public void CreditsOpenOverTheOptionsAndCloseAlone()
+        {
+            var options = Ui.Open<OptionsPopup>(UIManager.Instance.ShowOptionsPopup);
+            var credits = Ui.Open<CreditsPopup>(options.Credits);
+
+            Assert.Equal(credits.credits.Count, credits.entryHolder.GetComponentsInChildren<CreditGroup>().Length);
+            Assert.True(credits.GetComponent<Canvas>().sortingOrder > options.GetComponent<Canvas>().sortingOrder);
+            Ui.Close(credits);
+            Assert.Same(options, Assert.Single(Ui.Popups));
+            Ui.Close(options);
+        }
+
+        [Fact]
+        public void ProfileRenamesThePlayerOnTheServer()
+        {
+            var profile = Ui.Open<ProfilePopup>(UIManager.Instance.ShowProfilePopup);
+            Assert.Equal(AccountManager.Current.name, profile.playerNameField.text);
+            Assert.Contains(AccountManager.Current.level.ToString(), profile.playerLevelLabel.text);
+
+            profile.EditPlayerName();
+            profile.playerNameField.text = "Captain Menu";
+            profile.UpdatePlayerName();
+
+            Assert.Equal("Captain Menu", AccountManager.Current.name);
+            Assert.True(Ui.Run(() => Ui.Record(game).name == "Captain Menu"), "the name did not reach the server");
+            Ui.Close(profile);
+        }
+
+        [Fact]
+        public void InboxCollectsTheMailsRewardsAndDeletesIt()
+        {
+            var gold = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCircuit()).gameData.ID;
+            var id = Ui.Mail(game, "MAIL_GIFT", gold, 75);
+            long before = Ui.Record(game).currencies[Currency.Gold];
+
+            var inbox = Ui.Open<InboxPopup>(UIManager.Instance.ShowInboxPopup);
+            Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
+            Assert.Equal("MAIL_GIFT", inbox.Get<TMP_Text>("subjectLabel").text);
+            Assert.True(inbox.Get<UnityEngine.UI.Button>("collectBtn").gameObject.activeSelf);
+            inbox.CollectRewards();
+            Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] == before + 75), "the gold did not reach the server");
+            Assert.True(inbox.Get<UnityEngine.UI.Button>("deleteBtn").gameObject.activeSelf);
+
+            inbox.DeleteMail();
+            Assert.True(Ui.Run(() => Ui.Record(game).mailbox.mailMessages.All(m => m.ID != id)), "the mail was not deleted on the server");
+            Assert.DoesNotContain(inbox.GetComponentsInChildren<MailButton>(), b => b.MailData.ID == id);
+            Ui.Close(inbox);
+        }
+
+        [Fact]
+        public void AnOffensiveNameIsRefusedWithANotice()
+        {
+            var profile = Ui.Open<ProfilePopup>(UIManager.Instance.ShowProfilePopup);
+            string name = AccountManager.Current.name;
+
+            profile.playerNameField.text = "Bastard";
+            Ui.Ready();
+            profile.UpdatePlayerName();
+
+            var notice = Ui.Popup<NotificationPopup>();
+            Assert.Equal("INVALID_NAME_TITLE", notice.State.Title.TextId);
+            Assert.Equal(name, profile.playerNameField.text);
+            Assert.Equal(name, AccountManager.Current.name);
+            Ui.Close(notice);
+            Ui.Close(profile);
+        }
+
+        [Fact]
+        public void TheMainMenuOffersTheDailyLoginRewardUntilItIsCollected()
+        {
+            if (!AccountManager.Current.playerLogin.rewardCollected)
+            {
+                UIManager.MenuManager.StartMenu(new MainMenuState());
+                var daily = Ui.Popup<DailyRewardsPopup>();
+                long gold = Ui.Record(game).currencies[Currency.Gold];
+
+                daily.Collect();
+                Assert.True(Ui.Run(() => Ui.Record(game).playerLogin.rewardCollected), "the collection did not reach the server");
+                Assert.True(Ui.Record(game).currencies[Currency.Gold] > gold);
+                Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
+                Assert.True(daily.Get<UnityEngine.UI.Button>("closeBtn").gameObject.activeSelf);
+                Ui.Close(daily);
+            }
+            UIManager.MenuManager.StartMenu(new MainMenuState());
+            Ui.Menu<MainMenu>();
+            Ui.Wait(2f);
+            Assert.Empty(Ui.Popups);
+        }
+
+        [Fact]
+        public void ExperienceRaisesTheLevelWithAPopupForEachLevelAndUnlocksTheEventsTab()
+        {
+            if (AccountManager.Current.level < GameConstants.EVENTS_TAB_UNLOCK)
+            {
+                int level = AccountManager.Current.level;
+                var xp = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsXP()).gameData.ID;
+                Ui.Collect(game, Ui.Mail(game, "MAIL_XP", xp, GameConstants.ExperiencePoints[level][0] - AccountManager.Current.XP));
+                Assert.Equal(level + 1, Ui.Record(game).level);
+
+                UIManager.Instance.playerBar.UpdateXPBar();
+                var popup = Ui.Popup<PlayerLevelUpPopup>();
+                Assert.Equal(level.ToString(), popup.Get<TMP_Text>("playerLevelLabel").text);
+                Assert.Equal((level + 1).ToString(), popup.Get<TMP_Text>("nextPlayerLevelLabel").text);
+                Ui.Close(popup);
+            }
+            Ui.LevelTo(game, GameConstants.EVENTS_TAB_UNLOCK);
+            var events = UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.EVENTS);
+            Assert.True(events.Activated);
+            Assert.True(events.Button.interactable);
+        }
+
+        [Fact]
+        public void AchievementsListThePlayersAndCollectACompletedOne()
+        {
+            Ui.LevelTo(game, 3);
+            var achievements = Ui.Open<AchievementsPopup>(UIManager.Instance.ShowAchievementPopup);
+            var items = achievements.achievementsContent.GetComponentsInChildren<AchievementListItem>();
+            Assert.Equal(StaticData.Instance.allAchievements.achievements.Count(a => a.gameData.permanent), items.Length);
+            Assert.False(achievements.goalsTab.gameObject.activeSelf);
+
+            var level = items.First(i => i.Achievement.achievementID == (int)AchievementData.AchievementId.PLAYER_LEVEL);
+            Assert.True(level.Achievement.WaitingForCollection());
+            int tier = level.Achievement.tier;
+            level.OnClicked_Collect();
+            Assert.True(Ui.Run(() => Ui.Record(game).Achievements[level.Achievement.achievementID].tier == tier + 1), "the collection did not reach the server");
+            Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
+            Ui.Close(achievements);
+        }
+    }
+}

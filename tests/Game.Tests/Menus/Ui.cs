@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DalleNia;
+using DalleNia.Server;
+using DalleNia.Shared;
+using DalleNia.Events;
+using DalleNia.UI;
+using DalleNia.UI.Menus;
+using DalleNia.UI.Menus.States;
+using DalleNia.UI.Popups;
+using Game.Tests.Startup;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests.Menus
+{
+    // A test of the menus in the started game: it starts and ends at the main menu with no popup open, and what the
+    // game printed during it goes to the test's output.
+    public abstract class MenuTest : IDisposable
+    {
+        protected readonly GameStart game;
+        readonly ITestOutputHelper output;
+        readonly int mark;
+
+        protected MenuTest(GameStart game, ITestOutputHelper output)
+        {
+            this.game = game;
+            this.output = output;
+            mark = game.printed.Count;
+            Ui.Home(game);
+        }
+
+        // The game is left as the test found it: at the main menu with no popup, for the tests that follow.
+        public void Dispose()
+        {
+            try { Ui.Home(game); }
+            finally { foreach (var line in game.printed.Skip(mark)) output.WriteLine(line); }
+        }
+    }
+
+    // The player's hand on the started game: frames at a fast pace, clicks, the back key, and the way back to the main
+    // menu with no popup open that each test starts from.
+    public static class Ui
+    {
+        static DateTime lastPopup;
+        static MainMenu settled;
+
+        // Frames until done() holds (false after timeout seconds), the game's time running one and a half times as fast
+        // as the clock's: PopupManager refuses a popup less than half a real second after the last one, and the player
+        // cannot close one before its second-long opening animation has played, so the game's own popups that follow
+        // each other still open.
+        public static bool Run(Func<bool> done, float timeout = 20f)
+        {
+            var clock = Stopwatch.StartNew();
+            double last = 0;
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > timeout) return false;
+                Thread.Sleep(1);
+                double now = clock.Elapsed.TotalSeconds;
+                PlayerLoop.Frame((float)Math.Min(0.1, 1.5 * (now - last)));
+                last = now;
+            }
+            return true;
+        }
+
+        public static void Wait(float gameSeconds)
+        {
+            float end = Time.time + gameSeconds;
+            Run(() => Time.time >= end);
+        }
+
+        public static void Click(Component control)
+        {
+            Assert.True(ExecuteEvents.Execute(control.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler), control.name + " takes no click");
+            PlayerLoop.Frame(0.02f);
+        }
+
+        // The back key (Escape) pressed for one frame, as UIManager reads it.
+        public static void Back()
+        {
+            Input.SetKey(KeyCode.Escape, true);
+            PlayerLoop.Frame(0.02f);
+            Input.SetKey(KeyCode.Escape, false);
+            PlayerLoop.Frame(0.02f);
+        }
+
+        public static PopupBehaviourBase[] Popups
+        {
+            get { return PopupManager.Instance.popupContentRoot.GetComponentsInChildren<PopupBehaviourBase>().Where(p => p != null && p.PopupState != null).ToArray(); }
+        }
+
+        // The popup of type T once it is open (its Init has run) and, unless opening, its opening animation has played.
+        public static T Popup<T>(bool opening = false) where T : PopupBehaviourBase
+        {
+            T found = null;
+            Assert.True(Run(() => (found = Popups.OfType<T>().FirstOrDefault()) != null && (opening || found.CanClose), 10f), typeof(T).Name + " did not open");
+            lastPopup = DateTime.Now;
+            return found;
+        }
+
+        // Half a second after the last popup: PopupManager refuses one sooner (and the player takes that long to act).
+        public static void Ready()
+        {
+            var wait = lastPopup.AddSeconds(0.55) - DateTime.Now;
+            if (wait > TimeSpan.Zero) PlayerLoop.RunUntil(() => false, (float)wait.TotalSeconds);
+            lastPopup = DateTime.Now;
+        }
+
+        // The popup of type T that push() opens.
+        public static T Open<T>(Action push) where T : PopupBehaviourBase
+        {
+            Ready();
+            push();
+            return Popup<T>();
+        }
+
+        // The popup closed the way the player closes it, with the back key.
+        public static void Close(PopupBehaviourBase popup)
+        {
+            Back();
+            Assert.True(Run(() => popup == null), popup.name + " did not close");
+        }
+
+        // The menu of type T once its transition has ended.
+        public static T Menu<T>() where T : MenuBehaviourBase
+        {
+            bool ended = false;
+            EventManager.EventDelegate<MenuChangedEvent> end = e => ended |= e.Event == MenuChangedEvent.EventType.TRANSITION_END && UIManager.MenuManager.ActiveMenuBehaviour is T;
+            EventManager.Instance.Subscribe(end);
+            try
+            {
+                Assert.True(Run(() => ended || UIManager.MenuManager.ActiveMenuBehaviour is T && UIManager.MenuManager.menuOut.childCount == 0 && !UIManager.Instance.Transitioning),
+                    typeof(T).Name + " did not open; the menu is " + UIManager.MenuManager.ActiveMenuBehaviour);
+            }
+            finally { EventManager.Instance.Unsubscribe(end); }
+            return (T)UIManager.MenuManager.ActiveMenuBehaviour;
+        }
+
+        public static bool Closed(PopupBehaviourBase popup, float timeout = 10f)
+        {
+            return Run(() => popup == null, timeout);
+        }
+
+        // Each test starts here: the main menu open and no popup (the daily login reward's, that the main menu opens a
+        // second after it opens for a player who has not collected it yet, closed).
+        public static MainMenu Home(GameStart game)
+        {
+            Assert.True(game.started, game.Log);
+            CloseAll();
+            if (!(UIManager.MenuManager.ActiveMenuBehaviour is MainMenu)) UIManager.MenuManager.StartMenu(new MainMenuState());
+            var menu = Menu<MainMenu>();
+            if (menu != settled)
+            {
+                Wait(1.2f);
+                CloseAll();
+                settled = menu;
+            }
+            Assert.Empty(Popups);
+            return Menu<MainMenu>();
+        }
+
+        static void CloseAll()
+        {
+            if (Popups.Length > 0) lastPopup = DateTime.Now;
+            Assert.True(Run(() =>
+            {
+                foreach (var p in Popups.Where(p => p.CanClose)) p.Close();
+                return Popups.Length == 0;
+            }), "a popup stays open: " + string.Join(", ", Popups.Select(p => p.name)));
+        }
+
+        // The player's record as the server holds it.
+        public static PlayerConfig Record(GameStart game)
+        {
+            for (int tries = 0; ; tries++)
+            {
+                PlayerConfig record = null;
+                try { record = PlayerConfig.create(File.ReadAllText(Path.Combine(game.host.root, "server", "players", AccountManager.UserBBBID + ".json"))); }
+                catch (Exception) when (tries < 20) { }
+                if (record != null || tries >= 20) return record;
+                Thread.Sleep(10); // the server is writing it
+            }
+        }
+
+        static ulong lastMail = 1000;
+
+        // Mail that the server holds for the player (rewards by id and amount), fetched as the game's mail check does.
+        public static ulong Mail(GameStart game, string title, params int[] rewardsAndAmounts)
+        {
+            ulong id = ++lastMail;
+            var items = Enumerable.Range(0, rewardsAndAmounts.Length / 2).Select(i => new MailContentsRewardInfo(rewardsAndAmounts[2 * i], rewardsAndAmounts[2 * i + 1])).ToList();
+            string folder = Path.Combine(game.host.root, "server", "mail");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, AccountManager.UserBBBID + ".json"), JsonConvert.SerializeObject(new[] { new Dictionary<string, object>
+            {
+                ["id"] = id, ["title"] = title, ["time_created"] = (DateTime)PlayerTime.Now, ["expires_at"] = ((DateTime)PlayerTime.Now).AddDays(7),
+                ["content"] = new MailContents { Text = title, Items = items },
+            } }));
+            AccountManager.CommandQueue.Execute(new GetMailboxCommand(AccountManager.Current.mailbox.mailMessages, PlayerTime.Now), true);
+            Assert.True(Run(() => AccountManager.Current.mailbox.mailMessages.Any(m => m.ID == id)), "the mail did not arrive");
+            return id;
+        }
+
+        // The mail's rewards collected in the inbox, as the player collects them.
+        public static void Collect(GameStart game, ulong id)
+        {
+            var inbox = Open<InboxPopup>(UIManager.Instance.ShowInboxPopup);
+            Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
+            inbox.CollectRewards();
+            Assert.True(Run(() => Record(game).mailbox.mailMessages.Any(m => m.ID == id && m.Content.Collected)), "the mail was not collected");
+            Close(inbox);
+        }
+
+        // The player brought to the level by experience from the mail, the XP bar then updated as on coming back to the
+        // menu, and each level-up popup closed.
+        public static void LevelTo(GameStart game, int level)
+        {
+            var player = AccountManager.Current;
+            if (player.level >= level) return;
+            int xp = -player.XP;
+            for (int l = player.level; l < level; l++) xp += GameConstants.ExperiencePoints[l][0];
+            Collect(game, Mail(game, "MAIL_XP", StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsXP()).gameData.ID, xp));
+            int reached = player.ClientLevel;
+            EventManager.EventDelegate<PlayerLeveledUpEvent> leveled = e => reached = e.level;
+            EventManager.Instance.Subscribe(leveled);
+            UIManager.Instance.playerBar.UpdateXPBar();
+            try
+            {
+                Assert.True(Run(() =>
+                {
+                    foreach (var popup in Popups.OfType<PlayerLevelUpPopup>().Where(p => p.CanClose)) { lastPopup = DateTime.Now; popup.Close(); }
+                    return reached >= level && PopupManager.Instance.NumActive == 0;
+                }, 30f), "level " + level + " not reached");
+            }
+            finally { EventManager.Instance.Unsubscribe(leveled); }
+        }
+
+        // A part of a menu or popup that its prefab sets in a private field.
+        public static T Get<T>(this object owner, string field)
+        {
+            for (var t = owner.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null) return (T)f.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, field);
+        }
+
+        // What the game printed (errors and exceptions) since mark.
+        public static string[] Errors(GameStart game, int mark)
+        {
+            return game.printed.Skip(mark).Where(l => l.StartsWith("Error") || l.StartsWith("Exception")).ToArray();
+        }
+    }
+}
