@@ -255,6 +255,29 @@ namespace Game.Tests.Battle
             Assert.Equal(-1, state.GetWinningTeam());
         }
 
+        [Fact]
+        public void AFullChargeMeterFiresTheEnemyLeadersChargeAttackAtOnceAndThePlayersWhenThePlayerUsesIt()
+        {
+            var state = Fielded(Match(GameState.BattleMode.OVERPOWER, new[] { Unit(UnitName.DEREK_A1) }, new[] { Unit(UnitName.DEREK_A1) }));
+            GameUnit mine = Essential(state, PLAYER), theirs = Essential(state, ENEMY);
+            for (int tick = 0; tick < 300 && !theirs.SuperAbility(); tick++) state.Simulate();
+            Assert.True(theirs.SuperAbility());
+            Assert.Equal(0, theirs.specialAttackCooldown);
+            Assert.Equal((double)GameConstants.SUPER_ATTACK_COOLDOWN, mine.specialAttackCooldown);
+            Assert.False(mine.SuperAbility());
+
+            var charge = GameAbilityData.Get(theirs.SuperAbilityId(), theirs.level, theirs.rarity);
+            var health = mine.Health;
+            state.Simulate();
+            Assert.Equal(health - charge.damage - charge.aoeDamage, mine.Health);
+            for (int tick = 0; tick < 30 && theirs.SuperAbility(); tick++) state.Simulate();
+            Assert.True(theirs.BaseAbility());
+
+            Card(PLAYER, mine.SuperAbilityId(), theirs.position, state.time).Apply(state);
+            Assert.True(mine.SuperAbility());
+            Assert.Equal(0, mine.specialAttackCooldown);
+        }
+
         // The player's hand in the story battle: a card dragged onto the field and let go is played when the energy
         // pays for it (the state spends the cost a tick later); a card costing more than what is left is refused.
         [Fact]
