@@ -164,6 +164,7 @@ namespace UnityEngine
         GameObject Build(JObject d, Transform parent, string title, List<(Component, JToken)> fields)
         {
             var go = new GameObject((string)d["name"] ?? title, false);
+            if (d["layer"] != null) go.layer = LayerMask.NameToLayer((string)d["layer"]);
             go.AddComponent(typeof(Transform));
             go.transform.SetParent(parent, false);
             foreach (JObject c in d["components"] ?? new JArray())

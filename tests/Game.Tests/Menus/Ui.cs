@@ -37,10 +37,15 @@ namespace Game.Tests.Menus
             Ui.Home(game);
         }
 
-        // The game is left as the test found it: at the main menu with no popup, for the tests that follow.
+        // The game is left as the test found it: at the main menu with no popup, for the tests that follow; it printed
+        // no error on the way.
         public void Dispose()
         {
-            try { Ui.Home(game); }
+            try
+            {
+                Ui.Home(game);
+                Assert.Empty(Ui.Errors(game, mark));
+            }
             finally { foreach (var line in game.printed.Skip(mark)) output.WriteLine(line); }
         }
     }

@@ -1,0 +1,100 @@
+using System.Linq;
+using DalleNia;
+using DalleNia.Shared;
+using DalleNia.UI;
+using DalleNia.UI.Menus;
+using DalleNia.UI.Popups;
+using Game.Tests.Startup;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests.Menus
+{
+    // The team select menu: a character unlocked with the tokens the mail brought and dragged into the team, and a card's
+    // details popup upgrading it.
+    [Collection("Game")]
+    public class TeamTests : MenuTest
+    {
+        public TeamTests(GameStart game, ITestOutputHelper output) : base(game, output) { }
+
+        static TeamSelectMenu OpenTeam()
+        {
+            Ui.Click(UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.TEAM).Button);
+            var menu = Ui.Menu<TeamSelectMenu>();
+            Assert.True(Ui.Run(() => menu.GetComponentsInChildren<CharacterButtonListItem>().Length > 0), "the characters are not listed");
+            return menu;
+        }
+
+        // The card dragged as the player drags it, onto the team's first slot.
+        static void Drag(ModButton card, TeamSelectMenu menu)
+        {
+            var slot = menu.teamListObj.GetComponentsInChildren<EmptyCardSlot>()[0];
+            var pointer = new PointerEventData(EventSystem.current) { position = UICamera.Instance.Camera.WorldToScreenPoint(slot.transform.position) };
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.beginDragHandler);
+            Ui.Wait(0.1f);
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.dragHandler);
+            Ui.Wait(0.1f);
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.endDragHandler);
+        }
+
+        static ModButton Leader(TeamSelectMenu menu, UnitName unit)
+        {
+            return menu.GetComponentsInChildren<CharacterButtonListItem>().First(i => i.LeaderId == (int)unit).leaderButton;
+        }
+
+        [Fact]
+        public void ANewCharacterIsUnlockedForItsTokensAndDraggedIntoTheTeam()
+        {
+            const UnitName newcomer = UnitName.TRICERACHOPS_A1;
+            var team = GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1;
+            var first = AccountManager.Current.teams[team][0];
+            if (!AccountManager.Current.Characters.ContainsKey(newcomer))
+            {
+                var tokens = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCharacterToken() && r.gameData.characterId == newcomer).gameData.ID;
+                Ui.Collect(game, Ui.Mail(game, "MAIL_TOKENS", tokens, GameConstants.GetCharacterTokensRequired(newcomer)));
+            }
+            var menu = OpenTeam();
+            var card = Leader(menu, newcomer);
+            if (!AccountManager.Current.Characters[newcomer].unlocked)
+            {
+                Assert.True(card.Locked);
+                Ui.Ready();
+                card.OnClick_Upgrade();
+                Assert.True(Ui.Run(() => Ui.Record(game).Characters[newcomer].unlocked), "the unlock did not reach the server");
+                Ui.Close(Ui.Popup<DetailsPopup>());
+                card = Leader(menu, newcomer);
+            }
+
+            Drag(card, menu);
+            Assert.True(Ui.Run(() => Ui.Record(game).teams[team][0] == newcomer), "the team did not change on the server");
+            Assert.Equal(newcomer, AccountManager.Current.teams[team][0]);
+
+            Drag(Leader(menu, first), menu);
+            Assert.True(Ui.Run(() => Ui.Record(game).teams[team][0] == first), "the team did not change back on the server");
+        }
+
+        [Fact]
+        public void ACardsDetailsUpgradeItsLevelForItsTokensAndGold()
+        {
+            var tech = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsTech()).gameData;
+            int id = (int)tech.abilityId;
+            int level = AccountManager.Current.snapOns[id].level;
+            var gold = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCircuit()).gameData.ID;
+            Ui.Collect(game, Ui.Mail(game, "MAIL_TECH", tech.ID, GameConstants.GetCardsRequired(level), gold, GameConstants.GetLevelUpgradeCurrencyCost(level)));
+            var menu = OpenTeam();
+            var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.GameData.ID == id);
+
+            var details = Ui.Open<DetailsPopup>(card.OnClick_Upgrade);
+            details.UpgradeCard(false);
+            Assert.Equal(level, AccountManager.Current.snapOns[id].level);
+            details.UpgradeCard(false);
+            Assert.True(Ui.Run(() => Ui.Record(game).snapOns[id].level == level + 1), "the upgrade did not reach the server");
+            Assert.Equal(0, Ui.Record(game).snapOns[id].tokensCollected);
+            Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
+            Ui.Wait(3f);
+            Ui.Close(details);
+        }
+    }
+}
