@@ -90,7 +90,9 @@ namespace Game.Tests.Commands
         {
             Settle(Player.GetDailyMissions());
 
-            var again = AccountManager.CommandQueue.Execute(new GenerateDailyMissionsCommand(PlayerTime.Now, PlayerTime.Now.Date));
+            // Built as GetDailyMissions builds it: the missions made since the daily schedule's last start.
+            var daily = DalleNia.StaticData.Instance.allEventMissionChains.GetMissionChainStatic(MissionChainData.MissionType.DAILY_MISSIONS);
+            var again = AccountManager.CommandQueue.Execute(new GenerateDailyMissionsCommand(PlayerTime.Now, Schedules.Instance.getSchedule(daily.gameData.ID).getPreviousStartTime()));
 
             Assert.Equal(ValidationCodes.CHEAT_FAILURE, again.ValidationCode);
         }
