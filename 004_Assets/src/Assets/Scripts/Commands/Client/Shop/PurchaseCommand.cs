@@ -106,7 +106,7 @@ namespace DalleNia.Server
 
             foreach (var reward in crateGenerationData)
             {
-                context.Player.AddReward(context.Data, reward.Key, reward.Value);
+                context.Player.AddReward(context.Data, reward.Key, reward.Value, true);
             }
         }
 

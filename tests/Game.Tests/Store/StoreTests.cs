@@ -1,0 +1,291 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using DalleNia;
+using DalleNia.Events;
+using DalleNia.Server;
+using DalleNia.Shared;
+using DalleNia.UI;
+using DalleNia.UI.Menus;
+using DalleNia.UI.Menus.States;
+using DalleNia.UI.Popups;
+using DalleNia.UI.Popups.States;
+using Game.Tests.Startup;
+using Localization;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests.Store
+{
+    // The store, from the main menu as the player opens it (the player bar's "buy more"), against the game-server
+    // stand-in: its tabs, buying with in-game currency through the confirm popups, and in-app purchases through the
+    // billing stand-in, which answers unpaid unless the test itself approves one purchase.
+    [Collection("Game")]
+    public class StoreTests
+    {
+        readonly GameStart game;
+
+        public StoreTests(GameStart game)
+        {
+            this.game = game;
+            Assert.True(game.started, game.Log);
+        }
+
+        static DalleNia.StaticData Data { get { return DalleNia.StaticData.Instance; } }
+
+        static bool Run(Func<bool> until, float seconds = 10f) { return PlayerLoop.RunUntil(until, seconds); }
+
+        static void Click(Button button)
+        {
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        }
+
+        // The store as the player bar's "buy more" opens it from the menu the player is on (the main menu after the
+        // start), once the popups in front are dismissed (the back button closes each once it has opened); its
+        // transition done.
+        static StoreMenu OpenStore()
+        {
+            var popups = PopupManager.Instance.popupContentRoot;
+            Assert.True(Run(() =>
+            {
+                var open = popups.GetComponentsInChildren<PopupBehaviourBase>();
+                foreach (var popup in open.Where(p => p.CanClose)) popup.Close();
+                return open.Length == 0;
+            }), string.Join(", ", popups.GetComponentsInChildren<PopupBehaviourBase>().Select(p => p.name)));
+            bool shown = UIManager.MenuManager.ActiveMenuBehaviour is StoreMenu;
+            EventManager.EventDelegate<MenuChangedEvent> ended = e => shown |= e.Event == MenuChangedEvent.EventType.TRANSITION_END;
+            EventManager.Instance.Subscribe(ended);
+            UIManager.Instance.playerBar.BuyMore((int)Currency.Gold);
+            Assert.True(Run(() => shown));
+            EventManager.Instance.Unsubscribe(ended);
+            return Assert.IsType<StoreMenu>(UIManager.MenuManager.ActiveMenuBehaviour);
+        }
+
+        static RectTransform Page(StoreMenu store, int page)
+        {
+            Click(store.storePageData[page].tab.Button);
+            Assert.Same(store.storePageData[page].tab, store.storeTabs.SelectedTab);
+            Assert.True(store.storePageData[page].content.gameObject.activeSelf);
+            return store.storePageData[page].content;
+        }
+
+        static string[] Names<T>(Component page, Func<T, TMPro.TMP_Text> name) where T : Component
+        {
+            return page.GetComponentsInChildren<T>().Select(i => name(i).text).ToArray();
+        }
+
+        // The player's record as the server keeps it.
+        PlayerConfig Record()
+        {
+            return PlayerConfig.create(File.ReadAllText(Path.Combine(game.host.root, "server", "players", AccountManager.UserBBBID + ".json")));
+        }
+
+        // The server's record once it holds what the client did (read five times a second).
+        PlayerConfig Agreed(Func<PlayerConfig, bool> done)
+        {
+            PlayerConfig record = null;
+            float next = 0f;
+            Assert.True(Run(() =>
+            {
+                if (Time.unscaledTime < next) return false;
+                next = Time.unscaledTime + 0.2f;
+                return done(record = Record());
+            }, 15f), game.Log);
+            return record;
+        }
+
+        static void Done(RSG.IPromise promise)
+        {
+            bool done = false;
+            promise.Then(() => done = true);
+            Assert.True(Run(() => done, 15f));
+        }
+
+        // The game's operators send the player a reward by mail (the server holds it); the player collects it.
+        void Gift(int rewardId, int amount)
+        {
+            ulong id = (ulong)DateTime.UtcNow.Ticks;
+            Directory.CreateDirectory(Path.Combine(game.host.root, "server", "mail"));
+            File.WriteAllText(Path.Combine(game.host.root, "server", "mail", AccountManager.UserBBBID + ".json"),
+                "[{\"id\": " + id + ", \"title\": \"Gift\", \"content\": {\"Items\": [{\"rewardId\": " + rewardId + ", \"stack\": " + amount + "}], \"Collected\": false}}]");
+            Done(AccountManager.CommandQueue.Execute(new GetMailboxCommand(AccountManager.Current.mailbox.mailMessages, PlayerTime.Now), true).Promise);
+            var mail = AccountManager.Current.mailbox.mailMessages.Where(m => m.ID == id).ToList();
+            Assert.Single(mail);
+            Done(AccountManager.CommandQueue.Execute(new CollectMailCommand(mail, PlayerTime.Now), true).Promise);
+        }
+
+        // A popup once it has opened (its animation done) and the player has read it (the popup manager shows no new
+        // popup within half a second of the last).
+        T Popup<T>() where T : PopupBehaviourBase
+        {
+            T popup = null;
+            Assert.True(Run(() => (popup = PopupManager.Instance.popupContentRoot.GetComponentInChildren<T>()) != null && popup.CanClose), game.Log);
+            Run(() => false, 0.5f);
+            return popup;
+        }
+
+        [Fact]
+        public void TheStoreShowsTheShippedItemsOnItsTabs()
+        {
+            var store = OpenStore();
+            var iap = Data.allInAppPurchases;
+
+            var currency = store.storePageData[3].content;
+            Assert.Same(store.storePageData[3].tab, store.storeTabs.SelectedTab);
+            Assert.True(currency.gameObject.activeSelf);
+            var categories = currency.GetComponentsInChildren<StoreCurrencyCategory>();
+            Assert.Equal(new[] { true, false }, categories.Select(c => c.goldHeader.activeSelf));
+            Assert.Equal(iap.currencyPacks.Select(p => p.viewData.name.Localize_Get()), Names<StoreListItem>(categories[0], i => i.itemName));
+            Assert.Equal(iap.currencyPacks.Select(p => p.gameData.amount.ToString()), Names<StoreListItem>(categories[0], i => i.costAmount));
+            Assert.Equal(iap.inAppPurchases.Select(p => p.viewData.name.Localize_Get()), Names<StoreListItem>(categories[1], i => i.itemName));
+
+            var featured = Page(store, 0);
+            Assert.Equal(iap.subscriptions.Concat(iap.starterPacks).Select(p => p.viewData.name.Localize_Get()), Names<StoreFeatureItem>(featured, i => i.packName));
+
+            var crates = Page(store, 2);
+            Assert.Equal(iap.lootCrates.Select(c => c.viewData.name.Localize_Get()), Names<StoreListItem>(crates, i => i.itemName));
+            Assert.Equal(iap.lootCrates.Select(c => c.gameData.amount.ToString()), Names<StoreListItem>(crates, i => i.costAmount));
+
+            var daily = Page(store, 1);
+            Assert.True(Run(() => daily.GetComponentsInChildren<StoreListItem>().Length > 0));
+            var deals = AccountManager.Current.dailyDeals.dailies;
+            Assert.NotEmpty(deals);
+            Assert.Equal(deals.Count, daily.GetComponentsInChildren<StoreListItem>().Length);
+            Assert.True(Run(() => store.dailyReset.text != ""));
+            Assert.Matches("^" + Regex.Escape("RESETS_IN".Localize_Get()) + @" \d\d:\d\d:\d\d$", store.dailyReset.text);
+        }
+
+        [Fact]
+        public void ACrateBoughtWithDynoreIsChargedAndItsLootShown()
+        {
+            var crate = Data.allInAppPurchases.lootCrates[0];
+            Gift(2, crate.gameData.amount);
+            var player = AccountManager.Current;
+            long dynore = player.currencies[Currency.Dynore], gold = player.currencies[Currency.Gold];
+            var item = Page(OpenStore(), 2).GetComponentsInChildren<StoreListItem>()[0];
+            string loaded = null;
+            EventManager.EventDelegate<SceneLoadedEvent> load = e => loaded = e.sceneName;
+            EventManager.Instance.Subscribe(load);
+
+            item.ConfirmPurchase();
+            var popup = Popup<ConfirmCratePurchasePopup>();
+            Assert.Equal(crate.viewData.name.Localize_Get(), popup.crateNameText.text);
+            popup.PurchaseCrate();
+
+            Assert.Equal(dynore - crate.gameData.amount, player.currencies[Currency.Dynore]);
+            Assert.True(player.currencies[Currency.Gold] > gold);
+            Assert.True(player.RewardsExist());
+            Assert.True(Run(() => loaded != null), game.Log);
+            Assert.Equal("AwesomeLootScene", loaded);
+            var record = Agreed(r => r.currencies[Currency.Dynore] == player.currencies[Currency.Dynore]);
+            Assert.Equal(player.currencies[Currency.Gold], record.currencies[Currency.Gold]);
+
+            // The loot room's own scene is not in the project: back to the menus as after a battle.
+            UIManager.Instance.LoadScene("Empty");
+            Assert.True(Run(() => loaded == "Empty" && UIManager.MenuManager.ActiveMenuBehaviour is StoreMenu), game.Log);
+            EventManager.Instance.Unsubscribe(load);
+        }
+
+        [Fact]
+        public void ADailyDealBoughtWithGoldIsChargedGrantedAndShownCollected()
+        {
+            var daily = Page(OpenStore(), 1);
+            Assert.True(Run(() => daily.GetComponentsInChildren<StoreDailyDealItem>().Length > 0, 15f));
+            var player = AccountManager.Current;
+            int i = player.dailyDeals.dailies.FindIndex(d => !d.claimed && Data.allInAppPurchases.GetDailyDeal(d.dailyDealID).gameData.payment == Currency.Gold);
+            var deal = player.dailyDeals.dailies[i];
+            int cost = Data.allInAppPurchases.GetDailyDeal(deal.dailyDealID).gameData.amount;
+            Gift(1, cost);
+            var item = daily.GetComponentsInChildren<StoreDailyDealItem>()[i];
+            long gold = player.currencies[Currency.Gold];
+
+            item.ConfirmPurchase();
+            var popup = Popup<StoreConfirmTechPurchase>();
+            popup.Purchase();
+
+            Assert.True(popup.Collected);
+            Assert.True(player.dailyDeals.dailies[i].claimed);
+            Assert.Equal(gold - cost + (Data.allRewards.Get(deal.rewardDataID).gameData.IsCircuit() ? deal.rewardAmount : 0), player.currencies[Currency.Gold]);
+            Assert.True(Run(() => popup == null, 5f));
+            Assert.Equal("BUTTON_COLLECTED".Localize_Get(), item.costAmount.text);
+            Assert.False(item.purchaseButton.interactable);
+            var record = Agreed(r => r.dailyDeals.dailies[i].claimed);
+            Assert.Equal(player.currencies[Currency.Gold], record.currencies[Currency.Gold]);
+            Assert.Equal(player.snapOns.Values.Sum(t => t.tokensCollected), record.snapOns.Values.Sum(t => t.tokensCollected));
+        }
+
+        [Fact]
+        public void APurchaseThePlayerCannotAffordIsRefusedWithTheStoresOffer()
+        {
+            var player = AccountManager.Current;
+            var crate = Data.allInAppPurchases.lootCrates.Last();
+            Assert.False(player.CanAfford(crate.gameData.payment, crate.gameData.amount));
+            long dynore = player.currencies[Currency.Dynore];
+            var item = Page(OpenStore(), 2).GetComponentsInChildren<StoreListItem>().Last();
+
+            item.ConfirmPurchase();
+            Popup<ConfirmCratePurchasePopup>().PurchaseCrate();
+
+            var refusal = (ConfirmationPopupState)Popup<ConfirmationPopup>().PopupState;
+            Assert.Equal("MENU_NOT_ENOUGH_DYNORE_TITLE", refusal.Title.TextId);
+            Assert.Equal(dynore, player.currencies[Currency.Dynore]);
+            Assert.Equal(dynore, Record().currencies[Currency.Dynore]);
+        }
+
+        [Fact]
+        public void AnInAppPurchaseIsAnsweredUnpaidAndGrantsNothing()
+        {
+            var player = AccountManager.Current;
+            var before = Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies);
+            var store = OpenStore();
+            var pack = Page(store, 3).GetComponentsInChildren<StoreCurrencyCategory>()[1].GetComponentInChildren<StoreListItem>();
+            var starter = Page(store, 0).GetComponentsInChildren<StoreFeatureItem>().Last();
+            var failed = new System.Collections.Generic.List<string>();
+            IAPStoreManager.Instance.PurchaseFail += failed.Add;
+
+            pack.ConfirmPurchase();
+            starter.Purchase();
+
+            IAPStoreManager.Instance.PurchaseFail -= failed.Add;
+            Assert.Equal(new[] { Data.allInAppPurchases.inAppPurchases[0].gameData.productId, Data.allInAppPurchases.starterPacks[0].gameData.productId }, failed);
+            Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies));
+            Assert.True(starter.purchaseButton.interactable);
+        }
+
+        [Fact]
+        public void AnApprovedPurchaseTheServerCannotVerifyGrantsNothing()
+        {
+            var player = AccountManager.Current;
+            var before = Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies);
+            var iap = Data.allInAppPurchases.inAppPurchases[0].gameData;
+            var pack = Page(OpenStore(), 3).GetComponentsInChildren<StoreCurrencyCategory>()[1].GetComponentInChildren<StoreListItem>();
+            string failed = null;
+            Action<string> fail = id => failed = id;
+            IAPStoreManager.Instance.PurchaseFail += fail;
+
+            UnityPurchasing.TestApprovePurchase(iap.productId);
+            pack.ConfirmPurchase();
+
+            Assert.True(Run(() => failed != null, 15f), game.Log);
+            Assert.Equal(iap.productId, failed);
+            var desync = Popup<NotificationPopup>();
+            Assert.Equal("SERVER_DESYNC", ((NotificationPopupState)desync.PopupState).Title.TextId);
+            Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies));
+            Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(Record().currencies));
+            failed = null;
+            pack.ConfirmPurchase();
+            IAPStoreManager.Instance.PurchaseFail -= fail;
+            Assert.Equal(iap.productId, failed);
+
+            // The popup's OK reloads the player and restarts the game (ResetHelper: the scenes "Empty" and "startup"),
+            // which the stand-in player cannot do: the popup goes the popup manager's way, the error handler as before.
+            PopupManager.Instance.PopPopup(desync);
+            typeof(ServerErrorHandler).GetProperty("ShowingErrorPopup").SetValue(ServerErrorHandler.Instance, false);
+            Assert.True(Run(() => desync == null));
+        }
+    }
+}
