@@ -219,21 +219,65 @@ namespace Game.Tests.Store
         }
 
         [Fact]
+        public void ACurrencyPackBoughtWithDynoreThroughItsConfirmPopupGivesItsGold()
+        {
+            var pack = Data.allInAppPurchases.currencyPacks[0].gameData;
+            Gift(2, pack.amount);
+            var player = AccountManager.Current;
+            long dynore = player.currencies[pack.payment], gold = player.currencies[Currency.Gold];
+            var item = Page(OpenStore(), 3).GetComponentsInChildren<StoreCurrencyCategory>()[0].GetComponentInChildren<StoreListItem>();
+
+            item.ConfirmPurchase();
+            var popup = Popup<StoreConfirmCurrencyPurchase>();
+            popup.Purchase();
+
+            Assert.Equal(dynore - pack.amount, player.currencies[pack.payment]);
+            Assert.Equal(gold + pack.rewards[0].amount, player.currencies[Currency.Gold]);
+            Assert.True(Run(() => popup == null));
+            var record = Agreed(r => r.currencies[pack.payment] == player.currencies[pack.payment]);
+            Assert.Equal(player.currencies[Currency.Gold], record.currencies[Currency.Gold]);
+        }
+
+        [Fact]
         public void APurchaseThePlayerCannotAffordIsRefusedWithTheStoresOffer()
         {
             var player = AccountManager.Current;
             var crate = Data.allInAppPurchases.lootCrates.Last();
             Assert.False(player.CanAfford(crate.gameData.payment, crate.gameData.amount));
             long dynore = player.currencies[Currency.Dynore];
-            var item = Page(OpenStore(), 2).GetComponentsInChildren<StoreListItem>().Last();
+            var store = OpenStore();
+            var item = Page(store, 2).GetComponentsInChildren<StoreListItem>().Last();
 
             item.ConfirmPurchase();
             Popup<ConfirmCratePurchasePopup>().PurchaseCrate();
 
-            var refusal = (ConfirmationPopupState)Popup<ConfirmationPopup>().PopupState;
-            Assert.Equal("MENU_NOT_ENOUGH_DYNORE_TITLE", refusal.Title.TextId);
+            var refusal = Popup<ConfirmationPopup>();
+            Assert.Equal("MENU_NOT_ENOUGH_DYNORE_TITLE", refusal.State.Title.TextId);
             Assert.Equal(dynore, player.currencies[Currency.Dynore]);
             Assert.Equal(dynore, Record().currencies[Currency.Dynore]);
+            refusal.OnConfirm_Click();
+            Assert.Same(store.storePageData[3].tab, store.storeTabs.SelectedTab);
+        }
+
+        // Rules.
+
+        [Fact]
+        public void ADailyDealIsSoldOnce()
+        {
+            var daily = Page(OpenStore(), 1);
+            Assert.True(Run(() => daily.GetComponentsInChildren<StoreDailyDealItem>().Length > 0, 15f));
+            var player = AccountManager.Current;
+            var deal = player.dailyDeals.dailies.FirstOrDefault(d => !d.claimed && Data.allInAppPurchases.GetDailyDeal(d.dailyDealID).gameData.payment == Currency.Gold)
+                ?? player.dailyDeals.dailies.First(d => d.claimed);
+            int cost = Data.allInAppPurchases.GetDailyDeal(deal.dailyDealID).gameData.amount;
+            Gift(1, 2 * cost);
+            // StoreConfirmTechPurchase.Purchase, once and again.
+            Func<PurchaseCommand> buy = () => new PurchaseCommand(PlayerTime.Now, deal.dailyDealID, deal.rewardDataID);
+            if (!deal.claimed) Done(AccountManager.CommandQueue.Execute(buy(), false, false).Promise);
+            long gold = player.currencies[Currency.Gold];
+
+            Assert.Equal(ValidationCodes.INVALID_PURCHASE_ID, AccountManager.CommandQueue.Execute(buy(), false, false).ValidationCode);
+            Assert.Equal(gold, player.currencies[Currency.Gold]);
         }
 
         [Fact]

@@ -185,7 +185,7 @@ namespace DalleNia.Server
                 {
                     return ValidationCodes.INSUFFICIENT_CURRENCY;
                 }
-                else if (PlayerTime.Now.Date > context.Player.dailyDeals.expiry && !dailyDeal.claimed)
+                else if (PlayerTime.Now.Date > context.Player.dailyDeals.expiry || dailyDeal.claimed)
                 {
                     return ValidationCodes.INVALID_PURCHASE_ID;
                 }
