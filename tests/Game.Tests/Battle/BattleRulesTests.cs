@@ -287,15 +287,21 @@ namespace Game.Tests.Battle
             gm.currentLoadout = live;
             var player = gm.playerSlots[PLAYER];
             Assert.True(StoryBattle.Run(() => player.Energy >= GameConstants.STARTING_ENERGY, 30f));
-            var hand = gm.hud.playerUI.m_Panel.m_Slots.Select(s => s.m_Card).ToList();
-            var card = hand.OrderByDescending(c => c.Energy).First(c => c.Energy <= player.Energy);
+            Func<List<Card>> hand = () => gm.hud.playerUI.m_Panel.m_Slots.Select(s => s.m_Card).ToList();
+            var card = hand().OrderByDescending(c => c.Energy).First(c => c.Energy <= player.Energy);
             float energy = gm.GetCurrentGameState().players[PLAYER].energy;
 
             Drag(card);
             StoryBattle.Run(() => gm.GetCurrentGameState().players[PLAYER].energy < energy, 1f);
             Assert.InRange(gm.GetCurrentGameState().players[PLAYER].energy, energy - card.Energy, energy - card.Energy + 0.5f);
 
-            var dear = hand.Where(c => c != card && c.Energy > player.Energy).OrderBy(c => c.Energy).First();
+            // The hand is dealt at random: play on until a card costs more than the energy the drag's time can bring.
+            Card dear;
+            for (int i = 0; (dear = hand().Where(c => c.Energy > player.Energy + 1).OrderBy(c => c.Energy).FirstOrDefault()) == null && i < 10; i++)
+            {
+                var cheaper = hand().Where(c => c.Energy <= player.Energy).OrderByDescending(c => c.Energy).FirstOrDefault();
+                if (cheaper != null) Drag(cheaper); else StoryBattle.Run(() => false, 0.5f);
+            }
             energy = gm.GetCurrentGameState().players[PLAYER].energy;
             Drag(dear);
             StoryBattle.Run(() => false, 0.5f);
