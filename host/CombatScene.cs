@@ -66,8 +66,10 @@ public sealed partial class Host
         gm.winMusic = gm.lossMusic = Sound;
         gm.playerSlots = new[] { Player<Player_Local>(gm, "Player", hud.playerUI), Player<PlayerAI_Local>(gm, "Opponent", hud.enemyUI) };
         gm.playerAIHolder = Player<PlayerAI_Local>(gm, "AutoPlayer", PlayerUI(hud, "AutoPlayUI"));
-        gm.victoryMenu = Drone<VictoryDroneMenu>(hud, "VictoryDrone");
-        gm.lossMenu = Drone<DroneMenu>(hud, "LossDrone");
+        var drones = Root<Canvas>("DroneCanvas"); // beside the HUD, which the round's end hides before it shows a drone
+        drones.gameObject.AddComponent<GraphicRaycaster>();
+        gm.victoryMenu = Drone<VictoryDroneMenu>(drones, "VictoryDrone");
+        gm.lossMenu = Drone<DroneMenu>(drones, "LossDrone");
         gm.darkOverlay = Child<SpriteRenderer>(gm, "darkOverlay").gameObject;
         gm.ghostMaterial = gm.holoMats = new Material(Shader.Find("Standard"));
         gm.rotationTween = gm.betweenWaveTween = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
@@ -125,10 +127,13 @@ public sealed partial class Host
         return player;
     }
 
-    T Drone<T>(InGameHud hud, string name) where T : DroneMenu
+    // A drone with its buttons: retry the mission, or exit.
+    T Drone<T>(Canvas canvas, string name) where T : DroneMenu
     {
-        var drone = Child<T>(hud, name);
+        var drone = Child<T>(canvas, name);
         drone.gameObject.AddComponent<Animator>();
+        Child<Button>(drone, "RetryButton").onClick.AddListener(drone.Retry);
+        Child<Button>(drone, "ExitButton").onClick.AddListener(drone.Exit);
         Blank(drone);
         drone.gameObject.SetActive(false);
         return drone;

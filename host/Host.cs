@@ -122,6 +122,7 @@ public sealed partial class Host : IDisposable
         SceneManager.RegisterScene("Startup", BuildStartup);
         SceneManager.RegisterScene("MainScene", BuildMainScene);
         RegisterBattleScenes();
+        SceneManager.RegisterScene("AwesomeLootScene", BuildLootScene);
         SceneManager.LoadScene("Startup");
     }
 

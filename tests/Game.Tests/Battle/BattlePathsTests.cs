@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using DalleNia;
+using DalleNia.Events;
+using DalleNia.Shared;
+using DalleNia.UI;
+using DalleNia.UI.Menus.States;
+using Game.Tests.Menus;
+using Game.Tests.Startup;
+using UnityEngine;
+using UnityEngine.UI;
+using DalleNia.UI.Menus;
+using Object = UnityEngine.Object;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests.Battle
+{
+    // The battle's other ways as the player goes them from the main menu: a lost battle and its drone.
+    [Collection("Game")]
+    public class BattlePathsTests : MenuTest
+    {
+        public BattlePathsTests(GameStart game, ITestOutputHelper output) : base(game, output) { }
+
+        // The battle played to its end (the player's side as the player leaves it, or on autoplay): the drone that the
+        // round's end shows.
+        static DroneMenu Played(bool autoplay = false)
+        {
+            var gm = GameManager_Local.Instance;
+            if (autoplay) gm.AutoPlayChange(true);
+            bool ended = false;
+            EventManager.EventDelegate<RoundEndingEvent> end = e => ended = true;
+            EventManager.Instance.Subscribe(end);
+            try { Assert.True(StoryBattle.Run(() => ended, 400f), "the round did not end"); }
+            finally { EventManager.Instance.Unsubscribe(end); }
+            return gm.WinningTeam == GameConstants.ENEMY_TEAM ? gm.lossMenu : gm.victoryMenu;
+        }
+
+        // The story's first mission, picked in the main menu's mission chain (replayed, if it was won before) and entered.
+        static bool EnterFirstMission()
+        {
+            var chain = Object.FindObjectOfType<MissionChainMenu>();
+            chain.Open();
+            Ui.Click(chain.GetComponentsInChildren<MissionButton>().First(b => b.GameData.ID == 0).Get<Button>("button"));
+            chain.Continue();
+            chain.Continue();
+            return StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f);
+        }
+
+        static void Press(DroneMenu drone, string button)
+        {
+            Assert.True(drone.gameObject.activeInHierarchy, drone.name + " is not shown");
+            Ui.Click(drone.transform.Find(button).GetComponent<Button>());
+        }
+
+        static bool InMenus()
+        {
+            return StoryBattle.Run(() => GameManager_Local.Instance == null && !UIManager.Instance.Transitioning && UIManager.MenuManager.ActiveMenuState != null, 60f);
+        }
+
+        // The story's next mission, the player idle against the enemy's cards: the enemy wins, the loss drone shows,
+        // Retry loads the same mission again; lost again, Exit goes back to the menus; the mission is not completed.
+        [Fact]
+        public void ALostBattlesDroneRetriesTheMissionOrExitsToTheMenus()
+        {
+            int completed = AccountManager.Current.GetLastCompletedStoryMission(GameConstants.DifficultySetting.EASY);
+            Assert.True(StoryBattle.Enter(), game.Log);
+            var mission = AccountManager.Current.CurrentMission;
+            var first = GameManager_Local.Instance;
+
+            var drone = Played();
+            Assert.Equal(GameConstants.ENEMY_TEAM, first.WinningTeam);
+            Assert.Same(first.lossMenu, drone);
+            Press(drone, "RetryButton");
+            Assert.True(StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance != first && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f), "the mission did not load again");
+            Assert.Same(mission, AccountManager.Current.CurrentMission);
+
+            drone = Played();
+            Assert.Same(GameManager_Local.Instance.lossMenu, drone);
+            Press(drone, "ExitButton");
+            Assert.True(InMenus(), "the menus did not open");
+            Assert.Equal(completed, AccountManager.Current.GetLastCompletedStoryMission(GameConstants.DifficultySetting.EASY));
+            Assert.Equal(completed, Ui.Record(game).GetLastCompletedStoryMission(GameConstants.DifficultySetting.EASY));
+        }
+
+        // A won story mission grants its crate (the first time a supply crate, then a wooden one); the victory drone's Exit loads the loot scene, where the crate opens at
+        // the player's tap and deals a card for each of its rewards, the same that the server's record of the player
+        // got; each card is collected with a tap, and the summary's continue goes back to the menus.
+        [Fact]
+        public void AWonMissionsCrateOpensInTheLootSceneWithTheRewardsOnThePlayersRecord()
+        {
+            Assert.True(EnterFirstMission(), game.Log);
+            var drone = Played(autoplay: true);
+            Assert.Equal(GameConstants.PLAYER_TEAM, GameManager_Local.Instance.WinningTeam);
+            var granted = AccountManager.Current.rewards.ToDictionary(r => r.Key, r => r.Value.totalRewards());
+            Assert.NotEmpty(granted);
+            Assert.True(Ui.Run(() => Ui.Record(game).rewards.Select(r => (r.Key, r.Value.totalRewards())).SequenceEqual(granted.Select(r => (r.Key, r.Value)))),
+                "the crate did not reach the server's record");
+
+            Press(drone, "ExitButton");
+            LootMenu loot = null;
+            Assert.True(StoryBattle.Run(() => (loot = Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning, 60f), "the loot scene did not load");
+            var crate = Object.FindObjectOfType<Crate>();
+            Assert.Equal(Crate.State.IDLE, crate.state);
+            Assert.True(loot.CrateGroup.activeInHierarchy);
+            Ui.Click(loot.CrateGroup.GetComponentInChildren<Button>());
+            Assert.Equal(Crate.State.OPEN, crate.state);
+            var cards = Object.FindObjectsOfType<Reward>();
+            Assert.Equal(granted, cards.ToDictionary(c => c.rewardID, c => c.amount + c.bonusAmount));
+            Assert.All(cards, c => Assert.Equal(c.rewardData.viewData.icon.texture, c.lootCardPlane.material.GetTexture("_MainTex")));
+
+            Assert.True(StoryBattle.Run(() => cards.All(c => c.IntroComplete), 10f), "the cards were not dealt");
+            foreach (var card in cards) card.gameObject.SendMessage("OnMouseDown");
+            Assert.All(cards, c => Assert.True(c.Collected));
+            Assert.True(StoryBattle.Run(() => loot.SummaryGroup.activeInHierarchy, 5f), "no summary");
+            Ui.Click(loot.SummaryGroup.GetComponentInChildren<Button>());
+            Assert.True(InMenus(), "the menus did not open");
+        }
+    }
+}
