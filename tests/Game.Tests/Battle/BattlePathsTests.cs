@@ -116,5 +116,43 @@ namespace Game.Tests.Battle
             Ui.Click(loot.SummaryGroup.GetComponentInChildren<Button>());
             Assert.True(InMenus(), "the menus did not open");
         }
+
+        // The character event's first mission, from the events tab: entering it uses one of the day's attempts; the won
+        // battle scores the mission's points on the event and, past the event's milestones, names the last one's crate
+        // to collect, on the server's record; the drone's Exit goes back to the events menu.
+        [Fact]
+        public void AnEventMissionFromTheEventsMenuUsesAnAttemptAndItsWinScoresTheEventsPoints()
+        {
+            Ui.LevelTo(game, GameConstants.EVENTS_TAB_UNLOCK);
+            Ui.Click(UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.EVENTS).Button);
+            var menu = Ui.Menu<EventMenu>();
+            var tab = menu.GetComponentsInChildren<EventMissionTab>().First(t => t.eventStatic.gameData.type == MissionChainData.MissionType.CHARACTER_EVENT);
+            var chain = tab.eventStatic.gameData;
+            Ui.Click(tab);
+            var before = Ui.Record(game).eventMissionInfo[chain.ID];
+            var mission = menu.Get<EventMissionListingMenu>("missionListingMenu").SelectedMission;
+            Assert.Equal(Math.Min(before.lastMissionCompletd + 1, chain.missionStatics.Length - 1), mission.GameData.ID);
+            Assert.Equal(MissionButton.MissionState.UNLOCKED, mission.state);
+            menu.OnClick_BattleButton();
+            menu.OnClick_BattleButton();
+            Assert.True(StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f), "the event's battle did not load");
+            Assert.Same(chain, AccountManager.Current.CurrentMissionChain);
+            Assert.Equal(before.attemptsRemaining - 1, AccountManager.Current.eventMissionInfo[chain.ID].attemptsRemaining);
+
+            var drone = Played(autoplay: true);
+            Assert.Equal(GameConstants.PLAYER_TEAM, GameManager_Local.Instance.WinningTeam);
+            int points = before.points + GameConstants.GetCharacterEventPoints(mission.GameData.ID);
+            Assert.True(Ui.Run(() => Ui.Record(game).eventMissionInfo[chain.ID].points == points), "the event's points did not reach the server");
+            var after = Ui.Record(game).eventMissionInfo[chain.ID];
+            Assert.Equal(before.attemptsRemaining - 1, after.attemptsRemaining);
+            Assert.Equal(Math.Max(before.lastMissionCompletd, mission.GameData.ID), after.lastMissionCompletd);
+            var milestone = chain.rewards.Last();
+            Assert.Equal(milestone.Key, after.lastPointThresholdReached);
+            Assert.Equal(milestone.Value.Last().ID, after.lootSetId);
+
+            Press(drone, "ExitButton");
+            Assert.True(InMenus(), "the menus did not open");
+            Ui.Menu<EventMenu>();
+        }
     }
 }

@@ -80,7 +80,7 @@ namespace Game.Tests.Menus
         {
             var tech = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsTech()).gameData;
             int id = (int)tech.abilityId;
-            int level = AccountManager.Current.snapOns[id].level;
+            int level = AccountManager.Current.snapOns[id].level, tokens = AccountManager.Current.snapOns[id].tokensCollected; // a won crate may have brought some
             var gold = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCircuit()).gameData.ID;
             Ui.Collect(game, Ui.Mail(game, "MAIL_TECH", tech.ID, GameConstants.GetCardsRequired(level), gold, GameConstants.GetLevelUpgradeCurrencyCost(level)));
             var menu = OpenTeam();
@@ -91,7 +91,7 @@ namespace Game.Tests.Menus
             Assert.Equal(level, AccountManager.Current.snapOns[id].level);
             details.UpgradeCard(false);
             Assert.True(Ui.Run(() => Ui.Record(game).snapOns[id].level == level + 1), "the upgrade did not reach the server");
-            Assert.Equal(0, Ui.Record(game).snapOns[id].tokensCollected);
+            Assert.Equal(tokens, Ui.Record(game).snapOns[id].tokensCollected);
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
             Ui.Wait(3f);
             Ui.Close(details);
