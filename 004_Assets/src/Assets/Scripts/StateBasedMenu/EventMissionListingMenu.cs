@@ -75,6 +75,7 @@ namespace DalleNia.UI.Menus
 
 		public void Init(Shared.EventInfoData eventData, EventMissionTab tab)
 		{
+			this.StopAllCoroutines();
 			this.selectedEvent = eventData;
 			this.selectedTab = tab;
 			this.UpdateMissionList(tab);
