@@ -193,9 +193,10 @@ public sealed partial class Host : IDisposable
         server?.WaitForExit();
     }
 
-    // The Startup scene: Startup with its data refs, the splash screen, the log viewer, the sign-in plug-in, the DLC
-    // localization, the loading screen, the music and sound managers, and the popup canvas that Startup's error popups
-    // go to, which stays when Startup is unloaded (PopupManager keeps it) and so also holds the localization manager.
+    // The Startup scene: Startup with its data refs, the splash screen (with the player build's account info popup), the
+    // log viewer, the sign-in plug-in, the DLC localization, the loading screen, the music and sound managers, and the
+    // popup canvas that Startup's error popups go to, which stays when Startup is unloaded (PopupManager keeps it) and so
+    // also holds the localization manager.
     // The DLC's GlobalLookupManager makes itself, kept across scenes.
     void BuildStartup()
     {
@@ -208,6 +209,7 @@ public sealed partial class Host : IDisposable
         startup.errorPopup.SetActive(false);
 
         splash = Child<SplashScreen>(Root<Canvas>("SplashCanvas"), "SplashScreen");
+        splash.accountInfoPopupPrefab = (GameObject)build.LoadAsset("Assets/UI/AccountInfoPopup.prefab", typeof(GameObject));
         Blank(splash);
         Root<Reporter>("Reporter");
         Root<AFPSCounter>("AFPSCounter");
@@ -230,9 +232,11 @@ public sealed partial class Host : IDisposable
     }
 
     // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar, dialogs and the
-    // layer that dragged cards move on, the touch blocker and the event system.
+    // layer that dragged cards move on, the touch blocker and the event system; made once, as they outlive the scene, so a
+    // start run again (ResetHelper) finds them in place.
     void BuildMainScene()
     {
+        if (UIManager.Exists) return; // kept from an earlier start
         Root<Camera>("UICamera").gameObject.AddComponent<UICamera>();
         Root<EventSystem>("EventSystem");
         var audio = Root<AudioManager>("AudioManager");

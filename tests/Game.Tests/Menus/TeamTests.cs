@@ -80,9 +80,10 @@ namespace Game.Tests.Menus
         {
             var tech = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsTech()).gameData;
             int id = (int)tech.abilityId;
-            int level = AccountManager.Current.snapOns[id].level, tokens = AccountManager.Current.snapOns[id].tokensCollected; // a won crate may have brought some
+            int level = AccountManager.Current.snapOns[id].level, cards = GameConstants.GetCardsRequired(level);
             var gold = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCircuit()).gameData.ID;
-            Ui.Collect(game, Ui.Mail(game, "MAIL_TECH", tech.ID, GameConstants.GetCardsRequired(level), gold, GameConstants.GetLevelUpgradeCurrencyCost(level)));
+            Ui.Collect(game, Ui.Mail(game, "MAIL_TECH", tech.ID, cards, gold, GameConstants.GetLevelUpgradeCurrencyCost(level)));
+            int tokens = AccountManager.Current.snapOns[id].tokensCollected; // a won crate may have brought some before
             var menu = OpenTeam();
             var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.GameData.ID == id);
 
@@ -90,10 +91,10 @@ namespace Game.Tests.Menus
             details.UpgradeCard(false);
             Assert.Equal(level, AccountManager.Current.snapOns[id].level);
             details.UpgradeCard(false);
+            Assert.True(Ui.Run(() => !TouchBlocker.Instance.IsActive), "the upgrade did not end");
             Assert.True(Ui.Run(() => Ui.Record(game).snapOns[id].level == level + 1), "the upgrade did not reach the server");
-            Assert.Equal(tokens, Ui.Record(game).snapOns[id].tokensCollected);
+            Assert.Equal(tokens - cards, Ui.Record(game).snapOns[id].tokensCollected);
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
-            Ui.Wait(3f);
             Ui.Close(details);
         }
     }

@@ -159,6 +159,7 @@ namespace Game.Tests.Menus
         public static MainMenu Home(GameStart game)
         {
             Assert.True(game.started, game.Log);
+            Run(() => !TouchBlocker.Instance.IsActive, 10f); // what the game is doing behind its touch blocker ends first
             CloseAll();
             if (!(UIManager.MenuManager.ActiveMenuBehaviour is MainMenu)) UIManager.MenuManager.StartMenu(new MainMenuState());
             var menu = Menu<MainMenu>();
