@@ -163,5 +163,29 @@ namespace Game.Tests.Menus
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
             Ui.Close(achievements);
         }
+
+        [Fact]
+        public void AnEventRewardFromTheMailIsCollectedInItsPopup()
+        {
+            var crate = StaticData.Instance.allCrates.crates.First(c => c.getGameData(AccountManager.Current.level) is var d
+                && d.GuaranteedRewards.Count > 0 && d.GuaranteedRewards.Keys.All(r => r.gameData.IsCircuit()) && d.TotalPossibleCharacterToken == 0 && d.TotalSnapOns == 0);
+            var chain = StaticData.Instance.allEventMissionChains.GetMissionChainStatic(MissionChainData.MissionType.CHARACTER_EVENT).gameData;
+            var id = Ui.Mail(game, "MAIL_EVENT_REWARD", new System.Collections.Generic.List<MailContentsRewardInfo> { new MailContentsRewardInfo { crateId = crate.ID, eventId = chain.ID } });
+            long gold = Ui.Record(game).currencies[Currency.Gold];
+
+            var inbox = Ui.Open<InboxPopup>(UIManager.Instance.ShowInboxPopup);
+            Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
+            Ui.Ready();
+            inbox.CollectRewards();
+            var reward = Ui.Popup<EventRewardPopup>();
+            Assert.True(reward.Get<GameObject>("currencyObj").activeSelf);
+            Assert.Equal(crate.getGameData(AccountManager.Current.level).GuaranteedRewards.Values.Sum().ToString(), reward.Get<TMP_Text>("amountLabel").text);
+
+            reward.OnClicked_Collect();
+            Assert.True(Ui.Closed(reward), "the reward popup did not close");
+            Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] > gold), "the reward did not reach the server");
+            Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
+            Ui.Close(inbox);
+        }
     }
 }

@@ -97,5 +97,26 @@ namespace Game.Tests.Menus
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
             Ui.Close(details);
         }
+
+        [Fact]
+        public void AnUpgradeThePlayerCannotAffordAsksToGoToTheStoreAndLeavesTheCard()
+        {
+            var menu = OpenTeam();
+            var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.Get<GameObject>("cardsObj").activeSelf
+                && AccountManager.Current.snapOns.ContainsKey(b.GameData.ID) && !AccountManager.Current.CanUpgradeLevel(b.GameData, b.GameData.level));
+            int level = AccountManager.Current.snapOns[card.GameData.ID].level;
+
+            var details = Ui.Open<DetailsPopup>(card.OnClick_Upgrade);
+            Ui.Ready();
+            details.UpgradeCard(false);
+            var confirm = Ui.Popup<ConfirmationPopup>();
+            Assert.Equal("MENU_NOT_ENOUGH_CIRCUITS_TITLE", confirm.State.Title.TextId);
+
+            confirm.OnCancel_Click();
+            Assert.True(Ui.Closed(confirm));
+            Assert.Same(details, Assert.Single(Ui.Popups));
+            Assert.Equal(level, AccountManager.Current.snapOns[card.GameData.ID].level);
+            Ui.Close(details);
+        }
     }
 }

@@ -201,8 +201,12 @@ namespace Game.Tests.Menus
         // Mail that the server holds for the player (rewards by id and amount), fetched as the game's mail check does.
         public static ulong Mail(GameStart game, string title, params int[] rewardsAndAmounts)
         {
+            return Mail(game, title, Enumerable.Range(0, rewardsAndAmounts.Length / 2).Select(i => new MailContentsRewardInfo(rewardsAndAmounts[2 * i], rewardsAndAmounts[2 * i + 1])).ToList());
+        }
+
+        public static ulong Mail(GameStart game, string title, List<MailContentsRewardInfo> items)
+        {
             ulong id = ++lastMail;
-            var items = Enumerable.Range(0, rewardsAndAmounts.Length / 2).Select(i => new MailContentsRewardInfo(rewardsAndAmounts[2 * i], rewardsAndAmounts[2 * i + 1])).ToList();
             string folder = Path.Combine(game.host.root, "server", "mail");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, AccountManager.UserBBBID + ".json"), JsonConvert.SerializeObject(new[] { new Dictionary<string, object>
