@@ -1,7 +1,8 @@
 // The battle's scenes: "CombatScene", which UIManager loads beside a level, holds the game manager with its serialized
 // references (the static data's lists, the constants, the HUD, the player slots and the prefabs it instantiates), the
 // battle camera and the in-game HUD with each side's cards and energy; each level that the content's LevelData names
-// is the ground the units stand on (the "Level" layer that placing a card aims at) with its lights.
+// is the ground the units stand on (the "Level" layer that placing a card aims at) with its lights; the drones that end a
+// round stand beside the HUD, with their Retry and Exit buttons.
 using System.Collections.Generic;
 using System.Linq;
 using DalleNia;
@@ -113,6 +114,7 @@ public sealed partial class Host
         Blank(card);
         ui.m_CardPrefab = card.gameObject;
         Set(ui, "autoPlayBtn", Child<Button>(ui, "autoPlayBtn").gameObject);
+        foreach (var arena in ui.arenaPlayerHuds) Set(arena, "healthChunks", Enumerable.Range(0, GameConstants.NUM_HP_SEGMENTS).Select(i => Child<Image>(arena, "HealthChunk" + i).gameObject).ToArray());
         foreach (var c in new Component[] { ui, mission }.Concat(ui.arenaPlayerHuds)) Blank(c);
         return ui;
     }

@@ -154,5 +154,50 @@ namespace Game.Tests.Battle
             Assert.True(InMenus(), "the menus did not open");
             Ui.Menu<EventMenu>();
         }
+
+        // The arena's next mission from the arena tab: the team, then EnterArenaBattle (an arena card played) brings the
+        // server's opponents; the first one fought on an arena level, each side a base with its defenses and the cards
+        // of its team (the opponent's from the server's loadout); the round's result and score reach the server's
+        // record of the arena missions, and the drone's Exit goes back to the arena menu.
+        [Fact]
+        public void AnArenaBattleAgainstTheServersOpponentReachesTheArenaRecord()
+        {
+            Ui.LevelTo(game, GameConstants.ARENA_TAB_UNLOCK);
+            Assert.True(Ui.Run(() => AccountManager.Current.arenaMissions.Count > 0), "the arena missions did not arrive");
+            Ui.Click(UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.ARENA).Button);
+            var menu = Ui.Menu<ArenaMenu>();
+            float cards = AccountManager.Current.currencies[Currency.ArenaCards];
+            int score = AccountManager.Current.CurrentArenaScore;
+            menu.Continue();
+            Assert.True(Ui.Run(() => menu.Get<ArenaTeamMenu>("teamMenu").gameObject.activeSelf));
+            menu.Continue();
+            var opponents = menu.Get<ArenaOpponentMenu>("opponentMenu");
+            Assert.True(Ui.Run(() => opponents.gameObject.activeSelf && opponents.SelectedOpponent != null), "no opponents");
+            int index = AccountManager.Current.ArenaMissionIndex;
+            Assert.Equal(cards - GameConstants.ARENA_PLAY_COST, AccountManager.Current.currencies[Currency.ArenaCards]);
+            var opponent = opponents.SelectedOpponent.OpponentData;
+            Assert.Equal(Ui.Record(game).name, opponent.Name); // the only other player the server has is the player
+            menu.Continue();
+            Assert.True(StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f), "the arena battle did not load");
+
+            var gm = GameManager_Local.Instance;
+            var state = gm.GetCurrentGameState();
+            Assert.True(state.ArenaMode());
+            Assert.Equal(opponent.team.SelectMany(l => l.Cards).Select(c => c.Id), gm.currentLoadout.opponent.waves[0].enemyDeck);
+            Assert.All(state.players, p => Assert.True(p.EssentialUnit.unitDataId == 28000 && p.EssentialUnit.SegmentedHealth));
+            Assert.All(state.players, p => Assert.Equal(LeaderBonusId.NONE, p.leaderBonusId)); // no leader of the activation level yet
+            Assert.DoesNotContain(state.units.Values, u => u.unitDataId == (int)UnitName.CAPTAIN);
+
+            var drone = Played(autoplay: true);
+            int result = gm.WinningTeam;
+            Press(drone, "ExitButton");
+            var mission = AccountManager.Current.GetArenaMission(index);
+            Assert.Equal(result, mission.result);
+            Assert.True(InMenus(), "the menus did not open");
+            Ui.Menu<ArenaMenu>();
+            Assert.True(Ui.Run(() => Ui.Record(game).arenaMissions[index].result == result), "the result did not reach the server");
+            Assert.Equal(mission.score, Ui.Record(game).arenaMissions[index].score);
+            Assert.Equal(score + mission.score, AccountManager.Current.CurrentArenaScore);
+        }
     }
 }
