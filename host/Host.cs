@@ -232,7 +232,7 @@ public sealed partial class Host : IDisposable
     }
 
     // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar, dialogs and the
-    // layer that dragged cards move on, the touch blocker and the event system; made once, as they outlive the scene, so a
+    // layer that dragged cards move on, the touch blocker, the tooltips' canvas and the event system; made once, as they outlive the scene, so a
     // start run again (ResetHelper) finds them in place.
     void BuildMainScene()
     {
@@ -262,10 +262,17 @@ public sealed partial class Host : IDisposable
             .Select(id => { var tab = Child<NavBarTab>(ui.navigationBar, id.ToString()); tab.id = id; return (UITab)tab; }).ToList();
         ui.dialogManager = Child<DialogManager>(ui.mainCanvas, "Dialogs");
         ui.dialogManager.dialogRoot = ui.dialogManager.transform;
-        ui.dialogManager.dialogPrefab = new PrefabRef();
+        ui.dialogManager.dialogPrefab = new PrefabRef { guid = "dialog" };
         ui.tutorialCanvas = Child<Canvas>(ui, "TutorialCanvas");
         Child<RectTransform>(ui.mainCanvas, "DragLayer").gameObject.tag = "DragLayer";
         var touch = Root<Canvas>("TouchBlocker").gameObject.AddComponent<TouchBlocker>();
+        var tips = Root<Canvas>("TooltipCanvas").gameObject.AddComponent<TooltipManager>();
+        tips.tooltipHolder = Child<RectTransform>(tips, "Tooltips");
+        tips.tooltipHolder.anchorMin = Vector2.zero;
+        tips.tooltipHolder.anchorMax = Vector2.one;
+        tips.tooltipHolder.sizeDelta = Vector2.zero;
+        tips.toolTipPrefab = (GameObject)build.LoadAsset("Assets/UI/Tooltip.prefab", typeof(GameObject));
+        tips.toolTipBasicPrefab = (GameObject)build.LoadAsset("Assets/UI/TooltipBasic.prefab", typeof(GameObject));
         foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
         foreach (var go in roots) Object.DontDestroyOnLoad(go); // the menus outlive a battle's level (UIManager loads it and "Empty" after)
         Wake();

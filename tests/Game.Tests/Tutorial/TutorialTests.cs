@@ -7,6 +7,9 @@ using DalleNia.Events;
 using DalleNia.Shared;
 using DalleNia.Tutorial;
 using DalleNia.UI;
+using DalleNia.UI.Dialogs;
+using DLC;
+using Game.Tests.Menus;
 using Game.Tests.Startup;
 using UnityEngine;
 using Xunit;
@@ -65,6 +68,25 @@ namespace Game.Tests.Tutorial
             var step = ScriptableObject.CreateInstance<WaitStep>();
             step.waitForEvent = Scene(scene);
             return step;
+        }
+
+        // A line said by the speaker whose portrait is on the left, at the bottom of the screen.
+        static DialogTutorialStep Say(string textId)
+        {
+            var step = ScriptableObject.CreateInstance<DialogTutorialStep>();
+            step.textId = textId;
+            step.portrait = new SpriteRef { guid = "blank" };
+            step.layout = DialogLayout.LEFT;
+            return step;
+        }
+
+        // The dialog saying text, once it has slid in and the player may close it.
+        static Dialog Said(string text)
+        {
+            Dialog dialog = null;
+            Assert.True(PlayerLoop.RunUntil(() => (dialog = UIManager.Instance.dialogManager.GetComponentsInChildren<Dialog>().FirstOrDefault(d => d.GetComponentInChildren<DialogBox>()?.body.text == text)) != null
+                && dialog.root.anchoredPosition == Vector2.zero && TouchBlocker.Instance.TouchEnabled, 5f), "no dialog says " + text);
+            return dialog;
         }
 
         static void Send(string scene) { EventManager.Instance.Send(new SceneLoadedEvent(scene)); }
@@ -171,6 +193,49 @@ namespace Game.Tests.Tutorial
             Assert.True(AccountManager.Current.HasTutorialCompleted(951));
             Assert.False(Manager.TutorialActive());
             Send("Tutorial1");
+        }
+
+        [Fact]
+        public void ADialogStepShowsItsLineUntilThePlayerClosesItThenTheNextStepsDialogShows()
+        {
+            Ui.Home(game);
+            var tutorial = Tutorial(961, Say("EVENTS_UNLOCKED"), Say("ARENA_UNLOCKED"));
+            Init(tutorial);
+
+            var first = Said("Events unlocked");
+            var box = first.GetComponentInChildren<DialogBox>();
+            Assert.True(box.portraitLeft.gameObject.activeSelf);
+            Assert.False(box.portraitRight.gameObject.activeSelf);
+            Assert.Equal("blank", box.portraitLeft.sprite.name);
+            Assert.True(TouchBlocker.Instance.IsActive);
+
+            Assert.True(PlayerLoop.RunUntil(() => { Ui.Back(); return !TouchBlocker.Instance.IsActive; }, 5f), "the dialog did not close");
+            Assert.True(PlayerLoop.RunUntil(() => first == null, 5f));
+            Said("Arena unlocked");
+            Assert.True(Manager.TutorialActive());
+
+            UIManager.Instance.dialogManager.CloseDialogs();
+            Assert.True(PlayerLoop.RunUntil(() => !TouchBlocker.Instance.IsActive && UIManager.Instance.dialogManager.GetComponentInChildren<Dialog>() == null, 5f));
+            Assert.Contains(tutorial, completed);
+        }
+
+        // A dialog that the game clears (ClearAllDialogsStep, as CloseDialogs at a tutorial's end) takes the touch blocker
+        // down with its hold on the back key, which then reaches the menu again: at the main menu it asks before quitting.
+        [Fact]
+        public void ADialogClearedByTheGameGivesTheBackKeyBackToTheMenu()
+        {
+            Ui.Home(game);
+            var say = Say("EVENTS_UNLOCKED");
+            say.wait = false;
+            var tutorial = Tutorial(962, say, WaitFor("Tutorial1"), ScriptableObject.CreateInstance<ClearAllDialogsStep>());
+            Init(tutorial);
+            Said("Events unlocked");
+
+            Send("Tutorial1");
+            Assert.True(PlayerLoop.RunUntil(() => !TouchBlocker.Instance.IsActive && completed.Contains(tutorial), 5f), "the dialog was not cleared");
+            Ui.Ready();
+            Ui.Back();
+            Ui.Close(Ui.Popup<DalleNia.UI.Popups.ConfirmationPopup>());
         }
     }
 }

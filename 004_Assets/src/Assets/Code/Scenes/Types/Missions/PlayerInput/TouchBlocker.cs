@@ -98,6 +98,8 @@ public class TouchBlocker : SingletonBehaviour<TouchBlocker>
         else
         {
             onTouchBlockerPressed = null;
+            if (UIManager.Exists) UIManager.BackButtonHelper.Unregister(touchBlockerPressed);
+            onTouchEnabled = false;
             touchScreen.SetActive(false);
             if (fadeInfo != null)
             {
