@@ -258,6 +258,7 @@ public sealed partial class Host : IDisposable
         ui.playerBar.gameObject.AddComponent<Animator>();
         Child<TextMeshProUGUI>(Set(ui.playerBar, "achievementsNotification", Child<Transform>(ui.playerBar, "Achievements").gameObject), "Count");
         ui.navigationBar = Child<NavBar>(ui.mainCanvas, "NavBar");
+        ui.navigationBar.allowDeselection = false; // the bar always shows the open menu's tab
         ui.navigationBar.defaultTabs = Enum.GetValues(typeof(NavBarTab.TabId)).Cast<NavBarTab.TabId>().Where(id => id != NavBarTab.TabId.NONE)
             .Select(id => { var tab = Child<NavBarTab>(ui.navigationBar, id.ToString()); tab.id = id; return (UITab)tab; }).ToList();
         ui.dialogManager = Child<DialogManager>(ui.mainCanvas, "Dialogs");

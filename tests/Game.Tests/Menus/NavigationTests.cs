@@ -39,6 +39,16 @@ namespace Game.Tests.Menus
         }
 
         [Fact]
+        public void TheMainMenuOpenedAgainKeepsItsTabAndTheOtherTabsWork()
+        {
+            Ui.Start<MainMenu>(new MainMenuState());
+            Assert.Same(Tab(NavBarTab.TabId.MISSION), UIManager.Instance.navigationBar.SelectedTab);
+
+            Ui.Click(Tab(NavBarTab.TabId.TEAM).Button);
+            Ui.Menu<TeamSelectMenu>();
+        }
+
+        [Fact]
         public void TheShopTabStaysLockedUntilItsTutorialIsDone()
         {
             var shop = Tab(NavBarTab.TabId.SHOP);
@@ -67,8 +77,7 @@ namespace Game.Tests.Menus
         [Fact]
         public void TheMenuLeftForABattleOrTheLootComesBackAfterIt()
         {
-            UIManager.MenuManager.StartMenu(new TeamSelectMenuState());
-            Ui.Menu<TeamSelectMenu>();
+            Ui.Start<TeamSelectMenu>(new TeamSelectMenuState());
 
             UIManager.MenuManager.ClearMenu();
             Assert.Null(UIManager.MenuManager.ActiveMenuBehaviour);

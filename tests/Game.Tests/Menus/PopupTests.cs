@@ -118,8 +118,7 @@ namespace Game.Tests.Menus
                 Assert.True(daily.Get<UnityEngine.UI.Button>("closeBtn").gameObject.activeSelf);
                 Ui.Close(daily);
             }
-            UIManager.MenuManager.StartMenu(new MainMenuState());
-            Ui.Menu<MainMenu>();
+            Ui.Start<MainMenu>(new MainMenuState());
             Ui.Wait(2f);
             Assert.Empty(Ui.Popups);
         }

@@ -149,6 +149,21 @@ namespace Game.Tests.Menus
             return (T)UIManager.MenuManager.ActiveMenuBehaviour;
         }
 
+        // The menu of the state opened as the game opens it (MenuManager.StartMenu), once its transition has ended.
+        public static T Start<T>(MenuState state) where T : MenuBehaviourBase
+        {
+            bool ended = false;
+            EventManager.EventDelegate<MenuChangedEvent> end = e => ended |= e.Event == MenuChangedEvent.EventType.TRANSITION_END && e.Menu == state;
+            EventManager.Instance.Subscribe(end);
+            try
+            {
+                UIManager.MenuManager.StartMenu(state);
+                Assert.True(Run(() => ended), state.GetType().Name + " did not open");
+            }
+            finally { EventManager.Instance.Unsubscribe(end); }
+            return (T)UIManager.MenuManager.ActiveMenuBehaviour;
+        }
+
         public static bool Closed(PopupBehaviourBase popup, float timeout = 10f)
         {
             return Run(() => popup == null, timeout);
@@ -161,8 +176,7 @@ namespace Game.Tests.Menus
             Assert.True(game.started, game.Log);
             Run(() => !TouchBlocker.Instance.IsActive, 10f); // what the game is doing behind its touch blocker ends first
             CloseAll();
-            if (!(UIManager.MenuManager.ActiveMenuBehaviour is MainMenu)) UIManager.MenuManager.StartMenu(new MainMenuState());
-            var menu = Menu<MainMenu>();
+            var menu = UIManager.MenuManager.ActiveMenuBehaviour as MainMenu ?? Start<MainMenu>(new MainMenuState());
             if (menu != settled)
             {
                 Wait(1.2f);
