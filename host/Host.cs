@@ -12,6 +12,7 @@ using System.Reflection;
 using CodeStage.AdvancedFPSCounter;
 using DalleNia;
 using DalleNia.Events;
+using DalleNia.Shared;
 using DalleNia.UI;
 using DalleNia.UI.Dialogs;
 using DalleNia.UI.Menus;
@@ -257,6 +258,14 @@ public sealed partial class Host : IDisposable
         ui.playerBar = Child<PlayerBar>(ui.mainCanvas, "PlayerBar");
         ui.playerBar.gameObject.AddComponent<Animator>();
         Child<TextMeshProUGUI>(Set(ui.playerBar, "achievementsNotification", Child<Transform>(ui.playerBar, "Achievements").gameObject), "Count");
+        Button(ui.playerBar, "BuyCircuits", ui.playerBar, "BuyMore", (int)Currency.Gold);
+        Button(ui.playerBar, "BuyDynore", ui.playerBar, "BuyMore", (int)Currency.Dynore);
+        Button(ui.playerBar, "BuyAdvancementTokens", ui.playerBar, "BuyMore", (int)Currency.AdvancementTokens);
+        Button(ui.playerBar, "Options", ui, "ShowOptionsPopup");
+        Button(ui.playerBar, "Profile", ui, "ShowProfilePopup");
+        Button(ui.playerBar, "Inbox", ui, "ShowInboxPopup");
+        Button(ui.playerBar, "AchievementsButton", ui, "ShowAchievementPopup");
+        Button(ui.playerBar, "LoginRewards", ui, "ShowLoginRewardsPopup");
         ui.navigationBar = Child<NavBar>(ui.mainCanvas, "NavBar");
         ui.navigationBar.allowDeselection = false; // the bar always shows the open menu's tab
         ui.navigationBar.defaultTabs = Enum.GetValues(typeof(NavBarTab.TabId)).Cast<NavBarTab.TabId>().Where(id => id != NavBarTab.TabId.NONE)
@@ -308,6 +317,15 @@ public sealed partial class Host : IDisposable
         var go = new GameObject(name);
         go.transform.SetParent(parent is GameObject p ? p.transform : ((Component)parent).transform, false);
         return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    // A button of the scene, its click joined to the target's method as the scene's data joins it.
+    static Button Button(Component parent, string name, Object target, string method, object argument = null)
+    {
+        var button = Child<Button>(parent, name);
+        button.targetGraphic = button.gameObject.AddComponent<Image>();
+        button.onClick.AddPersistentCall(target, method, argument);
+        return button;
     }
 
     // The scene is loaded: every object wakes, each finding the others in place.

@@ -249,7 +249,8 @@ namespace UnityEngine
         // Unity's serialized fields by their names (a serialized auto-property by its name), read from JSON; under a
         // Full Inspector asset its serializer's (Json.NET's) members and names: public fields and auto-properties of any
         // class, and [SerializeField] ones. A Unity object is {"asset": "<path of an asset of this bundle>"}, or a
-        // sub-asset described in place ({"type": …, "fields": …}); in a prefab, one of its parts is {"child": "<path from its root>"}.
+        // sub-asset described in place ({"type": …, "fields": …}); in a prefab, one of its parts is {"child": "<path from
+        // its root>"}, with "component": "<type>" where the field's type does not tell which (a UnityEvent's target).
         class Contract : DefaultContractResolver
         {
             readonly AssetBundle bundle;
@@ -302,7 +303,7 @@ namespace UnityEngine
                 if (type != null && objectType.IsAssignableFrom(type)) return bundle.Create(type, token, type.Name, null);
                 var child = (string)token?["child"];
                 var part = child == null || bundle.root == null ? null : child == "" ? bundle.root : bundle.root.Find(child);
-                if (part != null) return objectType == typeof(GameObject) ? part.gameObject : part.GetComponent(objectType);
+                if (part != null) return objectType == typeof(GameObject) ? part.gameObject : part.GetComponent(TypeOf((string)token["component"]) ?? objectType);
                 var path = (string)token?["asset"];
                 return path == null ? null : bundle.LoadAsset(path, objectType);
             }

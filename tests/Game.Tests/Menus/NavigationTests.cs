@@ -110,7 +110,7 @@ namespace Game.Tests.Menus
         public void APopupStaysOpenUntilItsOpeningAnimationHasPlayed()
         {
             Ui.Ready();
-            UIManager.Instance.ShowOptionsPopup();
+            Ui.Click(Ui.Bar("Options"));
             var options = Ui.Popup<OptionsPopup>(opening: true);
             Assert.False(options.CanClose);
 

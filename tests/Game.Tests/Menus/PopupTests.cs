@@ -23,13 +23,13 @@ namespace Game.Tests.Menus
         [Fact]
         public void OptionsShowTheVersionAndToggleTheMusic()
         {
-            var options = Ui.Open<OptionsPopup>(UIManager.Instance.ShowOptionsPopup);
+            var options = Ui.Open<OptionsPopup>(() => Ui.Click(Ui.Bar("Options")));
             bool music = AudioManager.Instance.MusicEnabled;
 
             Assert.Equal(ClientUtils.GetVersionString(), options.Get<TMP_Text>("versionLabel").text);
-            options.ToggleMusic();
+            Ui.Click(options.transform.Find("MusicButton"));
             Assert.Equal(!music, AudioManager.Instance.MusicEnabled);
-            options.ToggleMusic();
+            Ui.Click(options.transform.Find("MusicButton"));
             Assert.Equal(music, AudioManager.Instance.MusicEnabled);
             Ui.Close(options);
         }
@@ -37,7 +37,7 @@ namespace Game.Tests.Menus
         [Fact]
         public void CreditsOpenOverTheOptionsAndCloseAlone()
         {
-            var options = Ui.Open<OptionsPopup>(UIManager.Instance.ShowOptionsPopup);
+            var options = Ui.Open<OptionsPopup>(() => Ui.Click(Ui.Bar("Options")));
             var credits = Ui.Open<CreditsPopup>(options.Credits);
 
             Assert.Equal(credits.credits.Count, credits.entryHolder.GetComponentsInChildren<CreditGroup>().Length);
@@ -50,7 +50,7 @@ namespace Game.Tests.Menus
         [Fact]
         public void ProfileRenamesThePlayerOnTheServer()
         {
-            var profile = Ui.Open<ProfilePopup>(UIManager.Instance.ShowProfilePopup);
+            var profile = Ui.Open<ProfilePopup>(() => Ui.Click(Ui.Bar("Profile")));
             Assert.Equal(AccountManager.Current.name, profile.playerNameField.text);
             Assert.Contains(AccountManager.Current.level.ToString(), profile.playerLevelLabel.text);
 
@@ -70,7 +70,7 @@ namespace Game.Tests.Menus
             var id = Ui.Mail(game, "MAIL_GIFT", gold, 75);
             long before = Ui.Record(game).currencies[Currency.Gold];
 
-            var inbox = Ui.Open<InboxPopup>(UIManager.Instance.ShowInboxPopup);
+            var inbox = Ui.Open<InboxPopup>(() => Ui.Click(Ui.Bar("Inbox")));
             Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
             Assert.Equal("MAIL_GIFT", inbox.Get<TMP_Text>("subjectLabel").text);
             Assert.True(inbox.Get<UnityEngine.UI.Button>("collectBtn").gameObject.activeSelf);
@@ -87,7 +87,7 @@ namespace Game.Tests.Menus
         [Fact]
         public void AnOffensiveNameIsRefusedWithANotice()
         {
-            var profile = Ui.Open<ProfilePopup>(UIManager.Instance.ShowProfilePopup);
+            var profile = Ui.Open<ProfilePopup>(() => Ui.Click(Ui.Bar("Profile")));
             string name = AccountManager.Current.name;
 
             profile.playerNameField.text = "Bastard";
@@ -149,7 +149,7 @@ namespace Game.Tests.Menus
         public void AchievementsListThePlayersAndCollectACompletedOne()
         {
             Ui.LevelTo(game, 3);
-            var achievements = Ui.Open<AchievementsPopup>(UIManager.Instance.ShowAchievementPopup);
+            var achievements = Ui.Open<AchievementsPopup>(() => Ui.Click(Ui.Bar("AchievementsButton")));
             var items = achievements.achievementsContent.GetComponentsInChildren<AchievementListItem>();
             Assert.Equal(StaticData.Instance.allAchievements.achievements.Count(a => a.gameData.permanent), items.Length);
             Assert.False(achievements.goalsTab.gameObject.activeSelf);
@@ -172,7 +172,7 @@ namespace Game.Tests.Menus
             var id = Ui.Mail(game, "MAIL_EVENT_REWARD", new System.Collections.Generic.List<MailContentsRewardInfo> { new MailContentsRewardInfo { crateId = crate.ID, eventId = chain.ID } });
             long gold = Ui.Record(game).currencies[Currency.Gold];
 
-            var inbox = Ui.Open<InboxPopup>(UIManager.Instance.ShowInboxPopup);
+            var inbox = Ui.Open<InboxPopup>(() => Ui.Click(Ui.Bar("Inbox")));
             Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
             Ui.Ready();
             inbox.CollectRewards();

@@ -16,6 +16,7 @@ using Game.Tests.Startup;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -86,6 +87,12 @@ namespace Game.Tests.Menus
         {
             Assert.True(ExecuteEvents.Execute(control.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler), control.name + " takes no click");
             PlayerLoop.Frame(0.02f);
+        }
+
+        // A button of the player bar (options, profile, inbox, achievements, buying more of a currency).
+        public static Button Bar(string name)
+        {
+            return UIManager.Instance.playerBar.transform.Find(name).GetComponent<Button>();
         }
 
         // The back key (Escape) pressed for one frame, as UIManager reads it.
@@ -236,7 +243,7 @@ namespace Game.Tests.Menus
         // The mail's rewards collected in the inbox, as the player collects them.
         public static void Collect(GameStart game, ulong id)
         {
-            var inbox = Open<InboxPopup>(UIManager.Instance.ShowInboxPopup);
+            var inbox = Open<InboxPopup>(() => Ui.Click(Ui.Bar("Inbox")));
             Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
             inbox.CollectRewards();
             Assert.True(Run(() => Record(game).mailbox.mailMessages.Any(m => m.ID == id && m.Content.Collected)), "the mail was not collected");

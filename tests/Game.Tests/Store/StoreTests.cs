@@ -59,7 +59,7 @@ namespace Game.Tests.Store
             bool shown = UIManager.MenuManager.ActiveMenuBehaviour is StoreMenu;
             EventManager.EventDelegate<MenuChangedEvent> ended = e => shown |= e.Event == MenuChangedEvent.EventType.TRANSITION_END;
             EventManager.Instance.Subscribe(ended);
-            UIManager.Instance.playerBar.BuyMore((int)Currency.Gold);
+            Click(Menus.Ui.Bar("BuyCircuits"));
             Assert.True(Run(() => shown));
             EventManager.Instance.Unsubscribe(ended);
             return Assert.IsType<StoreMenu>(UIManager.MenuManager.ActiveMenuBehaviour);
