@@ -69,7 +69,7 @@ namespace Game.Tests.Menus
             var confirm = Ui.Popup<ConfirmationPopup>();
             Assert.Equal("EXIT_GAME", confirm.State.Title.TextId);
 
-            confirm.OnCancel_Click();
+            Ui.Click(confirm.Get<UnityEngine.UI.Button>("cancelBtn"));
             Assert.True(Ui.Closed(confirm));
             Assert.IsType<MainMenu>(UIManager.MenuManager.ActiveMenuBehaviour);
         }

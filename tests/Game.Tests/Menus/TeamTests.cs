@@ -112,7 +112,7 @@ namespace Game.Tests.Menus
             var confirm = Ui.Popup<ConfirmationPopup>();
             Assert.Equal("MENU_NOT_ENOUGH_CIRCUITS_TITLE", confirm.State.Title.TextId);
 
-            confirm.OnCancel_Click();
+            Ui.Click(confirm.Get<UnityEngine.UI.Button>("cancelBtn"));
             Assert.True(Ui.Closed(confirm));
             Assert.Same(details, Assert.Single(Ui.Popups));
             Assert.Equal(level, AccountManager.Current.snapOns[card.GameData.ID].level);

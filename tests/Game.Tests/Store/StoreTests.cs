@@ -14,7 +14,6 @@ using DalleNia.UI.Popups.States;
 using Game.Tests.Startup;
 using Localization;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -41,7 +40,13 @@ namespace Game.Tests.Store
 
         static void Click(Button button)
         {
-            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Menus.Ui.Click(button);
+        }
+
+        // The crate popup's purchase button.
+        static Button Buy(ConfirmCratePurchasePopup popup)
+        {
+            return popup.transform.Find("purchaseButton").GetComponent<Button>();
         }
 
         // The store as the player bar's "buy more" opens it from the menu the player is on (the main menu after the
@@ -171,10 +176,10 @@ namespace Game.Tests.Store
             EventManager.EventDelegate<SceneLoadedEvent> load = e => loaded = e.sceneName;
             EventManager.Instance.Subscribe(load);
 
-            item.ConfirmPurchase();
+            Click(item.purchaseButton);
             var popup = Popup<ConfirmCratePurchasePopup>();
             Assert.Equal(crate.viewData.name.Localize_Get(), popup.crateNameText.text);
-            popup.PurchaseCrate();
+            Click(Buy(popup));
 
             Assert.Equal(dynore - crate.gameData.amount, player.currencies[Currency.Dynore]);
             Assert.True(player.currencies[Currency.Gold] > gold);
@@ -203,9 +208,9 @@ namespace Game.Tests.Store
             var item = daily.GetComponentsInChildren<StoreDailyDealItem>()[i];
             long gold = player.currencies[Currency.Gold];
 
-            item.ConfirmPurchase();
+            Click(item.purchaseButton);
             var popup = Popup<StoreConfirmTechPurchase>();
-            popup.Purchase();
+            Click(popup.purchaseButton);
 
             Assert.True(popup.Collected);
             Assert.True(player.dailyDeals.dailies[i].claimed);
@@ -227,9 +232,9 @@ namespace Game.Tests.Store
             long dynore = player.currencies[pack.payment], gold = player.currencies[Currency.Gold];
             var item = Page(OpenStore(), 3).GetComponentsInChildren<StoreCurrencyCategory>()[0].GetComponentInChildren<StoreListItem>();
 
-            item.ConfirmPurchase();
+            Click(item.purchaseButton);
             var popup = Popup<StoreConfirmCurrencyPurchase>();
-            popup.Purchase();
+            Click(popup.purchaseButton);
 
             Assert.Equal(dynore - pack.amount, player.currencies[pack.payment]);
             Assert.Equal(gold + pack.rewards[0].amount, player.currencies[Currency.Gold]);
@@ -248,15 +253,28 @@ namespace Game.Tests.Store
             var store = OpenStore();
             var item = Page(store, 2).GetComponentsInChildren<StoreListItem>().Last();
 
-            item.ConfirmPurchase();
-            Popup<ConfirmCratePurchasePopup>().PurchaseCrate();
+            Click(item.purchaseButton);
+            Click(Buy(Popup<ConfirmCratePurchasePopup>()));
 
             var refusal = Popup<ConfirmationPopup>();
             Assert.Equal("MENU_NOT_ENOUGH_DYNORE_TITLE", refusal.State.Title.TextId);
             Assert.Equal(dynore, player.currencies[Currency.Dynore]);
             Assert.Equal(dynore, Record().currencies[Currency.Dynore]);
-            refusal.OnConfirm_Click();
+            Click(Menus.Ui.Get<Button>(refusal, "okBtn"));
             Assert.Same(store.storePageData[3].tab, store.storeTabs.SelectedTab);
+        }
+
+        [Fact]
+        public void TheDailyDealsTabTellsTheMetricsThatThePlayerSawTheDeals()
+        {
+            string log = Path.Combine(game.host.root, "server", "metrics.log");
+            Func<int> seen = () => File.Exists(log) ? Regex.Matches(File.ReadAllText(log), "\"store_view_daily_deal\"").Count : 0;
+            var store = OpenStore();
+            int before = seen();
+
+            Page(store, 1);
+
+            Assert.True(Run(() => seen() > before, 15f), game.Log);
         }
 
         // Rules.
@@ -286,15 +304,17 @@ namespace Game.Tests.Store
             var player = AccountManager.Current;
             var before = Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies);
             var store = OpenStore();
-            var pack = Page(store, 3).GetComponentsInChildren<StoreCurrencyCategory>()[1].GetComponentInChildren<StoreListItem>();
-            var starter = Page(store, 0).GetComponentsInChildren<StoreFeatureItem>().Last();
             var failed = new System.Collections.Generic.List<string>();
             IAPStoreManager.Instance.PurchaseFail += failed.Add;
 
-            pack.ConfirmPurchase();
-            starter.Purchase();
+            Click(Page(store, 3).GetComponentsInChildren<StoreCurrencyCategory>()[1].GetComponentInChildren<StoreListItem>().purchaseButton);
+            var starter = Page(store, 0).GetComponentsInChildren<StoreFeatureItem>().Last();
+            Click(starter.purchaseButton);
+            var confirm = Popup<ConfirmationPopup>();
+            Click(Menus.Ui.Get<Button>(confirm, "purchaseBtn"));
 
             IAPStoreManager.Instance.PurchaseFail -= failed.Add;
+            Assert.True(Run(() => confirm == null));
             Assert.Equal(new[] { Data.allInAppPurchases.inAppPurchases[0].gameData.productId, Data.allInAppPurchases.starterPacks[0].gameData.productId }, failed);
             Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies));
             Assert.True(starter.purchaseButton.interactable);
@@ -312,7 +332,7 @@ namespace Game.Tests.Store
             IAPStoreManager.Instance.PurchaseFail += fail;
 
             UnityPurchasing.TestApprovePurchase(iap.productId);
-            pack.ConfirmPurchase();
+            Click(pack.purchaseButton);
 
             Assert.True(Run(() => failed != null, 15f), game.Log);
             Assert.Equal(iap.productId, failed);
@@ -320,16 +340,16 @@ namespace Game.Tests.Store
             Assert.Equal("SERVER_DESYNC", ((NotificationPopupState)desync.PopupState).Title.TextId);
             Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies));
             Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(Record().currencies));
-            failed = null;
-            pack.ConfirmPurchase();
-            IAPStoreManager.Instance.PurchaseFail -= fail;
-            Assert.Equal(iap.productId, failed);
 
             // The popup's OK reloads the player and restarts the game (ResetHelper: the scenes "Empty" and "startup"),
             // which the stand-in player cannot do: the popup goes the popup manager's way, the error handler as before.
             PopupManager.Instance.PopPopup(desync);
             typeof(ServerErrorHandler).GetProperty("ShowingErrorPopup").SetValue(ServerErrorHandler.Instance, false);
             Assert.True(Run(() => desync == null));
+            failed = null;
+            Click(pack.purchaseButton);
+            IAPStoreManager.Instance.PurchaseFail -= fail;
+            Assert.Equal(iap.productId, failed);
         }
     }
 }
