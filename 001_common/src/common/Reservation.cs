@@ -141,7 +141,7 @@ namespace RentaLia.Server.Schedules
                     .Where(x => x.endTime >= time && x.startTime <= endTime)
                     );
                 currentStartTime = currentStartTime.ClampedAdd(repeatPeriod);
-            } while (currentStartTime < endTime && currentStartTime < lastRepeatStartTime());
+            } while (currentStartTime < endTime && currentStartTime <= lastRepeatStartTime());
 
             return result;
         }

@@ -112,7 +112,7 @@ namespace RentaLia.Server.Schedules
             List<Range> disjointAndContiguousRegions = makeRangesDisjointAndContiguous(ranges);
             foreach (Range region in disjointAndContiguousRegions)
             {
-                result.Add(createEquivalentReservationForRange(region, reservations));
+                result.AddRange(createEquivalentReservationForRange(region, reservations));
             }
             return result;
         }
@@ -182,7 +182,7 @@ namespace RentaLia.Server.Schedules
             }
         }
 
-        private static Reservation createEquivalentReservationForRange(Range region, IEnumerable<Reservation> reservations)
+        private static IEnumerable<Reservation> createEquivalentReservationForRange(Range region, IEnumerable<Reservation> reservations)
         {
             IEnumerable<Reservation> intersection = reservations.Where(x =>
             {
@@ -194,20 +194,18 @@ namespace RentaLia.Server.Schedules
                 return relevantPreviousStartTime.endTime > region.start && relevantPreviousStartTime.startTime < region.end;
             });
 
-            TimeSpan newRepeatPeriod = TimeSpanExtensions.Min(intersection.Max(x => x.repeatPeriod), region.end - region.start);
-            uint repeats = (uint)Math.Ceiling((region.end - region.start).Divide(newRepeatPeriod)) - 1;
+            TimeSpan newRepeatPeriod = intersection.Max(x => x.repeatPeriod);
 
-            List<OffsetDuration> innerDurations = new List<OffsetDuration>();
+            List<Reservation> result = new List<Reservation>();
             DateTime currentEndTime = region.start + newRepeatPeriod;
             foreach (Reservation reservation in intersection)
             {
-                var newOffsetDurations = reservation.startTimesFrom(region.start, newRepeatPeriod)
-                    .Where(x => x.endTime > region.start && x.startTime < region.end)
-                    .Select(x => new OffsetDuration(x.startTime - region.start, x.duration));
-                innerDurations.AddRange(newOffsetDurations);
+                DateTime lastStartTime = reservation.previousStartTimeBefore(region.end.ClampedSubtract(TimeSpan.FromTicks(1))).startTime;
+                var newReservations = reservation.startTimesFrom(region.start.Max(reservation.reservationStartTime), newRepeatPeriod - TimeSpan.FromTicks(1))
+                    .Where(x => x.startTime >= region.start && x.startTime < region.end)
+                    .Select(x => new Reservation(x.startTime, newRepeatPeriod, (uint)((lastStartTime - x.startTime).Divide(newRepeatPeriod)), new OffsetDuration(TimeSpan.Zero, x.duration)));
+                result.AddRange(newReservations);
             }
-
-            Reservation result = new Reservation(region.start, newRepeatPeriod, repeats, innerDurations);
 
             return result;
         }

@@ -53,6 +53,25 @@ namespace Game.Tests.Common
         }
 
         [Fact]
+        public void EachReservationKeepsItsOwnRepeats()
+        {
+            // Daily two-hour windows, each for ten repeats (eleven days): 10:00 with 14:00 (in either order), 10:00 with 11:00.
+            string daily(int hour) => $"{Day0.AddHours(hour).EpochMilliseconds()};1440;10;0|7200000";
+            var lastDay = Day0.AddDays(10);
+
+            foreach (var schedule in new[] { new Schedule(daily(10) + "," + daily(14)), new Schedule(daily(14) + "," + daily(10)) })
+            {
+                Assert.True(schedule.isActiveAt(lastDay.AddHours(11)));
+                Assert.True(schedule.isActiveAt(lastDay.AddHours(15)));
+                Assert.False(schedule.isActiveAt(lastDay.AddDays(1).AddHours(11)));
+            }
+
+            var overlapping = new Schedule(daily(10) + "," + daily(11));
+            Assert.Equal(TimeSpan.FromHours(3), overlapping.timeRemaining(lastDay.AddHours(10)));
+            Assert.False(overlapping.isActiveAt(lastDay.AddDays(1).AddHours(10)));
+        }
+
+        [Fact]
         public void BadSpecificationIsRefused()
         {
             Assert.Throws<ArgumentException>(() => new Schedule("123;60"));
