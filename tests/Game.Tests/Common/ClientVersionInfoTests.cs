@@ -23,6 +23,13 @@ namespace Game.Tests.Common
         }
 
         [Fact]
+        public void CanonicalStringWithoutALetterHasNoSuffix()
+        {
+            Assert.Equal("1.2", new ClientVersion("1.2.0").CanonicalVersionString);
+            Assert.Equal("0", ClientVersion.MIN.CanonicalVersionString);
+        }
+
+        [Fact]
         public void NullComparesBelowAnyVersion()
         {
             ClientVersion none = null;

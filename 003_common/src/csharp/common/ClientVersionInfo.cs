@@ -57,7 +57,7 @@ namespace RentaLia.Server.Versioning {
         /// </summary>
         public string CanonicalVersionString {
             get {
-                return string.Join(".", versionNumbers.Select(x => Convert.ToString(x)).ToArray()) + suffix;
+                return string.Join(".", versionNumbers.Select(x => Convert.ToString(x)).ToArray()) + (suffix == '\0' ? "" : suffix.ToString());
             }
         }
 
