@@ -121,6 +121,24 @@ namespace Game.Tests.Commands
             Assert.Equal(10, Same(p => p.currencies[Currency.Dynore]));
         }
 
+        // A card's tech collected counts towards the card's achievement of collecting its tech, not towards the one of
+        // upgrading it. The DLC ships neither; the player has them as GenerateAllAchievements makes them from their data.
+        [Fact]
+        public void CollectedTechCountsTowardsTheAchievementOfCollectingIt()
+        {
+            var tech = Reward(r => r.IsTech());
+            Grant(p =>
+            {
+                p.AddAchievement(1, new[] { 20 }, (int)AchievementData.AchievementType.OBTAIN_LOOT, (int)tech.abilityId);
+                p.AddAchievement(2, new[] { 20 }, (int)AchievementData.AchievementType.UPGRADE_CARD_LEVEL, (int)tech.abilityId);
+            });
+
+            Done(AccountManager.CommandQueue.Execute(new AddRewardCommand(PlayerTime.Now, tech, 10)));
+
+            Assert.Equal(10, Same(p => p.Achievements[1]).amountCompleted);
+            Assert.Equal(0, Same(p => p.Achievements[2]).amountCompleted);
+        }
+
         // DailyRewardsPopup.OnClicked_Collect on the day of the start's login.
         [Fact]
         public void CollectLoginRewardGivesTheDaysLoginReward()

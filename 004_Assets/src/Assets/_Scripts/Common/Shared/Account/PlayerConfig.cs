@@ -1227,7 +1227,7 @@ namespace DalleNia.Shared
 			{
 				AddSnapOn((int)reward.abilityId, rewardAmount.totalRewards());
 				GameAbilityData abilityGameData = data.allAbilities.Get((int)reward.abilityId).gameData;
-				UpdateAbilityAchievement((int)reward.abilityId, (int)AchievementData.AchievementType.UPGRADE_CARD_LEVEL, rewardAmount.totalRewards());
+				UpdateAbilityAchievement((int)reward.abilityId, (int)AchievementData.AchievementType.OBTAIN_LOOT, rewardAmount.totalRewards());
 
 
 				if (GameAbilityData.SpawnLeader(abilityGameData.attackType))
