@@ -6,8 +6,10 @@ using DalleNia.UI.Menus;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
 using Game.Tests.Startup;
+using Localization;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -38,12 +40,21 @@ namespace Game.Tests.Menus
         public void CreditsOpenOverTheOptionsAndCloseAlone()
         {
             var options = Ui.Open<OptionsPopup>(() => Ui.Click(Ui.Bar("Options")));
-            var credits = Ui.Open<CreditsPopup>(options.Credits);
+            var credits = Ui.Open<CreditsPopup>(() => Ui.Click(options.transform.Find("CreditsButton")));
 
             Assert.Equal(credits.credits.Count, credits.entryHolder.GetComponentsInChildren<CreditGroup>().Length);
             Assert.True(credits.GetComponent<Canvas>().sortingOrder > options.GetComponent<Canvas>().sortingOrder);
             Ui.Close(credits);
             Assert.Same(options, Assert.Single(Ui.Popups));
+            Ui.Close(options);
+        }
+
+        [Fact]
+        public void TheOptionsPrivacyPolicyButtonOpensThePolicysPage()
+        {
+            var options = Ui.Open<OptionsPopup>(() => Ui.Click(Ui.Bar("Options")));
+            Ui.Click(options.transform.Find("PrivacyPolicyButton"));
+            Assert.Equal("PRIVACY_POLICY_URL".Localize_Get(), Application.lastOpenedURL);
             Ui.Close(options);
         }
 
@@ -54,9 +65,7 @@ namespace Game.Tests.Menus
             Assert.Equal(AccountManager.Current.name, profile.playerNameField.text);
             Assert.Contains(AccountManager.Current.level.ToString(), profile.playerLevelLabel.text);
 
-            profile.EditPlayerName();
-            profile.playerNameField.text = "Captain Menu";
-            profile.UpdatePlayerName();
+            Ui.Type(profile.playerNameField, "Captain Menu");
 
             Assert.Equal("Captain Menu", AccountManager.Current.name);
             Assert.True(Ui.Run(() => Ui.Record(game).name == "Captain Menu"), "the name did not reach the server");
@@ -74,11 +83,11 @@ namespace Game.Tests.Menus
             Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
             Assert.Equal("MAIL_GIFT", inbox.Get<TMP_Text>("subjectLabel").text);
             Assert.True(inbox.Get<UnityEngine.UI.Button>("collectBtn").gameObject.activeSelf);
-            inbox.CollectRewards();
+            Ui.Click(inbox.Get<UnityEngine.UI.Button>("collectBtn"));
             Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] == before + 75), "the gold did not reach the server");
             Assert.True(inbox.Get<UnityEngine.UI.Button>("deleteBtn").gameObject.activeSelf);
 
-            inbox.DeleteMail();
+            Ui.Click(inbox.Get<UnityEngine.UI.Button>("deleteBtn"));
             Assert.True(Ui.Run(() => Ui.Record(game).mailbox.mailMessages.All(m => m.ID != id)), "the mail was not deleted on the server");
             Assert.DoesNotContain(inbox.GetComponentsInChildren<MailButton>(), b => b.MailData.ID == id);
             Ui.Close(inbox);
@@ -90,15 +99,35 @@ namespace Game.Tests.Menus
             var profile = Ui.Open<ProfilePopup>(() => Ui.Click(Ui.Bar("Profile")));
             string name = AccountManager.Current.name;
 
+            Ui.Click(profile.transform.Find("editNameButton"));
+            Assert.True(profile.playerNameField.isFocused);
             profile.playerNameField.text = "Bastard";
             Ui.Ready();
-            profile.UpdatePlayerName();
+            ExecuteEvents.Execute(profile.playerNameField.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
 
             var notice = Ui.Popup<NotificationPopup>();
             Assert.Equal("INVALID_NAME_TITLE", notice.State.Title.TextId);
             Assert.Equal(name, profile.playerNameField.text);
             Assert.Equal(name, AccountManager.Current.name);
             Ui.Close(notice);
+            Ui.Close(profile);
+        }
+
+        [Fact]
+        public void AnAvatarPickedInTheProfileBecomesThePlayers()
+        {
+            var profile = Ui.Open<ProfilePopup>(() => Ui.Click(Ui.Bar("Profile")));
+            var first = AccountManager.Current.avatarId;
+            Ui.Click(profile.avatarTab.Button);
+            Assert.True(profile.avatarContent.gameObject.activeSelf);
+
+            var items = profile.avatarListContent.GetComponentsInChildren<AvatarListItem>();
+            var pick = items.First(i => i.GetComponent<UnityEngine.UI.Button>().enabled && i.AvatarId != (int)first);
+            Ui.Click(pick);
+            Assert.Equal((UnitName)pick.AvatarId, AccountManager.Current.avatarId);
+            Assert.Equal(new[] { pick }, items.Where(i => i.check.activeSelf));
+            Ui.Click(items.First(i => i.AvatarId == (int)first));
+            Assert.Equal(first, AccountManager.Current.avatarId);
             Ui.Close(profile);
         }
 
@@ -111,12 +140,12 @@ namespace Game.Tests.Menus
                 var daily = Ui.Popup<DailyRewardsPopup>();
                 long gold = Ui.Record(game).currencies[Currency.Gold];
 
-                daily.Collect();
+                Ui.Click(daily.Get<UnityEngine.UI.Button>("collectBtn"));
                 Assert.True(Ui.Run(() => Ui.Record(game).playerLogin.rewardCollected), "the collection did not reach the server");
                 Assert.True(Ui.Record(game).currencies[Currency.Gold] > gold);
                 Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
-                Assert.True(daily.Get<UnityEngine.UI.Button>("closeBtn").gameObject.activeSelf);
-                Ui.Close(daily);
+                Ui.Click(daily.Get<UnityEngine.UI.Button>("closeBtn"));
+                Assert.True(Ui.Closed(daily), "the close button did not close the popup");
             }
             Ui.Start<MainMenu>(new MainMenuState());
             Ui.Wait(2f);
@@ -157,7 +186,7 @@ namespace Game.Tests.Menus
             var level = items.First(i => i.Achievement.achievementID == (int)AchievementData.AchievementId.PLAYER_LEVEL);
             Assert.True(level.Achievement.WaitingForCollection());
             int tier = level.Achievement.tier;
-            level.OnClicked_Collect();
+            Ui.Click(level.Get<UnityEngine.UI.Button>("collectButton"));
             Assert.True(Ui.Run(() => Ui.Record(game).Achievements[level.Achievement.achievementID].tier == tier + 1), "the collection did not reach the server");
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
             Ui.Close(achievements);
@@ -175,12 +204,12 @@ namespace Game.Tests.Menus
             var inbox = Ui.Open<InboxPopup>(() => Ui.Click(Ui.Bar("Inbox")));
             Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
             Ui.Ready();
-            inbox.CollectRewards();
+            Ui.Click(inbox.Get<UnityEngine.UI.Button>("collectBtn"));
             var reward = Ui.Popup<EventRewardPopup>();
             Assert.True(reward.Get<GameObject>("currencyObj").activeSelf);
             Assert.Equal(crate.getGameData(AccountManager.Current.level).GuaranteedRewards.Values.Sum().ToString(), reward.Get<TMP_Text>("amountLabel").text);
 
-            reward.OnClicked_Collect();
+            Ui.Click(reward.Get<UnityEngine.UI.Button>("collectBtn"));
             Assert.True(Ui.Closed(reward), "the reward popup did not close");
             Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] > gold), "the reward did not reach the server");
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);

@@ -1,12 +1,14 @@
 using System.Linq;
 using DalleNia;
 using DalleNia.Shared;
+using DalleNia.State;
 using DalleNia.UI;
 using DalleNia.UI.Menus;
 using DalleNia.UI.Popups;
 using Game.Tests.Startup;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -61,7 +63,7 @@ namespace Game.Tests.Menus
             {
                 Assert.True(card.Locked);
                 Ui.Ready();
-                card.OnClick_Upgrade();
+                Ui.Click(card.Get<Button>("upgradeButton"));
                 Assert.True(Ui.Run(() => Ui.Record(game).Characters[newcomer].unlocked), "the unlock did not reach the server");
                 Ui.Close(Ui.Popup<DetailsPopup>());
                 card = Leader(menu, newcomer);
@@ -76,6 +78,34 @@ namespace Game.Tests.Menus
         }
 
         [Fact]
+        public void TheClassFilterShowsTheUnlockedCharactersOfItsClassThenAllAgain()
+        {
+            var menu = OpenTeam();
+            var items = menu.GetComponentsInChildren<CharacterButtonListItem>(true);
+
+            Ui.Click(menu.transform.Find("classificationToggles/TANK").GetComponent<Toggle>());
+            Assert.True(Ui.Run(() => items.All(i => i.gameObject.activeSelf == (!i.Locked && i.leaderButton.GameData.classType == GameAbilityData.ClassType.TANK))), "the list is not filtered");
+            Assert.Contains(items, i => i.gameObject.activeSelf);
+            Ui.Click(menu.transform.Find("classificationToggles/All").GetComponent<Toggle>());
+            Assert.True(Ui.Run(() => items.All(i => i.gameObject.activeSelf)), "the list is not whole again");
+        }
+
+        [Fact]
+        public void TheExpandToggleShowsTheCondensedCardsAndTheCharactersWithTheirCardsAgain()
+        {
+            var menu = OpenTeam();
+            CharacterList expanded = menu.Get<CharacterList>("expandedList"), condensed = menu.Get<CharacterList>("condensedList");
+            var leaders = expanded.GetComponentsInChildren<CharacterButtonListItem>(true).Select(i => i.LeaderId).OrderBy(i => i);
+            var expand = menu.transform.Find("expandToggle").GetComponent<Toggle>();
+
+            Ui.Click(expand);
+            Assert.True(Ui.Run(() => condensed.gameObject.activeSelf && !expanded.gameObject.activeSelf
+                && condensed.GetComponentsInChildren<ModButtonCondensed>(true).Select(b => b.GameData.unitId).OrderBy(i => i).SequenceEqual(leaders)), "the condensed cards are not shown");
+            Ui.Click(expand);
+            Assert.True(Ui.Run(() => expanded.gameObject.activeSelf && !condensed.gameObject.activeSelf), "the characters are not shown again");
+        }
+
+        [Fact]
         public void ACardsDetailsUpgradeItsLevelForItsTokensAndGold()
         {
             var tech = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsTech()).gameData;
@@ -87,10 +117,10 @@ namespace Game.Tests.Menus
             var menu = OpenTeam();
             var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.GameData.ID == id);
 
-            var details = Ui.Open<DetailsPopup>(card.OnClick_Upgrade);
-            details.UpgradeCard(false);
+            var details = Ui.Open<DetailsPopup>(() => Ui.Click(card));
+            Ui.Click(details.levelUpgradeButton);
             Assert.Equal(level, AccountManager.Current.snapOns[id].level);
-            details.UpgradeCard(false);
+            Ui.Click(details.levelUpgradeButton);
             Assert.True(Ui.Run(() => !TouchBlocker.Instance.IsActive), "the upgrade did not end");
             Assert.True(Ui.Run(() => Ui.Record(game).snapOns[id].level == level + 1), "the upgrade did not reach the server");
             Assert.Equal(tokens - cards, Ui.Record(game).snapOns[id].tokensCollected);
@@ -101,14 +131,29 @@ namespace Game.Tests.Menus
         [Fact]
         public void AnUpgradeThePlayerCannotAffordAsksToGoToTheStoreAndLeavesTheCard()
         {
+            // The mail brings the cards for the levels the player's gold pays for and one more; the player buys those levels.
+            var tech = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsTech()).gameData;
+            int id = (int)tech.abilityId, level = AccountManager.Current.snapOns[id].level, levels = 0, cards = 0;
+            for (long gold = AccountManager.Current.currencies[Currency.Gold]; GameConstants.GetLevelUpgradeCurrencyCost(level + levels) is var cost && cost > 0 && cost <= gold; levels++)
+            {
+                gold -= cost;
+                cards += GameConstants.GetCardsRequired(level + levels);
+            }
+            Ui.Collect(game, Ui.Mail(game, "MAIL_TECH", tech.ID, cards + GameConstants.GetCardsRequired(level + levels)));
             var menu = OpenTeam();
-            var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.Get<GameObject>("cardsObj").activeSelf
-                && AccountManager.Current.snapOns.ContainsKey(b.GameData.ID) && !AccountManager.Current.CanUpgradeLevel(b.GameData, b.GameData.level));
-            int level = AccountManager.Current.snapOns[card.GameData.ID].level;
+            var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.GameData.ID == id);
 
-            var details = Ui.Open<DetailsPopup>(card.OnClick_Upgrade);
+            var details = Ui.Open<DetailsPopup>(() => Ui.Click(card.Get<Button>("upgradeButton")));
+            for (int i = 1; i <= levels; i++)
+            {
+                Ui.Click(details.levelUpgradeButton);
+                Ui.Click(details.levelUpgradeButton);
+                Assert.True(Ui.Run(() => !TouchBlocker.Instance.IsActive && AccountManager.Current.snapOns[id].level == level + i), "the upgrade did not end");
+            }
+            level += levels;
+            Assert.True(details.levelUpgradeButton.interactable);
             Ui.Ready();
-            details.UpgradeCard(false);
+            Ui.Click(details.levelUpgradeButton);
             var confirm = Ui.Popup<ConfirmationPopup>();
             Assert.Equal("MENU_NOT_ENOUGH_CIRCUITS_TITLE", confirm.State.Title.TextId);
 

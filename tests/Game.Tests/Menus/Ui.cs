@@ -95,6 +95,18 @@ namespace Game.Tests.Menus
             return UIManager.Instance.playerBar.transform.Find(name).GetComponent<Button>();
         }
 
+        // Text typed into a field as the player types it: a press on the field selects it, the text goes in, and a press
+        // elsewhere leaves it (the event system deselects it).
+        public static void Type(TMPro.TMP_InputField field, string text)
+        {
+            EventSystem.current.SetSelectedGameObject(field.gameObject);
+            Assert.True(field.isFocused, field.name + " takes no typing");
+            field.text = text;
+            PlayerLoop.Frame(0.02f);
+            EventSystem.current.SetSelectedGameObject(null);
+            PlayerLoop.Frame(0.02f);
+        }
+
         // The back key (Escape) pressed for one frame, as UIManager reads it.
         public static void Back()
         {
@@ -245,7 +257,7 @@ namespace Game.Tests.Menus
         {
             var inbox = Open<InboxPopup>(() => Ui.Click(Ui.Bar("Inbox")));
             Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
-            inbox.CollectRewards();
+            Click(inbox.Get<Button>("collectBtn"));
             Assert.True(Run(() => Record(game).mailbox.mailMessages.Any(m => m.ID == id && m.Content.Collected)), "the mail was not collected");
             Close(inbox);
         }
