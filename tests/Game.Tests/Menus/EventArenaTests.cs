@@ -40,7 +40,7 @@ namespace Game.Tests.Menus
             var missions = menu.Get<EventMissionListingMenu>("missionListingMenu").GetComponentsInChildren<MissionButton>();
             Assert.Equal(character.eventStatic.gameData.missionStatics.Select(m => m.gameData.ID), missions.Select(m => m.GameData.ID));
 
-            menu.OnClick_BattleButton();
+            Ui.Click(menu.Get<UnityEngine.UI.Button>("continueButton"));
             Assert.True(menu.Get<GameObject>("backBtn").activeSelf);
             Assert.True(Ui.Run(() => menu.Get<EventTeamMenu>("teamMenu").gameObject.activeSelf));
             Ui.Back();
@@ -59,7 +59,7 @@ namespace Game.Tests.Menus
             Assert.Equal(AccountManager.Current.arenaMissions.Count, listing.GetComponentsInChildren<MissionButton>().Length);
             Assert.Equal((string)new LocalizedString("MENU_ARENA_TIER", AccountManager.Current.ArenaTier), menu.Get<TMP_Text>("tierHeaderText").text);
 
-            menu.Continue();
+            Ui.Click(menu.Get<UnityEngine.UI.Button>("continueButton"));
             Assert.True(Ui.Run(() => menu.Get<ArenaTeamMenu>("teamMenu").gameObject.activeSelf));
             Assert.True(menu.Get<GameObject>("backButtonObj").activeSelf);
             Ui.Back();
@@ -73,14 +73,14 @@ namespace Game.Tests.Menus
             ClickTab(NavBarTab.TabId.ARENA);
             var menu = Ui.Menu<ArenaMenu>();
 
-            var leaderboard = Ui.Open<LeaderboardsPopup>(menu.ShowLeaderboard);
+            var leaderboard = Ui.Open<LeaderboardsPopup>(() => Ui.Click(menu.transform.Find("leaderboardButton")));
             Assert.True(Ui.Run(() => !leaderboard.Get<GameObject>("loadingObj").activeSelf), "the leaderboard did not load");
             Assert.True(leaderboard.Get<GameObject>("contentObj").activeSelf);
             var names = leaderboard.GetComponentsInChildren<LeaderboardPlayer>().Select(p => p.Get<TMP_Text>("nameText").text);
             Assert.Contains(AccountManager.Current.name, names);
             Ui.Close(leaderboard);
 
-            var tiers = Ui.Open<TierRewardsPopup>(menu.ShowRewards);
+            var tiers = Ui.Open<TierRewardsPopup>(() => Ui.Click(menu.transform.Find("rewardsButton")));
             Assert.Equal(StaticData.Instance.allTierRewards.tierRewards.Count, tiers.GetComponentsInChildren<ArenaTierReward>().Length);
             Ui.Close(tiers);
         }

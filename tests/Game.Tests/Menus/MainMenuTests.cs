@@ -50,7 +50,7 @@ namespace Game.Tests.Menus
             var mission = chain.Get<MissionListingMenu>("missionListing").SelectedMissionButton;
             var details = chain.Get<MissionDetailsMenu>("missionDetails");
 
-            chain.Continue();
+            Ui.Click(chain.transform.Find("ContinueButton"));
             Assert.True(Ui.Run(() => details.gameObject.activeSelf && !chain.Get<MissionListingMenu>("missionListing").gameObject.activeSelf));
             Assert.Equal(mission.Title, details.Get<TMP_Text>("title").text);
             Assert.Equal(AccountManager.Current.teams[GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1].Count, details.GetComponentsInChildren<CharacterButton>().Length);
