@@ -56,6 +56,7 @@ public sealed partial class Host
         hud.enemyUI = PlayerUI(hud, "EnemyUI");
         hud.statusTextAnimator = Child<Animator>(hud, "statusText");
         hud.statusText = hud.statusTextAnimator.gameObject.AddComponent<TextMeshProUGUI>();
+        hud.pauseButton = Button(hud, "pauseButton", hud, "PauseGame").gameObject; // opens the pause popup
         Blank(hud);
 
         var gm = Root<GameManager_Local>("GameManager");
@@ -113,7 +114,7 @@ public sealed partial class Host
         card.cardSelectSFX = new[] { Sound };
         Blank(card);
         ui.m_CardPrefab = card.gameObject;
-        Set(ui, "autoPlayBtn", Child<Button>(ui, "autoPlayBtn").gameObject);
+        Set(ui, "autoPlayBtn", Button(ui, "autoPlayBtn", ui, "AutoPlay").gameObject);
         foreach (var arena in ui.arenaPlayerHuds) Set(arena, "healthChunks", Enumerable.Range(0, GameConstants.NUM_HP_SEGMENTS).Select(i => Child<Image>(arena, "HealthChunk" + i).gameObject).ToArray());
         foreach (var c in new Component[] { ui, mission }.Concat(ui.arenaPlayerHuds)) Blank(c);
         return ui;
@@ -134,8 +135,8 @@ public sealed partial class Host
     {
         var drone = Child<T>(canvas, name);
         drone.gameObject.AddComponent<Animator>();
-        Child<Button>(drone, "RetryButton").onClick.AddListener(drone.Retry);
-        Child<Button>(drone, "ExitButton").onClick.AddListener(drone.Exit);
+        Button(drone, "RetryButton", drone, "Retry");
+        Button(drone, "ExitButton", drone, "Exit");
         Blank(drone);
         drone.gameObject.SetActive(false);
         return drone;

@@ -1,6 +1,7 @@
 // The loot scene "AwesomeLootScene", which UIManager loads after a won mission (and a bought crate, collected mail or
 // rewards): the loot menu on its canvas (the crate's group with its open button, collect-all and skip buttons, the
-// summary with its continue button), the crate, and the card that each reward of the player's last crate is dealt on.
+// summary with its continue button), the crate, and the card that each reward of the player's last crate is dealt on
+// (its details button opens the reward's details).
 // The scripts hold nothing that runs this scene (in Unity the scene's state machine does): the host plays its steps.
 using System.Collections;
 using System.Linq;
@@ -21,13 +22,12 @@ public sealed partial class Host
         var menu = Child<LootMenu>(canvas, "LootMenu");
         menu.gameObject.AddComponent<Animator>();
         menu.CrateGroup = Child<RectTransform>(menu, "CrateGroup").gameObject;
-        Child<Button>(menu.CrateGroup, "OpenButton").onClick.AddListener(menu.OpenCrate);
-        menu.CollectAllButton = Child<Button>(menu, "CollectAllButton").gameObject;
-        menu.CollectAllButton.GetComponent<Button>().onClick.AddListener(menu.CollectAllLoot);
+        Button(menu.CrateGroup.transform, "OpenButton", menu, "OpenCrate");
+        menu.CollectAllButton = Button(menu, "CollectAllButton", menu, "CollectAllLoot").gameObject;
         menu.SkipGroup = Child<RectTransform>(menu, "SkipGroup").gameObject;
-        Child<Button>(menu.SkipGroup, "SkipButton").onClick.AddListener(menu.SkipLootStep);
+        Button(menu.SkipGroup.transform, "SkipButton", menu, "SkipLootStep");
         menu.SummaryGroup = Child<RectTransform>(menu, "SummaryGroup").gameObject;
-        Child<Button>(menu.SummaryGroup, "ContinueButton").onClick.AddListener(menu.FinishLootCollection);
+        Button(menu.SummaryGroup.transform, "ContinueButton", menu, "FinishLootCollection");
 
         var crate = Root<Crate>("Crate");
         crate.gameObject.AddComponent<AudioSource>();
@@ -44,6 +44,9 @@ public sealed partial class Host
         card.CharacterToken_FlipSFX = card.AbilityCard_FlipSFX = card.Circuits_FlipSFX = card.Dynore_FlipSFX = card.Key_FlipSFX = card.XP_FlipSFX = card.Base_FlipSFX = Sound;
         card.lootCardPlane = Child<MeshRenderer>(card, "lootCardPlane");
         card.lootCardPlane.material = new Material(Shader.Find("Standard"));
+        var details = Child<Canvas>(card, "CardCanvas"); // the card's own canvas, with its details button
+        details.renderMode = RenderMode.WorldSpace;
+        Button(details, "DetailsButton", card, "PushPopup");
         Blank(card);
         Wake();
         menu.StartCoroutine(Loot(menu, crate, card, cards));

@@ -1,15 +1,15 @@
 using DalleNia;
 using DalleNia.UI;
 using DalleNia.UI.Popups;
-using DalleNia.UI.Popups.States;
+using Game.Tests.Battle;
+using Game.Tests.Menus;
 using Game.Tests.Startup;
-using RSG;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Audio
 {
-    // The game's sound in the started game: the main menu's music, and the music and SFX toggles of the pause popup (the options popup's are the same).
+    // The game's sound in the started game: the main menu's music, and the music and SFX toggles of a battle's pause popup (the options popup's are the same).
     [Collection("Game")]
     public class AudioTests
     {
@@ -28,29 +28,32 @@ namespace Game.Tests.Audio
             Assert.NotNull(source.clip);
         }
 
+        // In a battle, the pause popup that the HUD's pause button opens: its music and SFX buttons.
         [Fact]
         public void ThePauseTogglesSaveTheMusicAndSfxSettingsAndMuteTheirMixerGroups()
         {
-            IPromise<PopupBehaviourBase> shown = null;
-            PauseGamePopup popup = null;
-            Assert.True(PlayerLoop.RunUntil(() => (shown = shown ?? PopupManager.Instance.PushPopup(new PauseGamePopupState())) != null, 2f));
-            shown.Then(p => popup = (PauseGamePopup)p);
-            Assert.True(PlayerLoop.RunUntil(() => popup != null, 5f), game.Log);
-            var mixer = AudioManager.Instance.gameMixer;
-            float music, sfx;
+            Ui.Home(game);
+            Assert.True(StoryBattle.Enter(), game.Log);
+            try
+            {
+                var popup = StoryBattle.Pause();
+                var mixer = AudioManager.Instance.gameMixer;
+                float music, sfx;
 
-            popup.ToggleMusic();
-            popup.ToggleSFX();
-            Assert.Equal(0, PlayerPrefs.GetInt("MusicEnabled", 1));
-            Assert.Equal(0, PlayerPrefs.GetInt("SFXEnabled", 1));
-            Assert.True(mixer.GetFloat("MusicVolume", out music) && mixer.GetFloat("SFXVolume", out sfx) && music == -80f && sfx == -80f);
-            Assert.Null(popup.musicButtonBacking.overrideSprite);
+                Ui.Click(popup.transform.Find("Layout/MusicButton"));
+                Ui.Click(popup.transform.Find("Layout/SFXButton"));
+                Assert.Equal(0, PlayerPrefs.GetInt("MusicEnabled", 1));
+                Assert.Equal(0, PlayerPrefs.GetInt("SFXEnabled", 1));
+                Assert.True(mixer.GetFloat("MusicVolume", out music) && mixer.GetFloat("SFXVolume", out sfx) && music == -80f && sfx == -80f);
+                Assert.Null(popup.musicButtonBacking.overrideSprite);
 
-            popup.ToggleMusic();
-            popup.ToggleSFX();
-            Assert.True(AudioManager.Instance.MusicEnabled && AudioManager.Instance.SFXEnabled);
-            Assert.True(mixer.GetFloat("MusicVolume", out music) && mixer.GetFloat("SFXVolume", out sfx) && music == 0f && sfx == 0f);
-            popup.Close();
+                Ui.Click(popup.transform.Find("Layout/MusicButton"));
+                Ui.Click(popup.transform.Find("Layout/SFXButton"));
+                Assert.True(AudioManager.Instance.MusicEnabled && AudioManager.Instance.SFXEnabled);
+                Assert.True(mixer.GetFloat("MusicVolume", out music) && mixer.GetFloat("SFXVolume", out sfx) && music == 0f && sfx == 0f);
+                Assert.Same(popup.toggleActiveSprite, popup.sfxButtonBacking.overrideSprite);
+            }
+            finally { StoryBattle.Quit(); }
         }
     }
 }

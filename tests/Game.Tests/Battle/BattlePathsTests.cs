@@ -10,6 +10,8 @@ using Game.Tests.Startup;
 using UnityEngine;
 using UnityEngine.UI;
 using DalleNia.UI.Menus;
+using DalleNia.UI.Popups;
+using TMPro;
 using Object = UnityEngine.Object;
 using Xunit;
 using Xunit.Abstractions;
@@ -39,11 +41,10 @@ namespace Game.Tests.Battle
         // The story's first mission, picked in the main menu's mission chain (replayed, if it was won before) and entered.
         static bool EnterFirstMission()
         {
-            var chain = Object.FindObjectOfType<MissionChainMenu>();
-            chain.Open();
+            var chain = StoryBattle.Chain();
             Ui.Click(chain.GetComponentsInChildren<MissionButton>().First(b => b.GameData.ID == 0).Get<Button>("button"));
-            chain.Continue();
-            chain.Continue();
+            StoryBattle.Continue(chain);
+            StoryBattle.Continue(chain);
             return StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f);
         }
 
@@ -83,9 +84,37 @@ namespace Game.Tests.Battle
             Assert.Equal(completed, Ui.Record(game).GetLastCompletedStoryMission(GameConstants.DifficultySetting.EASY));
         }
 
+        // The story's next mission paused by the HUD's pause button: the battle stands still under the pause popup until
+        // its resume; paused again, the popup's quit goes back to the main menu, the game's time running again and the
+        // mission not completed.
+        [Fact]
+        public void ThePauseButtonHoldsTheBattleUntilResumedAndItsQuitGoesBackToTheMainMenu()
+        {
+            int completed = AccountManager.Current.GetLastCompletedStoryMission(GameConstants.DifficultySetting.EASY);
+            Assert.True(StoryBattle.Enter(), game.Log);
+            var gm = GameManager_Local.Instance;
+            Assert.True(StoryBattle.Run(() => gm.GetCurrentGameState().time > 0, 30f), "the battle did not start");
+
+            var popup = StoryBattle.Pause();
+            int time = gm.GetCurrentGameState().time;
+            StoryBattle.Run(() => false, 3f);
+            Assert.Equal(time, gm.GetCurrentGameState().time);
+            Ui.Click(popup.transform.Find("Layout/ResumeButton"));
+            Assert.True(Ui.Closed(popup), "the pause popup stays open");
+            Assert.True(StoryBattle.Run(() => gm.GetCurrentGameState().time > time, 5f), "the battle did not resume");
+
+            popup = StoryBattle.Pause();
+            Ui.Click(popup.transform.Find("Layout/QuitButton"));
+            Assert.True(StoryBattle.Run(() => GameManager_Local.Instance == null && UIManager.MenuManager.ActiveMenuState is MainMenuState && !UIManager.Instance.Transitioning, 60f), "the main menu did not open");
+            Assert.True(Ui.Closed(popup), "the pause popup stays open");
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(completed, AccountManager.Current.GetLastCompletedStoryMission(GameConstants.DifficultySetting.EASY));
+        }
+
         // A won story mission grants its crate (the first time a supply crate, then a wooden one); the victory drone's Exit loads the loot scene, where the crate opens at
         // the player's tap and deals a card for each of its rewards, the same that the server's record of the player
-        // got; each card is collected with a tap, and the summary's continue goes back to the menus.
+        // got; a card's details button shows its reward's details, which its tap closes; each card is collected with a
+        // tap, and the summary's continue goes back to the menus.
         [Fact]
         public void AWonMissionsCrateOpensInTheLootSceneWithTheRewardsOnThePlayersRecord()
         {
@@ -110,8 +139,16 @@ namespace Game.Tests.Battle
             Assert.All(cards, c => Assert.Equal(c.rewardData.viewData.icon.texture, c.lootCardPlane.material.GetTexture("_MainTex")));
 
             Assert.True(StoryBattle.Run(() => cards.All(c => c.IntroComplete), 10f), "the cards were not dealt");
+            Ui.Ready();
+            Ui.Click(cards[0].transform.Find("CardCanvas/DetailsButton"));
+            var details = Ui.Popup<LootDetailsPopup>();
+            Assert.Same(cards[0].rewardData, details.State.reward);
+            Assert.StartsWith(cards[0].amount.ToString(), details.Get<TMP_Text>("descriptionText").text);
+            Assert.False(cards[0].Collected);
+            Assert.True(Ui.Run(() => !cards[0].Get<bool>("detailsOpening")));
             foreach (var card in cards) card.gameObject.SendMessage("OnMouseDown");
             Assert.All(cards, c => Assert.True(c.Collected));
+            Assert.True(Ui.Closed(details), "the details stay open");
             Assert.True(StoryBattle.Run(() => loot.SummaryGroup.activeInHierarchy, 5f), "no summary");
             Ui.Click(loot.SummaryGroup.GetComponentInChildren<Button>());
             Assert.True(InMenus(), "the menus did not open");
@@ -133,8 +170,8 @@ namespace Game.Tests.Battle
             var mission = menu.Get<EventMissionListingMenu>("missionListingMenu").SelectedMission;
             Assert.Equal(Math.Min(before.lastMissionCompletd + 1, chain.missionStatics.Length - 1), mission.GameData.ID);
             Assert.Equal(MissionButton.MissionState.UNLOCKED, mission.state);
-            menu.OnClick_BattleButton();
-            menu.OnClick_BattleButton();
+            Ui.Click(menu.Get<Button>("continueButton"));
+            Ui.Click(menu.Get<Button>("continueButton"));
             Assert.True(StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f), "the event's battle did not load");
             Assert.Same(chain, AccountManager.Current.CurrentMissionChain);
             Assert.Equal(before.attemptsRemaining - 1, AccountManager.Current.eventMissionInfo[chain.ID].attemptsRemaining);
@@ -158,7 +195,8 @@ namespace Game.Tests.Battle
         // The arena's next mission from the arena tab: the team, then EnterArenaBattle (an arena card played) brings the
         // server's opponents; the first one fought on an arena level, each side a base with its defenses and the cards
         // of its team (the opponent's from the server's loadout); the round's result and score reach the server's
-        // record of the arena missions, and the drone's Exit goes back to the arena menu.
+        // record of the arena missions, and the drone's Exit goes back to the arena menu, whose reset then starts a new
+        // streak.
         [Fact]
         public void AnArenaBattleAgainstTheServersOpponentReachesTheArenaRecord()
         {
@@ -168,16 +206,18 @@ namespace Game.Tests.Battle
             var menu = Ui.Menu<ArenaMenu>();
             float cards = AccountManager.Current.currencies[Currency.ArenaCards];
             int score = AccountManager.Current.CurrentArenaScore;
-            menu.Continue();
+            var next = menu.Get<Button>("continueButton");
+            Ui.Click(next);
             Assert.True(Ui.Run(() => menu.Get<ArenaTeamMenu>("teamMenu").gameObject.activeSelf));
-            menu.Continue();
+            Ui.Click(next);
             var opponents = menu.Get<ArenaOpponentMenu>("opponentMenu");
             Assert.True(Ui.Run(() => opponents.gameObject.activeSelf && opponents.SelectedOpponent != null), "no opponents");
             int index = AccountManager.Current.ArenaMissionIndex;
             Assert.Equal(cards - GameConstants.ARENA_PLAY_COST, AccountManager.Current.currencies[Currency.ArenaCards]);
+            Ui.Click(opponents.SelectedOpponent);
             var opponent = opponents.SelectedOpponent.OpponentData;
             Assert.Equal(Ui.Record(game).name, opponent.Name); // the only other player the server has is the player
-            menu.Continue();
+            Ui.Click(next);
             Assert.True(StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f), "the arena battle did not load");
 
             var gm = GameManager_Local.Instance;
@@ -198,6 +238,17 @@ namespace Game.Tests.Battle
             Assert.True(Ui.Run(() => Ui.Record(game).arenaMissions[index].result == result), "the result did not reach the server");
             Assert.Equal(mission.score, Ui.Record(game).arenaMissions[index].score);
             Assert.Equal(score + mission.score, AccountManager.Current.CurrentArenaScore);
+
+            // The arena's one mission played, the menu offers a new streak in place of the next battle: its reset starts
+            // it, the missions to play again and the score from nothing, on the server's record too.
+            menu = Ui.Menu<ArenaMenu>();
+            var reset = menu.Get<Button>("resetButton");
+            Assert.True(reset.gameObject.activeSelf);
+            Assert.False(menu.Get<Button>("continueButton").gameObject.activeSelf);
+            Ui.Click(reset);
+            Assert.True(Ui.Run(() => menu.Get<Button>("continueButton").gameObject.activeSelf && !reset.gameObject.activeSelf), "no new streak");
+            Assert.True(Ui.Run(() => Ui.Record(game).arenaMissions.All(m => m.result == -1)), "the missions were not reset on the server");
+            Assert.Equal(0, Ui.Record(game).CurrentArenaScore);
         }
     }
 }

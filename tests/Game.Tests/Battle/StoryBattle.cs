@@ -1,9 +1,14 @@
 using System;
+using System.Linq;
 using System.Threading;
 using DalleNia;
 using DalleNia.UI;
+using DalleNia.UI.Menus;
 using DalleNia.UI.Menus.States;
+using DalleNia.UI.Popups;
+using Game.Tests.Menus;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests.Battle
@@ -15,23 +20,64 @@ namespace Game.Tests.Battle
     {
         public readonly bool entered = Enter();
 
-        // The mission chain's menu on the main menu: opened, continued to the mission's details, continued again
-        // (EnterMission, and UIManager loads the mission's level with the combat scene); then the game manager has
-        // preloaded and started the battle, and the loading screen has opened on it.
-        public static bool Enter()
+        // The mission chain's menu on the main menu, showing its missions (the back key leaves a mission's details).
+        public static MissionChainMenu Chain()
         {
             var chain = Object.FindObjectOfType<MissionChainMenu>();
+            if (chain != null && chain.Get<MissionDetailsMenu>("missionDetails").gameObject.activeSelf) Ui.Back();
+            return chain;
+        }
+
+        // The chain's continue button: from the missions to the selected one's details, and from there into it
+        // (EnterMission, and UIManager loads the mission's level with the combat scene).
+        public static void Continue(MissionChainMenu chain)
+        {
+            Ui.Click(chain.transform.Find("ContinueButton"));
+        }
+
+        // Continued twice from the chain's missions; then the game manager has preloaded and started the battle, and the
+        // loading screen has opened on it.
+        public static bool Enter()
+        {
+            var chain = Chain();
             if (chain == null) return false;
-            chain.Open();
-            chain.Continue();
-            chain.Continue();
+            Continue(chain);
+            Continue(chain);
             return Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f);
         }
 
-        // The player's pause menu: quit, back to the main menu.
+        // The HUD's pause button pressed: the pause popup, once it has opened.
+        public static PauseGamePopup Pause()
+        {
+            Ui.Ready();
+            Ui.Click(GameManager_Local.Instance.hud.pauseButton.GetComponent<Button>());
+            return Ui.Popup<PauseGamePopup>();
+        }
+
+        // The player's way back to the main menu: during the battle, the pause popup's quit; once the round has ended,
+        // the drone's Exit, and through the loot scene when it opens on the won mission's crate.
         public static bool Quit()
         {
-            if (GameManager_Local.Instance != null) GameManager_Local.Instance.hud.QuitGame();
+            var gm = GameManager_Local.Instance;
+            if (gm != null && gm.hud.pauseButton.activeInHierarchy)
+            {
+                var popup = Ui.Popups.OfType<PauseGamePopup>().FirstOrDefault() ?? Pause();
+                Ui.Click(popup.transform.Find("Layout/QuitButton"));
+            }
+            else if (gm != null)
+            {
+                var drone = gm.victoryMenu.gameObject.activeInHierarchy ? gm.victoryMenu : gm.lossMenu;
+                Ui.Click(drone.transform.Find("ExitButton"));
+                LootMenu loot = null;
+                if (Run(() => GameManager_Local.Instance == null && !UIManager.Instance.Transitioning, 60f) && (loot = Object.FindObjectOfType<LootMenu>()) != null)
+                {
+                    Ui.Click(loot.CrateGroup.transform.Find("OpenButton"));
+                    Run(() => loot.CollectAllButton.activeInHierarchy, 5f);
+                    Ui.Click(loot.CollectAllButton.transform);
+                    Run(() => loot.SummaryGroup.activeInHierarchy, 10f);
+                    Ui.Click(loot.SummaryGroup.transform.Find("ContinueButton"));
+                }
+            }
             return Run(() => GameManager_Local.Instance == null && UIManager.MenuManager.ActiveMenuState is MainMenuState && !UIManager.Instance.Transitioning, 60f);
         }
 
