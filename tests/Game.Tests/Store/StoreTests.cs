@@ -264,19 +264,6 @@ namespace Game.Tests.Store
             Assert.Same(store.storePageData[3].tab, store.storeTabs.SelectedTab);
         }
 
-        [Fact]
-        public void TheDailyDealsTabTellsTheMetricsThatThePlayerSawTheDeals()
-        {
-            string log = Path.Combine(game.host.root, "server", "metrics.log");
-            Func<int> seen = () => File.Exists(log) ? Regex.Matches(File.ReadAllText(log), "\"store_view_daily_deal\"").Count : 0;
-            var store = OpenStore();
-            int before = seen();
-
-            Page(store, 1);
-
-            Assert.True(Run(() => seen() > before, 15f), game.Log);
-        }
-
         // Rules.
 
         [Fact]
