@@ -278,6 +278,20 @@ namespace Game.Tests.Battle
             Assert.Equal(0, mine.specialAttackCooldown);
         }
 
+        // A unit above the first level has its level's health once: the first level's scaled for each level after it, and
+        // no heal takes it above that.
+        [Fact]
+        public void AUnitsHealthAtItsLevelIsScaledOnce()
+        {
+            var loadout = Duel();
+            loadout.EnemyCharacterLevel = 5;
+            var trike = Essential(Fielded(loadout), ENEMY);
+            Fix64 health = (int)GameUnitData.Get((int)UnitName.TRICERACHOPS_A1).Health(5, Rarity.BASIC);
+            Assert.Equal(health, trike.Health);
+            trike.Health += 100;
+            Assert.Equal(health, trike.Health);
+        }
+
         // The player's hand in the story battle: a card dragged onto the field and let go is played when the energy
         // pays for it (the state spends the cost a tick later); a card costing more than what is left is refused.
         [Fact]

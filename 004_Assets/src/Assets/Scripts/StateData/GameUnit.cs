@@ -394,7 +394,7 @@ namespace DalleNia.State
 				healthMod = value;
 				if (healthMod > 0)
 				{
-					totalHealth = (int)unitData.Health(level, rarity) * healthMod;
+					totalHealth = (int)unitData.health * healthMod;
 					health = totalHealth;
 					UpdateHealthSegments();
 				}
