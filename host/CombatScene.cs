@@ -72,6 +72,8 @@ public sealed partial class Host
         gm.victoryMenu = Drone<VictoryDroneMenu>(drones, "VictoryDrone");
         gm.lossMenu = Drone<DroneMenu>(drones, "LossDrone");
         gm.darkOverlay = Child<SpriteRenderer>(gm, "darkOverlay").gameObject;
+        gm.dropZone = Child<SpriteRenderer>(gm, "dropZone").gameObject; // the sprite that ShowDropZone sizes to the held card
+        gm.dropZone.SetActive(false);
         gm.ghostMaterial = gm.holoMats = new Material(Shader.Find("Standard"));
         gm.rotationTween = gm.betweenWaveTween = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
         var hudPrefab = Prefab<UnitHud>("UnitHud");

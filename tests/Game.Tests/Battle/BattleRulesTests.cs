@@ -4,7 +4,9 @@ using System.Linq;
 using DalleNia;
 using DalleNia.Shared;
 using DalleNia.State;
+using DalleNia.UI;
 using FixMath.NET;
+using Game.Tests.Menus;
 using Game.Tests.Startup;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -22,9 +24,11 @@ namespace Game.Tests.Battle
     {
         const int PLAYER = 0, ENEMY = 1;
         readonly Loadout live;
+        readonly GameStart game;
 
         public BattleRulesTests(GameStart game, StoryBattle battle)
         {
+            this.game = game;
             Assert.True(battle.entered, game.Log);
             live = GameManager_Local.Instance.currentLoadout;
         }
@@ -290,6 +294,36 @@ namespace Game.Tests.Battle
             Assert.Equal(health, trike.Health);
             trike.Health += 100;
             Assert.Equal(health, trike.Health);
+        }
+
+        // A card of the story battle's hand held over the field: the drop zone shows, sized for the card, and the hand's
+        // other cards lock; let go, the zone hides and they unlock; nothing is printed as an error on the way.
+        [Fact]
+        public void AHeldCardShowsTheDropZoneAndLocksTheOtherCardsUntilLetGo()
+        {
+            var gm = GameManager_Local.Instance;
+            gm.currentLoadout = live;
+            var player = gm.playerSlots[PLAYER];
+            int mark = game.printed.Count;
+            Func<List<Card>> dealt = () => gm.hud.playerUI.m_Panel.m_Slots.Select(s => s.m_Card).ToList();
+            Card card = null;
+            Assert.True(StoryBattle.Run(() => (card = dealt().FirstOrDefault(c => c.GetComponent<UIDraggable>().isActiveAndEnabled && c.Energy <= player.Energy)) != null, 30f)); // a card to play
+            var hand = dealt();
+            var pointer = new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(new Vector3(5f, 0f, (float)gm.GetCurrentGameState().players[PLAYER].maxSpawnY - 5f + gm.CameraOffset)) };
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.dragHandler);
+            Input.SetMouseButton(0, true);
+            StoryBattle.Run(() => false, 0.2f);
+            Assert.True(gm.dropZone.activeSelf);
+            Assert.NotEqual(Vector2.zero, gm.dropZone.GetComponent<SpriteRenderer>().size);
+            Assert.All(hand, c => Assert.Equal(c != card, c.Get<bool>("locked")));
+
+            ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.endDragHandler);
+            Input.SetMouseButton(0, false);
+            StoryBattle.Run(() => false, 0.2f);
+            Assert.False(gm.dropZone.activeSelf);
+            Assert.All(gm.hud.playerUI.m_Panel.m_Slots.Where(s => s.m_Card != null), s => Assert.False(s.m_Card.Get<bool>("locked")));
+            Assert.Empty(Ui.Errors(game, mark));
         }
 
         // The player's hand in the story battle: a card dragged onto the field and let go is played when the energy
