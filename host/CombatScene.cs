@@ -9,6 +9,7 @@ using DalleNia;
 using DalleNia.Events;
 using DalleNia.Shared;
 using DalleNia.UI;
+using Localization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -69,8 +70,8 @@ public sealed partial class Host
         gm.playerAIHolder = Player<PlayerAI_Local>(gm, "AutoPlayer", PlayerUI(hud, "AutoPlayUI"));
         var drones = Root<Canvas>("DroneCanvas"); // beside the HUD, which the round's end hides before it shows a drone
         drones.gameObject.AddComponent<GraphicRaycaster>();
-        gm.victoryMenu = Drone<VictoryDroneMenu>(drones, "VictoryDrone");
-        gm.lossMenu = Drone<DroneMenu>(drones, "LossDrone");
+        gm.victoryMenu = Drone<VictoryDroneMenu>(drones, "VictoryDrone", "VICTORY");
+        gm.lossMenu = Drone<DroneMenu>(drones, "LossDrone", "DEFEAT");
         gm.darkOverlay = Child<SpriteRenderer>(gm, "darkOverlay").gameObject;
         gm.dropZone = Child<SpriteRenderer>(gm, "dropZone").gameObject; // the sprite that ShowDropZone sizes to the held card
         gm.dropZone.SetActive(false);
@@ -131,11 +132,12 @@ public sealed partial class Host
         return player;
     }
 
-    // A drone with its buttons: retry the mission, or exit.
-    T Drone<T>(Canvas canvas, string name) where T : DroneMenu
+    // A drone with its title and its buttons: retry the mission, or exit.
+    T Drone<T>(Canvas canvas, string name, string title) where T : DroneMenu
     {
         var drone = Child<T>(canvas, name);
         drone.gameObject.AddComponent<Animator>();
+        Set(drone, "titleLabel", Child<TextMeshProUGUI>(drone, "titleLabel")).text = title.Localize_Get();
         Child<Button>(drone, "RetryButton").onClick.AddListener(drone.Retry);
         Child<Button>(drone, "ExitButton").onClick.AddListener(drone.Exit);
         Blank(drone);

@@ -7,6 +7,7 @@ using DalleNia.UI;
 using DalleNia.UI.Menus.States;
 using Game.Tests.Menus;
 using Game.Tests.Startup;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using DalleNia.UI.Menus;
@@ -71,6 +72,7 @@ namespace Game.Tests.Battle
             var drone = Played();
             Assert.Equal(GameConstants.ENEMY_TEAM, first.WinningTeam);
             Assert.Same(first.lossMenu, drone);
+            Assert.Equal("Defeat", drone.Get<TMP_Text>("titleLabel").text);
             Press(drone, "RetryButton");
             Assert.True(StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance != first && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f), "the mission did not load again");
             Assert.Same(mission, AccountManager.Current.CurrentMission);
@@ -92,6 +94,7 @@ namespace Game.Tests.Battle
             Assert.True(EnterFirstMission(), game.Log);
             var drone = Played(autoplay: true);
             Assert.Equal(GameConstants.PLAYER_TEAM, GameManager_Local.Instance.WinningTeam);
+            Assert.Equal("Victory", drone.Get<TMP_Text>("titleLabel").text);
             var granted = AccountManager.Current.rewards.ToDictionary(r => r.Key, r => r.Value.totalRewards());
             Assert.NotEmpty(granted);
             Assert.True(Ui.Run(() => Ui.Record(game).rewards.Select(r => (r.Key, r.Value.totalRewards())).SequenceEqual(granted.Select(r => (r.Key, r.Value)))),
