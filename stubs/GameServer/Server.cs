@@ -226,7 +226,7 @@ namespace ServerStandIn
             string error = code.ShouldProcessCommand ? null : "Invalid command: " + code.Name;
             if (error == null && command is EnterArenaBattle arena)
             {
-                response = new EnterArenaBattleResponse { opponents = Opponents(context.Player) };
+                response = new EnterArenaBattleResponse { opponents = Opponents(context.Player, context.Data) };
                 if (arena.mid >= 0 && arena.mid < context.Player.arenaMissions.Count)
                 {
                     context.Player.SetArenaMissionOpponents(arena.mid, ((EnterArenaBattleResponse)response).opponents);
@@ -258,17 +258,14 @@ namespace ServerStandIn
             }.ToString(Formatting.None);
         }
 
-        // Up to three other players nearest in arena score, each with its first team; with nobody else, the player's own.
-        List<ArenaOpponentData> Opponents(PlayerConfig player)
+        // Up to three other players nearest in arena score, each with its first team and their cards as the record holds
+        // them (PlayerConfig.GetPlayerTeamLoadout); with nobody else, the player's own.
+        List<ArenaOpponentData> Opponents(PlayerConfig player, StaticData data)
         {
             var others = Records().Where(p => p.playerID != player.playerID).OrderBy(p => Math.Abs(p.BestArenaScore - player.BestArenaScore)).Take(3).ToList();
             return (others.Count > 0 ? others : new List<PlayerConfig> { player }).Select((p, i) =>
             {
-                var team = p.teams[GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1].Where(p.Characters.ContainsKey).Select(u => new ArenaLeaderData
-                {
-                    LeaderId = (int)u,
-                    Cards = p.Characters[u].abilities.Select(a => new CardData { Id = a, Level = p.snapOns.TryGetValue((int)a, out var s) ? s.level : 1, Rarity = Rarity.BASIC }).ToList(),
-                }).ToList();
+                var team = p.GetPlayerTeamLoadout(data);
                 return new ArenaOpponentData(i, p.playerID, p.name, Math.Max(p.ArenaTier, 1), p.level, GameConstants.GetTeamValue(team), p.CurrentTeam.leaderBonusId, (int)p.avatarId, p.selectedAvatarBorder, team);
             }).ToList();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DalleNia;
 using DalleNia.Events;
@@ -186,12 +187,17 @@ namespace Game.Tests.Battle
             var gm = GameManager_Local.Instance;
             var state = gm.GetCurrentGameState();
             Assert.True(state.ArenaMode());
+            Assert.NotEmpty(gm.currentLoadout.opponent.waves[0].enemyDeck);
             Assert.Equal(opponent.team.SelectMany(l => l.Cards).Select(c => c.Id), gm.currentLoadout.opponent.waves[0].enemyDeck);
             Assert.All(state.players, p => Assert.True(p.EssentialUnit.unitDataId == 28000 && p.EssentialUnit.SegmentedHealth));
             Assert.All(state.players, p => Assert.Equal(LeaderBonusId.NONE, p.leaderBonusId)); // no leader of the activation level yet
             Assert.DoesNotContain(state.units.Values, u => u.unitDataId == (int)UnitName.CAPTAIN);
 
+            var played = new List<int>();
+            gm.playerSlots[GameConstants.ENEMY_TEAM].OnUseAbility += (team, card, at) => played.Add(card.ID);
             var drone = Played(autoplay: true);
+            Assert.NotEmpty(played);
+            Assert.All(played, id => Assert.Contains((AbilityId)id, gm.currentLoadout.opponent.waves[0].enemyDeck));
             int result = gm.WinningTeam;
             Press(drone, "ExitButton");
             var mission = AccountManager.Current.GetArenaMission(index);

@@ -1,7 +1,10 @@
+using System.IO;
+using System.Linq;
 using DalleNia;
 using DalleNia.Server;
 using DalleNia.Shared;
 using Game.Tests.Server;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Game.Tests.Commands
@@ -70,6 +73,34 @@ namespace Game.Tests.Commands
             Assert.Equal(GameConstants.WIN, mission.result);
             Assert.Equal(opponent.TeamValue + GameConstants.POINTS_NO_DEFENSE_ACTIVATED, mission.score);
             Assert.Equal(1, Same(p => p.TotalArenaWins));
+        }
+
+        // The opponents are other players (or, with nobody else, the player) with the first team of their records, each
+        // leader with the cards of its unit at the levels and rarities that the record holds.
+        [Fact]
+        public void EnterArenaBattleBringsTheOpponentsTeamWithTheCardsOfItsRecord()
+        {
+            const int sidekicks = 12004; // Derek's
+            foreach (var file in Directory.GetFiles(Path.Combine(server.Data, "players")))
+            {
+                var other = PlayerConfig.create(File.ReadAllText(file));
+                other.snapOns[sidekicks].UpgradeLevel(3, 0); // what each player earned elsewhere
+                other.snapOns[sidekicks].UpgradeRarity(Rarity.EPIC);
+                File.WriteAllText(file, JsonConvert.SerializeObject(other));
+            }
+
+            var opponent = Enter().opponents[0];
+
+            var record = PlayerConfig.create(File.ReadAllText(Path.Combine(server.Data, "players", opponent.playerID + ".json")));
+            Assert.Equal(record.teams[GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1].Select(u => (int)u), opponent.team.Select(l => l.LeaderId));
+            foreach (var leader in opponent.team)
+            {
+                var cards = DalleNia.StaticData.Instance.allAbilities.abilities.Where(a => a.gameData.unitId == leader.LeaderId && a.gameData.energy != 0)
+                    .Select(a => (a.abilityId, record.snapOns[(int)a.abilityId].level, record.snapOns[(int)a.abilityId].rarity));
+                Assert.NotEmpty(cards);
+                Assert.Equal(cards, leader.Cards.Select(c => (c.Id, c.Level, c.Rarity)));
+            }
+            Assert.Contains(opponent.team.SelectMany(l => l.Cards), c => (int)c.Id == sidekicks && c.Level == 3 && c.Rarity == Rarity.EPIC);
         }
 
         // ArenaMenu.PromptRefillArenaCards, confirmed.
