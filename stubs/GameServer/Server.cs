@@ -204,6 +204,10 @@ namespace ServerStandIn
                     player.arenaMissions = chain.gameData.missionStatics.Select((m, i) => new ArenaMissionData { ID = i }).ToList();
                 }
                 player.ArenaTier = Math.Max(player.ArenaTier, 1);
+                // The streak's score: each mission's as LastCompletedArenaMission records it, added up as
+                // PlayerConfig.SetArenaMissionComplete adds them.
+                player.CurrentArenaScore = player.arenaMissions.Sum(m => m.score);
+                player.BestArenaScore = Math.Max(player.BestArenaScore, player.CurrentArenaScore);
                 Add(notifications, ArenaMissionsNotification.NotificationCode, new
                 {
                     currentTier = player.ArenaTier, bestScore = player.BestArenaScore, currentScore = player.CurrentArenaScore,

@@ -75,6 +75,22 @@ namespace Game.Tests.Commands
             Assert.Equal(1, Same(p => p.TotalArenaWins));
         }
 
+        // The arena missions brought again (PlayerLevelUpPopup) after a won mission: the score earned stays, on the server's
+        // record too.
+        [Fact]
+        public void TheArenaScoreEarnedStaysAfterTheNextArenaMissions()
+        {
+            Select();
+            Sent(() => Player.SetArenaMissionComplete(GameConstants.PLAYER_TEAM, 0, 0));
+            int score = Player.CurrentArenaScore;
+            Assert.True(score > 0);
+
+            Done(AccountManager.CommandQueue.Execute(new GetArenaMissions()));
+
+            Assert.Equal(score, Same(p => p.CurrentArenaScore));
+            Assert.Equal(score, Same(p => p.BestArenaScore));
+        }
+
         // The opponents are other players (or, with nobody else, the player) with the first team of their records, each
         // leader with the cards of its unit at the levels and rarities that the record holds.
         [Fact]
