@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DalleNia;
 using DalleNia.Events;
@@ -7,6 +8,7 @@ using DalleNia.UI;
 using DalleNia.UI.Menus.States;
 using Game.Tests.Menus;
 using Game.Tests.Startup;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using DalleNia.UI.Menus;
@@ -72,6 +74,7 @@ namespace Game.Tests.Battle
             var drone = Played();
             Assert.Equal(GameConstants.ENEMY_TEAM, first.WinningTeam);
             Assert.Same(first.lossMenu, drone);
+            Assert.Equal("Defeat", drone.Get<TMP_Text>("titleLabel").text);
             Press(drone, "RetryButton");
             Assert.True(StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance != first && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f), "the mission did not load again");
             Assert.Same(mission, AccountManager.Current.CurrentMission);
@@ -121,6 +124,7 @@ namespace Game.Tests.Battle
             Assert.True(EnterFirstMission(), game.Log);
             var drone = Played(autoplay: true);
             Assert.Equal(GameConstants.PLAYER_TEAM, GameManager_Local.Instance.WinningTeam);
+            Assert.Equal("Victory", drone.Get<TMP_Text>("titleLabel").text);
             var granted = AccountManager.Current.rewards.ToDictionary(r => r.Key, r => r.Value.totalRewards());
             Assert.NotEmpty(granted);
             Assert.True(Ui.Run(() => Ui.Record(game).rewards.Select(r => (r.Key, r.Value.totalRewards())).SequenceEqual(granted.Select(r => (r.Key, r.Value)))),
@@ -223,12 +227,17 @@ namespace Game.Tests.Battle
             var gm = GameManager_Local.Instance;
             var state = gm.GetCurrentGameState();
             Assert.True(state.ArenaMode());
+            Assert.NotEmpty(gm.currentLoadout.opponent.waves[0].enemyDeck);
             Assert.Equal(opponent.team.SelectMany(l => l.Cards).Select(c => c.Id), gm.currentLoadout.opponent.waves[0].enemyDeck);
             Assert.All(state.players, p => Assert.True(p.EssentialUnit.unitDataId == 28000 && p.EssentialUnit.SegmentedHealth));
             Assert.All(state.players, p => Assert.Equal(LeaderBonusId.NONE, p.leaderBonusId)); // no leader of the activation level yet
             Assert.DoesNotContain(state.units.Values, u => u.unitDataId == (int)UnitName.CAPTAIN);
 
+            var played = new List<int>();
+            gm.playerSlots[GameConstants.ENEMY_TEAM].OnUseAbility += (team, card, at) => played.Add(card.ID);
             var drone = Played(autoplay: true);
+            Assert.NotEmpty(played);
+            Assert.All(played, id => Assert.Contains((AbilityId)id, gm.currentLoadout.opponent.waves[0].enemyDeck));
             int result = gm.WinningTeam;
             Press(drone, "ExitButton");
             var mission = AccountManager.Current.GetArenaMission(index);
