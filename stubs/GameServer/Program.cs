@@ -49,7 +49,7 @@ namespace ServerStandIn
                 return 1;
             }
 
-            var server = new Server(data, Option("auth"), dlcUrl, dlcVersion);
+            var server = new Server(data, Option("auth"), dlcUrl, dlcVersion, apk);
             int port = int.Parse(Option("port", "0"));
             if (port == 0)
             {

@@ -27,13 +27,14 @@ namespace ServerStandIn
         readonly string data, accounts, dlcUrl, schedules;
         readonly int dlcVersion;
 
-        public Server(string data, string auth, string dlcUrl, int dlcVersion)
+        public Server(string data, string auth, string dlcUrl, int dlcVersion, string apk)
         {
             this.data = data;
             this.dlcUrl = dlcUrl;
             this.dlcVersion = dlcVersion;
             accounts = Path.Combine(auth.StartsWith("file://") ? auth.Substring(7) : auth, "accounts");
             string file = Path.Combine(data, "schedules.json");
+            if (!File.Exists(file)) file = Path.Combine(apk, "schedules.json"); // the schedules shipped beside the DLC
             schedules = File.Exists(file) ? File.ReadAllText(file) : "{\"s\":[],\"m\":[],\"sa\":[]}";
             var held = JObject.Parse(schedules);
             foreach (var init in new[] { "InitSchedules:s", "InitMissionSchedules:m", "InitSaleSchedules:sa" }.Select(s => s.Split(':')))

@@ -24,8 +24,8 @@ namespace Game.Tests.Server
     // The game server's stand-in, started once for the class as the host starts it: a child process on loopback that
     // keeps its records in a folder of its own, checks tokens against the sign-in stand-in's accounts and hands out the
     // game's DLC, from which it loads its static data. The sign-in plug-in is initialised once per process, so its
-    // folder is the one AuthTests uses. Its schedules hold every event chain of the DLC (daily missions 0, the character
-    // event 1, the arena 2) active each day.
+    // folder is the one AuthTests uses. Its schedules are the ones shipped beside the DLC (004_Assets/DLC/schedules.json:
+    // every event chain of the DLC, daily missions 0, the character event 1, the arena 2, active each day).
     public sealed class ServerProcess : IDisposable
     {
         public static readonly string Auth = Path.Combine(Path.GetTempPath(), "authclient-tests-" + Environment.ProcessId);
@@ -33,17 +33,11 @@ namespace Game.Tests.Server
         public readonly string Url;
         readonly Process process;
 
-        public const string Schedules = "{\"s\": [{\"id\": 1, \"repeatPeriodDays\": 1, \"maxRepeats\": 100000, \"durationPeriodDays\": 1}], \"m\": ["
-            + "{\"id\": 1, \"schedule_id\": 1, \"mission_event_id\": 0, \"start_time\": \"2020-01-01T00:00:00Z\"},"
-            + "{\"id\": 2, \"schedule_id\": 1, \"mission_event_id\": 1, \"start_time\": \"2020-01-01T00:00:00Z\"},"
-            + "{\"id\": 3, \"schedule_id\": 1, \"mission_event_id\": 2, \"start_time\": \"2020-01-01T00:00:00Z\"}], \"sa\": []}";
-
         public static string Dlc([CallerFilePath] string here = "") { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "..", "004_Assets", "DLC")); }
 
         public ServerProcess()
         {
             Directory.CreateDirectory(Data);
-            File.WriteAllText(Path.Combine(Data, "schedules.json"), Schedules);
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 ArgumentList = { Path.Combine(AppContext.BaseDirectory, "GameServer.dll"), "--data", Data, "--auth", Path.Combine(Auth, "auth", "api"), "--dlc", Dlc() },

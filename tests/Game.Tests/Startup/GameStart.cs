@@ -12,7 +12,8 @@ namespace Game.Tests.Startup
     // The program's start, once for all the tests of the "Game" collection: the host's player runs Startup to the main
     // menu, with the game-server stand-in, and stays there for the tests that go on from it (menus, popups, commands,
     // the battle). The sign-in plug-in is initialised once per process, so its folder is the one the Auth tests use.
-    // The server's schedules keep the DLC's event chains (daily missions, the character event, the arena) running.
+    // The server's schedules, shipped beside the DLC, keep its event chains (daily missions, the character event, the
+    // arena) running.
     public sealed class GameStart : IDisposable
     {
         public readonly Host host = new Host(Auth.AuthTests.server);
@@ -22,8 +23,6 @@ namespace Game.Tests.Startup
         public GameStart()
         {
             host.print = printed.Add;
-            Directory.CreateDirectory(Path.Combine(host.root, "server"));
-            File.WriteAllText(Path.Combine(host.root, "server", "schedules.json"), Server.ServerProcess.Schedules);
             host.Start();
             started = host.RunToMainMenu(120f);
         }
