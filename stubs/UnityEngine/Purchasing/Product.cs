@@ -33,7 +33,8 @@ namespace UnityEngine.Purchasing
 
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; } = new ProductMetadata();
-        public bool availableToPurchase { get { return true; } }
+        // No store has listed it: none is reached.
+        public bool availableToPurchase { get { return false; } }
         // Set when a purchase is paid.
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }

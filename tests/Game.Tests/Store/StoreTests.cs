@@ -164,6 +164,16 @@ namespace Game.Tests.Store
             Assert.Matches("^" + Regex.Escape("RESETS_IN".Localize_Get()) + @" \d\d:\d\d:\d\d$", store.dailyReset.text);
         }
 
+        // No store is reached, so no product has a store's price: each real-money pack shows the static data's.
+        [Fact]
+        public void TheCurrencyTabsRealMoneyPacksShowTheirStaticDataPrices()
+        {
+            var store = OpenStore();
+            var packs = store.storePageData[3].content.GetComponentsInChildren<StoreCurrencyCategory>()[1];
+            Assert.Equal(Data.allInAppPurchases.inAppPurchases.Select(p => "$" + p.gameData.storeInfo[0].storePrice), Names<StoreListItem>(packs, i => i.costAmount));
+            Assert.All(Names<StoreListItem>(packs, i => i.costAmount), price => Assert.Matches(@"^\$\d+\.\d\d$", price));
+        }
+
         [Fact]
         public void ACrateBoughtWithDynoreIsChargedAndItsLootShown()
         {
