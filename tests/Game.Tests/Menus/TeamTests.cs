@@ -64,6 +64,7 @@ namespace Game.Tests.Menus
                 card.OnClick_Upgrade();
                 Assert.True(Ui.Run(() => Ui.Record(game).Characters[newcomer].unlocked), "the unlock did not reach the server");
                 Ui.Close(Ui.Popup<DetailsPopup>());
+                Ui.ShopTutorial(game);
                 card = Leader(menu, newcomer);
             }
 

@@ -13,6 +13,7 @@ using DalleNia.UI.Menus;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
 using Game.Tests.Startup;
+using Localization;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -283,6 +284,54 @@ namespace Game.Tests.Menus
                 if (f != null) return (T)f.GetValue(owner);
             }
             throw new MissingFieldException(owner.GetType().Name, field);
+        }
+
+        // Team select opened by its navigation tab, its characters listed.
+        public static TeamSelectMenu Team()
+        {
+            Click(UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.TEAM).Button);
+            var menu = Menu<TeamSelectMenu>();
+            Assert.True(Run(() => menu.GetComponentsInChildren<CharacterButtonListItem>().Length > 0), "the characters are not listed");
+            return menu;
+        }
+
+        // The one character that the shipped data leaves locked, unlocked (once) as the player unlocks it: its tokens
+        // from the mail, its card in team select unlocked (ModButton.OnClick_Upgrade, the card's button), the details
+        // it shows closed, then the tutorial its unlock starts told through.
+        public static UnitName Newcomer(GameStart game)
+        {
+            const UnitName newcomer = UnitName.TRICERACHOPS_A1;
+            var player = AccountManager.Current;
+            if (player.Characters.ContainsKey(newcomer) && player.Characters[newcomer].unlocked) return newcomer;
+            if (!player.Characters.ContainsKey(newcomer))
+            {
+                var tokens = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCharacterToken() && r.gameData.characterId == newcomer).gameData.ID;
+                Collect(game, Mail(game, "MAIL_TOKENS", tokens, GameConstants.GetCharacterTokensRequired(newcomer)));
+            }
+            var card = Team().GetComponentsInChildren<CharacterButtonListItem>().First(i => i.LeaderId == (int)newcomer).leaderButton;
+            Ready();
+            card.OnClick_Upgrade();
+            Assert.True(Run(() => Record(game).Characters[newcomer].unlocked), "the unlock did not reach the server");
+            Close(Popup<DetailsPopup>());
+            ShopTutorial(game);
+            return newcomer;
+        }
+
+        // The tutorial that a character's unlock starts (GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID), once the unlock's
+        // popups are closed: its two lines, each dialog closed as the player closes it (the back key); then it is done on
+        // the server's record.
+        public static void ShopTutorial(GameStart game)
+        {
+            foreach (var line in new[] { "TUTORIAL_TRICERACHOPS_UNLOCKED", "TUTORIAL_SHOP_UNLOCKED" })
+            {
+                string text = line.Localize_Get();
+                DalleNia.UI.Dialogs.Dialog dialog = null;
+                Assert.True(Run(() => (dialog = UIManager.Instance.dialogManager.GetComponentsInChildren<DalleNia.UI.Dialogs.Dialog>().FirstOrDefault(d => d.GetComponentInChildren<DalleNia.UI.Dialogs.DialogBox>()?.body.text == text)) != null
+                    && dialog.root.anchoredPosition == Vector2.zero && TouchBlocker.Instance.TouchEnabled), "no dialog says " + text);
+                Assert.True(Run(() => { if (dialog != null && !dialog.Get<bool>("isClosing")) Back(); return dialog == null; }), "the dialog did not close: " + text);
+            }
+            Assert.True(Run(() => !DalleNia.Tutorial.TutorialManager.Instance.TutorialActive() && !TouchBlocker.Instance.IsActive), "the tutorial did not end");
+            Assert.True(Run(() => Record(game).CompletedTutorials.Contains(GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID)), "the tutorial's end did not reach the server");
         }
 
         // What the game printed (errors and exceptions) since mark.

@@ -8,6 +8,7 @@ using DalleNia.Shared;
 using DalleNia.Tutorial;
 using DalleNia.UI;
 using DalleNia.UI.Dialogs;
+using DalleNia.UI.Menus;
 using DLC;
 using Game.Tests.Menus;
 using Game.Tests.Startup;
@@ -106,6 +107,28 @@ namespace Game.Tests.Tutorial
             var record = Path.Combine(game.host.root, "server", "players", AccountManager.UserBBBID + ".json");
             int first = DalleNia.StaticData.Instance.allTutorials.firstTutorial.ID;
             Assert.True(PlayerLoop.RunUntil(() => PlayerConfig.create(File.ReadAllText(record))?.CompletedTutorials?.Contains(first) == true, 20f), game.Log);
+        }
+
+        // The shipped tutorial of a character's unlock (GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID): the newcomer unlocked
+        // in team select starts it, its lines shown through DialogManager and closed by the player (Ui.Newcomer), its end
+        // recorded on the server; the SHOP tab, locked until then, opens the store once the navigation bar checks its
+        // tabs again (at the next level-up).
+        [Fact]
+        public void TheNewcomersUnlockRunsTheShopsTutorialAfterWhichTheShopTabOpensTheStore()
+        {
+            Ui.Home(game);
+            var shop = UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.SHOP);
+            if (!AccountManager.Current.HasTutorialCompleted(GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID)) Assert.False(shop.Button.interactable);
+
+            Ui.Newcomer(game);
+            Assert.Contains(GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID, Ui.Record(game).CompletedTutorials);
+            Ui.LevelTo(game, AccountManager.Current.level + 1);
+            Assert.True(shop.Button.interactable);
+
+            Ui.Click(shop.Button);
+            Ui.Menu<StoreMenu>();
+            Assert.Same(shop, UIManager.Instance.navigationBar.SelectedTab);
+            Ui.Home(game);
         }
 
         [Fact]
