@@ -238,7 +238,11 @@ public sealed partial class Host : IDisposable
     void BuildMainScene()
     {
         if (UIManager.Exists) return; // kept from an earlier start
-        Root<Camera>("UICamera").gameObject.AddComponent<UICamera>();
+        var uiCamera = Root<Camera>("UICamera"); // orthographic over the screen: its screen and world points are the canvases' pixels
+        uiCamera.orthographic = true;
+        uiCamera.orthographicSize = Screen.height / 2f;
+        uiCamera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10f);
+        uiCamera.gameObject.AddComponent<UICamera>();
         Root<EventSystem>("EventSystem");
         var audio = Root<AudioManager>("AudioManager");
         audio.gameMixer = Mixer<AudioMixer>("GameMixer");

@@ -14,9 +14,10 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentTransform;
 
-        public Vector3 localPosition { get; set; }
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Vector3 localScale { get; set; } = Vector3.one;
+        // Serialized as in the scene or prefab data (a prefab's part stands where its data puts it).
+        [field: SerializeField] public Vector3 localPosition { get; set; }
+        [field: SerializeField] public Quaternion localRotation { get; set; } = Quaternion.identity;
+        [field: SerializeField] public Vector3 localScale { get; set; } = Vector3.one;
 
         internal void CopyFrom(Transform other)
         {
@@ -167,10 +168,10 @@ namespace UnityEngine
         public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        [field: SerializeField] public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        [field: SerializeField] public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        [field: SerializeField] public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        [field: SerializeField] public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
         public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 
