@@ -66,6 +66,7 @@ namespace Game.Tests.Menus
                 Ui.Click(card.Get<Button>("upgradeButton"));
                 Assert.True(Ui.Run(() => Ui.Record(game).Characters[newcomer].unlocked), "the unlock did not reach the server");
                 Ui.Close(Ui.Popup<DetailsPopup>());
+                Ui.ShopTutorial(game);
                 card = Leader(menu, newcomer);
             }
 
