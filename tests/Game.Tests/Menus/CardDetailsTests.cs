@@ -22,7 +22,7 @@ namespace Game.Tests.Menus
         public void ACardsDetailsShowItsStatsNumbersAndItsSuperAbilitysInfoUntilTapped()
         {
             var card = Ui.Team().GetComponentsInChildren<CharacterButtonListItem>().First(i => i.LeaderId == (int)UnitName.DALLENIA_A1).leaderButton;
-            var details = Ui.Open<DetailsPopup>(card.OnClick_Upgrade); // the card's button (ModButton.OnClick_Upgrade)
+            var details = Ui.Open<DetailsPopup>(() => Ui.Click(card));
 
             var stats = details.statHolderObj.GetComponentsInChildren<UIModStat>().Where(s => s.statInfo.stat != null).ToArray();
             Assert.Matches(@"^\d[\d,]*$", stats.First(s => s.statInfo.stat is ModStatDamage).Get<TextMeshProUGUI>("valueLabel").text);

@@ -21,14 +21,6 @@ namespace Game.Tests.Menus
     {
         public TeamTests(GameStart game, ITestOutputHelper output) : base(game, output) { }
 
-        static TeamSelectMenu OpenTeam()
-        {
-            Ui.Click(UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.TEAM).Button);
-            var menu = Ui.Menu<TeamSelectMenu>();
-            Assert.True(Ui.Run(() => menu.GetComponentsInChildren<CharacterButtonListItem>().Length > 0), "the characters are not listed");
-            return menu;
-        }
-
         // The card dragged as the player drags it, onto the team's first slot.
         static void Drag(ModButton card, TeamSelectMenu menu)
         {
@@ -49,26 +41,11 @@ namespace Game.Tests.Menus
         [Fact]
         public void ANewCharacterIsUnlockedForItsTokensAndDraggedIntoTheTeam()
         {
-            const UnitName newcomer = UnitName.TRICERACHOPS_A1;
+            var newcomer = Ui.Newcomer(game);
             var team = GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1;
             var first = AccountManager.Current.teams[team][0];
-            if (!AccountManager.Current.Characters.ContainsKey(newcomer))
-            {
-                var tokens = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCharacterToken() && r.gameData.characterId == newcomer).gameData.ID;
-                Ui.Collect(game, Ui.Mail(game, "MAIL_TOKENS", tokens, GameConstants.GetCharacterTokensRequired(newcomer)));
-            }
-            var menu = OpenTeam();
+            var menu = Ui.Team();
             var card = Leader(menu, newcomer);
-            if (!AccountManager.Current.Characters[newcomer].unlocked)
-            {
-                Assert.True(card.Locked);
-                Ui.Ready();
-                Ui.Click(card.Get<Button>("upgradeButton"));
-                Assert.True(Ui.Run(() => Ui.Record(game).Characters[newcomer].unlocked), "the unlock did not reach the server");
-                Ui.Close(Ui.Popup<DetailsPopup>());
-                Ui.ShopTutorial(game);
-                card = Leader(menu, newcomer);
-            }
 
             Drag(card, menu);
             Assert.True(Ui.Run(() => Ui.Record(game).teams[team][0] == newcomer), "the team did not change on the server");
@@ -81,7 +58,7 @@ namespace Game.Tests.Menus
         [Fact]
         public void TheClassFilterShowsTheUnlockedCharactersOfItsClassThenAllAgain()
         {
-            var menu = OpenTeam();
+            var menu = Ui.Team();
             var items = menu.GetComponentsInChildren<CharacterButtonListItem>(true);
 
             Ui.Click(menu.transform.Find("classificationToggles/TANK").GetComponent<Toggle>());
@@ -94,7 +71,7 @@ namespace Game.Tests.Menus
         [Fact]
         public void TheExpandToggleShowsTheCondensedCardsAndTheCharactersWithTheirCardsAgain()
         {
-            var menu = OpenTeam();
+            var menu = Ui.Team();
             CharacterList expanded = menu.Get<CharacterList>("expandedList"), condensed = menu.Get<CharacterList>("condensedList");
             var leaders = expanded.GetComponentsInChildren<CharacterButtonListItem>(true).Select(i => i.LeaderId).OrderBy(i => i);
             var expand = menu.transform.Find("expandToggle").GetComponent<Toggle>();
@@ -115,7 +92,7 @@ namespace Game.Tests.Menus
             var gold = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCircuit()).gameData.ID;
             Ui.Collect(game, Ui.Mail(game, "MAIL_TECH", tech.ID, cards, gold, GameConstants.GetLevelUpgradeCurrencyCost(level)));
             int tokens = AccountManager.Current.snapOns[id].tokensCollected; // a won crate may have brought some before
-            var menu = OpenTeam();
+            var menu = Ui.Team();
             var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.GameData.ID == id);
 
             var details = Ui.Open<DetailsPopup>(() => Ui.Click(card));
@@ -141,7 +118,7 @@ namespace Game.Tests.Menus
                 cards += GameConstants.GetCardsRequired(level + levels);
             }
             Ui.Collect(game, Ui.Mail(game, "MAIL_TECH", tech.ID, cards + GameConstants.GetCardsRequired(level + levels)));
-            var menu = OpenTeam();
+            var menu = Ui.Team();
             var card = menu.GetComponentsInChildren<ModButton>().First(b => b.GameData != null && b.GameData.ID == id);
 
             var details = Ui.Open<DetailsPopup>(() => Ui.Click(card.Get<Button>("upgradeButton")));

@@ -308,7 +308,7 @@ namespace Game.Tests.Menus
         }
 
         // The one character that the shipped data leaves locked, unlocked (once) as the player unlocks it: its tokens
-        // from the mail, its card in team select unlocked (ModButton.OnClick_Upgrade, the card's button), the details
+        // from the mail, its card in team select unlocked (the card's upgrade button), the details
         // it shows closed, then the tutorial its unlock starts told through.
         public static UnitName Newcomer(GameStart game)
         {
@@ -321,8 +321,9 @@ namespace Game.Tests.Menus
                 Collect(game, Mail(game, "MAIL_TOKENS", tokens, GameConstants.GetCharacterTokensRequired(newcomer)));
             }
             var card = Team().GetComponentsInChildren<CharacterButtonListItem>().First(i => i.LeaderId == (int)newcomer).leaderButton;
+            Assert.True(card.Locked);
             Ready();
-            card.OnClick_Upgrade();
+            Click(card.Get<Button>("upgradeButton"));
             Assert.True(Run(() => Record(game).Characters[newcomer].unlocked), "the unlock did not reach the server");
             Close(Popup<DetailsPopup>());
             ShopTutorial(game);
