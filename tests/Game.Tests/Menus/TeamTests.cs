@@ -21,11 +21,11 @@ namespace Game.Tests.Menus
     {
         public TeamTests(GameStart game, ITestOutputHelper output) : base(game, output) { }
 
-        // The card dragged as the player drags it, onto the team's first slot.
-        static void Drag(ModButton card, TeamSelectMenu menu)
+        // The card dragged as the player drags it, onto the team's slot.
+        static void Drag(ModButton card, TeamSelectMenu menu, int slot)
         {
-            var slot = menu.teamListObj.GetComponentsInChildren<EmptyCardSlot>()[0];
-            var pointer = new PointerEventData(EventSystem.current) { position = UICamera.Instance.Camera.WorldToScreenPoint(slot.transform.position) };
+            var target = menu.teamListObj.GetComponentsInChildren<EmptyCardSlot>()[slot];
+            var pointer = new PointerEventData(EventSystem.current) { position = UICamera.Instance.Camera.WorldToScreenPoint(target.transform.position) };
             ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.beginDragHandler);
             Ui.Wait(0.1f);
             ExecuteEvents.Execute(card.gameObject, pointer, ExecuteEvents.dragHandler);
@@ -38,21 +38,22 @@ namespace Game.Tests.Menus
             return menu.GetComponentsInChildren<CharacterButtonListItem>().First(i => i.LeaderId == (int)unit).leaderButton;
         }
 
+        // Each slot stands where the menu's data puts it: the character dropped on the third takes the third place.
         [Fact]
-        public void ANewCharacterIsUnlockedForItsTokensAndDraggedIntoTheTeam()
+        public void ANewCharacterIsUnlockedForItsTokensAndDroppedOnTheThirdSlotTakesTheThirdPlace()
         {
             var newcomer = Ui.Newcomer(game);
             var team = GameConstants.PLAYER_TEAM_LOADOUTS.TEAM_1;
-            var first = AccountManager.Current.teams[team][0];
+            var before = AccountManager.Current.teams[team].ToArray();
+            Assert.DoesNotContain(newcomer, before);
             var menu = Ui.Team();
-            var card = Leader(menu, newcomer);
 
-            Drag(card, menu);
-            Assert.True(Ui.Run(() => Ui.Record(game).teams[team][0] == newcomer), "the team did not change on the server");
-            Assert.Equal(newcomer, AccountManager.Current.teams[team][0]);
+            Drag(Leader(menu, newcomer), menu, 2);
+            Assert.True(Ui.Run(() => Ui.Record(game).teams[team][2] == newcomer), "the third place did not change on the server");
+            Assert.Equal(new[] { before[0], before[1], newcomer }, AccountManager.Current.teams[team]);
 
-            Drag(Leader(menu, first), menu);
-            Assert.True(Ui.Run(() => Ui.Record(game).teams[team][0] == first), "the team did not change back on the server");
+            Drag(Leader(menu, before[2]), menu, 2);
+            Assert.True(Ui.Run(() => Ui.Record(game).teams[team].SequenceEqual(before)), "the team did not change back on the server");
         }
 
         [Fact]
