@@ -194,10 +194,10 @@ public sealed partial class Host : IDisposable
         server?.WaitForExit();
     }
 
-    // The Startup scene: Startup with its data refs, the splash screen (with the player build's account info popup), the
-    // log viewer, the sign-in plug-in, the DLC localization, the loading screen, the music and sound managers, and the
-    // popup canvas that Startup's error popups go to, which stays when Startup is unloaded (PopupManager keeps it) and so
-    // also holds the localization manager.
+    // The Startup scene: Startup with its data refs, the splash screen (its buttons: switch account, the player build's
+    // account info popup, the privacy policy), the log viewer, the sign-in plug-in, the DLC localization, the loading
+    // screen, the music and sound managers, and the popup canvas that Startup's error popups go to, which stays when
+    // Startup is unloaded (PopupManager keeps it) and so also holds the localization manager.
     // The DLC's GlobalLookupManager makes itself, kept across scenes.
     void BuildStartup()
     {
@@ -210,6 +210,10 @@ public sealed partial class Host : IDisposable
         startup.errorPopup.SetActive(false);
 
         splash = Child<SplashScreen>(Root<Canvas>("SplashCanvas"), "SplashScreen");
+        splash.switchAccountButton = Button(splash, "switchAccountButton", splash, "SwitchAccount");
+        Button(splash, "AccountButton", splash, "ShowAccountDetails");
+        Button(splash, "PrivacyPolicyButton", splash, "PrivacyPolicy");
+        Set(splash, "privacyPolicyUrl", "PRIVACY_POLICY_URL");
         splash.accountInfoPopupPrefab = (GameObject)build.LoadAsset("Assets/UI/AccountInfoPopup.prefab", typeof(GameObject));
         Blank(splash);
         Root<Reporter>("Reporter");

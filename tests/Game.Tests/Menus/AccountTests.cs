@@ -6,13 +6,14 @@ using DalleNia.UI.Popups;
 using Game.Tests.Startup;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
 namespace Game.Tests.Menus
 {
-    // The splash screen's account buttons while the start runs: the account info popup, and switching account, which
-    // signs the player out and runs the start again (ResetHelper loads "Empty", then "startup").
+    // The splash screen's account buttons while the start runs: switching account signs the player out and runs the
+    // start again (ResetHelper loads "Empty", then "startup").
     [Collection("Game")]
     public class AccountTests : MenuTest
     {
@@ -38,13 +39,7 @@ namespace Game.Tests.Menus
             try
             {
                 ServerErrorHandler.Instance.SaveAndReset();
-                Splash().SwitchAccount();
-
-                var info = Ui.Open<AccountInfoPopup>(Splash().ShowAccountDetails);
-                string text = info.Get<TMP_Text>("descriptionText").text;
-                Assert.Contains(AccountManager.Current.name, text);
-                Assert.Contains(player, text);
-                Ui.Close(info);
+                Ui.Click(Splash().switchAccountButton);
 
                 Assert.True(Ui.Run(() => starts == 1 && Object.FindObjectOfType<SplashScreen>() == null, 60f), "the start did not end");
                 Ui.Menu<MainMenu>();
@@ -52,6 +47,33 @@ namespace Game.Tests.Menus
                 Assert.NotEqual(token, File.ReadAllText(account));
             }
             finally { EventManager.Instance.Unsubscribe(started); }
+        }
+    }
+
+    // The account info popup that the splash screen's account button opens during the program's first start, before
+    // the main scene (and UIManager's back key) is there: it shows the player's account once signed in, and its close
+    // button closes it, so the start, which waits for open popups, goes on to the main menu.
+    public class FirstStartAccountTests
+    {
+        [Fact]
+        public void TheAccountInfoPopupShowsTheAccountAndClosesAtItsButtonDuringTheStart()
+        {
+            using (var start = new OwnStart())
+            {
+                start.host.Start();
+                SplashScreen splash = null;
+                Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null), start.Log);
+                Ui.Wait(0.6f);
+                var info = Ui.Open<AccountInfoPopup>(() => Ui.Click(splash.transform.Find("AccountButton")));
+                var text = info.Get<TMP_Text>("descriptionText");
+                Assert.True(Ui.Run(() => AccountManager.Current != null && text.text.Contains(AccountManager.UserBBBID)), text.text);
+                Assert.Contains(AccountManager.Current.name, text.text);
+                Assert.False(start.host.MainMenuOpen);
+
+                Ui.Click(info.transform.Find("CloseButton"));
+                Assert.True(Ui.Closed(info), "the popup did not close");
+                Assert.True(start.host.RunToMainMenu(60f), start.Log);
+            }
         }
     }
 }

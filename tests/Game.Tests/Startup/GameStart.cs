@@ -36,6 +36,21 @@ namespace Game.Tests.Startup
         }
     }
 
+    // A start of the program of a test's own, before the "Game" collection's: the host's player with its own server and
+    // records, signing in with the same folder (the sign-in plug-in is initialised once per process). The test runs the
+    // player (Ui.Run, host.RunToMainMenu) after host.Start().
+    public sealed class OwnStart : IDisposable
+    {
+        public readonly Host host = new Host(Auth.AuthTests.server);
+        public readonly List<string> printed = new List<string>();
+
+        public OwnStart() { host.print = printed.Add; }
+
+        public string Log { get { return string.Join("\n", printed); } }
+
+        public void Dispose() { host.Dispose(); }
+    }
+
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameStart> { }
 
