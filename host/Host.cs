@@ -194,20 +194,18 @@ public sealed partial class Host : IDisposable
         server?.WaitForExit();
     }
 
-    // The Startup scene: Startup with its data refs, the splash screen (its buttons: switch account, the player build's
-    // account info popup, the privacy policy), the log viewer, the sign-in plug-in, the DLC localization, the loading
-    // screen, the music and sound managers, and the popup canvas that Startup's error popups go to, which stays when
-    // Startup is unloaded (PopupManager keeps it) and so also holds the localization manager.
+    // The Startup scene: Startup with its data refs and the player build's error popup, the splash screen (its buttons:
+    // switch account, the player build's account info popup, the privacy policy), the log viewer, the sign-in plug-in,
+    // the DLC localization, the loading screen, the music and sound managers, and the popup canvas that Startup's error
+    // popups go to, which stays when Startup is unloaded (PopupManager keeps it) and so also holds the localization
+    // manager.
     // The DLC's GlobalLookupManager makes itself, kept across scenes.
     void BuildStartup()
     {
         startup = Root<Startup>("Startup");
         startup.staticDataRef = new StaticDataRef { guid = "static-data" };
         startup.clientDataRef = new ClientDataRef { guid = "client-data" };
-        startup.errorPopup = Child<NotificationPopup>(startup, "ErrorPopup").gameObject;
-        Child<VerticalLayoutGroup>(startup.errorPopup, "Layout");
-        Blank(startup.errorPopup.GetComponent<NotificationPopup>());
-        startup.errorPopup.SetActive(false);
+        startup.errorPopup = (GameObject)build.LoadAsset("Assets/UI/ErrorPopup.prefab", typeof(GameObject));
 
         splash = Child<SplashScreen>(Root<Canvas>("SplashCanvas"), "SplashScreen");
         splash.switchAccountButton = Button(splash, "switchAccountButton", splash, "SwitchAccount");

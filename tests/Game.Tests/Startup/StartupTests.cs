@@ -1,9 +1,14 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using DalleNia;
 using DalleNia.Shared;
 using DalleNia.UI;
 using DalleNia.UI.Menus.States;
-using Newtonsoft.Json.Linq;
+using DalleNia.UI.Popups;
+using Game.Tests.Menus;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Startup
@@ -24,6 +29,72 @@ namespace Game.Tests.Startup
             Assert.Equal(record.playerID, AccountManager.Current.playerID);
             Assert.Equal(record.level, AccountManager.Current.level);
             Assert.Equal(record.currencies[Currency.Gold], AccountManager.Current.currencies[Currency.Gold]);
+        }
+    }
+
+    // Starts of the program's own that fail: Startup's error popups (the player build's, before the DLC is there).
+    public class FailedStartupTests
+    {
+        // The sign-in service cannot keep the device's account (its folder is a file): the start's sign-in fails at
+        // once, too soon after PopupManager woke for its popup; the splash's login button tries again, and the sign-in
+        // error shows with its message and an OK that reads OK, which puts the login button back for another try.
+        [Fact]
+        public void AFailedSignInTriedAgainShowsTheSignInErrorWhoseOkGivesTheLoginButtonBack()
+        {
+            string auth = Path.Combine(Auth.AuthTests.server, "auth");
+            if (Directory.Exists(auth)) Directory.Delete(auth, true);
+            Directory.CreateDirectory(Auth.AuthTests.server);
+            File.WriteAllText(auth, "");
+            try
+            {
+                using (var start = new OwnStart())
+                {
+                    start.host.Start();
+                    SplashScreen splash = null;
+                    Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null), start.Log);
+                    Ui.Wait(1f);
+                    Assert.Equal("Signing in", splash.statusLabel.text);
+
+                    Ui.Click(splash.loginButton);
+                    var popup = Ui.Popup<NotificationPopup>();
+                    Assert.True(popup.gameObject.activeInHierarchy);
+                    Assert.Equal("Sign-in error", popup.Get<TMP_Text>("titleLabel").text);
+                    Assert.Equal("The sign-in service could not keep the account (AC_ERROR_CONTACTING_AUTH)", popup.Get<TMP_Text>("descriptionLabel").text);
+                    Assert.Equal("OK", popup.Get<TMP_Text>("continueButtonLabel").text);
+                    Assert.False(splash.loginButton.gameObject.activeSelf);
+
+                    Ui.Click(popup.transform.Find("ContinueButton"));
+                    Assert.True(Ui.Closed(popup), "the popup did not close");
+                    Assert.True(splash.loginButton.gameObject.activeSelf);
+                    Assert.False(splash.status.activeSelf);
+                    Assert.False(start.host.MainMenuOpen);
+                }
+            }
+            finally { File.Delete(auth); }
+        }
+
+        // server.txt names a game server that nothing answers: the start tries again twice, then shows the server
+        // problem.
+        [Fact]
+        public void AStartWhoseServerIsUnreachableShowsTheServerProblem()
+        {
+            using (var start = new OwnStart())
+            {
+                start.host.Start();
+                var socket = new TcpListener(IPAddress.Loopback, 0);
+                socket.Start();
+                int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+                socket.Stop();
+                string settings = Path.Combine(Application.streamingAssetsPath, "server.txt");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("server=http://127.0.0.1:" + start.host.port, "server=http://127.0.0.1:" + port));
+
+                Assert.False(start.host.RunToMainMenu(60f), start.Log);
+                Assert.Equal("error popup: Server problem: Please check your connection and try again.", start.host.failure);
+                var popup = Ui.Popup<NotificationPopup>();
+                Assert.True(popup.gameObject.activeInHierarchy);
+                Assert.Equal("OK", popup.Get<TMP_Text>("continueButtonLabel").text);
+                Assert.Contains("status: Could not connect, retrying", start.printed);
+            }
         }
     }
 }
