@@ -1,6 +1,8 @@
 using System.IO;
+using System.Threading;
 using DalleNia;
 using DalleNia.Events;
+using DalleNia.UI;
 using DalleNia.UI.Menus;
 using DalleNia.UI.Popups;
 using Game.Tests.Startup;
@@ -51,8 +53,8 @@ namespace Game.Tests.Menus
     }
 
     // The account info popup that the splash screen's account button opens during the program's first start, before
-    // the main scene (and UIManager's back key) is there: it shows the player's account once signed in, and its close
-    // button closes it, so the start, which waits for open popups, goes on to the main menu.
+    // the main scene (and UIManager's back key) is there: the start waits while it is open; it shows the player's
+    // account once signed in, and its close button closes it, so the start goes on to the main menu.
     public class FirstStartAccountTests
     {
         [Fact]
@@ -63,12 +65,14 @@ namespace Game.Tests.Menus
                 start.host.Start();
                 SplashScreen splash = null;
                 Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null), start.Log);
-                Ui.Wait(0.6f);
+                Thread.Sleep(600); // PopupManager takes no popup within half a second of waking with the scene
                 var info = Ui.Open<AccountInfoPopup>(() => Ui.Click(splash.transform.Find("AccountButton")));
                 var text = info.Get<TMP_Text>("descriptionText");
                 Assert.True(Ui.Run(() => AccountManager.Current != null && text.text.Contains(AccountManager.UserBBBID)), text.text);
                 Assert.Contains(AccountManager.Current.name, text.text);
-                Assert.False(start.host.MainMenuOpen);
+                Assert.True(Ui.Run(() => splash.statusLabel.text == "Loading game"), splash.statusLabel.text);
+                Ui.Wait(2f);
+                Assert.False(UIManager.Exists, "the main scene loaded with the popup open");
 
                 Ui.Click(info.transform.Find("CloseButton"));
                 Assert.True(Ui.Closed(info), "the popup did not close");

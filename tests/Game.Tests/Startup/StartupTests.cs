@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using DalleNia;
 using DalleNia.Shared;
 using DalleNia.UI;
@@ -52,7 +53,8 @@ namespace Game.Tests.Startup
                     start.host.Start();
                     SplashScreen splash = null;
                     Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null), start.Log);
-                    Ui.Wait(1f);
+                    Ui.Wait(0.2f);
+                    Thread.Sleep(600);
                     Assert.Equal("Signing in", splash.statusLabel.text);
 
                     Ui.Click(splash.loginButton);

@@ -45,6 +45,7 @@ namespace DalleNia.UI.Popups
                 UpdateLabel();
                 yield return new WaitForSeconds(1f);
             } while (AccountManager.Current == null);
+            UpdateLabel();
 
 
         }
