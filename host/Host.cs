@@ -97,28 +97,12 @@ public sealed partial class Host : IDisposable
         var version = ScriptableObject.CreateInstance<ClientVersion>();
         version.revision = 1;
         Resources.Register("version", version);
-        var overlay = new GameObject("LoadingScreen");
-        overlay.SetActive(false);
-        Object.DontDestroyOnLoad(overlay);
-        Resources.Register("Prefabs/LoadingScreen", overlay);
+        Resources.Register("Prefabs/LoadingScreen", build.LoadAsset("Assets/Resources/Prefabs/LoadingScreen.prefab", typeof(GameObject)));
 
         Application.logMessageReceivedThreaded += (message, stackTrace, type) =>
         {
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) print(type + ": " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
         };
-        EventManager.Instance.Subscribe<MenuChangedEvent>(e =>
-        {
-            if (e.Event != MenuChangedEvent.EventType.TRANSITION_END) return;
-            print("menu open: " + e.Menu.GetType().Name);
-            MainMenuOpen = startupComplete && e.Menu is MainMenuState;
-        });
-        EventManager.Instance.Subscribe<PopupOpenedEvent>(e => print("dialog open: " + e.popupTypeName));
-        EventManager.Instance.Subscribe<PopupCloseEvent>(e => print("popup closed: " + e.popupTypeName));
-        EventManager.Instance.Subscribe<StartupCompleteEvent>(e =>
-        {
-            startupComplete = true;
-            print("startup complete: player " + AccountManager.Current.playerID + ", level " + AccountManager.Current.level);
-        });
 
         SceneManager.RegisterScene("Startup", BuildStartup);
         SceneManager.RegisterScene("MainScene", BuildMainScene);
@@ -154,6 +138,26 @@ public sealed partial class Host : IDisposable
                 PlayerLoop.Post(() => print("server: " + said));
             }
         }) { IsBackground = true }.Start();
+    }
+
+    // What the player sees of a start: the menus and popups that open, the start's end. The game's events go through
+    // its EventManager, which a restart (ResetHelper) ends with the rest, so each start is watched anew.
+    void Listen()
+    {
+        startupComplete = MainMenuOpen = false;
+        EventManager.Instance.Subscribe<MenuChangedEvent>(e =>
+        {
+            if (e.Event != MenuChangedEvent.EventType.TRANSITION_END) return;
+            print("menu open: " + e.Menu.GetType().Name);
+            MainMenuOpen = startupComplete && e.Menu is MainMenuState;
+        });
+        EventManager.Instance.Subscribe<PopupOpenedEvent>(e => print("dialog open: " + e.popupTypeName));
+        EventManager.Instance.Subscribe<PopupCloseEvent>(e => print("popup closed: " + e.popupTypeName));
+        EventManager.Instance.Subscribe<StartupCompleteEvent>(e =>
+        {
+            startupComplete = true;
+            print("startup complete: player " + AccountManager.Current.playerID + ", level " + AccountManager.Current.level);
+        });
     }
 
     // Runs the player until the main menu is open after Startup has finished (true), an error popup opens or time runs out.
@@ -202,6 +206,7 @@ public sealed partial class Host : IDisposable
     // The DLC's GlobalLookupManager makes itself, kept across scenes.
     void BuildStartup()
     {
+        Listen();
         startup = Root<Startup>("Startup");
         startup.staticDataRef = new StaticDataRef { guid = "static-data" };
         startup.clientDataRef = new ClientDataRef { guid = "client-data" };
@@ -235,8 +240,9 @@ public sealed partial class Host : IDisposable
     }
 
     // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar, dialogs and the
-    // layer that dragged cards move on, the touch blocker, the tooltips' canvas and the event system; made once, as they outlive the scene, so a
-    // start run again (ResetHelper) finds them in place.
+    // layer that dragged cards move on, the touch blocker, the tooltips' canvas and the event system; kept across the
+    // scenes that UIManager loads (made once while they last), they end with the rest at a restart (ResetHelper), and
+    // the next start makes them anew.
     void BuildMainScene()
     {
         if (UIManager.Exists) return; // kept from an earlier start

@@ -1,54 +1,45 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using DalleNia;
-using DalleNia.Events;
 using DalleNia.UI;
 using DalleNia.UI.Menus;
 using DalleNia.UI.Popups;
 using Game.Tests.Startup;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 
 namespace Game.Tests.Menus
 {
-    // The splash screen's account buttons while the start runs: switching account signs the player out and runs the
-    // start again (ResetHelper loads "Empty", then "startup").
+    // The splash screen's switch-account button while the start runs again (a restart: ResetHelper loads "Empty", then
+    // "startup"): pressed once the start has signed in and is loading the game's data, it signs the player out and
+    // restarts; the start that was running ends with the restart, and one start runs to the main menu, signed in anew.
     [Collection("Game")]
     public class AccountTests : MenuTest
     {
         public AccountTests(GameStart game, ITestOutputHelper output) : base(game, output) { }
 
-        static SplashScreen Splash()
-        {
-            SplashScreen splash = null;
-            Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null), "the start did not run again");
-            return splash;
-        }
-
         [Fact]
-        public void SwitchingAccountSignsOutAndRunsTheStartAgain()
+        public void SwitchingAccountSignsOutAndRunsOneStartAgain()
         {
             string accounts = Path.Combine(Auth.AuthTests.server, "auth", "api");
             string account = Path.Combine(accounts, "accounts", File.ReadAllText(Path.Combine(accounts, "device")).Trim());
             string token = File.ReadAllText(account);
             string player = AccountManager.UserBBBID;
-            int starts = 0;
-            EventManager.EventDelegate<StartupCompleteEvent> started = e => starts++;
-            EventManager.Instance.Subscribe(started);
-            try
-            {
-                ServerErrorHandler.Instance.SaveAndReset();
-                Ui.Click(Splash().switchAccountButton);
+            ServerErrorHandler.Instance.SaveAndReset();
+            SplashScreen splash = null;
+            Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null && splash.statusLabel.text == "Loading game data"), "the start did not run again");
 
-                Assert.True(Ui.Run(() => starts == 1 && Object.FindObjectOfType<SplashScreen>() == null, 60f), "the start did not end");
-                Ui.Menu<MainMenu>();
-                Assert.Equal(player, AccountManager.UserBBBID);
-                Assert.NotEqual(token, File.ReadAllText(account));
-            }
-            finally { EventManager.Instance.Unsubscribe(started); }
+            int mark = game.printed.Count;
+            Ui.Click(splash.switchAccountButton);
+            Assert.True(Ui.Run(() => game.printed.Skip(mark).Any(l => l.StartsWith("startup complete")) && Object.FindObjectOfType<SplashScreen>() == null, 60f), "the start did not end");
+            Ui.Menu<MainMenu>();
+            Ui.Wait(2f);
+            Assert.Single(game.printed.Skip(mark), l => l.StartsWith("startup complete"));
+            Assert.Equal(player, AccountManager.UserBBBID);
+            Assert.NotEqual(token, File.ReadAllText(account));
         }
     }
 

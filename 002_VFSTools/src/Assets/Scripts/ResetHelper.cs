@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 
 public static class ResetHelper
 {
@@ -14,6 +16,8 @@ public static class ResetHelper
 		}
 	}
 
+	// A restart of the game from the empty scene: the registered objects reset themselves, and what the running game
+	// keeps across scenes (the start in progress, the managers) ends with it, so the start scene begins anew.
 	public static void Reset(string emptyScene, string startScene, Action onReset)
 	{
 		var reset = new List<IResettable>(resettables);
@@ -21,6 +25,13 @@ public static class ResetHelper
 		foreach (var resettable in reset)
 		{
 			resettable.OnReset();
+		}
+
+		var kept = new GameObject("ResetHelper");
+		Object.DontDestroyOnLoad(kept);
+		foreach (var root in kept.scene.GetRootGameObjects())
+		{
+			Object.Destroy(root);
 		}
 
 		SceneManager.LoadSceneAsync(emptyScene).completed += op =>
