@@ -98,6 +98,7 @@ public sealed partial class Host : IDisposable
         version.revision = 1;
         Resources.Register("version", version);
         Resources.Register("Prefabs/LoadingScreen", build.LoadAsset("Assets/Resources/Prefabs/LoadingScreen.prefab", typeof(GameObject)));
+        Resources.Register("MetricsConfig", build.LoadAsset("Assets/Resources/MetricsConfig.json", typeof(TextAsset)));
 
         Application.logMessageReceivedThreaded += (message, stackTrace, type) =>
         {

@@ -8,6 +8,7 @@ using DalleNia.UI;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
 using Game.Tests.Menus;
+using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,20 @@ namespace Game.Tests.Startup
             Assert.Equal(record.playerID, AccountManager.Current.playerID);
             Assert.Equal(record.level, AccountManager.Current.level);
             Assert.Equal(record.currencies[Currency.Gold], AccountManager.Current.currencies[Currency.Gold]);
+        }
+
+        // The player build's metrics configuration (Resources/MetricsConfig) gives the Tenjin adapter its key: the start
+        // makes the Tenjin instance of that key, connected and opted in once the player has signed in, and hands it the
+        // start's events that the configuration names.
+        [Fact]
+        public void TheMetricsConfigMakesTheTenjinAdapterThatGetsTheStartsEvents()
+        {
+            Assert.True(game.started, game.Log);
+            var tenjin = JObject.Parse(Resources.Load<TextAsset>("MetricsConfig").text)["tenjin"];
+            var instance = Tenjin.getInstance((string)tenjin["apiKey"]);
+            Assert.True(instance.connected && instance.optedIn);
+            Assert.Contains("startup_event=startup_commands_complete", instance.queued);
+            Assert.Contains("startup_event=startup_event_complete", instance.queued);
         }
     }
 
