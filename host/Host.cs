@@ -19,6 +19,7 @@ using DalleNia.UI.Menus;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
 using DalleNia.UI.Popups.States;
+using DaltaRel;
 using Localization;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -241,9 +242,9 @@ public sealed partial class Host : IDisposable
     }
 
     // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar, dialogs and the
-    // layer that dragged cards move on, the touch blocker, the tooltips' canvas and the event system; kept across the
-    // scenes that UIManager loads (made once while they last), they end with the rest at a restart (ResetHelper), and
-    // the next start makes them anew.
+    // layer that dragged cards move on, the touch blocker, the tooltips' canvas, news on launch and the event system;
+    // kept across the scenes that UIManager loads (made once while they last), they end with the rest at a restart
+    // (ResetHelper), and the next start makes them anew.
     void BuildMainScene()
     {
         if (UIManager.Exists) return; // kept from an earlier start
@@ -296,9 +297,30 @@ public sealed partial class Host : IDisposable
         tips.tooltipHolder.sizeDelta = Vector2.zero;
         tips.toolTipPrefab = (GameObject)build.LoadAsset("Assets/UI/Tooltip.prefab", typeof(GameObject));
         tips.toolTipBasicPrefab = (GameObject)build.LoadAsset("Assets/UI/TooltipBasic.prefab", typeof(GameObject));
+        BuildNewsOnLaunch();
         foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
         foreach (var go in roots) Object.DontDestroyOnLoad(go); // the menus outlive a battle's level (UIManager loads it and "Empty" after)
         Wake();
+    }
+
+    // News on launch over the menus, once the player is loaded: the wrapper that asks for the news when the story's first
+    // mission is completed, the cross-promotion that loads them through NewsFlash, and the news page (its image opens the
+    // news, its close button dismisses them).
+    void BuildNewsOnLaunch()
+    {
+        var news = Root<Canvas>("NewsOnLaunch").gameObject.AddComponent<NewsOnLaunchWrapper>();
+        news.triggerMission = StaticData.Instance.mission(1).gameData.GetMission(0);
+        var promotion = news.gameObject.AddComponent<CrossPromotion>();
+        promotion.revision = "1";
+        promotion.game = "dallenia";
+        var config = news.gameObject.AddComponent<NewsOnLaunchConfig>();
+        config.view = Child<PromotionPage>(news, "view");
+        var item = config.view.gameObject.AddComponent<NewsOnLaunchItem>();
+        item.mainImage = Child<RawImage>(config.view, "mainImage");
+        var open = item.mainImage.gameObject.AddComponent<Button>();
+        open.targetGraphic = item.mainImage;
+        open.onClick.AddPersistentCall(item, "OnClicked");
+        Button(config.view, "CloseButton", item, "OnCloseClicked");
     }
 
     // The player build's own assets (the content's startup/ folder), read by the asset stand-in.

@@ -1,12 +1,17 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using DalleNia;
+using DalleNia.Server;
 using DalleNia.Shared;
 using DalleNia.UI;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
+using DaltaRel;
 using Game.Tests.Menus;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -45,6 +50,41 @@ namespace Game.Tests.Startup
             Assert.True(instance.connected && instance.optedIn);
             Assert.Contains("startup_event=startup_commands_complete", instance.queued);
             Assert.Contains("startup_event=startup_event_complete", instance.queued);
+        }
+
+        // News on launch: once the story's first mission is won (the command that its battle's win sends), the next
+        // launch of the program (a restart with the news not yet shown in this process) asks NewsFlash for the news and
+        // waits for them to load before it shows their page; this machine has no NewsFlash SDK behind the Java bridge,
+        // so nothing answers, the page stays hidden and the menus go on.
+        [Fact]
+        public void AfterTheTriggerMissionTheNextLaunchAsksForTheNewsOnLaunch()
+        {
+            Assert.True(game.started, game.Log);
+            Ui.Home(game);
+            var chain = StaticData.Instance.mission(1).gameData;
+            var trigger = chain.GetMission(0);
+            if (!AccountManager.Current.HasMissionCompleted(trigger))
+            {
+                AccountManager.CommandQueue.Execute(new LastCompletedStoryMission(PlayerTime.Now, trigger.gameData.ID, chain.ID, GameConstants.DifficultySetting.EASY,
+                    chain.missionStatics.Last().gameData.ID, (int)trigger.gameData.battleMode, 1, 0, 0, 0, new Dictionary<int, int>()));
+                Assert.True(Ui.Run(() => Ui.Record(game).HasMissionCompleted(trigger)), "the mission was not completed on the server");
+            }
+            var logged = new List<string>();
+            Application.LogCallback log = (message, stackTrace, type) => { lock (logged) logged.Add(message); };
+            Application.logMessageReceivedThreaded += log;
+            try
+            {
+                typeof(NewsOnLaunchWrapper).GetField("newsHasShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                int mark = game.printed.Count;
+                ServerErrorHandler.Instance.SaveAndReset();
+                Assert.True(Ui.Run(() => game.printed.Skip(mark).Any(l => l.StartsWith("startup complete")), 60f), game.Log);
+                Ui.Home(game);
+                lock (logged) Assert.Contains("NewsOnLaunchConfig: WaitForLoaded", logged);
+                lock (logged) Assert.DoesNotContain("NewsOnLaunchConfig: Show", logged);
+                Assert.Equal(Vector3.zero, NewsOnLaunchConfig.Instance.view.transform.localScale);
+                Assert.Empty(Ui.Errors(game, mark));
+            }
+            finally { Application.logMessageReceivedThreaded -= log; }
         }
     }
 
