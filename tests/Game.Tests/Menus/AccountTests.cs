@@ -46,6 +46,7 @@ namespace Game.Tests.Menus
     // The account info popup that the splash screen's account button opens during the program's first start, before
     // the main scene (and UIManager's back key) is there: the start waits while it is open; it shows the player's
     // account once signed in, and its close button closes it, so the start goes on to the main menu.
+    [Collection("Own start")]
     public class FirstStartAccountTests
     {
         [Fact]

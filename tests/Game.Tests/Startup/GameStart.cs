@@ -36,9 +36,10 @@ namespace Game.Tests.Startup
         }
     }
 
-    // A start of the program of a test's own, before the "Game" collection's: the host's player with its own server and
-    // records, signing in with the same folder (the sign-in plug-in is initialised once per process). The test runs the
-    // player (Ui.Run, host.RunToMainMenu) after host.Start().
+    // A start of the program of a test's own (a test of the "Own start" collection, which runs after the others and
+    // before the "Game" collection): the host's player with its own server and records, signing in with the same folder
+    // (the sign-in plug-in is initialised once per process). The test runs the player (Ui.Run, host.RunToMainMenu)
+    // after host.Start().
     public sealed class OwnStart : IDisposable
     {
         public readonly Host host = new Host(Auth.AuthTests.server);
@@ -54,13 +55,16 @@ namespace Game.Tests.Startup
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameStart> { }
 
-    // The game's collection runs last: what it starts once per process (metrics, the sign-in plug-in) the other tests
-    // start their own way first.
+    [CollectionDefinition("Own start")]
+    public class OwnStartCollection { }
+
+    // The starts of the tests' own, then the game's collection, run last: what they start once per process (metrics,
+    // the sign-in plug-in) the other tests start their own way first.
     public class GameLast : ITestCollectionOrderer
     {
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
         {
-            return collections.OrderBy(c => c.DisplayName == "Game").ThenBy(c => c.UniqueID);
+            return collections.OrderBy(c => c.DisplayName == "Game" ? 2 : c.DisplayName == "Own start" ? 1 : 0).ThenBy(c => c.UniqueID);
         }
     }
 }
