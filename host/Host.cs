@@ -19,6 +19,7 @@ using DalleNia.UI.Menus;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
 using DalleNia.UI.Popups.States;
+using DaltaRel;
 using Localization;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -97,28 +98,13 @@ public sealed partial class Host : IDisposable
         var version = ScriptableObject.CreateInstance<ClientVersion>();
         version.revision = 1;
         Resources.Register("version", version);
-        var overlay = new GameObject("LoadingScreen");
-        overlay.SetActive(false);
-        Object.DontDestroyOnLoad(overlay);
-        Resources.Register("Prefabs/LoadingScreen", overlay);
+        Resources.Register("Prefabs/LoadingScreen", build.LoadAsset("Assets/Resources/Prefabs/LoadingScreen.prefab", typeof(GameObject)));
+        Resources.Register("MetricsConfig", build.LoadAsset("Assets/Resources/MetricsConfig.json", typeof(TextAsset)));
 
         Application.logMessageReceivedThreaded += (message, stackTrace, type) =>
         {
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) print(type + ": " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
         };
-        EventManager.Instance.Subscribe<MenuChangedEvent>(e =>
-        {
-            if (e.Event != MenuChangedEvent.EventType.TRANSITION_END) return;
-            print("menu open: " + e.Menu.GetType().Name);
-            MainMenuOpen = startupComplete && e.Menu is MainMenuState;
-        });
-        EventManager.Instance.Subscribe<PopupOpenedEvent>(e => print("dialog open: " + e.popupTypeName));
-        EventManager.Instance.Subscribe<PopupCloseEvent>(e => print("popup closed: " + e.popupTypeName));
-        EventManager.Instance.Subscribe<StartupCompleteEvent>(e =>
-        {
-            startupComplete = true;
-            print("startup complete: player " + AccountManager.Current.playerID + ", level " + AccountManager.Current.level);
-        });
 
         SceneManager.RegisterScene("Startup", BuildStartup);
         SceneManager.RegisterScene("MainScene", BuildMainScene);
@@ -154,6 +140,26 @@ public sealed partial class Host : IDisposable
                 PlayerLoop.Post(() => print("server: " + said));
             }
         }) { IsBackground = true }.Start();
+    }
+
+    // What the player sees of a start: the menus and popups that open, the start's end. The game's events go through
+    // its EventManager, which a restart (ResetHelper) ends with the rest, so each start is watched anew.
+    void Listen()
+    {
+        startupComplete = MainMenuOpen = false;
+        EventManager.Instance.Subscribe<MenuChangedEvent>(e =>
+        {
+            if (e.Event != MenuChangedEvent.EventType.TRANSITION_END) return;
+            print("menu open: " + e.Menu.GetType().Name);
+            MainMenuOpen = startupComplete && e.Menu is MainMenuState;
+        });
+        EventManager.Instance.Subscribe<PopupOpenedEvent>(e => print("dialog open: " + e.popupTypeName));
+        EventManager.Instance.Subscribe<PopupCloseEvent>(e => print("popup closed: " + e.popupTypeName));
+        EventManager.Instance.Subscribe<StartupCompleteEvent>(e =>
+        {
+            startupComplete = true;
+            print("startup complete: player " + AccountManager.Current.playerID + ", level " + AccountManager.Current.level);
+        });
     }
 
     // Runs the player until the main menu is open after Startup has finished (true), an error popup opens or time runs out.
@@ -194,22 +200,25 @@ public sealed partial class Host : IDisposable
         server?.WaitForExit();
     }
 
-    // The Startup scene: Startup with its data refs, the splash screen (with the player build's account info popup), the
-    // log viewer, the sign-in plug-in, the DLC localization, the loading screen, the music and sound managers, and the
-    // popup canvas that Startup's error popups go to, which stays when Startup is unloaded (PopupManager keeps it) and so
-    // also holds the localization manager.
+    // The Startup scene: Startup with its data refs and the player build's error popup, the splash screen (its buttons:
+    // switch account, the player build's account info popup, the privacy policy), the log viewer, the sign-in plug-in,
+    // the DLC localization, the loading screen, the music and sound managers, and the popup canvas that Startup's error
+    // popups go to, which stays when Startup is unloaded (PopupManager keeps it) and so also holds the localization
+    // manager.
     // The DLC's GlobalLookupManager makes itself, kept across scenes.
     void BuildStartup()
     {
+        Listen();
         startup = Root<Startup>("Startup");
         startup.staticDataRef = new StaticDataRef { guid = "static-data" };
         startup.clientDataRef = new ClientDataRef { guid = "client-data" };
-        startup.errorPopup = Child<NotificationPopup>(startup, "ErrorPopup").gameObject;
-        Child<VerticalLayoutGroup>(startup.errorPopup, "Layout");
-        Blank(startup.errorPopup.GetComponent<NotificationPopup>());
-        startup.errorPopup.SetActive(false);
+        startup.errorPopup = (GameObject)build.LoadAsset("Assets/UI/ErrorPopup.prefab", typeof(GameObject));
 
         splash = Child<SplashScreen>(Root<Canvas>("SplashCanvas"), "SplashScreen");
+        splash.switchAccountButton = Button(splash, "switchAccountButton", splash, "SwitchAccount");
+        Button(splash, "AccountButton", splash, "ShowAccountDetails");
+        Button(splash, "PrivacyPolicyButton", splash, "PrivacyPolicy");
+        Set(splash, "privacyPolicyUrl", "PRIVACY_POLICY_URL");
         splash.accountInfoPopupPrefab = (GameObject)build.LoadAsset("Assets/UI/AccountInfoPopup.prefab", typeof(GameObject));
         Blank(splash);
         Root<Reporter>("Reporter");
@@ -233,8 +242,9 @@ public sealed partial class Host : IDisposable
     }
 
     // The main scene: the UI camera, the UI manager with its canvas, menus, player bar, navigation bar, dialogs and the
-    // layer that dragged cards move on, the touch blocker, the tooltips' canvas and the event system; made once, as they outlive the scene, so a
-    // start run again (ResetHelper) finds them in place.
+    // layer that dragged cards move on, the touch blocker, the tooltips' canvas, news on launch and the event system;
+    // kept across the scenes that UIManager loads (made once while they last), they end with the rest at a restart
+    // (ResetHelper), and the next start makes them anew.
     void BuildMainScene()
     {
         if (UIManager.Exists) return; // kept from an earlier start
@@ -287,9 +297,30 @@ public sealed partial class Host : IDisposable
         tips.tooltipHolder.sizeDelta = Vector2.zero;
         tips.toolTipPrefab = (GameObject)build.LoadAsset("Assets/UI/Tooltip.prefab", typeof(GameObject));
         tips.toolTipBasicPrefab = (GameObject)build.LoadAsset("Assets/UI/TooltipBasic.prefab", typeof(GameObject));
+        BuildNewsOnLaunch();
         foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
         foreach (var go in roots) Object.DontDestroyOnLoad(go); // the menus outlive a battle's level (UIManager loads it and "Empty" after)
         Wake();
+    }
+
+    // News on launch over the menus, once the player is loaded: the wrapper that asks for the news when the story's first
+    // mission is completed, the cross-promotion that loads them through NewsFlash, and the news page (its image opens the
+    // news, its close button dismisses them).
+    void BuildNewsOnLaunch()
+    {
+        var news = Root<Canvas>("NewsOnLaunch").gameObject.AddComponent<NewsOnLaunchWrapper>();
+        news.triggerMission = StaticData.Instance.mission(1).gameData.GetMission(0);
+        var promotion = news.gameObject.AddComponent<CrossPromotion>();
+        promotion.revision = "1";
+        promotion.game = "dallenia";
+        var config = news.gameObject.AddComponent<NewsOnLaunchConfig>();
+        config.view = Child<PromotionPage>(news, "view");
+        var item = config.view.gameObject.AddComponent<NewsOnLaunchItem>();
+        item.mainImage = Child<RawImage>(config.view, "mainImage");
+        var open = item.mainImage.gameObject.AddComponent<Button>();
+        open.targetGraphic = item.mainImage;
+        open.onClick.AddPersistentCall(item, "OnClicked");
+        Button(config.view, "CloseButton", item, "OnCloseClicked");
     }
 
     // The player build's own assets (the content's startup/ folder), read by the asset stand-in.

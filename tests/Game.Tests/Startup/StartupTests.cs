@@ -1,9 +1,21 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using DalleNia;
+using DalleNia.Server;
 using DalleNia.Shared;
 using DalleNia.UI;
 using DalleNia.UI.Menus.States;
+using DalleNia.UI.Popups;
+using DaltaRel;
+using Game.Tests.Menus;
 using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Startup
@@ -24,6 +36,122 @@ namespace Game.Tests.Startup
             Assert.Equal(record.playerID, AccountManager.Current.playerID);
             Assert.Equal(record.level, AccountManager.Current.level);
             Assert.Equal(record.currencies[Currency.Gold], AccountManager.Current.currencies[Currency.Gold]);
+        }
+
+        // The player build's metrics configuration (Resources/MetricsConfig) gives the Tenjin adapter its key: the start
+        // connects the Tenjin instance of that key and opts it in once the player has signed in (the events that the
+        // configuration names reach it while the metrics system runs; the metrics tests stop it for this process).
+        [Fact]
+        public void TheMetricsConfigGivesTheTenjinAdapterItsKey()
+        {
+            Assert.True(game.started, game.Log);
+            var tenjin = JObject.Parse(Resources.Load<TextAsset>("MetricsConfig").text)["tenjin"];
+            var instance = Tenjin.getInstance((string)tenjin["apiKey"]);
+            Assert.True(instance.connected);
+            Assert.True(instance.optedIn);
+        }
+
+        // News on launch: once the story's first mission is won (the command that its battle's win sends), the next
+        // launch of the program (a restart with the news not yet shown in this process) asks NewsFlash for the news and
+        // waits for them to load before it shows their page; this machine has no NewsFlash SDK behind the Java bridge,
+        // so nothing answers, the page stays hidden and the menus go on.
+        [Fact]
+        public void AfterTheTriggerMissionTheNextLaunchAsksForTheNewsOnLaunch()
+        {
+            Assert.True(game.started, game.Log);
+            Ui.Home(game);
+            var chain = StaticData.Instance.mission(1).gameData;
+            var trigger = chain.GetMission(0);
+            if (!AccountManager.Current.HasMissionCompleted(trigger))
+            {
+                AccountManager.CommandQueue.Execute(new LastCompletedStoryMission(PlayerTime.Now, trigger.gameData.ID, chain.ID, GameConstants.DifficultySetting.EASY,
+                    chain.missionStatics.Last().gameData.ID, (int)trigger.gameData.battleMode, 1, 0, 0, 0, new Dictionary<int, int>()));
+                Assert.True(Ui.Run(() => Ui.Record(game).HasMissionCompleted(trigger)), "the mission was not completed on the server");
+            }
+            var logged = new List<string>();
+            Application.LogCallback log = (message, stackTrace, type) => { lock (logged) logged.Add(message); };
+            Application.logMessageReceivedThreaded += log;
+            try
+            {
+                typeof(NewsOnLaunchWrapper).GetField("newsHasShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                int mark = game.printed.Count;
+                ServerErrorHandler.Instance.SaveAndReset();
+                Assert.True(Ui.Run(() => game.printed.Skip(mark).Any(l => l.StartsWith("startup complete")), 60f), game.Log);
+                Ui.Home(game);
+                lock (logged) Assert.Contains("NewsOnLaunchConfig: WaitForLoaded", logged);
+                lock (logged) Assert.DoesNotContain("NewsOnLaunchConfig: Show", logged);
+                Assert.Equal(Vector3.zero, NewsOnLaunchConfig.Instance.view.transform.localScale);
+                Assert.Empty(Ui.Errors(game, mark));
+            }
+            finally { Application.logMessageReceivedThreaded -= log; }
+        }
+    }
+
+    // Starts of the program's own that fail: Startup's error popups (the player build's, before the DLC is there).
+    [Collection("Own start")]
+    public class FailedStartupTests
+    {
+        // The sign-in service cannot keep the device's account (its folder is a file): the start's sign-in fails at
+        // once, too soon after PopupManager woke for its popup; the splash's login button tries again, and the sign-in
+        // error shows with its message and an OK that reads OK, which puts the login button back for another try.
+        [Fact]
+        public void AFailedSignInTriedAgainShowsTheSignInErrorWhoseOkGivesTheLoginButtonBack()
+        {
+            string auth = Path.Combine(Auth.AuthTests.server, "auth");
+            if (Directory.Exists(auth)) Directory.Delete(auth, true);
+            Directory.CreateDirectory(Auth.AuthTests.server);
+            File.WriteAllText(auth, "");
+            try
+            {
+                using (var start = new OwnStart())
+                {
+                    start.host.Start();
+                    SplashScreen splash = null;
+                    Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null), start.Log);
+                    Ui.Wait(0.2f);
+                    Thread.Sleep(600);
+                    Assert.Equal("Signing in", splash.statusLabel.text);
+
+                    Ui.Click(splash.loginButton);
+                    var popup = Ui.Popup<NotificationPopup>();
+                    Assert.True(popup.gameObject.activeInHierarchy);
+                    Assert.Equal("Sign-in error", popup.Get<TMP_Text>("titleLabel").text);
+                    Assert.Equal("The sign-in service could not keep the account (AC_ERROR_CONTACTING_AUTH)", popup.Get<TMP_Text>("descriptionLabel").text);
+                    Assert.Equal("OK", popup.Get<TMP_Text>("continueButtonLabel").text);
+                    Assert.False(splash.loginButton.gameObject.activeSelf);
+
+                    Ui.Click(popup.transform.Find("ContinueButton"));
+                    Assert.True(Ui.Closed(popup), "the popup did not close");
+                    Assert.True(splash.loginButton.gameObject.activeSelf);
+                    Assert.False(splash.status.activeSelf);
+                    Assert.False(start.host.MainMenuOpen);
+                }
+            }
+            finally { File.Delete(auth); }
+        }
+
+        // server.txt names a game server that nothing answers: the start tries again twice, then shows the server
+        // problem.
+        [Fact]
+        public void AStartWhoseServerIsUnreachableShowsTheServerProblem()
+        {
+            using (var start = new OwnStart())
+            {
+                start.host.Start();
+                var socket = new TcpListener(IPAddress.Loopback, 0);
+                socket.Start();
+                int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+                socket.Stop();
+                string settings = Path.Combine(Application.streamingAssetsPath, "server.txt");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("server=http://127.0.0.1:" + start.host.port, "server=http://127.0.0.1:" + port));
+
+                Assert.False(start.host.RunToMainMenu(60f), start.Log);
+                Assert.Equal("error popup: Server problem: Please check your connection and try again.", start.host.failure);
+                var popup = Ui.Popup<NotificationPopup>();
+                Assert.True(popup.gameObject.activeInHierarchy);
+                Assert.Equal("OK", popup.Get<TMP_Text>("continueButtonLabel").text);
+                Assert.Contains("status: Could not connect, retrying", start.printed);
+            }
         }
     }
 }
