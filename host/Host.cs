@@ -303,24 +303,23 @@ public sealed partial class Host : IDisposable
         Wake();
     }
 
-    // News on launch over the menus, once the player is loaded: the wrapper that asks for the news when the story's first
-    // mission is completed, the cross-promotion that loads them through NewsFlash, and the news page (its image opens the
-    // news, its close button dismisses them).
+    // News on launch over the menus, once the player is loaded: the cross-promotion that loads them through NewsFlash
+    // (the object that NewsFlash's messages go to) with the news page (its image opens the news, its close button
+    // dismisses them), and the wrapper that asks for them when the story's first mission is completed.
     void BuildNewsOnLaunch()
     {
-        var news = Root<Canvas>("NewsOnLaunch").gameObject.AddComponent<NewsOnLaunchWrapper>();
-        news.triggerMission = StaticData.Instance.mission(1).gameData.GetMission(0);
-        var promotion = news.gameObject.AddComponent<CrossPromotion>();
+        var promotion = Root<Canvas>("CrossPromotion").gameObject.AddComponent<CrossPromotion>();
         promotion.revision = "1";
         promotion.game = "dallenia";
-        var config = news.gameObject.AddComponent<NewsOnLaunchConfig>();
-        config.view = Child<PromotionPage>(news, "view");
+        var config = promotion.gameObject.AddComponent<NewsOnLaunchConfig>();
+        config.view = Child<PromotionPage>(promotion, "view");
         var item = config.view.gameObject.AddComponent<NewsOnLaunchItem>();
         item.mainImage = Child<RawImage>(config.view, "mainImage");
         var open = item.mainImage.gameObject.AddComponent<Button>();
         open.targetGraphic = item.mainImage;
         open.onClick.AddPersistentCall(item, "OnClicked");
         Button(config.view, "CloseButton", item, "OnCloseClicked");
+        Root<NewsOnLaunchWrapper>("NewsOnLaunch").triggerMission = StaticData.Instance.mission(1).gameData.GetMission(0);
     }
 
     // The player build's own assets (the content's startup/ folder), read by the asset stand-in.

@@ -174,6 +174,22 @@ namespace Game.Tests.Battle
             Assert.Equal(new[] { minion, near }, state.GetUnitsInRange(ENEMY, 0, 0, 0, 2.5, -1, 360, uint.MaxValue, Pref.MINION, Pref.LEADER, Pref.BUILDING, Method.NEAREST, -1));
         }
 
+        // A unit hit while the target it aimed at has already left the field turns on the one that hit it.
+        [Fact]
+        public void AUnitHitAfterItsTargetHasLeftTurnsOnTheOneThatHitIt()
+        {
+            var state = Fielded(Match(GameState.BattleMode.OVERPOWER, new[] { Unit(UnitName.DEREK_A1) }, new[] { Unit(UnitName.TRICERACHOPS_A1), Unit(UnitName.BOOMER, false) }));
+            GameUnit derek = Essential(state, PLAYER), trike = Essential(state, ENEMY), boomer = state.GetUnits(ENEMY).Single(u => u.IsMinion());
+            state.ChangeUnitState(boomer, GameUnit.State.DEATH);
+            state.Simulate();
+            Assert.DoesNotContain(boomer.id, state.units.Keys);
+            derek.SetTarget(boomer.id);
+            trike.position = derek.position + new Fix64Vec2(0, 1);
+
+            state.ProcessAttack(trike, derek);
+            Assert.Equal(trike.id, derek.targetId);
+        }
+
         [Fact]
         public void APlayedCardPaysItsEnergyAndASummonDeploysItsUnitsWhereItIsPlayed()
         {

@@ -93,6 +93,7 @@ namespace Game.Tests.Server
                     GameAbilityData.Load(DalleNia.StaticData.Instance.allAbilities.GetAbilityDataList());
                 }
                 Sent(Player.UpdateEvents);
+                AccountManager.StartingUp = false; // as Startup ends: a refused command now asks the player, not restarts
             }
         }
 

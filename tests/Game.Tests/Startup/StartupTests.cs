@@ -52,11 +52,11 @@ namespace Game.Tests.Startup
         }
 
         // News on launch: once the story's first mission is won (the command that its battle's win sends), the next
-        // launch of the program (a restart with the news not yet shown in this process) asks NewsFlash for the news and
-        // waits for them to load before it shows their page; this machine has no NewsFlash SDK behind the Java bridge,
-        // so nothing answers, the page stays hidden and the menus go on.
+        // launch of the program (a restart with the news not yet shown in this process) asks NewsFlash for the news;
+        // NewsFlash cannot reach the news service from this machine, so the load fails: the page stays hidden, the
+        // wrapper ends itself (its failure path) and the menus go on.
         [Fact]
-        public void AfterTheTriggerMissionTheNextLaunchAsksForTheNewsOnLaunch()
+        public void AfterTheTriggerMissionTheNextLaunchAsksForTheNewsAndTakesTheFailurePath()
         {
             Assert.True(game.started, game.Log);
             Ui.Home(game);
@@ -78,7 +78,8 @@ namespace Game.Tests.Startup
                 ServerErrorHandler.Instance.SaveAndReset();
                 Assert.True(Ui.Run(() => game.printed.Skip(mark).Any(l => l.StartsWith("startup complete")), 60f), game.Log);
                 Ui.Home(game);
-                lock (logged) Assert.Contains("NewsOnLaunchConfig: WaitForLoaded", logged);
+                Assert.True(Ui.Run(() => Object.FindObjectOfType<NewsOnLaunchWrapper>() == null), "the news did not fail");
+                lock (logged) Assert.Contains("NewsOnLaunch_onJsonDidFail: news_on_launch", logged);
                 lock (logged) Assert.DoesNotContain("NewsOnLaunchConfig: Show", logged);
                 Assert.Equal(Vector3.zero, NewsOnLaunchConfig.Instance.view.transform.localScale);
                 Assert.Empty(Ui.Errors(game, mark));

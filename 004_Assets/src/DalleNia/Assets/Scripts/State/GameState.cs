@@ -1044,6 +1044,7 @@ namespace DalleNia.State
 
         public int HigherPriorityTarget(GameAbilityData gad, GameUnit unitOne, GameUnit unitTwo)
         {
+            if (unitTwo == null) return 1; // the target is gone from the state: any attacker comes first
             if (unitOne.TargetPriority(gad.priorityTarget))
             {
                 if (unitTwo.TargetPriority(gad.priorityTarget))
