@@ -81,12 +81,15 @@ namespace Game.Tests.Metrics
                 return reader.ReadInt64() == reader.BaseStream.Length;
         }
 
+        // The metrics system is started once per process (Metrics.Init): it is left running, as the game that starts later
+        // in this process expects it.
         public void Dispose()
         {
             Metrics.Stop();
             listener.Close();
             PlayerLoop.Reset();
             Directory.Delete(dataRoot, true);
+            Metrics.Start();
         }
     }
 

@@ -39,16 +39,17 @@ namespace Game.Tests.Startup
         }
 
         // The player build's metrics configuration (Resources/MetricsConfig) gives the Tenjin adapter its key: the start
-        // connects the Tenjin instance of that key and opts it in once the player has signed in (the events that the
-        // configuration names reach it while the metrics system runs; the metrics tests stop it for this process).
+        // connects the Tenjin instance of that key and opts it in once the player has signed in, and the start's events
+        // that the configuration names reach it.
         [Fact]
-        public void TheMetricsConfigGivesTheTenjinAdapterItsKey()
+        public void TheMetricsConfigGivesTheTenjinAdapterItsKeyAndTheStartsEvents()
         {
             Assert.True(game.started, game.Log);
             var tenjin = JObject.Parse(Resources.Load<TextAsset>("MetricsConfig").text)["tenjin"];
             var instance = Tenjin.getInstance((string)tenjin["apiKey"]);
             Assert.True(instance.connected);
             Assert.True(instance.optedIn);
+            lock (instance.queued) Assert.Contains(instance.queued, e => e.StartsWith("startup_event"));
         }
 
         // News on launch: once the story's first mission is won (the command that its battle's win sends), the next
