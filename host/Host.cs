@@ -73,7 +73,8 @@ public sealed partial class Host : IDisposable
         return dir;
     }
 
-    static int FreePort()
+    // A loopback port that nothing listens on.
+    public static int FreePort()
     {
         var socket = new TcpListener(IPAddress.Loopback, 0);
         socket.Start();

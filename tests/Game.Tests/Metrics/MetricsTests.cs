@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using DalleNia;
 using Newtonsoft.Json.Linq;
@@ -31,10 +30,7 @@ namespace Game.Tests.Metrics
         {
             PlayerLoop.Reset();
             PlayerLoop.dataRoot = dataRoot = Path.Combine(Path.GetTempPath(), "metrics-tests-" + Guid.NewGuid().ToString("N"));
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
+            int port = Host.FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using DalleNia;
 using DalleNia.Server;
@@ -140,10 +138,7 @@ namespace Game.Tests.Startup
             using (var start = new OwnStart())
             {
                 start.host.Start();
-                var socket = new TcpListener(IPAddress.Loopback, 0);
-                socket.Start();
-                int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-                socket.Stop();
+                int port = Host.FreePort();
                 string settings = Path.Combine(Application.streamingAssetsPath, "server.txt");
                 File.WriteAllText(settings, File.ReadAllText(settings).Replace("server=http://127.0.0.1:" + start.host.port, "server=http://127.0.0.1:" + port));
 
