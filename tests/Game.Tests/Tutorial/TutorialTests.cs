@@ -111,8 +111,7 @@ namespace Game.Tests.Tutorial
 
         // The shipped tutorial of a character's unlock (GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID): the newcomer unlocked
         // in team select starts it, its lines shown through DialogManager and closed by the player (Ui.Newcomer), its end
-        // recorded on the server; the SHOP tab, locked until then, opens the store once the navigation bar checks its
-        // tabs again (at the next level-up).
+        // recorded on the server; the SHOP tab, locked until then, opens the store.
         [Fact]
         public void TheNewcomersUnlockRunsTheShopsTutorialAfterWhichTheShopTabOpensTheStore()
         {
@@ -122,7 +121,6 @@ namespace Game.Tests.Tutorial
 
             Ui.Newcomer(game);
             Assert.Contains(GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID, Ui.Record(game).CompletedTutorials);
-            Ui.LevelTo(game, AccountManager.Current.level + 1);
             Assert.True(shop.Button.interactable);
 
             Ui.Click(shop.Button);
