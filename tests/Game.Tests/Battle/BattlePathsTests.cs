@@ -13,7 +13,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DalleNia.UI.Menus;
 using DalleNia.UI.Popups;
-using TMPro;
 using Object = UnityEngine.Object;
 using Xunit;
 using Xunit.Abstractions;

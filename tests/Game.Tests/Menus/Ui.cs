@@ -338,13 +338,20 @@ namespace Game.Tests.Menus
             foreach (var line in new[] { "TUTORIAL_TRICERACHOPS_UNLOCKED", "TUTORIAL_SHOP_UNLOCKED" })
             {
                 string text = line.Localize_Get();
-                DalleNia.UI.Dialogs.Dialog dialog = null;
-                Assert.True(Run(() => (dialog = UIManager.Instance.dialogManager.GetComponentsInChildren<DalleNia.UI.Dialogs.Dialog>().FirstOrDefault(d => d.GetComponentInChildren<DalleNia.UI.Dialogs.DialogBox>()?.body.text == text)) != null
-                    && dialog.root.anchoredPosition == Vector2.zero && TouchBlocker.Instance.TouchEnabled), "no dialog says " + text);
+                var dialog = Said(text);
                 Assert.True(Run(() => { if (dialog != null && !dialog.Get<bool>("isClosing")) Back(); return dialog == null; }), "the dialog did not close: " + text);
             }
             Assert.True(Run(() => !DalleNia.Tutorial.TutorialManager.Instance.TutorialActive() && !TouchBlocker.Instance.IsActive), "the tutorial did not end");
             Assert.True(Run(() => Record(game).CompletedTutorials.Contains(GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID)), "the tutorial's end did not reach the server");
+        }
+
+        // The dialog saying text, once it has slid in and the player may close it.
+        public static DalleNia.UI.Dialogs.Dialog Said(string text, float timeout = 20f)
+        {
+            DalleNia.UI.Dialogs.Dialog dialog = null;
+            Assert.True(Run(() => (dialog = UIManager.Instance.dialogManager.GetComponentsInChildren<DalleNia.UI.Dialogs.Dialog>().FirstOrDefault(d => d.GetComponentInChildren<DalleNia.UI.Dialogs.DialogBox>()?.body.text == text)) != null
+                && dialog.root.anchoredPosition == Vector2.zero && TouchBlocker.Instance.TouchEnabled, timeout), "no dialog says " + text);
+            return dialog;
         }
 
         // What the game printed (errors and exceptions) since mark, but for its reports of the news service's failed

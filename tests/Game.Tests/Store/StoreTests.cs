@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DalleNia;
@@ -11,6 +10,7 @@ using DalleNia.UI.Menus;
 using DalleNia.UI.Menus.States;
 using DalleNia.UI.Popups;
 using DalleNia.UI.Popups.States;
+using Game.Tests.Menus;
 using Game.Tests.Startup;
 using Localization;
 using UnityEngine;
@@ -38,11 +38,6 @@ namespace Game.Tests.Store
 
         static bool Run(Func<bool> until, float seconds = 10f) { return PlayerLoop.RunUntil(until, seconds); }
 
-        static void Click(Button button)
-        {
-            Menus.Ui.Click(button);
-        }
-
         // The crate popup's purchase button.
         static Button Buy(ConfirmCratePurchasePopup popup)
         {
@@ -61,18 +56,13 @@ namespace Game.Tests.Store
                 foreach (var popup in open.Where(p => p.CanClose)) popup.Close();
                 return open.Length == 0;
             }), string.Join(", ", popups.GetComponentsInChildren<PopupBehaviourBase>().Select(p => p.name)));
-            bool shown = UIManager.MenuManager.ActiveMenuBehaviour is StoreMenu;
-            EventManager.EventDelegate<MenuChangedEvent> ended = e => shown |= e.Event == MenuChangedEvent.EventType.TRANSITION_END;
-            EventManager.Instance.Subscribe(ended);
-            Click(Menus.Ui.Bar("BuyCircuits"));
-            Assert.True(Run(() => shown));
-            EventManager.Instance.Unsubscribe(ended);
-            return Assert.IsType<StoreMenu>(UIManager.MenuManager.ActiveMenuBehaviour);
+            Ui.Click(Ui.Bar("BuyCircuits"));
+            return Ui.Menu<StoreMenu>();
         }
 
         static RectTransform Page(StoreMenu store, int page)
         {
-            Click(store.storePageData[page].tab.Button);
+            Ui.Click(store.storePageData[page].tab.Button);
             Assert.Same(store.storePageData[page].tab, store.storeTabs.SelectedTab);
             Assert.True(store.storePageData[page].content.gameObject.activeSelf);
             return store.storePageData[page].content;
@@ -81,12 +71,6 @@ namespace Game.Tests.Store
         static string[] Names<T>(Component page, Func<T, TMPro.TMP_Text> name) where T : Component
         {
             return page.GetComponentsInChildren<T>().Select(i => name(i).text).ToArray();
-        }
-
-        // The player's record as the server keeps it.
-        PlayerConfig Record()
-        {
-            return PlayerConfig.create(File.ReadAllText(Path.Combine(game.host.root, "server", "players", AccountManager.UserBBBID + ".json")));
         }
 
         // The server's record once it holds what the client did (read five times a second).
@@ -98,7 +82,7 @@ namespace Game.Tests.Store
             {
                 if (Time.unscaledTime < next) return false;
                 next = Time.unscaledTime + 0.2f;
-                return done(record = Record());
+                return done(record = Ui.Record(game));
             }, 15f), game.Log);
             return record;
         }
@@ -113,11 +97,7 @@ namespace Game.Tests.Store
         // The game's operators send the player a reward by mail (the server holds it); the player collects it.
         void Gift(int rewardId, int amount)
         {
-            ulong id = (ulong)DateTime.UtcNow.Ticks;
-            Directory.CreateDirectory(Path.Combine(game.host.root, "server", "mail"));
-            File.WriteAllText(Path.Combine(game.host.root, "server", "mail", AccountManager.UserBBBID + ".json"),
-                "[{\"id\": " + id + ", \"title\": \"Gift\", \"content\": {\"Items\": [{\"rewardId\": " + rewardId + ", \"stack\": " + amount + "}], \"Collected\": false}}]");
-            Done(AccountManager.CommandQueue.Execute(new GetMailboxCommand(AccountManager.Current.mailbox.mailMessages, PlayerTime.Now), true).Promise);
+            ulong id = Ui.Mail(game, "Gift", rewardId, amount);
             var mail = AccountManager.Current.mailbox.mailMessages.Where(m => m.ID == id).ToList();
             Assert.Single(mail);
             Done(AccountManager.CommandQueue.Execute(new CollectMailCommand(mail, PlayerTime.Now), true).Promise);
@@ -186,10 +166,10 @@ namespace Game.Tests.Store
             EventManager.EventDelegate<SceneLoadedEvent> load = e => loaded = e.sceneName;
             EventManager.Instance.Subscribe(load);
 
-            Click(item.purchaseButton);
+            Ui.Click(item.purchaseButton);
             var popup = Popup<ConfirmCratePurchasePopup>();
             Assert.Equal(crate.viewData.name.Localize_Get(), popup.crateNameText.text);
-            Click(Buy(popup));
+            Ui.Click(Buy(popup));
 
             Assert.Equal(dynore - crate.gameData.amount, player.currencies[Currency.Dynore]);
             Assert.True(player.currencies[Currency.Gold] > gold);
@@ -218,9 +198,9 @@ namespace Game.Tests.Store
             var item = daily.GetComponentsInChildren<StoreDailyDealItem>()[i];
             long gold = player.currencies[Currency.Gold];
 
-            Click(item.purchaseButton);
+            Ui.Click(item.purchaseButton);
             var popup = Popup<StoreConfirmTechPurchase>();
-            Click(popup.purchaseButton);
+            Ui.Click(popup.purchaseButton);
 
             Assert.True(popup.Collected);
             Assert.True(player.dailyDeals.dailies[i].claimed);
@@ -242,9 +222,9 @@ namespace Game.Tests.Store
             long dynore = player.currencies[pack.payment], gold = player.currencies[Currency.Gold];
             var item = Page(OpenStore(), 3).GetComponentsInChildren<StoreCurrencyCategory>()[0].GetComponentInChildren<StoreListItem>();
 
-            Click(item.purchaseButton);
+            Ui.Click(item.purchaseButton);
             var popup = Popup<StoreConfirmCurrencyPurchase>();
-            Click(popup.purchaseButton);
+            Ui.Click(popup.purchaseButton);
 
             Assert.Equal(dynore - pack.amount, player.currencies[pack.payment]);
             Assert.Equal(gold + pack.rewards[0].amount, player.currencies[Currency.Gold]);
@@ -263,14 +243,14 @@ namespace Game.Tests.Store
             var store = OpenStore();
             var item = Page(store, 2).GetComponentsInChildren<StoreListItem>().Last();
 
-            Click(item.purchaseButton);
-            Click(Buy(Popup<ConfirmCratePurchasePopup>()));
+            Ui.Click(item.purchaseButton);
+            Ui.Click(Buy(Popup<ConfirmCratePurchasePopup>()));
 
             var refusal = Popup<ConfirmationPopup>();
             Assert.Equal("MENU_NOT_ENOUGH_DYNORE_TITLE", refusal.State.Title.TextId);
             Assert.Equal(dynore, player.currencies[Currency.Dynore]);
-            Assert.Equal(dynore, Record().currencies[Currency.Dynore]);
-            Click(Menus.Ui.Get<Button>(refusal, "okBtn"));
+            Assert.Equal(dynore, Ui.Record(game).currencies[Currency.Dynore]);
+            Ui.Click(Ui.Get<Button>(refusal, "okBtn"));
             Assert.Same(store.storePageData[3].tab, store.storeTabs.SelectedTab);
         }
 
@@ -304,11 +284,11 @@ namespace Game.Tests.Store
             var failed = new System.Collections.Generic.List<string>();
             IAPStoreManager.Instance.PurchaseFail += failed.Add;
 
-            Click(Page(store, 3).GetComponentsInChildren<StoreCurrencyCategory>()[1].GetComponentInChildren<StoreListItem>().purchaseButton);
+            Ui.Click(Page(store, 3).GetComponentsInChildren<StoreCurrencyCategory>()[1].GetComponentInChildren<StoreListItem>().purchaseButton);
             var starter = Page(store, 0).GetComponentsInChildren<StoreFeatureItem>().Last();
-            Click(starter.purchaseButton);
+            Ui.Click(starter.purchaseButton);
             var confirm = Popup<ConfirmationPopup>();
-            Click(Menus.Ui.Get<Button>(confirm, "purchaseBtn"));
+            Ui.Click(Ui.Get<Button>(confirm, "purchaseBtn"));
 
             IAPStoreManager.Instance.PurchaseFail -= failed.Add;
             Assert.True(Run(() => confirm == null));
@@ -329,14 +309,14 @@ namespace Game.Tests.Store
             IAPStoreManager.Instance.PurchaseFail += fail;
 
             UnityPurchasing.TestApprovePurchase(iap.productId);
-            Click(pack.purchaseButton);
+            Ui.Click(pack.purchaseButton);
 
             Assert.True(Run(() => failed != null, 15f), game.Log);
             Assert.Equal(iap.productId, failed);
             var desync = Popup<NotificationPopup>();
             Assert.Equal("SERVER_DESYNC", ((NotificationPopupState)desync.PopupState).Title.TextId);
             Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies));
-            Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(Record().currencies));
+            Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(Ui.Record(game).currencies));
 
             // The popup's OK reloads the player and restarts the game (ResetHelper: the scenes "Empty" and "startup"),
             // which the stand-in player cannot do: the popup goes the popup manager's way, the error handler as before.
@@ -344,7 +324,7 @@ namespace Game.Tests.Store
             typeof(ServerErrorHandler).GetProperty("ShowingErrorPopup").SetValue(ServerErrorHandler.Instance, false);
             Assert.True(Run(() => desync == null));
             failed = null;
-            Click(pack.purchaseButton);
+            Ui.Click(pack.purchaseButton);
             IAPStoreManager.Instance.PurchaseFail -= fail;
             Assert.Equal(iap.productId, failed);
         }

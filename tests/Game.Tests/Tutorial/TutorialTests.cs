@@ -81,15 +81,6 @@ namespace Game.Tests.Tutorial
             return step;
         }
 
-        // The dialog saying text, once it has slid in and the player may close it.
-        static Dialog Said(string text)
-        {
-            Dialog dialog = null;
-            Assert.True(PlayerLoop.RunUntil(() => (dialog = UIManager.Instance.dialogManager.GetComponentsInChildren<Dialog>().FirstOrDefault(d => d.GetComponentInChildren<DialogBox>()?.body.text == text)) != null
-                && dialog.root.anchoredPosition == Vector2.zero && TouchBlocker.Instance.TouchEnabled, 5f), "no dialog says " + text);
-            return dialog;
-        }
-
         static void Send(string scene) { EventManager.Instance.Send(new SceneLoadedEvent(scene)); }
 
         void Init(params TutorialData[] tutorials)
@@ -223,7 +214,7 @@ namespace Game.Tests.Tutorial
             var tutorial = Tutorial(961, Say("EVENTS_UNLOCKED"), Say("ARENA_UNLOCKED"));
             Init(tutorial);
 
-            var first = Said("Events unlocked");
+            var first = Ui.Said("Events unlocked", 5f);
             var box = first.GetComponentInChildren<DialogBox>();
             Assert.True(box.portraitLeft.gameObject.activeSelf);
             Assert.False(box.portraitRight.gameObject.activeSelf);
@@ -232,7 +223,7 @@ namespace Game.Tests.Tutorial
 
             Assert.True(PlayerLoop.RunUntil(() => { Ui.Back(); return !TouchBlocker.Instance.IsActive; }, 5f), "the dialog did not close");
             Assert.True(PlayerLoop.RunUntil(() => first == null, 5f));
-            Said("Arena unlocked");
+            Ui.Said("Arena unlocked", 5f);
             Assert.True(Manager.TutorialActive());
 
             UIManager.Instance.dialogManager.CloseDialogs();
@@ -250,7 +241,7 @@ namespace Game.Tests.Tutorial
             say.wait = false;
             var tutorial = Tutorial(962, say, WaitFor("Tutorial1"), ScriptableObject.CreateInstance<ClearAllDialogsStep>());
             Init(tutorial);
-            Said("Events unlocked");
+            Ui.Said("Events unlocked", 5f);
 
             Send("Tutorial1");
             Assert.True(PlayerLoop.RunUntil(() => !TouchBlocker.Instance.IsActive && completed.Contains(tutorial), 5f), "the dialog was not cleared");
