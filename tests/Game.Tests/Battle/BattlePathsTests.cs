@@ -44,9 +44,7 @@ namespace Game.Tests.Battle
         {
             var chain = StoryBattle.Chain();
             Ui.Click(chain.GetComponentsInChildren<MissionButton>().First(b => b.GameData.ID == 0).Get<Button>("button"));
-            StoryBattle.Continue(chain);
-            StoryBattle.Continue(chain);
-            return StoryBattle.Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f);
+            return StoryBattle.Enter(chain);
         }
 
         static void Press(DroneMenu drone, string button)

@@ -35,12 +35,17 @@ namespace Game.Tests.Battle
             Ui.Click(chain.transform.Find("ContinueButton"));
         }
 
-        // Continued twice from the chain's missions; then the game manager has preloaded and started the battle, and the
-        // loading screen has opened on it.
+        // The main menu's mission chain entered at its selected mission.
         public static bool Enter()
         {
             var chain = Chain();
-            if (chain == null) return false;
+            return chain != null && Enter(chain);
+        }
+
+        // Continued twice from the chain's missions; then the game manager has preloaded and started the battle, and the
+        // loading screen has opened on it.
+        public static bool Enter(MissionChainMenu chain)
+        {
             Continue(chain);
             Continue(chain);
             return Run(() => GameManager_Local.Instance != null && GameManager_Local.Instance.GetCurrentGameState() != null && !UIManager.Instance.Transitioning, 60f);
