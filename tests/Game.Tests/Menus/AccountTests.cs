@@ -14,8 +14,8 @@ using Xunit.Abstractions;
 namespace Game.Tests.Menus
 {
     // The splash screen's switch-account button while the start runs again (a restart: ResetHelper loads "Empty", then
-    // "startup"): pressed once the start has signed in and is loading the game's data, it signs the player out and
-    // restarts; the start that was running ends with the restart, and one start runs to the main menu, signed in anew.
+    // "startup"): pressed as the start finishes loading the main scene, it signs the player out and restarts; the start
+    // that was running ends with the restart, and one start runs to the main menu, signed in anew.
     [Collection("Game")]
     public class AccountTests : MenuTest
     {
@@ -30,7 +30,7 @@ namespace Game.Tests.Menus
             string player = AccountManager.UserBBBID;
             ServerErrorHandler.Instance.SaveAndReset();
             SplashScreen splash = null;
-            Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null && splash.statusLabel.text == "Loading game data"), "the start did not run again");
+            Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null && UIManager.Exists), "the start did not load the main scene again");
 
             int mark = game.printed.Count;
             Ui.Click(splash.switchAccountButton);

@@ -17,7 +17,8 @@ public static class ResetHelper
 	}
 
 	// A restart of the game from the empty scene: the registered objects reset themselves, and what the running game
-	// keeps across scenes (the start in progress, the managers) ends with it, so the start scene begins anew.
+	// keeps across scenes (the start in progress, the managers) ends with it, so the start scene begins anew; what
+	// they run stops at once, as Destroy waits for the frame's end.
 	public static void Reset(string emptyScene, string startScene, Action onReset)
 	{
 		var reset = new List<IResettable>(resettables);
@@ -31,6 +32,11 @@ public static class ResetHelper
 		Object.DontDestroyOnLoad(kept);
 		foreach (var root in kept.scene.GetRootGameObjects())
 		{
+			foreach (var behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
+			{
+				behaviour.StopAllCoroutines();
+				behaviour.CancelInvoke();
+			}
 			Object.Destroy(root);
 		}
 
