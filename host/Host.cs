@@ -202,10 +202,10 @@ public sealed partial class Host : IDisposable
     }
 
     // The Startup scene: Startup with its data refs and the player build's error popup, the splash screen (its buttons:
-    // switch account, the player build's account info popup, the privacy policy), the log viewer, the sign-in plug-in,
-    // the DLC localization, the loading screen, the music and sound managers, and the popup canvas that Startup's error
-    // popups go to, which stays when Startup is unloaded (PopupManager keeps it) and so also holds the localization
-    // manager.
+    // switch account, the player build's account info popup, the privacy policy, and the login button, hidden until a
+    // sign-in error), the log viewer, the sign-in plug-in, the DLC localization, the loading screen, the music and sound
+    // managers, and the popup canvas that Startup's error popups go to, which stays when Startup is unloaded
+    // (PopupManager keeps it) and so also holds the localization manager.
     // The DLC's GlobalLookupManager makes itself, kept across scenes.
     void BuildStartup()
     {
@@ -222,6 +222,7 @@ public sealed partial class Host : IDisposable
         Set(splash, "privacyPolicyUrl", "PRIVACY_POLICY_URL");
         splash.accountInfoPopupPrefab = (GameObject)build.LoadAsset("Assets/UI/AccountInfoPopup.prefab", typeof(GameObject));
         Blank(splash);
+        splash.loginButton.gameObject.SetActive(false);
         Root<Reporter>("Reporter");
         Root<AFPSCounter>("AFPSCounter");
         Root<AuthClientPlugin>("AuthClientPlugin");

@@ -1,18 +1,23 @@
 /* Stand-in for the studio's native sign-in library "authclient" (AuthClientPlugin's [DllImport("authclient")]).
    It signs this device in to its own account, kept in the folder that the auth URL passed to authclient_Init names
    (a file: URL or a path): "device" holds the id of the device's account, "accounts/<id>" the account's valid token,
-   "session" the device's saved session ("id,token"). Any other URL is a sign-in service this device cannot reach.
+   "session" the device's saved session ("id,token"). Any other URL is a sign-in service this device cannot reach: a
+   sign-in there fails once its connect time-out has passed (CONNECT_TIMEOUT seconds, on a thread of its own).
    It answers as a Unity native plug-in does, by UnitySendMessage to the plug-in's GameObject:
    OnLogin "token,userGameId,username,loginType,isBindable,userChanged,isNewAccount", OnError "code,message",
    OnOverlayLogout, OnShowComplete and OnOverlayFinished (the end of every overlay request). */
 #include <errno.h>
+#include <pthread.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#include <unistd.h>
 
 extern void UnitySendMessage(const char *obj, const char *method, const char *msg);
 
 enum { AC_ERROR_CONTACTING_AUTH = 2, AC_ERROR_SILENT_LOGIN_FAILED = 5, AC_ERROR_INVALID_ACTION = 6 };
+enum { CONNECT_TIMEOUT = 3 };
 
 static int initialized;
 static char object_name[256], auth_url[1024], folder[1024];
@@ -27,6 +32,24 @@ static void fail(int code, const char *message)
     snprintf(buf, sizeof buf, "%d,%s", code, message);
     send("OnError", buf);
     send("OnOverlayFinished", "");
+}
+
+static void *time_out(void *message)
+{
+    sleep(CONNECT_TIMEOUT);
+    fail(AC_ERROR_CONTACTING_AUTH, message);
+    free(message);
+    return NULL;
+}
+
+/* The service at the auth URL does not answer: the attempt fails at its connect time-out. */
+static void unreachable(void)
+{
+    char *message = malloc(1100);
+    pthread_t thread;
+    snprintf(message, 1100, "Cannot reach the sign-in service at %s", auth_url);
+    if (pthread_create(&thread, NULL, time_out, message) == 0) pthread_detach(thread);
+    else free(message);
 }
 
 static void path(char *to, size_t size, const char *name) { snprintf(to, size, "%s/%s", folder, name); }
@@ -140,9 +163,7 @@ int authclient_Login(void)
     if (!initialized) return 0;
     if (!folder[0])
     {
-        char message[1100];
-        snprintf(message, sizeof message, "Cannot reach the sign-in service at %s", auth_url);
-        fail(AC_ERROR_CONTACTING_AUTH, message);
+        unreachable();
         return 1;
     }
     char id[64] = "", token[65], name[64], old_id[64] = "", old_token[128], session[200];
@@ -167,7 +188,7 @@ int authclient_SilentLogin(void)
 {
     if (!initialized) return 0;
     char id[64], token[128];
-    if (!folder[0]) fail(AC_ERROR_CONTACTING_AUTH, "Cannot reach the sign-in service");
+    if (!folder[0]) unreachable();
     else if (!read_session(id, sizeof id, token, sizeof token)) fail(AC_ERROR_SILENT_LOGIN_FAILED, "No saved session");
     else if (!session_valid(id, token)) fail(AC_ERROR_SILENT_LOGIN_FAILED, "The saved session is no longer valid");
     else logged_in(token, id, 0, 0);

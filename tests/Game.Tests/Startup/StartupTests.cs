@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using DalleNia;
 using DalleNia.Server;
 using DalleNia.Shared;
@@ -91,32 +90,30 @@ namespace Game.Tests.Startup
     [Collection("Own start")]
     public class FailedStartupTests
     {
-        // The sign-in service cannot keep the device's account (its folder is a file): the start's sign-in fails at
-        // once, too soon after PopupManager woke for its popup; the splash's login button tries again, and the sign-in
-        // error shows with its message and an OK that reads OK, which puts the login button back for another try.
+        // server.txt's auth address is one this machine cannot reach (the game's own): the start's sign-in fails at the
+        // connect time-out, and the sign-in error shows with its message and an OK that reads OK, which gives the
+        // splash's login button (hidden until then); pressed, it tries again, and the same error shows again.
         [Fact]
-        public void AFailedSignInTriedAgainShowsTheSignInErrorWhoseOkGivesTheLoginButtonBack()
+        public void AnUnreachableSignInShowsTheSignInErrorWhoseOkGivesTheLoginButtonThatTriesAgain()
         {
-            string auth = Path.Combine(Auth.AuthTests.server, "auth");
-            if (Directory.Exists(auth)) Directory.Delete(auth, true);
-            Directory.CreateDirectory(Auth.AuthTests.server);
-            File.WriteAllText(auth, "");
-            try
+            var initialized = typeof(AuthClientPlugin).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static);
+            using (var start = new OwnStart())
             {
-                using (var start = new OwnStart())
+                start.host.Start();
+                string settings = Path.Combine(Application.streamingAssetsPath, "server.txt");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("file://" + start.host.auth, ServerSettings.DEFAULT_AUTH_SERVER_ADDRESS));
+                initialized.SetValue(null, false); // the plug-in takes the address once per process: this start is a new one
+                try
                 {
-                    start.host.Start();
                     SplashScreen splash = null;
                     Assert.True(Ui.Run(() => (splash = Object.FindObjectOfType<SplashScreen>()) != null), start.Log);
-                    Ui.Wait(0.2f);
-                    Thread.Sleep(600);
-                    Assert.Equal("Signing in", splash.statusLabel.text);
+                    Assert.False(splash.loginButton.gameObject.activeSelf);
+                    string message = "Cannot reach the sign-in service at " + ServerSettings.DEFAULT_AUTH_SERVER_ADDRESS + "/auth/api/ (AC_ERROR_CONTACTING_AUTH)";
 
-                    Ui.Click(splash.loginButton);
                     var popup = Ui.Popup<NotificationPopup>();
-                    Assert.True(popup.gameObject.activeInHierarchy);
+                    Assert.Equal("Signing in", splash.statusLabel.text);
                     Assert.Equal("Sign-in error", popup.Get<TMP_Text>("titleLabel").text);
-                    Assert.Equal("The sign-in service could not keep the account (AC_ERROR_CONTACTING_AUTH)", popup.Get<TMP_Text>("descriptionLabel").text);
+                    Assert.Equal(message, popup.Get<TMP_Text>("descriptionLabel").text);
                     Assert.Equal("OK", popup.Get<TMP_Text>("continueButtonLabel").text);
                     Assert.False(splash.loginButton.gameObject.activeSelf);
 
@@ -124,10 +121,14 @@ namespace Game.Tests.Startup
                     Assert.True(Ui.Closed(popup), "the popup did not close");
                     Assert.True(splash.loginButton.gameObject.activeSelf);
                     Assert.False(splash.status.activeSelf);
+
+                    Ui.Click(splash.loginButton);
+                    Assert.False(splash.loginButton.gameObject.activeSelf);
+                    Assert.Equal(message, Ui.Popup<NotificationPopup>().Get<TMP_Text>("descriptionLabel").text);
                     Assert.False(start.host.MainMenuOpen);
                 }
+                finally { initialized.SetValue(null, false); }
             }
-            finally { File.Delete(auth); }
         }
 
         // server.txt names a game server that nothing answers: the start tries again twice, then shows the server
