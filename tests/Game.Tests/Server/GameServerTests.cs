@@ -87,7 +87,8 @@ namespace Game.Tests.Server
             Settle(first.Promise);
             Rejected(refill.Promise);
             Rejected(last.Promise);
-            Assert.Equal("Kim", Record().name);
+            // the refused command restarts the game still starting up (ResetHelper), which ends the requests under way
+            Assert.Equal("Kim", PlayerConfig.create(File.ReadAllText(Path.Combine(server.Data, "players", AccountManager.UserBBBID + ".json"))).name);
         }
     }
 }
