@@ -178,7 +178,7 @@ namespace ServerStandIn
             notifications.Add(new JObject { ["code"] = code, ["command"] = JObject.FromObject(notification) });
         }
 
-        // What a processed command asks the server for: the mail it holds, the arena missions, the daily missions.
+        // What a processed command asks the server for: the mail it holds, the arena missions (and the score after one), the daily missions.
         void Notify(IClientAsyncCommand command, GameContext context, JArray notifications)
         {
             var player = context.Player;
@@ -205,20 +205,29 @@ namespace ServerStandIn
                     player.arenaMissions = chain.gameData.missionStatics.Select((m, i) => new ArenaMissionData { ID = i }).ToList();
                 }
                 player.ArenaTier = Math.Max(player.ArenaTier, 1);
-                // The streak's score: each mission's as LastCompletedArenaMission records it, added up as
-                // PlayerConfig.SetArenaMissionComplete adds them.
-                player.CurrentArenaScore = player.arenaMissions.Sum(m => m.score);
-                player.BestArenaScore = Math.Max(player.BestArenaScore, player.CurrentArenaScore);
+                ArenaScore(player);
                 Add(notifications, ArenaMissionsNotification.NotificationCode, new
                 {
                     currentTier = player.ArenaTier, bestScore = player.BestArenaScore, currentScore = player.CurrentArenaScore,
                     percentile = player.ArenaResult, totalWins = player.TotalArenaWins, missions = player.arenaMissions,
                 });
             }
+            else if (command is LastCompletedArenaMission)
+            {
+                ArenaScore(player);
+            }
             else if (command is GetDailyMissions)
             {
                 Add(notifications, DailyMissionsNotification.NotificationCode, new DailyMissionsNotification(player.dailyMissions));
             }
+        }
+
+        // The streak's score: each mission's as LastCompletedArenaMission records it, added up as
+        // PlayerConfig.SetArenaMissionComplete adds them.
+        static void ArenaScore(PlayerConfig player)
+        {
+            player.CurrentArenaScore = player.arenaMissions.Sum(m => m.score);
+            player.BestArenaScore = Math.Max(player.BestArenaScore, player.CurrentArenaScore);
         }
 
         // An immediate command: validated and answered from the records; no purchase is verified (unpaid).

@@ -196,8 +196,8 @@ namespace Game.Tests.Battle
         // The arena's next mission from the arena tab: the team, then EnterArenaBattle (an arena card played) brings the
         // server's opponents; the first one fought on an arena level, each side a base with its defenses and the cards
         // of its team (the opponent's from the server's loadout); the round's result and score reach the server's
-        // record of the arena missions, and the drone's Exit goes back to the arena menu, whose reset then starts a new
-        // streak.
+        // record of the arena missions and its current and best score, which the leaderboard shows, and the drone's Exit
+        // goes back to the arena menu, whose reset then starts a new streak.
         [Fact]
         public void AnArenaBattleAgainstTheServersOpponentReachesTheArenaRecord()
         {
@@ -244,10 +244,19 @@ namespace Game.Tests.Battle
             Assert.True(Ui.Run(() => Ui.Record(game).arenaMissions[index].result == result), "the result did not reach the server");
             Assert.Equal(mission.score, Ui.Record(game).arenaMissions[index].score);
             Assert.Equal(score + mission.score, AccountManager.Current.CurrentArenaScore);
+            Assert.Equal(AccountManager.Current.CurrentArenaScore, Ui.Record(game).CurrentArenaScore);
+            Assert.Equal(AccountManager.Current.BestArenaScore, Ui.Record(game).BestArenaScore);
+
+            // The leaderboard shows the player's best score as the server keeps it.
+            menu = Ui.Menu<ArenaMenu>();
+            var leaderboard = Ui.Open<LeaderboardsPopup>(() => Ui.Click(menu.transform.Find("leaderboardButton")));
+            Assert.True(Ui.Run(() => !leaderboard.Get<GameObject>("loadingObj").activeSelf), "the leaderboard did not load");
+            var entry = leaderboard.GetComponentsInChildren<LeaderboardPlayer>().Single(p => p.Get<TMP_Text>("nameText").text == AccountManager.Current.name);
+            Assert.Equal(Ui.Record(game).BestArenaScore.ToString(), entry.Get<TMP_Text>("scoreText").text);
+            Ui.Close(leaderboard);
 
             // The arena's one mission played, the menu offers a new streak in place of the next battle: its reset starts
             // it, the missions to play again and the score from nothing, on the server's record too.
-            menu = Ui.Menu<ArenaMenu>();
             var reset = menu.Get<Button>("resetButton");
             Assert.True(reset.gameObject.activeSelf);
             Assert.False(menu.Get<Button>("continueButton").gameObject.activeSelf);
