@@ -300,10 +300,6 @@ public sealed partial class Host : IDisposable
         tips.toolTipBasicPrefab = (GameObject)build.LoadAsset("Assets/UI/TooltipBasic.prefab", typeof(GameObject));
         BuildNewsOnLaunch();
         foreach (var c in new Component[] { ui, ui.playerBar, ui.navigationBar, touch }.Concat(ui.navigationBar.defaultTabs)) Blank(c);
-        // the SHOP tab's button waits for its tutorial as the scene joins it (NavBarTab checks it again at a level-up only)
-        var shopGate = ui.navigationBar.defaultTabs.First(t => ((NavBarTab)t).id == NavBarTab.TabId.SHOP).Button.gameObject.AddComponent<DalleNia.Tooltips.TutorialDisabler>();
-        shopGate.requiredTutorials = StaticData.Instance.allTutorials.tutorials.Where(t => t.ID == GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID).ToList();
-        shopGate.handleButtons = true;
         foreach (var go in roots) Object.DontDestroyOnLoad(go); // the menus outlive a battle's level (UIManager loads it and "Empty" after)
         Wake();
     }

@@ -102,7 +102,7 @@ namespace Game.Tests.Tutorial
 
         // The shipped tutorial of a character's unlock (GameConstants.TRICERACHOPS_UNLOCK_TUTORIAL_ID): the newcomer unlocked
         // in team select starts it, its lines shown through DialogManager and closed by the player (Ui.Newcomer), its end
-        // recorded on the server; the SHOP tab, locked until then, opens the store.
+        // recorded on the server; the SHOP tab, locked until then, opens the store, again after the store is left.
         [Fact]
         public void TheNewcomersUnlockRunsTheShopsTutorialAfterWhichTheShopTabOpensTheStore()
         {
@@ -117,6 +117,10 @@ namespace Game.Tests.Tutorial
             Ui.Click(shop.Button);
             Ui.Menu<StoreMenu>();
             Assert.Same(shop, UIManager.Instance.navigationBar.SelectedTab);
+            Ui.Back();
+            Ui.Menu<MainMenu>();
+            Ui.Click(shop.Button);
+            Ui.Menu<StoreMenu>();
             Ui.Home(game);
         }
 

@@ -150,6 +150,9 @@ namespace DalleNia.UI.Menus {
             SingletonBehaviour<EventManager>.Instance.Subscribe<PlayerLeveledUpEvent>(e => {
                 CheckActivated();
             });
+            SingletonBehaviour<EventManager>.Instance.Subscribe<TutorialCompletedEvent>(e => {
+                CheckActivated();
+            });
         }
 
         private void CheckActivated() {
