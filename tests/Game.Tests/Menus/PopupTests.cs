@@ -77,6 +77,7 @@ namespace Game.Tests.Menus
         {
             var gold = StaticData.Instance.allRewards.rewards.First(r => r.gameData.IsCircuit()).gameData.ID;
             var id = Ui.Mail(game, "MAIL_GIFT", gold, 75);
+            var note = Ui.Mail(game, "MAIL_NOTE", (System.Collections.Generic.List<MailContentsRewardInfo>)null); // nothing to collect
             long before = Ui.Record(game).currencies[Currency.Gold];
 
             var inbox = Ui.Open<InboxPopup>(() => Ui.Click(Ui.Bar("Inbox")));
@@ -90,6 +91,10 @@ namespace Game.Tests.Menus
             Ui.Click(inbox.Get<UnityEngine.UI.Button>("deleteBtn"));
             Assert.True(Ui.Run(() => Ui.Record(game).mailbox.mailMessages.All(m => m.ID != id)), "the mail was not deleted on the server");
             Assert.DoesNotContain(inbox.GetComponentsInChildren<MailButton>(), b => b.MailData.ID == id);
+
+            Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == note));
+            Ui.Click(inbox.Get<UnityEngine.UI.Button>("deleteBtn"));
+            Assert.True(Ui.Run(() => Ui.Record(game).mailbox.mailMessages.All(m => m.ID != note)), "the mail without attachments was not deleted on the server");
             Ui.Close(inbox);
         }
 

@@ -59,7 +59,7 @@ namespace DalleNia {
             mail.Opened = true;
             mail.Content.Collected = true;
 
-            foreach (MailContentsRewardInfo info in mail.Content.Items) {
+            foreach (MailContentsRewardInfo info in mail.Content.Items ?? new List<MailContentsRewardInfo>()) {
                 if (info.rewardId >= 0) {
                     RewardData rd = context.Data.allRewards.Get(info.rewardId).gameData;
                     context.Player.AddReward(context.Data, rd, new RewardAmount(info.stack, 0));
