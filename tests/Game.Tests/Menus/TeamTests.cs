@@ -99,6 +99,9 @@ namespace Game.Tests.Menus
             var details = Ui.Open<DetailsPopup>(() => Ui.Click(card));
             Ui.Click(details.levelUpgradeButton);
             Assert.Equal(level, AccountManager.Current.snapOns[id].level);
+            var preview = details.GetComponentsInChildren<UIModStat>().Where(s => s.statInfo.stat != null).Select(s => s.Get<TMPro.TextMeshProUGUI>("upgradeLabel")).Where(l => l.gameObject.activeSelf).ToArray();
+            Assert.NotEmpty(preview);
+            Assert.All(preview, l => Assert.Matches(@"^\+\d", l.text)); // the gain previewed: "+2"
             Ui.Click(details.levelUpgradeButton);
             Assert.True(Ui.Run(() => !TouchBlocker.Instance.IsActive), "the upgrade did not end");
             Assert.True(Ui.Run(() => Ui.Record(game).snapOns[id].level == level + 1), "the upgrade did not reach the server");

@@ -248,6 +248,8 @@ namespace Game.Tests.Store
 
             var refusal = Popup<ConfirmationPopup>();
             Assert.Equal("MENU_NOT_ENOUGH_DYNORE_TITLE", refusal.State.Title.TextId);
+            Assert.Equal("Not enough Dynore", Ui.Get<TMPro.TMP_Text>(refusal, "titleText").text);
+            Assert.Equal("You need more Dynore for this. Get more in the store?", Ui.Get<TMPro.TMP_Text>(refusal, "descriptionText").text);
             Assert.Equal(dynore, player.currencies[Currency.Dynore]);
             Assert.Equal(dynore, Ui.Record(game).currencies[Currency.Dynore]);
             Ui.Click(Ui.Get<Button>(refusal, "okBtn"));
