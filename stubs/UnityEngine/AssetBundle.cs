@@ -167,11 +167,14 @@ namespace UnityEngine
             if (d["layer"] != null) go.layer = LayerMask.NameToLayer((string)d["layer"]);
             go.AddComponent(typeof(Transform));
             go.transform.SetParent(parent, false);
+            var listed = new List<Component>();
             foreach (JObject c in d["components"] ?? new JArray())
             {
                 var type = TypeOf((string)c["type"]);
                 if (type == null) { Debug.LogError("AssetBundle " + name + ": unknown component type " + c["type"]); continue; }
-                var component = type.IsInstanceOfType(go.transform) ? go.transform : go.AddComponent(type);
+                // one that a [RequireComponent] of an earlier component added is the same component
+                var component = type.IsInstanceOfType(go.transform) ? go.transform : go.GetComponents(type).FirstOrDefault(x => !listed.Contains(x)) ?? go.AddComponent(type);
+                listed.Add(component);
                 fields.Add((component, c["fields"]));
                 if (component is Behaviour b && c["enabled"] != null) b.enabled = (bool)c["enabled"];
             }
