@@ -291,6 +291,9 @@ public sealed partial class Host : IDisposable
         ui.tutorialCanvas = Child<Canvas>(ui, "TutorialCanvas");
         Child<RectTransform>(ui.mainCanvas, "DragLayer").gameObject.tag = "DragLayer";
         var touch = Root<Canvas>("TouchBlocker").gameObject.AddComponent<TouchBlocker>();
+        var tap = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick }; // a tap on its catcher goes to the touch blocker
+        tap.callback.AddPersistentCall(touch, "OnPointerClick");
+        Set(touch, "touchScreen", Child<Transform>(touch, "touchScreen").gameObject).AddComponent<EventTrigger>().triggers.Add(tap);
         var tips = Root<Canvas>("TooltipCanvas").gameObject.AddComponent<TooltipManager>();
         tips.tooltipHolder = Child<RectTransform>(tips, "Tooltips");
         tips.tooltipHolder.anchorMin = Vector2.zero;

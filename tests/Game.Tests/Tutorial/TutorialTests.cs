@@ -207,6 +207,8 @@ namespace Game.Tests.Tutorial
             Send("Tutorial1");
         }
 
+        // A dialog step's line stays until the player taps it away (a tap on the touch blocker over the screen); then the
+        // next step's dialog shows.
         [Fact]
         public void ADialogStepShowsItsLineUntilThePlayerClosesItThenTheNextStepsDialogShows()
         {
@@ -221,7 +223,8 @@ namespace Game.Tests.Tutorial
             Assert.Equal("blank", box.portraitLeft.sprite.name);
             Assert.True(TouchBlocker.Instance.IsActive);
 
-            Assert.True(PlayerLoop.RunUntil(() => { Ui.Back(); return !TouchBlocker.Instance.IsActive; }, 5f), "the dialog did not close");
+            var screen = TouchBlocker.Instance.Get<GameObject>("touchScreen").transform; // the touch blocker's catcher: a tap anywhere
+            Assert.True(PlayerLoop.RunUntil(() => { Ui.Click(screen); return !TouchBlocker.Instance.IsActive; }, 5f), "the dialog did not close");
             Assert.True(PlayerLoop.RunUntil(() => first == null, 5f));
             Ui.Said("Arena unlocked", 5f);
             Assert.True(Manager.TutorialActive());
