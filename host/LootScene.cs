@@ -1,7 +1,8 @@
 // The loot scene "AwesomeLootScene", which UIManager loads after a won mission (and a bought crate, collected mail or
 // rewards): the loot menu on its canvas (the crate's group with its open button, collect-all and skip buttons, the
-// summary with its continue button), the crate, and the card that each reward of the player's last crate is dealt on
-// (its details button opens the reward's details).
+// summary with its continue button), the crate, the main camera, and the card that each reward of the player's last
+// crate is dealt on, in a row before the camera (its details button opens the reward's details; a tap on it, the
+// player's OnMouseDown, collects it and closes them).
 // The scripts hold nothing that runs this scene (in Unity the scene's state machine does): the host plays its steps.
 using System.Collections;
 using System.Linq;
@@ -34,6 +35,9 @@ public sealed partial class Host
         crate.idleSFX = crate.openSFX = Sound;
         Blank(crate);
 
+        var camera = Root<Camera>("Main Camera"); // facing the cards, which lie in a row across its view
+        camera.gameObject.tag = "MainCamera";
+        camera.transform.position = new Vector3(0f, 0f, -10f);
         var cards = Root<Transform>("Cards");
         var prefab = new GameObject("Prefabs");
         prefab.SetActive(false);
@@ -68,6 +72,7 @@ public sealed partial class Host
         var dealt = AccountManager.Current.rewards.Select((r, i) =>
         {
             var reward = Object.Instantiate(card, cards);
+            reward.transform.localPosition = new Vector3((i - (AccountManager.Current.rewards.Count - 1) / 2f) * 1.5f, 0f, 0f); // its place in the row
             reward.Init(StaticData.Instance.reward(r.Key), r.Value, i == 0);
             return reward;
         }).ToList();

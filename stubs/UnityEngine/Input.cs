@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Input: keys, mouse buttons, the pointer and touches, all backed by state that the host or
 // a test sets (SetKey, SetMouseButton, mousePosition, SetTouches). A change shows from the next frame on: GetKeyDown
-// and GetKeyUp hold for that one frame. Nothing is pressed by default.
+// and GetKeyUp hold for that one frame. Nothing is pressed by default. A press of the left mouse button sends
+// OnMouseDown to the collider under the pointer, as the player does.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -57,6 +58,15 @@ namespace UnityEngine
             held.Clear(); down.Clear(); up.Clear();
             current = new Touch[0];
             mousePosition = Vector3.zero;
+        }
+
+        // Before Update: OnMouseDown to the object of the collider that a ray from Camera.main through the pointer meets first.
+        internal static void SendMouseEvents()
+        {
+            var camera = Camera.main;
+            if (!GetMouseButtonDown(0) || camera == null) return;
+            if (Physics.Raycast(camera.ScreenPointToRay(mousePosition), out RaycastHit hit, float.PositiveInfinity, camera.cullingMask & Physics.DefaultRaycastLayers))
+                hit.transform.gameObject.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
         }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }

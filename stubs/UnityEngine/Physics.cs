@@ -107,7 +107,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        const int DefaultRaycastLayers = -5;
+        public const int DefaultRaycastLayers = -5;
 
         // The nearest hit.
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

@@ -228,6 +228,7 @@ namespace UnityEngine
             }
             behaviours = behaviours.Where(b => b.started).ToList();
             for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime) Each("FixedUpdate", behaviours);
+            Input.SendMouseEvents();
             Each("Update", behaviours);
             stepped.RemoveAll(c => c.destroyed);
             foreach (var c in stepped.ToList())

@@ -147,7 +147,7 @@ namespace Game.Tests.Battle
             Assert.StartsWith(cards[0].amount.ToString(), details.Get<TMP_Text>("descriptionText").text);
             Assert.False(cards[0].Collected);
             Assert.True(Ui.Run(() => !cards[0].Get<bool>("detailsOpening")));
-            foreach (var card in cards) card.gameObject.SendMessage("OnMouseDown");
+            foreach (var card in cards) Ui.Tap(card);
             Assert.All(cards, c => Assert.True(c.Collected));
             Assert.True(Ui.Closed(details), "the details stay open");
             Assert.True(StoryBattle.Run(() => loot.SummaryGroup.activeInHierarchy, 5f), "no summary");

@@ -90,6 +90,16 @@ namespace Game.Tests.Menus
             PlayerLoop.Frame(0.02f);
         }
 
+        // A tap on what the main camera shows of the object, as the player's mouse press delivers it (OnMouseDown).
+        public static void Tap(Component target)
+        {
+            Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
+            Input.SetMouseButton(0, true);
+            PlayerLoop.Frame(0.02f);
+            Input.SetMouseButton(0, false);
+            PlayerLoop.Frame(0.02f);
+        }
+
         // A button of the player bar (options, profile, inbox, achievements, buying more of a currency).
         public static Button Bar(string name)
         {
