@@ -284,7 +284,13 @@ public sealed partial class Host : IDisposable
         ui.navigationBar = Child<NavBar>(ui.mainCanvas, "NavBar");
         ui.navigationBar.allowDeselection = false; // the bar always shows the open menu's tab
         ui.navigationBar.defaultTabs = Enum.GetValues(typeof(NavBarTab.TabId)).Cast<NavBarTab.TabId>().Where(id => id != NavBarTab.TabId.NONE)
-            .Select(id => { var tab = Child<NavBarTab>(ui.navigationBar, id.ToString()); tab.id = id; return (UITab)tab; }).ToList();
+            .Select(id =>
+            {
+                var tab = Child<NavBarTab>(ui.navigationBar, id.ToString());
+                tab.id = id;
+                typeof(UITab).GetField("button", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tab, tab.gameObject.AddComponent<Button>()); // on the tab, with its tooltip
+                return (UITab)tab;
+            }).ToList();
         ui.dialogManager = Child<DialogManager>(ui.mainCanvas, "Dialogs");
         ui.dialogManager.dialogRoot = ui.dialogManager.transform;
         ui.dialogManager.dialogPrefab = new PrefabRef { guid = "dialog" };

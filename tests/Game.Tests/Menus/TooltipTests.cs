@@ -42,4 +42,32 @@ namespace Game.Tests.Menus
             Assert.Equal(GameConstants.DifficultySetting.EASY, AccountManager.Current.CurrentDifficulty);
         }
     }
+
+    // A new player's navigation bar: a press on the button of the EVENTS or ARENA tab, locked below its level, shows the
+    // level it unlocks at, until the press ends.
+    [Collection("Own start")]
+    public class FirstStartTooltipTests
+    {
+        [Fact]
+        public void PressingALockedNavigationTabsButtonShowsTheLevelItUnlocksAt()
+        {
+            using (var start = new OwnStart())
+            {
+                start.host.Start();
+                Assert.True(start.host.RunToMainMenu(60f), start.Log);
+                foreach (var tab in UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().Where(t => t.id == NavBarTab.TabId.EVENTS || t.id == NavBarTab.TabId.ARENA))
+                {
+                    var press = new PointerEventData(EventSystem.current) { position = new Vector2(600f, 100f) };
+                    ExecuteEvents.Execute(tab.Button.gameObject, press, ExecuteEvents.pointerDownHandler);
+                    PlayerLoop.Frame(0.02f);
+                    var tip = Assert.Single(TooltipManager.Instance.tooltipHolder.GetComponentsInChildren<Tooltip>());
+                    Assert.Equal("Unlocks at level " + (tab.id == NavBarTab.TabId.EVENTS ? GameConstants.EVENTS_TAB_UNLOCK : GameConstants.ARENA_TAB_UNLOCK), tip.descriptionLabel.text);
+
+                    ExecuteEvents.Execute(tab.Button.gameObject, press, ExecuteEvents.pointerUpHandler);
+                    PlayerLoop.Frame(0.02f);
+                    Assert.True(tip == null, "the tooltip stays");
+                }
+            }
+        }
+    }
 }
