@@ -285,13 +285,22 @@ public sealed partial class Host : IDisposable
         ui.navigationBar = Child<NavBar>(ui.mainCanvas, "NavBar");
         ui.navigationBar.allowDeselection = false; // the bar always shows the open menu's tab
         ui.navigationBar.defaultTabs = Enum.GetValues(typeof(NavBarTab.TabId)).Cast<NavBarTab.TabId>().Where(id => id != NavBarTab.TabId.NONE)
-            .Select(id => { var tab = Child<NavBarTab>(ui.navigationBar, id.ToString()); tab.id = id; return (UITab)tab; }).ToList();
+            .Select(id =>
+            {
+                var tab = Child<NavBarTab>(ui.navigationBar, id.ToString());
+                tab.id = id;
+                typeof(UITab).GetField("button", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tab, tab.gameObject.AddComponent<Button>()); // on the tab, with its tooltip
+                return (UITab)tab;
+            }).ToList();
         ui.dialogManager = Child<DialogManager>(ui.mainCanvas, "Dialogs");
         ui.dialogManager.dialogRoot = ui.dialogManager.transform;
         ui.dialogManager.dialogPrefab = new PrefabRef { guid = "dialog" };
         ui.tutorialCanvas = Child<Canvas>(ui, "TutorialCanvas");
         Child<RectTransform>(ui.mainCanvas, "DragLayer").gameObject.tag = "DragLayer";
         var touch = Root<Canvas>("TouchBlocker").gameObject.AddComponent<TouchBlocker>();
+        var tap = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick }; // a tap on its catcher goes to the touch blocker
+        tap.callback.AddPersistentCall(touch, "OnPointerClick");
+        Set(touch, "touchScreen", Child<Transform>(touch, "touchScreen").gameObject).AddComponent<EventTrigger>().triggers.Add(tap);
         var tips = Root<Canvas>("TooltipCanvas").gameObject.AddComponent<TooltipManager>();
         tips.tooltipHolder = Child<RectTransform>(tips, "Tooltips");
         tips.tooltipHolder.anchorMin = Vector2.zero;
