@@ -75,13 +75,7 @@ namespace Game.Tests.Battle
                 Ui.Click(drone.transform.Find("ExitButton"));
                 LootMenu loot = null;
                 if (Run(() => GameManager_Local.Instance == null && !UIManager.Instance.Transitioning, 60f) && (loot = Object.FindObjectOfType<LootMenu>()) != null)
-                {
-                    Ui.Click(loot.CrateGroup.transform.Find("OpenButton"));
-                    Run(() => loot.CollectAllButton.activeInHierarchy, 5f);
-                    Ui.Click(loot.CollectAllButton.transform);
-                    Run(() => loot.SummaryGroup.activeInHierarchy, 10f);
-                    Ui.Click(loot.SummaryGroup.transform.Find("ContinueButton"));
-                }
+                    Ui.Loot(loot);
             }
             return Run(() => GameManager_Local.Instance == null && UIManager.MenuManager.ActiveMenuState is MainMenuState && !UIManager.Instance.Transitioning, 60f);
         }

@@ -16,7 +16,7 @@ using Xunit.Abstractions;
 namespace Game.Tests.Menus
 {
     // The popups that the main menu's buttons open (options, credits, profile, inbox, achievements), the daily login
-    // reward and the level-up popup, each opened as the player opens it and closed with the back key.
+    // reward and the level-up popup, each opened as the player opens it and closed with its close button.
     [Collection("Game")]
     public class PopupTests : MenuTest
     {
@@ -192,12 +192,13 @@ namespace Game.Tests.Menus
             Ui.Close(achievements);
         }
 
+        // The event's crate prize from the mail: its popup's collect opens the loot scene, after which the inbox is still
+        // open and closes with its close button.
         [Fact]
-        public void AnEventRewardFromTheMailIsCollectedInItsPopup()
+        public void AnEventPrizeFromTheMailIsCollectedInItsPopupAndItsLootAndTheInboxClosesAfter()
         {
-            var crate = StaticData.Instance.allCrates.crates.First(c => c.getGameData(AccountManager.Current.level) is var d
-                && d.GuaranteedRewards.Count > 0 && d.GuaranteedRewards.Keys.All(r => r.gameData.IsCircuit()) && d.TotalPossibleCharacterToken == 0 && d.TotalSnapOns == 0);
             var chain = StaticData.Instance.allEventMissionChains.GetMissionChainStatic(MissionChainData.MissionType.CHARACTER_EVENT).gameData;
+            var crate = chain.rewards.Values.SelectMany(c => c).First(c => c.IsLockedCrate());
             var id = Ui.Mail(game, "MAIL_EVENT_REWARD", new System.Collections.Generic.List<MailContentsRewardInfo> { new MailContentsRewardInfo { crateId = crate.ID, eventId = chain.ID } });
             long gold = Ui.Record(game).currencies[Currency.Gold];
 
@@ -206,13 +207,18 @@ namespace Game.Tests.Menus
             Ui.Ready();
             Ui.Click(inbox.Get<UnityEngine.UI.Button>("collectBtn"));
             var reward = Ui.Popup<EventRewardPopup>();
-            Assert.True(reward.Get<GameObject>("currencyObj").activeSelf);
-            Assert.Equal(crate.getGameData(AccountManager.Current.level).GuaranteedRewards.Values.Sum().ToString(), reward.Get<TMP_Text>("amountLabel").text);
+            Assert.True(reward.Get<GameObject>("crateObj").activeSelf);
+            Assert.Equal((string)crate.GetToolTipText(), reward.Get<TMP_Text>("rewardLabel").text);
 
             Ui.Click(reward.Get<UnityEngine.UI.Button>("collectBtn"));
             Assert.True(Ui.Closed(reward), "the reward popup did not close");
-            Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] > gold), "the reward did not reach the server");
+            LootMenu loot = null;
+            Assert.True(Ui.Run(() => (loot = UnityEngine.Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning), "the loot scene did not open");
+            Ui.Loot(loot);
+            Ui.Menu<MainMenu>();
+            Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] > gold), "the prize did not reach the server");
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
+            Assert.Contains(inbox, Ui.Popups);
             Ui.Close(inbox);
         }
     }

@@ -147,11 +147,21 @@ namespace Game.Tests.Menus
             return Popup<T>();
         }
 
-        // The popup closed the way the player closes it, with the back key.
+        // The popup closed the way the player closes it: with its close button (a notice's OK), or the back key where
+        // the game gives it none (a card's details, a question).
         public static void Close(PopupBehaviourBase popup)
         {
-            Back();
+            if (popup is DetailsPopup || popup is ConfirmationPopup) Back();
+            else Click(CloseButton(popup));
             Assert.True(Run(() => popup == null), popup.name + " did not close");
+        }
+
+        // The button that the popup's prefab joins to its Close (a notice's OK).
+        public static Button CloseButton(PopupBehaviourBase popup)
+        {
+            var button = popup.transform.Find(popup is NotificationPopup ? "ContinueButton" : "closeBtn");
+            Assert.True(button != null, popup.name + " has no close button");
+            return button.GetComponent<Button>();
         }
 
         // The menu of type T once its transition has ended.
@@ -280,11 +290,22 @@ namespace Game.Tests.Menus
             {
                 Assert.True(Run(() =>
                 {
-                    foreach (var popup in Popups.OfType<PlayerLevelUpPopup>().Where(p => p.CanClose)) { lastPopup = DateTime.Now; popup.Close(); }
+                    foreach (var popup in Popups.OfType<PlayerLevelUpPopup>().Where(p => p.CanClose)) { lastPopup = DateTime.Now; Click(CloseButton(popup)); }
                     return reached >= level && PopupManager.Instance.NumActive == 0;
                 }, 30f), "level " + level + " not reached");
             }
             finally { EventManager.Instance.Unsubscribe(leveled); }
+        }
+
+        // The loot scene played through as the player plays it: the crate opened, its rewards collected all at once, the
+        // summary's continue.
+        public static void Loot(LootMenu loot)
+        {
+            Click(loot.CrateGroup.transform.Find("OpenButton"));
+            Run(() => loot.CollectAllButton.activeInHierarchy, 5f);
+            Click(loot.CollectAllButton.transform);
+            Run(() => loot.SummaryGroup.activeInHierarchy, 10f);
+            Click(loot.SummaryGroup.transform.Find("ContinueButton"));
         }
 
         // A part of a menu or popup that its prefab sets in a private field.

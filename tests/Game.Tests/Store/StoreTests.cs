@@ -233,6 +233,32 @@ namespace Game.Tests.Store
             Assert.Equal(player.currencies[Currency.Gold], record.currencies[Currency.Gold]);
         }
 
+        // Each confirm popup (daily deal, crate, currency pack) closed with its close button buys nothing.
+        [Fact]
+        public void TheConfirmPopupsCloseWithTheirCloseButtonsAndBuyNothing()
+        {
+            var player = AccountManager.Current;
+            var pack = Data.allInAppPurchases.currencyPacks[0].gameData;
+            Gift(2, pack.amount);
+            var store = OpenStore();
+            var daily = Page(store, 1);
+            Assert.True(Run(() => daily.GetComponentsInChildren<StoreDailyDealItem>().Length > 0, 15f));
+            int i = player.dailyDeals.dailies.FindIndex(d => !d.claimed && Data.allInAppPurchases.GetDailyDeal(d.dailyDealID).gameData.payment == Currency.Gold);
+            Gift(1, Data.allInAppPurchases.GetDailyDeal(player.dailyDeals.dailies[i].dailyDealID).gameData.amount);
+            string before = Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies);
+
+            Ui.Click(daily.GetComponentsInChildren<StoreDailyDealItem>()[i].purchaseButton);
+            Ui.Close(Popup<StoreConfirmTechPurchase>());
+            Ui.Click(Page(store, 2).GetComponentsInChildren<StoreListItem>()[0].purchaseButton);
+            Ui.Close(Popup<ConfirmCratePurchasePopup>());
+            Ui.Click(Page(store, 3).GetComponentsInChildren<StoreCurrencyCategory>()[0].GetComponentInChildren<StoreListItem>().purchaseButton);
+            Ui.Close(Popup<StoreConfirmCurrencyPurchase>());
+
+            Assert.False(player.dailyDeals.dailies[i].claimed);
+            Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(player.currencies));
+            Assert.Equal(before, Newtonsoft.Json.JsonConvert.SerializeObject(Ui.Record(game).currencies));
+        }
+
         [Fact]
         public void APurchaseThePlayerCannotAffordIsRefusedWithTheStoresOffer()
         {
