@@ -115,10 +115,10 @@ namespace UnityEngine
                 root = go.transform;
                 foreach (var (component, f) in fields) Populate(component, f);
                 root = outer;
-                foreach (var mb in go.GetComponentsInChildren<MonoBehaviour>(true)) Fill(mb, mb.gameObject, 0);
-                foreach (var (component, f) in fields) // a reference the data gives as null stays empty ("None")
-                    foreach (var p in (f as JObject)?.Properties().Where(p => p.Value.Type == JTokenType.Null) ?? Enumerable.Empty<JProperty>())
-                        SerializedCopy.Fields(component.GetType()).FirstOrDefault(x => x.Name == p.Name)?.SetValue(component, null);
+                var none = fields.SelectMany(x => ((x.Item2 as JObject)?.Properties().Where(p => p.Value.Type == JTokenType.Null) ?? Enumerable.Empty<JProperty>())
+                    .Select(p => (x.Item1, p.Name))).ToList(); // a reference the data gives as null stays empty ("None"), with no blank child
+                foreach (var mb in go.GetComponentsInChildren<MonoBehaviour>(true)) Fill(mb, mb.gameObject, 0, none);
+                foreach (var (component, field) in none) SerializedCopy.Fields(component.GetType()).FirstOrDefault(x => x.Name == field)?.SetValue(component, null);
                 return objects;
             }
             if (type == typeof(Audio.AudioMixer))
@@ -200,11 +200,12 @@ namespace UnityEngine
         // What Unity's deserialization gives the fields that the data leaves out: empty strings, arrays and lists, new
         // serializable objects; in a prefab, a reference to a GameObject or component gets the child named after the
         // field, or a blank child made for it (with a RectTransform under one) when the field's type is not abstract.
-        static void Fill(object target, GameObject owner, int depth)
+        static void Fill(object target, GameObject owner, int depth, List<(Component, string)> none = null)
         {
             if (depth > 6) return;
             foreach (var f in SerializedCopy.Fields(target.GetType()))
             {
+                if (none != null && none.Contains(((Component)target, f.Name))) continue;
                 var t = f.FieldType;
                 var value = f.GetValue(target);
                 if (value == null)

@@ -250,7 +250,9 @@ namespace Game.Tests.Store
             Ui.Click(daily.GetComponentsInChildren<StoreDailyDealItem>()[i].purchaseButton);
             Ui.Close(Popup<StoreConfirmTechPurchase>());
             Ui.Click(Page(store, 2).GetComponentsInChildren<StoreListItem>()[0].purchaseButton);
-            Ui.Close(Popup<ConfirmCratePurchasePopup>());
+            var crate = Popup<ConfirmCratePurchasePopup>();
+            Assert.Empty(crate.GetComponentsInChildren<StoreListItem>(true).SelectMany(row => row.GetComponentsInChildren<Button>(true))); // its rows only show
+            Ui.Close(crate);
             Ui.Click(Page(store, 3).GetComponentsInChildren<StoreCurrencyCategory>()[0].GetComponentInChildren<StoreListItem>().purchaseButton);
             Ui.Close(Popup<StoreConfirmCurrencyPurchase>());
 
