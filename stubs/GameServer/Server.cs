@@ -178,7 +178,8 @@ namespace ServerStandIn
             notifications.Add(new JObject { ["code"] = code, ["command"] = JObject.FromObject(notification) });
         }
 
-        // What a processed command asks the server for: the mail it holds, the arena missions (and the score after one), the daily missions.
+        // What a processed command asks the server for: the mail it holds, the arena missions (again with the new tier after a
+        // season's rewards, and the score after one), the daily missions.
         void Notify(IClientAsyncCommand command, GameContext context, JArray notifications)
         {
             var player = context.Player;
@@ -197,14 +198,15 @@ namespace ServerStandIn
                     Add(notifications, NewMailNotification.NotificationCode, new { mail });
                 }
             }
-            else if (command is GetArenaMissions)
+            else if (command is GetArenaMissions || command is CollectArenaRewards)
             {
                 var chain = context.Data.allEventMissionChains.GetMissionChainStatic(MissionChainData.MissionType.ARENA);
                 if (player.arenaMissions.Count == 0 && chain != null)
                 {
                     player.arenaMissions = chain.gameData.missionStatics.Select((m, i) => new ArenaMissionData { ID = i }).ToList();
                 }
-                player.ArenaTier = Math.Max(player.ArenaTier, 1);
+                // The season's result collected: the player moves to the tier that CollectArenaRewards computed.
+                player.ArenaTier = Math.Max(command is CollectArenaRewards collect && collect.newTier != 0 ? collect.newTier : player.ArenaTier, 1);
                 ArenaScore(player);
                 Add(notifications, ArenaMissionsNotification.NotificationCode, new
                 {

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using DalleNia;
 using DalleNia.Shared;
@@ -5,6 +6,7 @@ using DalleNia.UI;
 using DalleNia.UI.Menus;
 using DalleNia.UI.Popups;
 using Game.Tests.Startup;
+using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -83,6 +85,64 @@ namespace Game.Tests.Menus
             var tiers = Ui.Open<TierRewardsPopup>(() => Ui.Click(menu.transform.Find("rewardsButton")));
             Assert.Equal(StaticData.Instance.allTierRewards.tierRewards.Count, tiers.GetComponentsInChildren<ArenaTierReward>().Length);
             Ui.Close(tiers);
+        }
+    }
+
+    // An arena season's result, which the server's operator gives a player of the arena's level in the record
+    // (arena_result): at the next start the ARENA tab opens the results popup, whose collect button gives the new tier's
+    // rewards (its crate's loot, Dynore and circuits) and moves the player there, and the next press opens the arena.
+    [Collection("Own start")]
+    public class ArenaSeasonTests
+    {
+        [Fact]
+        public void TheSeasonsResultIsCollectedInItsPopupAndTheArenaOpensAtTheNewTier()
+        {
+            string id;
+            JObject record;
+            using (var first = new OwnStart())
+            {
+                first.host.Start();
+                Assert.True(first.host.RunToMainMenu(60f), first.Log);
+                id = AccountManager.UserBBBID;
+                record = JObject.Parse(File.ReadAllText(Path.Combine(first.host.root, "server", "players", id + ".json")));
+            }
+            record["level"] = GameConstants.ARENA_TAB_UNLOCK;
+            record["arena_tier"] = 1;
+            record["arena_result"] = 0.9;
+            using (var start = new OwnStart())
+            {
+                string file = Path.Combine(start.host.root, "server", "players", id + ".json");
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, record.ToString());
+                start.host.Start();
+                Assert.True(start.host.RunToMainMenu(60f), start.Log);
+                var daily = Ui.Popup<DailyRewardsPopup>();
+                Ui.Click(daily.Get<UnityEngine.UI.Button>("collectBtn"));
+                Ui.Close(daily);
+                var arena = UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.ARENA);
+
+                var results = Ui.Open<ArenaResultsPopup>(() => Ui.Click(arena.Button));
+                Assert.Equal("Tier 1", results.Get<TMP_Text>("currentTier").text);
+                Assert.Equal("Tier 2", results.Get<TMP_Text>("newTier").text);
+                var tier = StaticData.Instance.allTierRewards.Get(2).gameData;
+                Ui.Click(results.transform.Find("collectBtn"));
+                LootMenu loot = null;
+                Assert.True(Ui.Run(() => (loot = Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning), "the loot scene did not open");
+                Ui.Loot(loot);
+                Ui.Menu<MainMenu>();
+                var before = PlayerConfig.create(record.ToString());
+                PlayerConfig now = null;
+                Assert.True(Ui.Run(() => (now = PlayerConfig.create(File.ReadAllText(file))).ArenaTier == 2 && AccountManager.Current.ArenaTier == 2), "the new tier did not come");
+                Assert.Equal(0f, now.ArenaResult);
+                Assert.True(now.currencies[Currency.Dynore] >= before.currencies[Currency.Dynore] + tier.dynoreAmount);
+                Assert.True(now.currencies[Currency.Gold] >= before.currencies[Currency.Gold] + tier.circuitAmount);
+
+                Ui.Ready();
+                Ui.Click(arena.Button);
+                var menu = Ui.Menu<ArenaMenu>();
+                Assert.Equal("Tier 2", menu.Get<TMP_Text>("tierHeaderText").text);
+                Assert.Empty(Ui.Popups);
+            }
         }
     }
 }

@@ -84,6 +84,11 @@ namespace Game.Tests.Menus
             Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
             Assert.Equal("MAIL_GIFT", inbox.Get<TMP_Text>("subjectLabel").text);
             Assert.True(inbox.Get<UnityEngine.UI.Button>("collectBtn").gameObject.activeSelf);
+            var attachments = inbox.Get<RectTransform>("attachmentList");
+            Assert.Equal(1, attachments.childCount);
+            Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == note));
+            Assert.Equal(0, attachments.childCount); // the note shows none of the gift's
+            Ui.Click(inbox.GetComponentsInChildren<MailButton>().First(b => b.MailData.ID == id));
             Ui.Click(inbox.Get<UnityEngine.UI.Button>("collectBtn"));
             Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] == before + 75), "the gold did not reach the server");
             Assert.True(inbox.Get<UnityEngine.UI.Button>("deleteBtn").gameObject.activeSelf);

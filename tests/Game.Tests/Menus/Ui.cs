@@ -158,10 +158,10 @@ namespace Game.Tests.Menus
         }
 
         // The popup closed the way the player closes it: with its close button (a notice's OK), or the back key where
-        // the game gives it none (a card's details, a question).
+        // the game gives it none (a question).
         public static void Close(PopupBehaviourBase popup)
         {
-            if (popup is DetailsPopup || popup is ConfirmationPopup) Back();
+            if (popup is ConfirmationPopup) Back();
             else Click(CloseButton(popup));
             Assert.True(Run(() => popup == null), popup.name + " did not close");
         }

@@ -111,10 +111,10 @@ namespace DalleNia.UI.Popups
             collectBtn.gameObject.SetActive(m.MailData.Content.Items != null && !m.MailData.Content.Collected);
             deleteBtn.gameObject.SetActive(!collectBtn.gameObject.activeSelf);
 
+            ClientUtils.DestroyChildren(attachmentList.transform);
             if (m.MailData.Content.Items != null)
             {
                 // populate rewards from message in attachments list
-                ClientUtils.DestroyChildren(attachmentList.transform);
                 foreach (MailContentsRewardInfo item in m.MailData.Content.Items)
                 {
                     GameObject reward = Instantiate(attachmentItemPrefab, attachmentList);
