@@ -104,7 +104,7 @@ namespace Game.Tests.Menus
                 first.host.Start();
                 Assert.True(first.host.RunToMainMenu(60f), first.Log);
                 id = AccountManager.UserBBBID;
-                record = JObject.Parse(File.ReadAllText(Path.Combine(first.host.root, "server", "players", id + ".json")));
+                record = JObject.FromObject(Ui.Record(first.host));
             }
             record["level"] = GameConstants.ARENA_TAB_UNLOCK;
             record["arena_tier"] = 1;
@@ -132,7 +132,7 @@ namespace Game.Tests.Menus
                 Ui.Menu<MainMenu>();
                 var before = PlayerConfig.create(record.ToString());
                 PlayerConfig now = null;
-                Assert.True(Ui.Run(() => (now = PlayerConfig.create(File.ReadAllText(file))).ArenaTier == 2 && AccountManager.Current.ArenaTier == 2), "the new tier did not come");
+                Assert.True(Ui.Run(() => (now = Ui.Record(start.host)).ArenaTier == 2 && AccountManager.Current.ArenaTier == 2), "the new tier did not come");
                 Assert.Equal(0f, now.ArenaResult);
                 Assert.True(now.currencies[Currency.Dynore] >= before.currencies[Currency.Dynore] + tier.dynoreAmount);
                 Assert.True(now.currencies[Currency.Gold] >= before.currencies[Currency.Gold] + tier.circuitAmount);

@@ -238,12 +238,14 @@ namespace Game.Tests.Menus
         }
 
         // The player's record as the server holds it.
-        public static PlayerConfig Record(GameStart game)
+        public static PlayerConfig Record(GameStart game) { return Record(game.host); }
+
+        public static PlayerConfig Record(Host host)
         {
             for (int tries = 0; ; tries++)
             {
                 PlayerConfig record = null;
-                try { record = PlayerConfig.create(File.ReadAllText(Path.Combine(game.host.root, "server", "players", AccountManager.UserBBBID + ".json"))); }
+                try { record = PlayerConfig.create(File.ReadAllText(Path.Combine(host.root, "server", "players", AccountManager.UserBBBID + ".json"))); }
                 catch (Exception) when (tries < 20) { }
                 if (record != null || tries >= 20) return record;
                 Thread.Sleep(10); // the server is writing it
