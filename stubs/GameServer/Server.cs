@@ -204,9 +204,13 @@ namespace ServerStandIn
                 if (player.arenaMissions.Count == 0 && chain != null)
                 {
                     player.arenaMissions = chain.gameData.missionStatics.Select((m, i) => new ArenaMissionData { ID = i }).ToList();
+                    player.ArenaTier = Math.Max(player.ArenaTier, 1); // a new arena player starts at tier 1
                 }
-                // The season's result collected: the player moves to the tier that CollectArenaRewards computed.
-                player.ArenaTier = Math.Max(command is CollectArenaRewards collect && collect.newTier != 0 ? collect.newTier : player.ArenaTier, 1);
+                // The season's result collected: the player moves to the tier that CollectArenaRewards computed, 0 included.
+                if (command is CollectArenaRewards collect)
+                {
+                    player.ArenaTier = collect.newTier;
+                }
                 ArenaScore(player);
                 Add(notifications, ArenaMissionsNotification.NotificationCode, new
                 {
@@ -282,7 +286,7 @@ namespace ServerStandIn
             return (others.Count > 0 ? others : new List<PlayerConfig> { player }).Select((p, i) =>
             {
                 var team = p.GetPlayerTeamLoadout(data);
-                return new ArenaOpponentData(i, p.playerID, p.name, Math.Max(p.ArenaTier, 1), p.level, GameConstants.GetTeamValue(team), p.CurrentTeam.leaderBonusId, (int)p.avatarId, p.selectedAvatarBorder, team);
+                return new ArenaOpponentData(i, p.playerID, p.name, p.ArenaTier, p.level, GameConstants.GetTeamValue(team), p.CurrentTeam.leaderBonusId, (int)p.avatarId, p.selectedAvatarBorder, team);
             }).ToList();
         }
     }

@@ -90,7 +90,8 @@ namespace Game.Tests.Menus
 
     // An arena season's result, which the server's operator gives a player of the arena's level in the record
     // (arena_result): at the next start the ARENA tab opens the results popup, whose collect button gives the new tier's
-    // rewards (its crate's loot, Dynore and circuits) and moves the player there, and the next press opens the arena.
+    // rewards (Dynore, circuits and a crate's loot) and moves the player there: down to the lowest tier 0, which the arena
+    // then shows and a restart keeps, and up again from it.
     [Collection("Own start")]
     public class ArenaSeasonTests
     {
@@ -108,41 +109,64 @@ namespace Game.Tests.Menus
             }
             record["level"] = GameConstants.ARENA_TAB_UNLOCK;
             record["arena_tier"] = 1;
-            record["arena_result"] = 0.9;
-            using (var start = new OwnStart())
+            record["arena_result"] = 0.1;
+            using (var start = StartFrom(id, record))
             {
-                string file = Path.Combine(start.host.root, "server", "players", id + ".json");
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, record.ToString());
-                start.host.Start();
-                Assert.True(start.host.RunToMainMenu(60f), start.Log);
                 var daily = Ui.Popup<DailyRewardsPopup>();
                 Ui.Click(daily.Get<UnityEngine.UI.Button>("collectBtn"));
                 Ui.Close(daily);
-                var arena = UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.ARENA);
-
-                var results = Ui.Open<ArenaResultsPopup>(() => Ui.Click(arena.Button));
+                var results = Ui.Open<ArenaResultsPopup>(() => Ui.Click(Arena().Button));
                 Assert.Equal("Tier 1", results.Get<TMP_Text>("currentTier").text);
-                Assert.Equal("Tier 2", results.Get<TMP_Text>("newTier").text);
-                var tier = StaticData.Instance.allTierRewards.Get(2).gameData;
-                Ui.Click(results.transform.Find("collectBtn"));
-                LootMenu loot = null;
-                Assert.True(Ui.Run(() => (loot = Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning), "the loot scene did not open");
-                Ui.Loot(loot);
-                Ui.Menu<MainMenu>();
+                Assert.Equal("Tier 0", results.Get<TMP_Text>("newTier").text);
+                var tier = StaticData.Instance.allTierRewards.Get(0).gameData;
+                Ui.Click(results.transform.Find("collectBtn")); // tier 0's crate is no locked one: its loot is paid at once
                 var before = PlayerConfig.create(record.ToString());
                 PlayerConfig now = null;
-                Assert.True(Ui.Run(() => (now = Ui.Record(start.host)).ArenaTier == 2 && AccountManager.Current.ArenaTier == 2), "the new tier did not come");
+                Assert.True(Ui.Run(() => (now = Ui.Record(start.host)).ArenaTier == 0 && AccountManager.Current.ArenaTier == 0), "the new tier did not come");
                 Assert.Equal(0f, now.ArenaResult);
                 Assert.True(now.currencies[Currency.Dynore] >= before.currencies[Currency.Dynore] + tier.dynoreAmount);
                 Assert.True(now.currencies[Currency.Gold] >= before.currencies[Currency.Gold] + tier.circuitAmount);
 
                 Ui.Ready();
-                Ui.Click(arena.Button);
-                var menu = Ui.Menu<ArenaMenu>();
-                Assert.Equal("Tier 2", menu.Get<TMP_Text>("tierHeaderText").text);
+                Ui.Click(Arena().Button);
+                Assert.Equal("Tier 0", Ui.Menu<ArenaMenu>().Get<TMP_Text>("tierHeaderText").text);
                 Assert.Empty(Ui.Popups);
+                record = JObject.FromObject(now);
             }
+            record["arena_result"] = 0.9; // the next season's
+            using (var again = StartFrom(id, record))
+            {
+                var results = Ui.Open<ArenaResultsPopup>(() => Ui.Click(Arena().Button));
+                Assert.Equal("Tier 0", results.Get<TMP_Text>("currentTier").text);
+                Assert.Equal("Tier 1", results.Get<TMP_Text>("newTier").text);
+                Ui.Click(results.transform.Find("collectBtn"));
+                LootMenu loot = null;
+                Assert.True(Ui.Run(() => (loot = Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning), "the loot scene did not open");
+                Ui.Loot(loot);
+                Ui.Menu<MainMenu>();
+                Assert.True(Ui.Run(() => Ui.Record(again.host).ArenaTier == 1 && AccountManager.Current.ArenaTier == 1), "the new tier did not come");
+                Ui.Ready();
+                Ui.Click(Arena().Button);
+                Assert.Equal("Tier 1", Ui.Menu<ArenaMenu>().Get<TMP_Text>("tierHeaderText").text);
+            }
+        }
+
+        // The game started again on the server's record.
+        static OwnStart StartFrom(string id, JObject record)
+        {
+            var start = new OwnStart();
+            string file = Path.Combine(start.host.root, "server", "players", id + ".json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, record.ToString());
+            start.host.Start();
+            Assert.True(start.host.RunToMainMenu(60f), start.Log);
+            Ui.Wait(1.2f); // the main menu settles, as for Ui.Home (a day's reward comes a second after it opens)
+            return start;
+        }
+
+        static NavBarTab Arena()
+        {
+            return UIManager.Instance.navigationBar.GetTabs().OfType<NavBarTab>().First(t => t.id == NavBarTab.TabId.ARENA);
         }
     }
 }
