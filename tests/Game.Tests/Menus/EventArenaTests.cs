@@ -140,9 +140,7 @@ namespace Game.Tests.Menus
                 Assert.Equal("Tier 0", results.Get<TMP_Text>("currentTier").text);
                 Assert.Equal("Tier 1", results.Get<TMP_Text>("newTier").text);
                 Ui.Click(results.transform.Find("collectBtn"));
-                LootMenu loot = null;
-                Assert.True(Ui.Run(() => (loot = Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning), "the loot scene did not open");
-                Ui.Loot(loot);
+                Ui.Loot();
                 Ui.Menu<MainMenu>();
                 Assert.True(Ui.Run(() => Ui.Record(again.host).ArenaTier == 1 && AccountManager.Current.ArenaTier == 1), "the new tier did not come");
                 Ui.Ready();

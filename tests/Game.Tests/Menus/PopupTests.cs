@@ -222,9 +222,7 @@ namespace Game.Tests.Menus
 
             Ui.Click(reward.Get<UnityEngine.UI.Button>("collectBtn"));
             Assert.True(Ui.Closed(reward), "the reward popup did not close");
-            LootMenu loot = null;
-            Assert.True(Ui.Run(() => (loot = UnityEngine.Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning), "the loot scene did not open");
-            Ui.Loot(loot);
+            Ui.Loot();
             Ui.Menu<MainMenu>();
             Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] > gold), "the prize did not reach the server");
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);

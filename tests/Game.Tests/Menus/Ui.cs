@@ -309,6 +309,14 @@ namespace Game.Tests.Menus
             finally { EventManager.Instance.Unsubscribe(leveled); }
         }
 
+        // The loot scene, once it has opened, played through (as Loot(loot)).
+        public static void Loot()
+        {
+            LootMenu loot = null;
+            Assert.True(Run(() => (loot = UnityEngine.Object.FindObjectOfType<LootMenu>()) != null && !UIManager.Instance.Transitioning), "the loot scene did not open");
+            Loot(loot);
+        }
+
         // The loot scene played through as the player plays it: the crate opened, its rewards collected all at once, the
         // summary's continue.
         public static void Loot(LootMenu loot)
