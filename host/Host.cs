@@ -88,7 +88,9 @@ public sealed partial class Host : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.dataRoot = Path.Combine(root, "player");
-        // A new process on the device: the VFS's packs (saves, cache) find their folders in this player's data anew.
+        // A new process on the device: no player loaded yet, and the VFS's packs (saves, cache) find their folders in
+        // this player's data anew.
+        typeof(AccountManager).GetProperty("Current").SetValue(null, null);
         ((System.Collections.IDictionary)typeof(UnityCommon.VFS).GetField("fileSystems_", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         Directory.CreateDirectory(Path.Combine(Application.dataPath, "assets"));
         Directory.CreateSymbolicLink(Path.Combine(Application.dataPath, "assets", "DLC"), dlc);

@@ -52,8 +52,6 @@ namespace Game.Tests.Menus
         [Fact]
         public void TheAccountInfoPopupShowsTheAccountAndClosesAtItsButtonDuringTheStart()
         {
-            // a first start: no player loaded yet, as in a new process (the tests before it loaded theirs)
-            typeof(AccountManager).GetProperty("Current").SetValue(null, null);
             using (var start = new OwnStart())
             {
                 start.host.Start();
