@@ -164,6 +164,10 @@ namespace RentaLia.Server.Schedules
             TimeSpan relativeTime = toRelative(time);
             if (relativeTime > startTimes.Max.offset)
             {
+                if (currentRepeatStartTimeOf(time) >= lastRepeatStartTime())
+                {
+                    return null;
+                }
                 return startTimes.Min.apply(nextRepeatStartTimeOf(time));
             }
 
@@ -214,7 +218,11 @@ namespace RentaLia.Server.Schedules
                 return string.Format("{0}|{1}", x.offset.TotalMilliseconds, x.duration.TotalMilliseconds);
             }));
 
-            return string.Format("{0};{1};{2};{3}", reservationStartTime.EpochMilliseconds(), (long)repeatPeriod.TotalMinutes, maxRepeats, result);
+            string repeatPeriodText = (repeatPeriod.Ticks % TimeSpan.TicksPerMinute == 0 || repeatPeriod == TimeSpan.MaxValue)
+                ? ((long)repeatPeriod.TotalMinutes).ToString()
+                : repeatPeriod.TotalMinutes.ToString("R");
+
+            return string.Format("{0};{1};{2};{3}", reservationStartTime.EpochMilliseconds(), repeatPeriodText, maxRepeats, result);
         }
     }
 }
