@@ -108,7 +108,8 @@ namespace RentaLia.Server.Schedules
         private static IEnumerable<Reservation> normalizeReservations(IEnumerable<Reservation> reservations)
         {
             List<Reservation> result = new List<Reservation>();
-            IEnumerable<Range> ranges = reservations.Select(x => new Range(x.reservationStartTime, x.previousStartTimeBefore(DateTime.MaxValue - TimeSpan.FromTicks(1)).endTime));
+            IEnumerable<Range> ranges = reservations.Where(x => x.previousStartTimeBefore(DateTime.MaxValue - TimeSpan.FromTicks(1)) != null)
+                .Select(x => new Range(x.reservationStartTime, x.previousStartTimeBefore(DateTime.MaxValue - TimeSpan.FromTicks(1)).endTime));
             List<Range> disjointAndContiguousRegions = makeRangesDisjointAndContiguous(ranges);
             foreach (Range region in disjointAndContiguousRegions)
             {
@@ -193,6 +194,11 @@ namespace RentaLia.Server.Schedules
                 }
                 return relevantPreviousStartTime.endTime > region.start && relevantPreviousStartTime.startTime < region.end;
             });
+
+            if (!intersection.Any())
+            {
+                return Enumerable.Empty<Reservation>();
+            }
 
             TimeSpan newRepeatPeriod = intersection.Max(x => x.repeatPeriod);
 
