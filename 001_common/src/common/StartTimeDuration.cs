@@ -40,7 +40,7 @@ namespace RentaLia.Server.Schedules
                 List<StartTimeDuration> offsets = unjoinedStartTimeDurations.ToList();
                 offsets.Sort();
 
-                StartTimeDuration first = offsets.First();
+                StartTimeDuration first = new StartTimeDuration(offsets.First().startTime, offsets.First().duration);
                 foreach (StartTimeDuration currentDuration in offsets.Skip(1))
                 {
                     if (currentDuration.startTime == first.endTime)
@@ -52,7 +52,7 @@ namespace RentaLia.Server.Schedules
                     } else if (currentDuration.startTime > first.endTime)
                     {
                         result.Add(first);
-                        first = currentDuration;
+                        first = new StartTimeDuration(currentDuration.startTime, currentDuration.duration);
                     }
                 }
                 result.Add(first);
