@@ -432,6 +432,19 @@ namespace DLC {
 					}
 				}
 				AssetBundleState abs = manager[info.bundleName];
+				if (abs.getBundle() == null) {
+					error = DLCError.RemoteBundle;
+					if (!watchingObject || watchObject != null) {
+						if (resultCallback != null) {
+							resultCallback(objref, null);
+						}
+					}
+					if (coroutine != null) {
+						manager.coroutines.Remove(coroutine);
+						coroutine = null;
+					}
+					yield break;
+				}
 				abs.useCount++; // increase use count, but hold a separate flag
 				abs.state = AssetBundleState.State.IN_USE;
 				yield return null;
@@ -518,6 +531,9 @@ namespace DLC {
 			} else {
 				string assetUrl;
 
+				if (Application.platform != RuntimePlatform.Android) {
+					return "file://" + Application.streamingAssetsPath + "/DLC/";
+				}
 				assetUrl = Application.dataPath + "!/assets/DLC/";
 				string url = "jar:file://" + assetUrl;
 				return url;
