@@ -9,7 +9,7 @@ namespace UnityCommon.Util
     {
         public IEnumerable<Object> GetSource(Texture searchFor, IEnumerable<SpriteRenderer> searchIn)
         {
-            return from x in searchIn where x.sprite.texture == searchFor select x.gameObject;
+            return from x in searchIn where x.sprite != null && x.sprite.texture == searchFor select x.gameObject;
         }
 
         IEnumerable<SpriteRenderer> IRuntimeResourceHelper<Texture, SpriteRenderer>.GetSearches()
