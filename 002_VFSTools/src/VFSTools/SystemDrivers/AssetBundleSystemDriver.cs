@@ -9,23 +9,30 @@ namespace UnityCommon
     {
         public string Root { get; private set; }
         private AssetBundle bundle_;
+        private WWW request_;
 
         public AssetBundleSystemDriver(string bundlePath)
         {
             Root = !string.IsNullOrEmpty(bundlePath) ? bundlePath : string.Empty;
             if (!string.IsNullOrEmpty(Root))
             {
-                var a = WWW.LoadFromCacheOrDownload(bundlePath, 1);
-                bundle_ = a.assetBundle;
+                request_ = WWW.LoadFromCacheOrDownload(bundlePath, 1);
             }
         }
 
         public virtual void update()
         {
+            if (request_ != null && request_.isDone)
+            {
+                bundle_ = request_.assetBundle;
+                request_.Dispose();
+                request_ = null;
+            }
         }
         
         public bool exists(string file, bool isDir)
         {
+            update();
             if (bundle_ != null)
                 return bundle_.Contains(file);
             
@@ -39,6 +46,7 @@ namespace UnityCommon
         
         public virtual T openAsset<T>(string file) where T : UnityEngine.Object
         {
+            update();
             if( bundle_ != null )
                 return bundle_.LoadAsset(file, typeof(T)) as T;
             
