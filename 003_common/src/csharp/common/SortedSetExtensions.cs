@@ -9,6 +9,7 @@ namespace System.Collections.Generic {
         /// Otherwise, returns the highest value less than the passed value.
         /// </summary>
         public static T Floor<T>(this SortedSet<T> set, T value) {
+            if (set.Comparer.Compare(set.Min, value) > 0) return default(T);
             return set.GetViewBetween(set.Min, value).Max;
         }
 
@@ -18,6 +19,7 @@ namespace System.Collections.Generic {
         /// Otherwise, returns the lowest value greater than the passed value.
         /// </summary>
         public static T Ceiling<T>(this SortedSet<T> set, T value) {
+            if (set.Comparer.Compare(value, set.Max) > 0) return default(T);
             return set.GetViewBetween(value, set.Max).Min;
         }
     }
