@@ -61,6 +61,18 @@ namespace DalleNia.UI
                 yield break;
             }
 
+            try
+            {
+                menu.Init(state);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                Destroy(menu.gameObject);
+                promise?.Reject(e);
+                yield break;
+            }
+
             if (activeMenuBehaviour != null)
             {
                 activeMenuBehaviour.Close();
@@ -68,14 +80,6 @@ namespace DalleNia.UI
 
             activeMenuBehaviour = menu;
             activeMenu = state;
-
-            try
-            {
-                menu.Init(state);
-            }
-            catch (Exception)
-            {
-            }
 
             EventManager.Instance.Send(new MenuChangedEvent(state, MenuChangedEvent.EventType.INITIALIZED));
             EventManager.Instance.Send(new MenuLoadedEvent(menu.gameObject.name));
@@ -166,8 +170,6 @@ namespace DalleNia.UI
         Coroutine currentco = null;
         private void ShowMenu(MenuState state, Promise<MenuBehaviourBase> promise)
         {
-            EventManager.Instance.Send(new MenuChangedEvent(state, MenuChangedEvent.EventType.INITIALIZED));
-
             bool fromRight = activeMenuBehaviour == null || state.SortOrder > activeMenuBehaviour.BaseState.SortOrder;
             bool isDefault = activeMenuBehaviour == null;
 
