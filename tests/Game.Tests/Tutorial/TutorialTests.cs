@@ -256,5 +256,25 @@ namespace Game.Tests.Tutorial
             Ui.Back();
             Ui.Close(Ui.Popup<DalleNia.UI.Popups.ConfirmationPopup>());
         }
+
+        // The same dialog cleared while it still fades in, before the player may tap it away: the back key, later, still
+        // reaches the menu and asks before quitting.
+        [Fact]
+        public void ADialogClearedBeforeItCanBeTappedGivesTheBackKeyBackToTheMenu()
+        {
+            Ui.Home(game);
+            var say = Say("EVENTS_UNLOCKED");
+            say.wait = false;
+            var tutorial = Tutorial(963, say, WaitFor("Tutorial1"), ScriptableObject.CreateInstance<ClearAllDialogsStep>());
+            Init(tutorial);
+            Assert.True(PlayerLoop.RunUntil(() => UIManager.Instance.dialogManager.GetComponentInChildren<Dialog>() != null && TouchBlocker.Instance.IsActive && !TouchBlocker.Instance.TouchEnabled, 5f), "no dialog fading in");
+
+            Send("Tutorial1");
+            Assert.True(PlayerLoop.RunUntil(() => !TouchBlocker.Instance.IsActive && completed.Contains(tutorial), 5f), "the dialog was not cleared");
+            Ui.Wait(3f); // past the time it would have taken to fade in
+            Ui.Ready();
+            Ui.Back();
+            Ui.Close(Ui.Popup<DalleNia.UI.Popups.ConfirmationPopup>());
+        }
     }
 }

@@ -120,9 +120,11 @@ public class TouchBlocker : SingletonBehaviour<TouchBlocker>
     IEnumerator delayTouchUpEnabled(FadeInfo info, OnTouchBlockerPressedCallback onTouch = null, float onTouchDelay = 0f)
     {
         yield return new WaitForSeconds(info.transitionTime + info.startDelay + onTouchDelay);
+        if (touchScreenCodes.Count == 0) yield break;
         if (onTouch != null)
         {
             yield return new WaitForSeconds(onTouchDelay + 0.1f);
+            if (touchScreenCodes.Count == 0) yield break;
             onTouchBlockerPressed += onTouch;
         }
 		onTouchEnabled = true;
@@ -160,7 +162,8 @@ public class TouchBlocker : SingletonBehaviour<TouchBlocker>
                 List<Button> sendToGameEvents = new List<Button>();
                 foreach (KeyValuePair<GameObject, int> kvp in gameObjectsOriginalLayers)
                 {
-                    if (RectTransformUtility.RectangleContainsScreenPoint(kvp.Key.GetComponent<RectTransform>(), pointerData.position, gameCamera))
+                    RectTransform keyRect = kvp.Key.GetComponent<RectTransform>();
+                    if (keyRect != null && RectTransformUtility.RectangleContainsScreenPoint(keyRect, pointerData.position, gameCamera))
                     {
                         Button button = kvp.Key.GetComponent<Button>();
                         if (button == null)
@@ -410,7 +413,7 @@ public class TouchBlocker : SingletonBehaviour<TouchBlocker>
                 {
                     fingies.Add(finger);
 				    RectTransform rTrans = (gameObject.transform as RectTransform);
-                    Vector3 worldRect = Vector2.Scale(rTrans.rect.size, rTrans.lossyScale);
+                    Vector3 worldRect = rTrans != null ? (Vector3)Vector2.Scale(rTrans.rect.size, rTrans.lossyScale) : Vector3.zero;
                     Vector3 startPos = gameObject.transform.position;
 
                     switch (fingerData.mode)
