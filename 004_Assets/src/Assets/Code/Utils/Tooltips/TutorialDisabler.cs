@@ -28,6 +28,14 @@ namespace DalleNia.Tooltips
             CheckActivated();
         }
 
+        void OnDestroy()
+        {
+            if (!canRemoveTutorialCompletedEventListener && SingletonBehaviour<EventManager>.Exists)
+            {
+                EventManager.Instance.Unsubscribe<TutorialCompletedEvent>(onTutorialComplete);
+            }
+        }
+
         void onTutorialComplete(TutorialCompletedEvent e)
         {
             if (canRemoveTutorialCompletedEventListener)
