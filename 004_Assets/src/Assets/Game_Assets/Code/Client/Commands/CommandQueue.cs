@@ -337,6 +337,7 @@ namespace RentaLia.Client.Commands
 							pendingBatches.Peek().ResolvePromises((int)serverResponse.ProcessedCommandsCount, failException);
 						if (resolvedCount > 0) {
 							finishFailedProcessing(failException);
+							return;
 						}
 					}
 
