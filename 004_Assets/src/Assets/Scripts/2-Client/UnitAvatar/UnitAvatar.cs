@@ -341,7 +341,7 @@ namespace DalleNia
 				}
 			}
 
-			if (anim != null && GameManager_Local.Instance != null && GameManager_Local.Instance.RoundOver() && state != GameUnit.State.VICTORY_POSE)
+			if (anim != null && GameManager_Local.Instance != null && GameManager_Local.Instance.RoundOver() && state != GameUnit.State.VICTORY_POSE && state != GameUnit.State.DEATH)
 			{
 				SetState(GameUnit.State.IDLE);
 				anim.SetBool("moving", false);
