@@ -252,7 +252,7 @@ namespace DaltaRel
                 }
             }
 
-            var localIndex = index % (ads.Count - 1);
+            var localIndex = ads.Count > 0 ? index % ads.Count : 0;
             UnityEngine.Random.state = initState;
 
             featuredIndex = localIndex;
@@ -457,8 +457,8 @@ namespace DaltaRel
             ShowItemList();
 
             var ads = CrossPromotion.getNativeAds(placement);
-            string adsList = "[" + ads[0].id.ToString();
-            for (int i = 1; i < ads.Count; i++)
+            string adsList = "[" + (ads != null && ads.Count > 0 ? ads[0].id.ToString() : "");
+            for (int i = 1; ads != null && i < ads.Count; i++)
                 adsList += "," + ads[i].id.ToString();
             adsList += "]";
 
