@@ -160,6 +160,7 @@ namespace DalleNia
 
             public Tweener FadeIn(bool autoPlay = true, float fadeTime = -1)
             {
+                if (currentTween != null) currentTween.Kill(false);
                 if (autoPlay) Play();
                 
                 currentTween = AudioSource.DOFade(1, fadeTime == -1 ? CurrentClip.fadeTime : fadeTime);
@@ -307,6 +308,7 @@ namespace DalleNia
             }
             
             previousSource.Stop();
+            activeSource = null;
         }
 
         private MusicSource GetNextMusicSource()
