@@ -17,7 +17,7 @@ public class NestedPrefab : MonoBehaviour
             return;
         }
         
-        if (Application.isPlaying) CreatePrefabInstance();
+        if (!Application.isPlaying) CreatePrefabInstance();
     }
 
     private void CreatePrefabInstance()
