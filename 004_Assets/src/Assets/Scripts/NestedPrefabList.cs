@@ -22,7 +22,7 @@ public class NestedPrefabList : MonoBehaviour
 
         isUIElement = GetComponent<RectTransform>() != null;
 
-        if (Application.isPlaying) CreatePrefabInstance();
+        if (!Application.isPlaying) CreatePrefabInstance();
     }
 
     private void CreatePrefabInstance()
