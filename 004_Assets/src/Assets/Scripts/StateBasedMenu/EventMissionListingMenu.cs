@@ -92,9 +92,10 @@ namespace DalleNia.UI.Menus
 			this.eventProgressObj.SetActive(isCharacterEvent);
 			if (isDailymissionList)
 			{
-				this.selectedEvent.lastNumKeys = (this.selectedEvent.lastNumKeys != 0) ? this.selectedEvent.lastNumKeys : AccountManager.Current.KeyCount();
+				int numKeys = (this.selectedEvent != null && this.selectedEvent.lastNumKeys != 0) ? this.selectedEvent.lastNumKeys : AccountManager.Current.KeyCount();
+				if (this.selectedEvent != null) this.selectedEvent.lastNumKeys = numKeys;
 				this.lockedCrate = SingletonScriptableObjectWithPath<StaticData>.Instance.allCrates.Get(GameConstants.lockedCrates[AccountManager.Current.lockedCrateIndex]);
-				var percent = (float)selectedEvent.lastNumKeys/(float)lockedCrate.NumKeysRequired;
+				var percent = (float)numKeys/(float)lockedCrate.NumKeysRequired;
 				this.crateDetailsObj.SetActive(percent < 1f);
 				this.openCrateButton.SetActive(percent >= 1f);
 				if(this.dailyProgressObj.activeSelf)
@@ -102,7 +103,7 @@ namespace DalleNia.UI.Menus
 					this.crateNameLabel.text = this.lockedCrate.viewData.name.Localize_Get();
 					this.crateIcon.sprite = this.lockedCrate.viewData.icon;
 					this.crateProgressFill.fillAmount = percent;
-					this.dailyProgressLabel.text = $"{this.selectedEvent.lastNumKeys}/{this.lockedCrate.NumKeysRequired}";
+					this.dailyProgressLabel.text = $"{numKeys}/{this.lockedCrate.NumKeysRequired}";
 				}
 			}
 			else if(isCharacterEvent)
