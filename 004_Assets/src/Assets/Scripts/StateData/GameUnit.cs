@@ -345,9 +345,13 @@ namespace DalleNia.State
 			speedMod = copy.speedMod;
 			healthMod = copy.healthMod;
 			healthRegen = copy.healthRegen;
-			Boss = copy.Boss;
-			SegmentedHealth = copy.SegmentedHealth;
+			boss = copy.boss;
+			segmentedHealth = copy.segmentedHealth;
 			lastTeamAttacked = copy.lastTeamAttacked;
+			knockbackPosition = copy.knockbackPosition;
+			armour = copy.armour;
+			effects = new List<GameAbilityData.StatusEffectData>(copy.effects.Count);
+			foreach (var e in copy.effects) effects.Add(new GameAbilityData.StatusEffectData(e));
             
             attacks = new List<AttackData>(copy.attacks.Count);
             foreach (var d in copy.attacks)
