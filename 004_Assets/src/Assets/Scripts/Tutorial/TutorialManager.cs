@@ -167,7 +167,7 @@ namespace DalleNia.Tutorial {
 			if(parent == null) {
 				found = Resources.FindObjectsOfTypeAll<GameObject>().Where(obj => obj != null && obj.activeInHierarchy && obj.name == namesplit[0]).FirstOrDefault();
 			} else {
-				var match = parent.GetComponentsInChildren<MonoBehaviour>().Where(obj => obj != null && obj.gameObject != null && obj.gameObject.activeInHierarchy && obj.name == namesplit[0]).FirstOrDefault();
+				var match = parent.GetComponentsInChildren<Transform>().Where(obj => obj != null && obj.gameObject != null && obj.gameObject.activeInHierarchy && obj.name == namesplit[0]).FirstOrDefault();
 				found = match != null ? match.gameObject : null;
 			}
 
