@@ -57,7 +57,12 @@ namespace DalleNia.UI.Menus {
                     vipToggle.isOn = false;
 
                     int slot = i;
-                    vipToggle.onValueChanged.AddListener(value => this.OnToggleVIP(slot));
+                    vipToggle.onValueChanged.AddListener(value => {
+                        if (value)
+                            this.OnToggleVIP(slot);
+                        else
+                            AccountManager.Current.currentLoadout.player.waves[0].characterLoadouts[slot].SetBoss(false);
+                    });
                     this.vipToggles.Add(vipToggle);
                 }
             }
