@@ -67,7 +67,7 @@ namespace DalleNia.UI.Menus
             {
                 timerLabel.text = selectedTab.TimeRemaining();
 
-                if (selectedTab.IsActive() && !selectedEvent.HasAttemptsRemaining())
+                if (selectedTab.IsActive() && selectedEvent != null && !selectedEvent.HasAttemptsRemaining())
                 {
                     TimeSpan timeLeft = PlayerTime.TimeUntilNextNewDay;
                     refillTimeLabel.text = timeLeft.ToString(@"hh\:mm\:ss");
@@ -190,7 +190,7 @@ namespace DalleNia.UI.Menus
             ExecutionResult er = AccountManager.CommandQueue.Execute(new OpenLockedCrateCommand(PlayerTime.Now));
             if (er.ValidationCode == ValidationCodes.SUCCESS)
             {
-                selectedEvent.lastNumKeys = 0;
+                if (selectedEvent != null) selectedEvent.lastNumKeys = 0;
                 if (AccountManager.Current.RewardsExist())
                     UIManager.Instance.LoadScene("AwesomeLootScene");
             }
