@@ -144,7 +144,7 @@ namespace DalleNia.UI
                 {
                     result = "SUBSCRIPTION_EXPIRES".Localize_Get() + " " + diff.ToString("dd") + " " + "DAYS".Localize_Get();
                 }
-                else if (diff.Days > 1)
+                else if (diff.Days >= 1)
                 {
                     result = $"{"SUBSCRIPTION_EXPIRES".Localize_Get()} {diff:%d}d {diff:%h}h";
                 }

@@ -326,7 +326,7 @@ namespace DalleNia.UI.Menus
                 {
                     expirationText = "SUBSCRIPTION_EXPIRES".Localize_Get() + " " + timeRemaining.ToString("dd") + " " + "DAYS".Localize_Get();
                 }
-                else if (timeRemaining.Days > 1)
+                else if (timeRemaining.Days >= 1)
                 {
                     expirationText = String.Format("{0} {1:%d}d {2:%h}h", "SUBSCRIPTION_EXPIRES".Localize_Get(), timeRemaining, timeRemaining);
                 }
@@ -349,7 +349,7 @@ namespace DalleNia.UI.Menus
             {
                 TimeSpan timeRemaining = TimeSpan.FromMilliseconds(expiry.Milliseconds - now.Milliseconds);
 
-                if (timeRemaining.Days > 1)
+                if (timeRemaining.Days >= 1)
                 {
                     dealExpiry = String.Format("{0} {1:%d}d {2:%h}h", "RESETS_IN".Localize_Get(), timeRemaining, timeRemaining);
                 }
