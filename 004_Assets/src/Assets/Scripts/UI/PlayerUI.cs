@@ -218,7 +218,7 @@ namespace DalleNia
             m_Panel.DeactivateSlot();
 
             //generate the next card as well
-            if (m_NextCardData.unitId == unitId)
+            if (m_NextCardData != null && m_NextCardData.unitId == unitId)
             {
                 GetNextCard();
             }
@@ -372,6 +372,11 @@ namespace DalleNia
             abilities.AddRange(m_AvailableAbilities.Values.ToList().Where(x => !GameAbilityData.SpawnUnits(x.attackType)).ToList());
             abilities.AddRange(m_AvailableAbilities.Values.ToList().Where(x => GameAbilityData.SpawnUnits(x.attackType) && teamUnits.Where(y => y.IsLeader() && x.spawnUnitId == y.unitDataId).Count() == 0).ToList());
 
+            if (!removeDups)
+            {
+                return ShuffleCards(abilities);
+            }
+
             //dedupe the available leaders
             if (abilities.Count > m_Panel.m_Slots.Length)
             {
@@ -438,7 +443,7 @@ namespace DalleNia
                 //there's no more to pick from other than dups so we allow that at this point
                 if (m_GeneratedList.Count <= 0)
                 {
-                    m_GeneratedList = ShuffleCards(AvailableAbilities());
+                    m_GeneratedList = ShuffleCards(AvailableAbilities(false));
                 }
             }
 
