@@ -190,8 +190,12 @@ public class CameraController : MonoBehaviour {
 	bool fadeProps(GameObject[] objects) {
 		bool till = false;
 		foreach (GameObject propObject in objects) {
-			propObject.transform.position = new Vector3 (Mathf.Lerp (propObject.transform.position.x, 25, Time.deltaTime), propObject.transform.position.y, propObject.transform.position.z);
-			if (propObject.transform.position.x <= 25) {
+			float newX = Mathf.Lerp (propObject.transform.position.x, 25, Time.deltaTime);
+			if (newX == propObject.transform.position.x && Time.deltaTime > 0) {
+				newX = 25;
+			}
+			propObject.transform.position = new Vector3 (newX, propObject.transform.position.y, propObject.transform.position.z);
+			if (propObject.transform.position.x < 25) {
 				till = true;
 			}
 		}
