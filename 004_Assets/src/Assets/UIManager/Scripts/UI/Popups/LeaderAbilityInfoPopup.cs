@@ -112,7 +112,7 @@ namespace DalleNia.UI.Popups
             defaultPopupHeight = layoutObj.GetComponent<RectTransform>().rect.height;
 
             UnitData = unitData;
-            AbilityData = GameAbilityData.Get(UnitData.baseAbilityId, UnitData.level, UnitData.rarity);
+            AbilityData = UnitData != null ? GameAbilityData.Get(UnitData.baseAbilityId, UnitData.level, UnitData.rarity) : null;
             statHolderObj.SetActive(false);
             if (UnitData != null)
             {
