@@ -1813,6 +1813,7 @@ namespace DalleNia.Shared
 				List<MissionStatic> missions = missionChain.missionStatics.Where(x => x.gameData.battleMode != GameState.BattleMode.VIP).ToList();
 				int randomMissionIndex = random.Next(0, missions.Count);
 				MissionStatic mission = missions[randomMissionIndex];
+				randomMissionIndex = missionChain.missionStatics.ToList().IndexOf(mission);
 
 				// Force a boss for the last challenge
 				if (hasBoss)
