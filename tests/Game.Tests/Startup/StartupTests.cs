@@ -131,6 +131,33 @@ namespace Game.Tests.Startup
             }
         }
 
+        // The sign-in service of server.txt is not the one whose accounts the game server knows (on a device with no
+        // saved session): the server refuses the signed-in player (401), the game signs in once more and asks again, is
+        // refused again, and the start ends there, in place of signing in and asking again without end.
+        [Fact]
+        public void AServerThatRefusesTheSignedInPlayerIsAskedAgainAfterOneMoreSignInOnly()
+        {
+            var initialized = typeof(AuthClientPlugin).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static);
+            using (var start = new OwnStart())
+            {
+                string session = Path.Combine(start.host.auth, "auth", "api", "session");
+                if (File.Exists(session)) File.Delete(session);
+                start.host.Start();
+                string settings = Path.Combine(Application.streamingAssetsPath, "server.txt");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("file://" + start.host.auth, "file://" + Path.Combine(start.host.root, "other-auth")));
+                initialized.SetValue(null, false);
+                try
+                {
+                    Assert.True(Ui.Run(() => AuthClientPlugin.Instance != null), start.Log);
+                    int signIns = 0;
+                    AuthClientPlugin.Instance.OnLoginSuccess += data => signIns++;
+                    Assert.False(start.host.RunToMainMenu(10f), start.Log);
+                    Assert.Equal(2, signIns);
+                }
+                finally { initialized.SetValue(null, false); }
+            }
+        }
+
         // server.txt names a game server that nothing answers: the start tries again twice, then shows the server
         // problem.
         [Fact]

@@ -83,7 +83,7 @@ namespace RentaLia.Client
                 {
                     authorizationToken = null;
                     // retry the call if the token was not updated...
-                    return GetWithAuthRetry(endpoint, customHeaders);
+                    return RenewAuthToken().Then(details => Get(endpoint, string.Empty, customHeaders));
                 }
                 else
                 {
@@ -118,7 +118,7 @@ namespace RentaLia.Client
                 if (response.responseCode == 401)
                 {
                     authorizationToken = null;
-                    return PostWithAuthRetry(endpoint, data, customHeaders);
+                    return RenewAuthToken().Then(details => Post(endpoint, data, customHeaders));
                 }
                 else
                 {
