@@ -81,6 +81,10 @@ namespace DalleNia.UI.Menus
 
           toggle.onValueChanged.AddListener((value) =>
           {
+            if (value)
+            {
+              activeLeaderBonusIdx = slot;
+            }
             OnToggleVIP(slot);
           });
 
