@@ -546,11 +546,11 @@ namespace DalleNia
 				{
 					if (matRefs[i] != null && matRefs[i].isNotNull())
 					{
-                        DalleNiaCaching.materials.Get(matRefs[i]).Then(x => {
+                        promises.Add(DalleNiaCaching.materials.Get(matRefs[i]).Then(x => {
                             matHolder.Add(x);
                             enemyMaterials.AddIfNotPresent(unitID, matHolder);
                             return Promise.Resolved();
-                        });
+                        }));
                     }
 				}
 			}
@@ -1096,7 +1096,7 @@ namespace DalleNia
 
 			var eventObj = new Newtonsoft.Json.Linq.JObject();
 			eventObj["battle_type"] = (int)gameStateManager.CurrentState.battleMode;
-			eventObj["mission_mode"] = (int)AccountManager.Current.CurrentMissionChain.type;
+			eventObj["mission_mode"] = AccountManager.Current.CurrentMissionChain != null ? (int)AccountManager.Current.CurrentMissionChain.type : -2;
 			eventObj["campaign_mission_number"] = AccountManager.Current.CurrentMission.gameData.ID;
 			eventObj["max_campaign_mission_number"] = AccountManager.Current.GetLastCompletedStoryMission(AccountManager.Current.CurrentDifficulty);
 			eventObj["difficulty"] = (int)AccountManager.Current.CurrentDifficulty;
