@@ -138,6 +138,7 @@ namespace DalleNia.State
 
             for (int i = retVal.time; i < time; ++i)
             {
+                bool applied = false;
                 for (int j = 0; j < gameEvents.Count; j++)
                 {
                     if (gameEvents[j].time == i)
@@ -145,11 +146,12 @@ namespace DalleNia.State
                         if (retVal.IsValidEvent(gameEvents[j]))
                         {
                             gameEvents[j].Apply(retVal);
-                            snapshots.Add(new GameState(retVal));
+                            applied = true;
                         }
                     }
                 }
                 retVal.Simulate();
+                if (applied) snapshots.Add(new GameState(retVal));
 
             }
 
@@ -171,17 +173,17 @@ namespace DalleNia.State
 
         private void SetTime(int time)
         {
-            CurrentState = GetGameStateAtTime(time);
-
             while(snapshots[snapshots.Count - 1].time > time)
             {
                 snapshots.RemoveAt(snapshots.Count - 1);
             }
+
+            CurrentState = GetGameStateAtTime(time);
         }
 
         public void FastForwardTimeTo(int time)
         {
-            while (time > _time)
+            while (time > _time && GetWinningTeam() == -1)
             {
                 Step(false);
             }
