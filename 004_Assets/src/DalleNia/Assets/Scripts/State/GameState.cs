@@ -1661,7 +1661,8 @@ namespace DalleNia.State
             foreach (var unitPair in this.units)
             {
                 GameUnit unit = unitPair.Value;
-                if (!unit.Equals(other.units[unit.id]))
+                GameUnit otherUnit;
+                if (!other.units.TryGetValue(unit.id, out otherUnit) || !unit.Equals(otherUnit))
                 {
                     return false;
                 }
@@ -1719,6 +1720,9 @@ namespace DalleNia.State
             this.fullWaveDead = copy.fullWaveDead;
 			this.suddenDeath = copy.suddenDeath;
             this.battleMode = copy.battleMode;
+            this.version = copy.version;
+            this.matchTime = copy.matchTime;
+            this.lastRefUnitStartPosition = copy.lastRefUnitStartPosition;
             this.Logger = copy.Logger;
 
             for (int i = 0; i < copy.players.Length; ++i)
