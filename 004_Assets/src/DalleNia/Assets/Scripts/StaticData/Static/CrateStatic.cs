@@ -96,6 +96,10 @@ namespace DalleNia
         {
             CrateData data = getGameData(AccountManager.Current.level);
             LocalizedString tipText = (LocalizedString)string.Empty;
+            if (data == null && !IsLockedCrate())
+            {
+                return tipText;
+            }
             if (IsLockedCrate() || data.TotalPossibleCharacterToken > 0 || data.TotalSnapOns > 0)
             {
                 tipText = new LocalizedString("CRATE_KEY_REWARD", new object[] {1, Localization.MTFLocalizationManagerStringExtensions.Localize_Get("CRATE_" + Type.ToString())});
