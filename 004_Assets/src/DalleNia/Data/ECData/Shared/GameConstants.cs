@@ -509,6 +509,20 @@ namespace DalleNia.Shared
         {
             return characterEventPoints.ContainsKey(idx) ? characterEventPoints[idx] : 0;
         }
+        private static void RebuildSpawnPositions()
+        {
+            var positions = new Fix64[SpawnPositions.Length][];
+            for (int i = 0; i < positions.Length; i++)
+            {
+                int row = i / 3 - 6;
+                Fix64 y = row < 0 ? -SPAWN_START_Y * (Fix64)(-row) : SPAWN_START_Y * (Fix64)row;
+                int col = i % 3;
+                Fix64 x = col == 0 ? SPAWN_START_X - SPAWN_SPACING_X : (col == 1 ? SPAWN_START_X : SPAWN_START_X + SPAWN_SPACING_X);
+                positions[i] = new Fix64[] { x, y };
+            }
+            SpawnPositions = positions;
+        }
+
         private static bool _loaded = false;
 
         public static bool loaded()
@@ -534,6 +548,7 @@ namespace DalleNia.Shared
             SPAWN_START_Y = data.SPAWN_START_Y;
             SPAWN_START_X = data.SPAWN_START_X;
             SPAWN_SPACING_X = data.SPAWN_SPACING_X;
+            RebuildSpawnPositions();
 
             var keys = new List<UnitSpeed>(unitSpeeds.Keys);
             foreach (var key in keys)
