@@ -35,6 +35,7 @@ namespace Game.Tests.Menus
             var tabs = menu.GetComponentsInChildren<EventMissionTab>();
             Assert.Equal(new[] { MissionChainData.MissionType.DAILY_MISSIONS, MissionChainData.MissionType.CHARACTER_EVENT }, tabs.Select(t => t.eventStatic.gameData.type));
             Assert.Equal(tabs[0].Title, menu.Get<TMP_Text>("eventTitleLabel").text);
+            Assert.Equal("Daily missions are on now.", tabs[0].Get<TMP_Text>("descriptionLabel").text);
 
             var character = tabs[1];
             Ui.Click(character);

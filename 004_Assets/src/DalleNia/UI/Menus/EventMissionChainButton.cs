@@ -91,7 +91,7 @@ namespace DalleNia.UI
         private void InitViewData()
         {
             titleLabel.text = comingSoon == true ? "EVENT_COMING_SOON".Localize_Get() : eventStatic.viewData.name.Localize_Get();
-            descriptionLabel.text = eventStatic.viewData.description;
+            descriptionLabel.text = eventStatic.viewData.description.Localize_Get();
             timerLabel.text = "00:00:00";
 
             if (eventStatic.viewData.image != null)
@@ -163,7 +163,7 @@ namespace DalleNia.UI
             {
                 var t = scheduleInstance.timeRemaining();
 
-                if (t.Days > 1)
+                if (t.Days >= 1)
                     timeRemaining = string.Format("{0:%d}d {1:%h}h", t, t);
                 else
                     timeRemaining = t.ToString(@"hh\:mm\:ss");
@@ -172,7 +172,7 @@ namespace DalleNia.UI
             {
                 var t = scheduleInstance.timeUntilNextStartTime();
 
-                if (t.Days > 1)
+                if (t.Days >= 1)
                     timeRemaining = string.Format("{0:%d}d {1:%h}h", t, t);
                 else
                     timeRemaining = string.Format("{0:%h}h {1:%m}m {2:%s}s", t, t, t);
