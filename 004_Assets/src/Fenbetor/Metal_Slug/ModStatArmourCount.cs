@@ -34,10 +34,10 @@ namespace DalleNia.UI.Menus
             }
 
             GameAbilityData rarityUp = GameAbilityData.Get(ability.ID, ability.level, ability.rarity + 1);
-            rarityUpgradeArmourCount = GetArmorCount(rarityUp , rarityUpgradeArmourCount);
+            rarityUpgradeArmourCount = GetArmorCount(rarityUp , 0);
 
             rarityUp = GameAbilityData.Get(ability.ID, ability.level + 1, ability.rarity);
-            levelUpgradeArmourCount = GetArmorCount(rarityUp , levelUpgradeArmourCount);
+            levelUpgradeArmourCount = GetArmorCount(rarityUp , 0);
 
             info.valid = count > 0;
             info.value = count.ToString();
