@@ -37,6 +37,7 @@ namespace Localization.Sources
             return lookups
                 .SelectMany(x => x.Value
                     .Select(y => y.Key))
+                .Distinct()
                 .ToList();
         }
 
@@ -93,7 +94,7 @@ namespace Localization.Sources
         )
             where TLookupDictionary : IDictionary<string, TSourceType>
         {
-            var Keys = lookups.GetKeys<TLookupDictionary, TSourceType>();
+            var Keys = lookups.GetKeys<TLookupDictionary, TSourceType>().Distinct();
             foreach (var key in Keys)
             {
                 if (lookups.TryGetValue(language, out TLookupDictionary lookup)
