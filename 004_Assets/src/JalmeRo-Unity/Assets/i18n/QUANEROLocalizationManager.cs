@@ -121,7 +121,12 @@ namespace Localization
         {
             get
             {
-                return startupSources.SelectMany(x => x.Languages).Distinct().OrderBy(x => x).ToList();
+                if (startupSources == null)
+                {
+                    return new List<SystemLanguage>(cachedSupportedLanguages ?? new List<SystemLanguage>());
+                }
+
+                return startupSources.Where(x => x != null).SelectMany(x => x.Languages).Distinct().OrderBy(x => x).ToList();
             }
         }
 
@@ -341,7 +346,7 @@ namespace Localization
 
         public bool hasWithSource<TSourceType>(string source, string key)
         {
-            return tryGet(source, key, out var trash);
+            return tryGet<TSourceType>(source, key, out var trash);
         }
 
         public bool has<TSourceType>(string key)
@@ -414,6 +419,7 @@ namespace Localization
 
             if (!Application.isEditor)
             {
+                cachedSupportedLanguages = SupportedLanguages;
                 startupSources = null;
             }
         }
@@ -424,5 +430,7 @@ namespace Localization
 
         [Sirenix.OdinInspector.DisableInPlayMode]
         private SystemLanguage currentLanguage = SystemLanguage.Unknown;
+
+        private List<SystemLanguage> cachedSupportedLanguages;
     }
 }
