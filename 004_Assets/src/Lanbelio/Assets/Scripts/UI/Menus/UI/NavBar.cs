@@ -86,11 +86,11 @@ namespace DalleNia.UI.Menus {
                     bool isActive = AccountManager.Current.ArenaSchedule != null && AccountManager.Current.ArenaSchedule.isActive();
                     if (isActive) {
                         menuState = new ArenaMenuState();
-                    } else {
+                    } else if (AccountManager.Current.ArenaSchedule != null) {
                         // if schedule is not active, show notification about when next tournament is
                         TimeSpan timespan = AccountManager.Current.ArenaSchedule.timeUntilNextStartTime();
                         string output = string.Empty;
-                        if (timespan.Days > 1) {
+                        if (timespan.Days >= 1) {
                             output = string.Format("{0:%d}d {1:%h}h", timespan, timespan);
                         } else {
                             output = string.Format("{0:%h}h {1:%m}m {2:%s}s", timespan, timespan, timespan);
