@@ -190,6 +190,7 @@ namespace DalleNia.UI.Menus {
         }
 
         private IEnumerator UpdateXPCo() {
+            if (!GameConstants.ExperiencePoints.ContainsKey(AccountManager.Current.ClientLevel)) yield break;
             XPRequired = GameConstants.ExperiencePoints[AccountManager.Current.ClientLevel][0];
             float updatedXP = AccountManager.Current.ClientXP;
             float xpEarned = AccountManager.Current.ClientXP - CurrentXP;
