@@ -99,7 +99,7 @@ namespace DalleNia {
 
 		private void Update() {
 			// only run AI after the game has started
-			if (!initialized || roundEnded || applyAIActionWaitTime <= 0 || Time.time < applyAIActionWaitTime) return;
+			if (!initialized || roundEnded || applyAIActionWaitTime <= 0 || Time.time < waitTime) return;
 
 			// Find valid abilities
 			if (allSlotActionsCalculated == false) {
@@ -516,6 +516,7 @@ namespace DalleNia {
 
 					// recalculate if the action is getting stale
 					if (ActionCalculationComplete[topEventIndex].timeSinceCalculated > GameConstants.AI_ACTION_INVALID_TIMELIMIT * .75f) {
+						ActionCalculationComplete[topEventIndex] = null;
 						ActionCalculationComplete[topEventIndex] = CreateEventForCardAtIndex(topEventIndex);
 					}
 
