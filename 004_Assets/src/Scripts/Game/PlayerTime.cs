@@ -61,6 +61,10 @@ namespace DalleNia
                 DateTime d = Now.Date;
 
                 DateTime start = new DateTime(d.Year, d.Month, d.Day).AddHours(GameConstants.NEW_DAY_OFFSET);
+                if ((DateTime)Now < start)
+                {
+                    start = start.AddDays(-1);
+                }
                 return start;
             }
         }
