@@ -159,6 +159,7 @@ namespace DalleNia.Tutorial
                             if(!string.IsNullOrEmpty(gameObjectName))
                             {
                                 go = TutorialManager.FindNestedGameObject(gameObjectName);
+                                if (go == null) break;
                                 cards = go.GetComponentsInChildren<Card>();
                             }
                             else
@@ -184,6 +185,7 @@ namespace DalleNia.Tutorial
                             if (!string.IsNullOrEmpty(gameObjectName))
                             {
                                 go = TutorialManager.FindNestedGameObject(gameObjectName);
+                                if (go == null) break;
                                 mods = go.GetComponentsInChildren<UI.Menus.ModButton>();
                                 mods.Concat( go.GetComponentsInChildren<UI.Menus.ModButtonCondensed>( ) );
                             }
@@ -209,6 +211,7 @@ namespace DalleNia.Tutorial
                             if (!string.IsNullOrEmpty(gameObjectName))
                             {
                                 go = TutorialManager.FindNestedGameObject(gameObjectName);
+                                if (go == null) break;
                                 rewards = go.GetComponentsInChildren<Reward>();
                             }
                             else
@@ -234,6 +237,7 @@ namespace DalleNia.Tutorial
                             if (!string.IsNullOrEmpty(gameObjectName))
                             {
                                 go = TutorialManager.FindNestedGameObject(gameObjectName);
+                                if (go == null) break;
                                 rewards = go.GetComponentsInChildren<Reward>();
                             }
                             else
@@ -259,6 +263,7 @@ namespace DalleNia.Tutorial
                             if(!string.IsNullOrEmpty(gameObjectName))
                             {
                                 go = TutorialManager.FindNestedGameObject(gameObjectName);
+                                if (go == null) break;
                                 buttons = go.GetComponentsInChildren<UI.MissionButton>();
                             }
                             else
