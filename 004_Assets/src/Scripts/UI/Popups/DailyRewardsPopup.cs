@@ -110,6 +110,7 @@ namespace DalleNia.UI.Popups
                 {
                     bool containsCharacterToken = false;
                     
+                    if (currentReward != null)
                     foreach (RewardStatic reward in currentReward.Crate.crateRewards.SelectMany(x => x.Value.GuaranteedRewards).Select(x => x.Key))
                     {
                         if (reward.gameData.type == DalleNia.Shared.RewardType.CHARACTER_TOKEN ||
