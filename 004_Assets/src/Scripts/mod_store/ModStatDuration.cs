@@ -54,30 +54,30 @@ namespace DalleNia.UI.Menus
         else if (spawnUnitData.unitType == State.GameUnitData.UnitType.PROJECTILE)
         {
           spawnedUnitAbility = GetSpawnedUnitAbility(ability);
-          duration = GetDuration(ability, duration);
+          duration = GetDuration(spawnedUnitAbility, duration);
           rarityUpgradedLevel = State.GameAbilityData.Get(spawnedUnitAbility.ID, spawnedUnitAbility.level, (Rarity)((int)spawnedUnitAbility.rarity + 1));
-          rarityUpgradeDuration = GetDuration(spawnedUnitAbility, rarityUpgradeDuration);
+          rarityUpgradeDuration = GetDuration(rarityUpgradedLevel, rarityUpgradeDuration);
           levelUpgradedAbility = State.GameAbilityData.Get(spawnedUnitAbility.ID, spawnedUnitAbility.level + 1, spawnedUnitAbility.rarity);
-          levelUpgradeDuration = GetDuration(spawnedUnitAbility, rarityUpgradeDuration);
+          levelUpgradeDuration = GetDuration(levelUpgradedAbility, levelUpgradeDuration);
           ability = spawnedUnitAbility;
         }
         else if (spawnUnitData.unitType == State.GameUnitData.UnitType.MINION || (int)(spawnUnitData.unitType) == 0)
         {
           spawnedUnitAbility = GetSpawnedUnitAbility(ability);
-          duration = GetDuration(ability, duration);
+          duration = GetDuration(spawnedUnitAbility, duration);
           rarityUpgradedLevel = State.GameAbilityData.Get(spawnedUnitAbility.ID, spawnedUnitAbility.level, (Rarity)((int)spawnedUnitAbility.rarity + 1));
-          rarityUpgradeDuration = GetDuration(spawnedUnitAbility, rarityUpgradeDuration);
+          rarityUpgradeDuration = GetDuration(rarityUpgradedLevel, rarityUpgradeDuration);
           levelUpgradedAbility = State.GameAbilityData.Get(spawnedUnitAbility.ID, spawnedUnitAbility.level + 1, spawnedUnitAbility.rarity);
-          levelUpgradeDuration = GetDuration(spawnedUnitAbility, rarityUpgradeDuration);
+          levelUpgradeDuration = GetDuration(levelUpgradedAbility, levelUpgradeDuration);
 
-          while (spawnedUnitAbility.spawnUnitId != 0)
+          while (spawnedUnitAbility.spawnUnitId != 0 && GetSpawnedUnitAbility(spawnedUnitAbility) != null)
           {
             spawnedUnitAbility = GetSpawnedUnitAbility(spawnedUnitAbility);
-            duration = GetDuration(ability, duration);
+            duration = GetDuration(spawnedUnitAbility, duration);
             rarityUpgradedLevel = State.GameAbilityData.Get(spawnedUnitAbility.ID, spawnedUnitAbility.level, (Rarity)((int)spawnedUnitAbility.rarity + 1));
-            rarityUpgradeDuration = GetDuration(spawnedUnitAbility, rarityUpgradeDuration);
+            rarityUpgradeDuration = GetDuration(rarityUpgradedLevel, rarityUpgradeDuration);
             levelUpgradedAbility = State.GameAbilityData.Get(spawnedUnitAbility.ID, spawnedUnitAbility.level + 1, spawnedUnitAbility.rarity);
-            levelUpgradeDuration = GetDuration(spawnedUnitAbility, rarityUpgradeDuration);
+            levelUpgradeDuration = GetDuration(levelUpgradedAbility, levelUpgradeDuration);
           }
           ability = spawnedUnitAbility;
         }
