@@ -41,6 +41,7 @@ namespace DalleNia.Shared
 
         [JsonProperty("guranteed_rewards")]
         [JsonConverter(typeof(DictionaryJsonConverter))]
+        [System.Xml.Serialization.XmlIgnore]
         public Dictionary<RewardStatic, int> GuaranteedRewards = new Dictionary<RewardStatic, int>();
 
         private string guaranteedRewardsString

@@ -34,7 +34,7 @@ namespace DalleNia.Shared {
 		[Title("Spawn Start Y (Meters)")] public Fix64 SPAWN_START_Y = (Fix64)4.7;
 		[Title("Spawn Start X (Meters)")] public Fix64 SPAWN_START_X = (Fix64)4.5;
 		[Title("Spawn Spacing X (Meters)")] public Fix64 SPAWN_SPACING_X = (Fix64)8;
-		[ShowInInspector, Title("Unit Speeds")] public Dictionary<UnitSpeed, Fix64> unitSpeeds = new Dictionary<UnitSpeed, Fix64>() {
+		[ShowInInspector, Title("Unit Speeds"), XmlIgnore] public Dictionary<UnitSpeed, Fix64> unitSpeeds = new Dictionary<UnitSpeed, Fix64>() {
 			{ UnitSpeed.STATIC, Fix64.Zero },
 			{ UnitSpeed.SLOW, (Fix64)2 },
 			{ UnitSpeed.MEDIUM, (Fix64)3 },
