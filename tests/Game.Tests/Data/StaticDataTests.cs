@@ -40,7 +40,7 @@ namespace Game.Tests.Data
             Assert.Same(eventChain, data.eventMission(eventChain.gameData.ID));
             var reward = data.allRewards.rewards.Last();
             Assert.Same(reward, data.reward(reward.gameData.ID));
-            Assert.Equal(CrateType.EPIC, data.crate2(CrateType.EPIC).Type);
+            Assert.Equal(CrateType.EPIC, data.crate(CrateType.EPIC).Type);
             Assert.Null(data.unit(-1));
         }
 

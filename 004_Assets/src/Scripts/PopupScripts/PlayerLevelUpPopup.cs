@@ -52,7 +52,7 @@ namespace DalleNia.UI.Popups
                 numUnlocks++;
             }
             for (int i = 0; i < 6; ++i) {
-                if (StaticData.Instance.crate2((CrateType)i).checkForCrateLevel(newPlayerLevel)) {
+                if (StaticData.Instance.crate((CrateType)i).checkForCrateLevel(newPlayerLevel)) {
                     if (numUnlocks == 1) {
                         unlockItems[1].Init(UILevelUpUnlock.LevelUpUnlock.CRATE);
                         

@@ -83,7 +83,7 @@ namespace DalleNia
             return allRewards.rewards.FirstOrDefault(x => x.gameData.ID == id);
         }
 
-        public CrateStatic crate2(CrateType type)
+        public CrateStatic crate(CrateType type)
         {
             return allCrates.crates.FirstOrDefault(x => x.Type == type);
         }
