@@ -38,7 +38,6 @@ namespace GameLogic { }
 namespace IAmATeapot { }
 namespace LanlarixFSM { }
 namespace MTF.Json { }
-namespace QUANEROLocalization { }
 namespace RentaLia.Client.Auth2.Mobile { }
 namespace RentaLia.Client.Networking { }
 namespace RentaLia.ECS { }

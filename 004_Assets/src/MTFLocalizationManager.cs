@@ -18,7 +18,7 @@ namespace Localization
         // ReSharper disable once AccessToStaticMemberViaDerivedType
         // ReSharper disable once NotAccessedField.Global
         [Sirenix.OdinInspector.HideInPlayMode]
-        [Sirenix.OdinInspector.ValidateInput("CheckDuplicateSources", "Do not include duplicate QUANERO Sources", Sirenix.OdinInspector.InfoMessageType.Error)]
+        [Sirenix.OdinInspector.ValidateInput("CheckDuplicateSources", "Do not include duplicate MTF Sources", Sirenix.OdinInspector.InfoMessageType.Error)]
         [Sirenix.OdinInspector.AssetsOnly]
         public List<MTFSourceBase> startupSources = new List<MTFSourceBase>();
 
@@ -252,12 +252,12 @@ namespace Localization
               : defaultLang;
         }
 
-        private static bool TryGet<TSourceType>(List<Dictionary<string, object>> quaneroList, string key, out TSourceType result)
+        private static bool TryGet<TSourceType>(List<Dictionary<string, object>> mtfList, string key, out TSourceType result)
         {
             // go through list backwards to overwrite values with potential newer data, so we don't need to use replace
-            for (int i = quaneroList.Count - 1; i >= 0; --i)
+            for (int i = mtfList.Count - 1; i >= 0; --i)
             {
-                if (quaneroList[i].TryGetValue(key, out object value))
+                if (mtfList[i].TryGetValue(key, out object value))
                 {
                     result = (TSourceType) value;
                     return true;
@@ -278,11 +278,11 @@ namespace Localization
             if (Application.isPlaying &&
                 readyValues.TryGetValue(typeof(TSourceType), out var configurations))
             {
-                if (configurations.TryGetValue(configurationName,out var quaneroConfigList))
+                if (configurations.TryGetValue(configurationName,out var mtfConfigList))
                 {
-                    for (int i = quaneroConfigList.Count - 1; i >= 0; --i)
+                    for (int i = mtfConfigList.Count - 1; i >= 0; --i)
                     {
-                        if (quaneroConfigList[i].TryGetValue(key, out object value))
+                        if (mtfConfigList[i].TryGetValue(key, out object value))
                         {
                             result = (TSourceType)value;
                             return true;

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using RentaLia.Client.Mail;
 using RentaLia.Extensions;
 using Localization;
-using QUANEROLocalization;
 using RentaLia.EasyUI;
 using DalleNia.Shared;
 using UnityCommon.Singleton;

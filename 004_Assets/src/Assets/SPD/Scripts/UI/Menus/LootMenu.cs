@@ -4,7 +4,6 @@ using UnityCommon;
 using UnityCommon.Singleton;
 using DalleNia.Shared;
 using DalleNia.Services;
-using QUANEROLocalization;
 using Analytics;
 using Localization;
 using GameLogic;

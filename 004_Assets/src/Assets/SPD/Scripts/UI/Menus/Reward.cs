@@ -15,7 +15,6 @@ using DalleNia.UI.Popups.States;
 using Sirenix.OdinInspector;
 using Analytics;
 using Localization;
-using QUANEROLocalization;
 using TMPro;
 using UnityEngine.UI;
 using UnityCommon;
