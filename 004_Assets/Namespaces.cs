@@ -77,7 +77,6 @@ namespace common { }
 namespace UnityEngine.Assertions { }
 namespace UnityEngine.Scripting { }
 namespace UnityEngine.U2D { }
-namespace Serialization { }
 namespace UIKit { }
 namespace Crosstales.Common.Util { }
 namespace UnityEngine.UI.Extensions { }

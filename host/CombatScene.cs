@@ -103,7 +103,7 @@ public sealed partial class Host
         ui.gameObject.AddComponent<Animator>();
         ui.m_Panel = Child<CardPanel>(hud, name + "Cards");
         ui.m_Panel.m_Slots = Enumerable.Range(0, 4).Select(i => Child<CardSlot>(ui.m_Panel, "Slot" + i)).ToArray();
-        for (int i = 0; i < 4; i++) ui.m_Panel.m_Slots[i].m_Slot = i;
+        for (int i = 0; i < ui.m_Panel.m_Slots.Length; i++) ui.m_Panel.m_Slots[i].m_Slot = i;
         ui.m_PreviewSlot = Child<CardSlot>(ui, "m_PreviewSlot");
         ui.m_OpponentMoveSlot = Child<CardSlot>(ui, "m_OpponentMoveSlot");
         ui.arenaPlayerHuds = new[] { Child<ArenaPlayerHud>(ui, "PlayerArenaHud"), Child<ArenaPlayerHud>(ui, "OpponentArenaHud") };

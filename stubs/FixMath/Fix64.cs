@@ -52,7 +52,7 @@ namespace FixMath.NET
             return new Fix64((long)root);
         }
 
-        public static Fix64 Atan2(Fix64 y, Fix64 x) => Math.Atan2((double)y, (double)x);
+        public static Fix64 Atan2(Fix64 y, Fix64 x) => Math.Atan2(y, x);
 
         public static Fix64 operator +(Fix64 x, Fix64 y) => Saturate((Int128)x.m_rawValue + y.m_rawValue);
         public static Fix64 operator -(Fix64 x, Fix64 y) => Saturate((Int128)x.m_rawValue - y.m_rawValue);

@@ -206,8 +206,7 @@ namespace UnityEngine
             if (texture == null) throw new ArgumentNullException(nameof(texture));
             if (rect.xMax > texture.width || rect.yMax > texture.height || rect.x < 0 || rect.y < 0)
                 throw new ArgumentException("Could not create sprite: the rect lies outside the texture");
-            var sprite = new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
-            return sprite;
+            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
         }
     }
 }
