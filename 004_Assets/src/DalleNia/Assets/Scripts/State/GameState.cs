@@ -1661,8 +1661,7 @@ namespace DalleNia.State
             foreach (var unitPair in this.units)
             {
                 GameUnit unit = unitPair.Value;
-                GameUnit otherUnit;
-                if (!other.units.TryGetValue(unit.id, out otherUnit) || !unit.Equals(otherUnit))
+                if (!other.units.TryGetValue(unit.id, out GameUnit otherUnit) || !unit.Equals(otherUnit))
                 {
                     return false;
                 }
