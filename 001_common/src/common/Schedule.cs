@@ -108,8 +108,9 @@ namespace RentaLia.Server.Schedules
         private static IEnumerable<Reservation> normalizeReservations(IEnumerable<Reservation> reservations)
         {
             List<Reservation> result = new List<Reservation>();
-            IEnumerable<Range> ranges = reservations.Where(x => x.previousStartTimeBefore(DateTime.MaxValue - TimeSpan.FromTicks(1)) != null)
-                .Select(x => new Range(x.reservationStartTime, x.previousStartTimeBefore(DateTime.MaxValue - TimeSpan.FromTicks(1)).endTime));
+            IEnumerable<Range> ranges = reservations.Select(x => new { x.reservationStartTime, last = x.previousStartTimeBefore(DateTime.MaxValue - TimeSpan.FromTicks(1)) })
+                .Where(x => x.last != null)
+                .Select(x => new Range(x.reservationStartTime, x.last.endTime));
             List<Range> disjointAndContiguousRegions = makeRangesDisjointAndContiguous(ranges);
             foreach (Range region in disjointAndContiguousRegions)
             {
