@@ -85,6 +85,7 @@ namespace Localization.Sources
         {
             return lookups
                 .SelectMany(x => x.Value.Select(y => y.Key))
+                .Distinct()
                 .ToList();
         }
 
@@ -94,7 +95,7 @@ namespace Localization.Sources
         )
             where TLookupDictionary : IDictionary<string, TSourceType>
         {
-            var Keys = lookups.GetKeys<TLookupDictionary, TSourceType>().Distinct();
+            var Keys = lookups.GetKeys<TLookupDictionary, TSourceType>();
             foreach (var key in Keys)
             {
                 if (lookups.TryGetValue(language, out TLookupDictionary lookup)
