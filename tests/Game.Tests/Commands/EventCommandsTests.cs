@@ -101,6 +101,7 @@ namespace Game.Tests.Commands
             Assert.False(Same(p => p.eventMissionInfo[Event]).rewardsToCollect);
             Assert.NotEmpty(Same(p => p.rewards));
             Same(p => p.Characters);
+            Assert.Equal(ValidationCodes.EVENT_REWARD_MISMATCH, AccountManager.CommandQueue.Execute(new CollectCharacterEventReward(PlayerTime.Now, Event, crate.ID, UnitName.TRICERACHOPS_A1)).ValidationCode);
         }
 
         // Rules.

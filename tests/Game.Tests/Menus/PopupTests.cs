@@ -226,6 +226,7 @@ namespace Game.Tests.Menus
             Ui.Menu<MainMenu>();
             Assert.True(Ui.Run(() => Ui.Record(game).currencies[Currency.Gold] > gold), "the prize did not reach the server");
             Assert.Equal(AccountManager.Current.currencies[Currency.Gold], Ui.Record(game).currencies[Currency.Gold]);
+            Assert.True(Ui.Record(game).mailbox.mailMessages.Single(m => m.ID == id).Content.Collected, "the prize's mail can be collected again");
             Assert.Contains(inbox, Ui.Popups);
             Ui.Close(inbox);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using RentaLia.Client.Commands;
 using RentaLia.Server.Commands.Shared;
 using RentaLia.Server.Utilities;
@@ -57,6 +58,13 @@ namespace DalleNia.Server {
     partial class CollectCharacterEventReward {
 
         public void ProcessShared(GameContext context) {
+            //A mail that holds this reward is collected with it, as the chain's waiting reward is below
+            var mail = MailedReward(context);
+            if (mail != null) {
+                mail.dirty = true;
+                mail.Content.Collected = true;
+            }
+
             var eventMissionData = context.Data.allEventMissionChains.GetMissionChainData(eventId);
             CrateStatic crateStatic = context.Data.allCrates.Get(crateId);
             
@@ -73,7 +81,13 @@ namespace DalleNia.Server {
         }
 
         public ValidationCode ValidateShared(GameContext context) {            
-            return ValidationCodes.SUCCESS;
+            EventInfoData info;
+            bool rewardWaiting = context.Player.eventMissionInfo.TryGetValue(eventId, out info) && info.rewardsToCollect && info.lootSetId == crateId;
+            return rewardWaiting || MailedReward(context) != null ? ValidationCodes.SUCCESS : ValidationCodes.EVENT_REWARD_MISMATCH;
+        }
+
+        DalleNiaMail MailedReward(GameContext context) {
+            return context.Player.mailbox.mailMessages.FirstOrDefault(m => !m.Content.Collected && m.Content.Items != null && m.Content.Items.Any(i => i.eventId == eventId && i.crateId == crateId));
         }
 
     }
