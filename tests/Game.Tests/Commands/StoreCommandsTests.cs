@@ -206,10 +206,14 @@ namespace Game.Tests.Commands
             Assert.Equal(gold, Same(p => p.currencies[Currency.Gold]));
         }
 
+        // Once per tier, and only as the achievement's data gives it.
         [Fact]
         public void AnAchievementsRewardIsGivenOncePerTier()
         {
             CompleteFirstAchievement();
+            var goal = DalleNia.StaticData.Instance.allAchievements.achievements[0];
+            var reward = goal.getReward(0);
+            Assert.Equal(ValidationCodes.CHEAT_FAILURE, AccountManager.CommandQueue.Execute(new CollectAchievementReward(PlayerTime.Now, reward.Key.gameData, reward.Value * 100, goal.gameData.ID)).ValidationCode);
             Done(CollectAchievement());
             var gold = Player.currencies[Currency.Gold];
 

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using RentaLia.Client.Commands;
 using RentaLia.Server.Commands.Shared;
 using RentaLia.Server.Utilities;
 using RentaLia.Server.JsonUtilities;
 
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 using RentaLia.Server.Database;
 
@@ -67,7 +69,16 @@ namespace DalleNia.Server {
         }
 
         public ValidationCode ValidateShared(GameContext context) {
-            return ValidationCodes.SUCCESS;
+            //The reward must be the one the achievement gives at the player's tier
+            Achievement achievement;
+            var achievementStatic = context.Data.allAchievements.achievements.FirstOrDefault(x => x.gameData.ID == achievementId);
+            if (achievementStatic != null && context.Player.Achievements.TryGetValue(achievementId, out achievement)) {
+                var reward = achievementStatic.getReward(achievement.tier);
+                if (reward.Key != null && rewardData.Count == 1 && rewardData.All(x => x.Value == reward.Value && JToken.DeepEquals(JToken.FromObject(x.Key), JToken.FromObject(reward.Key.gameData)))) {
+                    return ValidationCodes.SUCCESS;
+                }
+            }
+            return ValidationCodes.CHEAT_FAILURE;
         }
 
     }    
