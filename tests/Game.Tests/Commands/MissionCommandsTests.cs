@@ -97,6 +97,18 @@ namespace Game.Tests.Commands
             Assert.Equal(ValidationCodes.CHEAT_FAILURE, again.ValidationCode);
         }
 
+        // A story mission past the next one of its chain is not recorded.
+        [Fact]
+        public void AStoryMissionPastTheNextOneIsNotRecorded()
+        {
+            Player.CurrentMissionChain = Chain;
+            Player.CurrentMission = Chain.missionStatics.Last();
+
+            Player.MissionCompleted();
+
+            Assert.Equal(-1, Same(p => p.GetLastCompletedStoryMission(GameConstants.DifficultySetting.EASY)));
+        }
+
         [Fact]
         public void ReplayingADoneStoryMissionGivesNoCratePastTheDaysWoodenCrates()
         {

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using RentaLia.Client.Commands;
 using RentaLia.Server.Commands.Shared;
 using DalleNia;
@@ -136,6 +137,17 @@ namespace DalleNia.Server
 
 		public ValidationCode ValidateShared(GameContext context)
 		{
+			//The mission must be one of its chain, which ends with the mission given as its last, in the mission's battle mode, and open to the
+			//player: its chain no further than the player's chain of that difficulty, and the mission before it in the chain completed
+			var missionChain = context.Data.allMissionChains.GetMissionChainData(currentMissionChainId);
+			int missionIndex = missionChain == null ? -1 : Array.FindIndex(missionChain.missionStatics, x => x != null && x.gameData.ID == currentMissionId);
+			if (missionIndex < 0 || missionChain.missionStatics.Last().gameData.ID != lastMissionIdInCurrentMissionChain
+				|| (int)missionChain.missionStatics[missionIndex].gameData.battleMode != battleMode
+				|| context.Data.allMissionChains.missionchain.FindIndex(x => x.gameData.ID == currentMissionChainId) > context.Player.GetLastCompletedStoryMissionChain(difficulty)
+				|| (missionIndex > 0 && context.Player.GetLastCompletedStoryMission(difficulty) < missionChain.missionStatics[missionIndex - 1].gameData.ID))
+			{
+				return ValidationCodes.CHEAT_FAILURE;
+			}
 			return ValidationCodes.SUCCESS;
 		}
 	}
