@@ -30,6 +30,7 @@ namespace Game.Tests.Common
             Assert.Contains($"\"atMs\":{at.EpochMilliseconds() + 250}", json);
             Assert.Contains($"\"atS\":{at.EpochSeconds()}", json);
             Assert.Contains("\"span\":90000", json);
+            Assert.Equal("{\"keys\":[\"cat\",\"dog\"],\"values\":[1,2]}", JsonConvert.SerializeObject(holder.counts, new DictionaryJsonConverter()));
 
             var back = JsonConvert.DeserializeObject<Holder>(json);
             Assert.Equal(holder.counts, back.counts);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
@@ -12,7 +13,7 @@ namespace RentaLia.Server.JsonUtilities {
     public class DictionaryJsonConverter : JsonConverter {
         
         public override bool CanConvert(Type objectType) {
-            return objectType.IsSubclassOf(typeof(IDictionary<,>));
+            return objectType.GetInterfaces().Any(x => x.IsGenericType && x.GetGenericTypeDefinition() == typeof(IDictionary<,>));
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
