@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 
 namespace RentaLia.Server.Schedules
 {
@@ -201,7 +202,7 @@ namespace RentaLia.Server.Schedules
                 return Enumerable.Empty<Reservation>();
             }
 
-            TimeSpan newRepeatPeriod = intersection.Max(x => x.repeatPeriod);
+            TimeSpan newRepeatPeriod = TimeSpan.FromTicks((long)BigInteger.Min(intersection.Aggregate(BigInteger.One, (lcm, x) => lcm / BigInteger.GreatestCommonDivisor(lcm, x.repeatPeriod.Ticks) * x.repeatPeriod.Ticks), TimeSpan.MaxValue.Ticks));
 
             List<Reservation> result = new List<Reservation>();
             DateTime currentEndTime = region.start + newRepeatPeriod;

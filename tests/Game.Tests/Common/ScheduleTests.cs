@@ -69,6 +69,11 @@ namespace Game.Tests.Common
             var overlapping = new Schedule(daily(10) + "," + daily(11));
             Assert.Equal(TimeSpan.FromHours(3), overlapping.timeRemaining(lastDay.AddHours(10)));
             Assert.False(overlapping.isActiveAt(lastDay.AddDays(1).AddHours(10)));
+
+            // Every second day at 10:00 and every third day at 11:00, overlapping on the first day.
+            var uneven = new Schedule($"{Day0.AddHours(10).EpochMilliseconds()};2880;10;0|7200000,{Day0.AddHours(11).EpochMilliseconds()};4320;10;0|7200000");
+            Assert.True(uneven.isActiveAt(Day0.AddDays(4).AddHours(10).AddMinutes(30)));
+            Assert.False(uneven.isActiveAt(Day0.AddDays(5).AddHours(10).AddMinutes(30)));
         }
 
         [Fact]
