@@ -130,7 +130,7 @@ namespace DalleNia.UI.Popups
                         rewardIcon.sprite = reward.viewData.icon;
                     }
 
-                    rewardLabel.text = reward.gameData.type.ToString();
+                    rewardLabel.text = rd.type.ToString();
                     amountLabel.text = pair.Value.totalRewards().ToString();
                 }
             }
