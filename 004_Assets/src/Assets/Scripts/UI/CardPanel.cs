@@ -37,6 +37,12 @@ namespace DalleNia
         {
         }
 
+        void OnDestroy()
+        {
+            if (SingletonBehaviour<EventManager>.Exists)
+                EventManager.Instance.Unsubscribe<CardsDisableEvent>(onCardsDisableEvent);
+        }
+
         public void InitSlots(GameObject cardObj, List<GameAbilityData> data, int team)
         {
             this.team = team;
