@@ -139,11 +139,12 @@ namespace DalleNia.Server
 		{
 			//The mission must be one of its chain, which ends with the mission given as its last, in the mission's battle mode, and open to the
 			//player: its chain no further than the player's chain of that difficulty, and the mission before it in the chain completed
-			var missionChain = context.Data.allMissionChains.GetMissionChainData(currentMissionChainId);
+			int chainIndex = context.Data.allMissionChains.missionchain.FindIndex(x => x.gameData.ID == currentMissionChainId);
+			var missionChain = chainIndex < 0 ? null : context.Data.allMissionChains.missionchain[chainIndex].gameData;
 			int missionIndex = missionChain == null ? -1 : Array.FindIndex(missionChain.missionStatics, x => x != null && x.gameData.ID == currentMissionId);
 			if (missionIndex < 0 || missionChain.missionStatics.Last().gameData.ID != lastMissionIdInCurrentMissionChain
 				|| (int)missionChain.missionStatics[missionIndex].gameData.battleMode != battleMode
-				|| context.Data.allMissionChains.missionchain.FindIndex(x => x.gameData.ID == currentMissionChainId) > context.Player.GetLastCompletedStoryMissionChain(difficulty)
+				|| chainIndex > context.Player.GetLastCompletedStoryMissionChain(difficulty)
 				|| (missionIndex > 0 && context.Player.GetLastCompletedStoryMission(difficulty) < missionChain.missionStatics[missionIndex - 1].gameData.ID))
 			{
 				return ValidationCodes.CHEAT_FAILURE;
