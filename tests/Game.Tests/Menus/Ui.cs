@@ -141,10 +141,12 @@ namespace Game.Tests.Menus
             return found;
         }
 
-        // Half a second after the last popup: PopupManager refuses one sooner (and the player takes that long to act).
+        // Half a second after the last popup, the test's or one the game pushed itself: PopupManager refuses one sooner
+        // (and the player takes that long to act).
         public static void Ready()
         {
-            var wait = lastPopup.AddSeconds(0.55) - DateTime.Now;
+            var pushed = PopupManager.Instance.Get<DateTime>("lastPopupTime");
+            var wait = (pushed > lastPopup ? pushed : lastPopup).AddSeconds(0.55) - DateTime.Now;
             if (wait > TimeSpan.Zero) PlayerLoop.RunUntil(() => false, (float)wait.TotalSeconds);
             lastPopup = DateTime.Now;
         }
